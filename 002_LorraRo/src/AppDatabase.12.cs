@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using LorraRo.Models;
 using SQLite;
 using System.Security.Cryptography;
-using CheckOutModel = LorraRo.Models.CheckOutModel;
 
 namespace LorraRo
 {

@@ -1,5 +1,4 @@
 using LorraRo.Models;
-using CommunityToolkit.Maui.Alerts;
 
 
 using Microsoft.Maui.Graphics;

@@ -179,25 +179,6 @@ namespace LorraRo
 		}
 
 
-		public async Task<int> GetServiceServerCode()
-		{
-
-			var ItemSettings = await Database.Table<PageSettings>().Where(x => x.ID == 1).FirstOrDefaultAsync();
-
-			if (ItemSettings is null)
-			{
-
-				return 0;
-			}
-			else
-			{
-				int _ServiceServerCode = ItemSettings.ServiceServerCode;
-
-				return _ServiceServerCode;
-
-			}
-		}
-
 		public async Task<int> SetServiceServerCode(int ServiceServerCode)
 		{
 

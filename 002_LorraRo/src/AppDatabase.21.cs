@@ -5,9 +5,6 @@ using System.Threading.Tasks;
 using System.Net.Http;
 
 using LorraRo.Models;
-using LorraRo.App;
-using LorraRo.Languages;
-using CommunityToolkit.Maui.Layouts;
 
 namespace LorraRo
 {

@@ -1,12 +1,10 @@
 using Newtonsoft.Json;
-using LorraRo.Languages;
 using LorraRo.Models;
 using System;
 using System.Threading.Tasks;
 using SQLite;
 using System.Linq;
 using Microsoft.Maui.ApplicationModel;
-using Org.W3c.Dom;
 using Android.Content;
 using Microsoft.Maui.Controls;
 using System.Net.Http;

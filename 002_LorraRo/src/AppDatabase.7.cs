@@ -8,9 +8,7 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Android.Content;
 using Android.Provider;
-using LorraRo.AndrdClasses;
 using System.Web;
-using Android.Telephony;
 
 namespace LorraRo
 

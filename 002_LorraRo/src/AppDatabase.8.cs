@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using static Android.Content.ClipData;
 
 namespace LorraRo
 {
@@ -14,7 +13,7 @@ namespace LorraRo
         /// Returns the LimitMessage column of the first settings row; an empty string when that
         /// value is null or empty, when the table has no rows, or when the query throws.
         /// </summary>
-        public partial async Task<string> GetLoggedInUserName()
+        public async Task<string> GetLoggedInUserName()
         {
             // The open sits outside the try, so a failure to open propagates to the caller instead
             // of falling back to the empty value.
@@ -57,7 +56,7 @@ namespace LorraRo
         /// Returns LastVersionName of the first row. Unlike GetLoggedInUserName, a null column
         /// value is passed through as null rather than mapped to an empty string.
         /// </summary>
-        public partial async Task<string> GetLoggedInODGuid()
+        public async Task<string> GetLoggedInODGuid()
         {
             var db = await OpenDataBaseAsync();
 
@@ -91,7 +90,7 @@ namespace LorraRo
         /// Returns SyncedOn of the first row; null when there are no rows, the column is null, or
         /// the query throws.
         /// </summary>
-        public partial async Task<DateTime?> GetLoggedInDateTime()
+        public async Task<DateTime?> GetLoggedInDateTime()
         {
             var db = await OpenDataBaseAsync();
 
@@ -126,7 +125,7 @@ namespace LorraRo
         /// Returns the non-nullable LSCO of the first row. With no rows or on a query error, 1
         /// January 2001 stands in, so callers always get a usable date.
         /// </summary>
-        public partial async Task<DateTime> GetLastSyncDateTime()
+        public async Task<DateTime> GetLastSyncDateTime()
         {
             var db = await OpenDataBaseAsync();
 
@@ -160,7 +159,7 @@ namespace LorraRo
         /// <summary>
         /// Returns SubscriptionUntil of the first row; null on no rows or on a query error.
         /// </summary>
-        public partial async Task<DateTime?> GetLastSyncedDay()
+        public async Task<DateTime?> GetLastSyncedDay()
         {
             var db = await OpenDataBaseAsync();
 

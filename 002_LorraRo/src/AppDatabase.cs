@@ -884,20 +884,6 @@ public partial class AppDatabase
     #endregion
 
 
-    protected async Task<SQLiteAsyncConnection> OpenDataBaseAsync()
-	{
-
-		Console.WriteLine("Database set up ...");
-
-		// Get the official store for an app's settings
-		var store = Microsoft.Maui.Storage.FileSystem.AppDataDirectory;
-
-		// Get the official path for an app's settings
-		var path = Path.Combine(store, LorraRoAppSettings.DatabaseFilename);
-
-		return new SQLiteAsyncConnection(path, LorraRoAppSettings.Flags);
-	}
-
 	#endregion 
 
 
@@ -1294,26 +1280,6 @@ public partial class AppDatabase
 		}
 		
 
-		public async Task<bool> IsGoogleAdsEnabled()
-		{
-			bool retval = false;
-
-			var _database = await OpenDataBaseAsync();
-
-			string Query = "SELECT AdMobActive FROM Admob";
-
-      var cmd = _database.GetConnection().CreateCommand(Query);
-
-      var record = cmd.ExecuteQueryScalars<int>();
-
-      if (record.Count() > 0)
-      {
-          int Rec = record.First();
-          retval = Rec != 0;
-      }
-      return retval;
-  }
-
 
 		public async Task<string> GetAppCountryName()
 		{
@@ -1586,26 +1552,6 @@ public partial class AppDatabase
 			if (record.Count() > 0)
 			{
 				DateTime Rec = record.First();
-				retval = Rec;
-			}
-
-			return retval;
-		}
-
-		public async Task<int> GetServerComFailedTimes()
-		{
-			int retval = 0;
-			var _database = await OpenDataBaseAsync();
-
-			string Query = "SELECT ServerComFailedTimes FROM UserInfo";
-
-			var cmd = _database.GetConnection().CreateCommand(Query);
-
-			var record = cmd.ExecuteQueryScalars<int>();
-
-			if (record.Count() > 0)
-			{
-				int Rec = record.First();
 				retval = Rec;
 			}
 

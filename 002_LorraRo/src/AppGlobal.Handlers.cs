@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
-using LorraRo.Inputs;
 
 namespace LorraRo;
 

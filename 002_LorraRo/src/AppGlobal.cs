@@ -28,10 +28,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Graphics.Platform;
-using LorraRo.i8;
-using static LorraRo.i8.NewJson;
 using Microsoft.Maui.Devices.Sensors;
-using CommunityToolkit.Maui.Extensions;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls.Platform;
 using Microsoft.Maui.Controls;
@@ -40,7 +37,6 @@ using Microsoft.Maui;
 using Font = Microsoft.Maui.Graphics.Font;
 using System.Net.Mail;
 using System.Net.Security;
-using LorraRo.i8.NewData;
 
 namespace LorraRo
 {

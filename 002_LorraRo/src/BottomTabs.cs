@@ -8,7 +8,6 @@ using Colors = Microsoft.Maui.Graphics.Colors;
 using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Views;
 using Point = Microsoft.Maui.Graphics.Point;
-using Android.Views;
 using Rect = Microsoft.Maui.Graphics.Rect;
 
 

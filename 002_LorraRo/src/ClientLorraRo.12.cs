@@ -8,8 +8,6 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using LorraRo.Models;
-using static Android.Content.ClipData;
-using static Java.Util.Jar.Attributes;
 using Microsoft.Maui.Storage;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Android.Media.Session;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -141,7 +140,6 @@ public partial class ClientLorraRo
         }
     }
 
-    public enum ExternalIPAddressRetrievalServers { Amazon, IPInfo, IPify, iCanhazip, WtfisMyIP };
     public async Task<string> GetExternalIPAddressAsync(ExternalIPAddressRetrievalServers servername)
     {
         try

@@ -1,6 +1,4 @@
 using Microsoft.Maui.ApplicationModel.Communication;
-using LorraRo.Data;
-using LorraRo.Messaging;
 
 namespace LorraRo;
 /// <summary>

@@ -2,11 +2,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Provider;
-using Android.Telephony;
-using Android.Views;
 using Microsoft.Maui.ApplicationModel;
-using AndroidX.Core.Telephony;
-using AndroidX.Core.App;
 namespace LorraRo.Platforms;
 
 
