@@ -7,8 +7,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 #if ANDROID
 using Android.OS;
-#else
-using UIKit;
 #endif
 
 namespace MyNoteBook
@@ -41,16 +39,16 @@ namespace MyNoteBook
 				{
 					_ = Task.Run(async () => {
 
-						if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.SYSTEM, AppGlobal.CompanyLogoFileName)))
+						if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
 						{
 							//download file
-							await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.SYSTEM, AppGlobal.CompanyLogoFileName), true, false);
+							await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName), true, false);
 						}
 
-						if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.SYSTEM, AppGlobal.CompanyLogoFileName)))
+						if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
 						{
 							Byte[] binaryData = null;
-							binaryData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.SYSTEM, AppGlobal.CompanyLogoFileName));
+							binaryData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
 							if (binaryData != null)
 							{
 								Stream stream = new MemoryStream(binaryData);
@@ -121,7 +119,7 @@ namespace MyNoteBook
 				login = new LorraRoButton(false,50);
 				login.Margin = 20;
 				login.Text = "Next";
-				login.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.MANIFEST, "forward.png");
+				login.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png");
 				login.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.CenterAndExpand;
 				login.Clicked += async (sender, e) => {
 					if (isOTPsent)
@@ -131,14 +129,14 @@ namespace MyNoteBook
 					if (string.IsNullOrEmpty(email.Text))
 					{
 
-						AppGlobal.DisplayAlert("Error!", new Label() { Margin = 5, Text = "Enter your registered email address.", FontSize=18 }, LorraRoTheme.DARK, "OK", "", "", "", "", "", false, null, true);
+						AppGlobal.DisplayAlert("Error!", new Label() { Margin = 5, Text = "Enter your registered email address.", FontSize=18 }, LorraRoTheme.Black, "OK", "", "", "", "", "", false, null, true);
 						email.Focus();
 						return;
 					}
 
 					if (string.IsNullOrEmpty(password.Text))
 					{
-						AppGlobal.DisplayAlert("Error!", new Label() { Margin=5, Text = "Enter your account password.", FontSize=18 }, LorraRoTheme.DARK, "OK", "", "", "", "", "", false, null, true);
+						AppGlobal.DisplayAlert("Error!", new Label() { Margin=5, Text = "Enter your account password.", FontSize=18 }, LorraRoTheme.Black, "OK", "", "", "", "", "", false, null, true);
 						password.Focus();
 						return;
 					}
@@ -228,7 +226,7 @@ namespace MyNoteBook
 							stl.Children.Add(textotp);
 							stl.Children.Add(enteredotp);
 							LorraRoPopUp otpalert = null;
-							otpalert =await AppGlobal.DisplayAlert("Enter OTP", stl, LorraRoTheme.LIGHT, "Next", "forward.png", "", "", "", "", false, async (buttonIndex) =>
+							otpalert =await AppGlobal.DisplayAlert("Enter OTP", stl, LorraRoTheme.Gray, "Next", "forward.png", "", "", "", "", false, async (buttonIndex) =>
 							{
 								if (buttonIndex != 0)
 								{
@@ -236,7 +234,7 @@ namespace MyNoteBook
 								}
 								if (string.IsNullOrEmpty(enteredotp.Text))
 								{
-									AppGlobal.DisplayAlert("Enter OTP", "Enter OTP sent to your email address", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+									AppGlobal.DisplayAlert("Enter OTP", "Enter OTP sent to your email address", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 									enteredotp.Focus();
 								}
 								else
@@ -274,7 +272,7 @@ namespace MyNoteBook
 											chk = new LorraRoButton(false, 50)
 											{
 												Text = "Next",
-												ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.MANIFEST, "forward.png")
+												ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png")
 											};
 											
 											stl.Children.Add(ss);
@@ -287,7 +285,7 @@ namespace MyNoteBook
 											{
 												if (string.IsNullOrEmpty(ans.Text))
 												{
-													AppGlobal.DisplayAlert("Error!", "Enter your answer", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.DARK);
+													AppGlobal.DisplayAlert("Error!", "Enter your answer", "Ok", "", AppPathType.Icons, LorraRoTheme.Black);
 													ans.Focus();
 													return;
 												}
@@ -320,7 +318,7 @@ namespace MyNoteBook
 																await db.UpdateGender_IsMale(false);
 															}
 
-															AppGlobal.DisplayAlert("Account Linked", "Your account is now linked with your app. Kindly open the app again and login with your account credentials.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+															AppGlobal.DisplayAlert("Account Linked", "Your account is now linked with your app. Kindly open the app again and login with your account credentials.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 															await Task.Delay(500);
 															alert.ClosePopUp();
 														}
@@ -328,7 +326,7 @@ namespace MyNoteBook
 												}
 
 											};
-											alert = await AppGlobal.DisplayAlert("Security Answer", stl, LorraRoTheme.LIGHT, "", "", "", "", "", "", false, (button) => { }, false);
+											alert = await AppGlobal.DisplayAlert("Security Answer", stl, LorraRoTheme.Gray, "", "", "", "", "", "", false, (button) => { }, false);
 											ans.Focus();
 
 
@@ -337,25 +335,25 @@ namespace MyNoteBook
 										{
 											if (string.IsNullOrEmpty(await MyGlobal.MyDatabase.GetActiveCreatedLastPageTitle()))
 											{
-												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 												return;
 											}
 
 											if (string.IsNullOrEmpty(await MyGlobal.MyDatabase.GetActiveOrderedNormalLastPageTitle()))
 											{
-												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 												return;
 											}
 
 											if (string.IsNullOrEmpty(await MyGlobal.MyDatabase.GetActiveCreatedFirstPageTitle()))
 											{
-												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 												return;
 											}
 
 											if (string.IsNullOrEmpty(await MyGlobal.MyDatabase.GetActiveOrderedNormalTopPageTitle()))
 											{
-												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+												AppGlobal.DisplayAlert("Link failed!", "We are unable to find any secure way to authenticate your identity.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 												return;
 											}
 
@@ -379,7 +377,7 @@ namespace MyNoteBook
 											chk = new LorraRoButton(false, 50)
 											{
 												Text = "Next",
-												ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.MANIFEST, "forward.png")
+												ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png")
 											};
 											stl.Children.Add(ss);
 											stl.Children.Add(ans);
@@ -391,7 +389,7 @@ namespace MyNoteBook
 											{
 												if (string.IsNullOrEmpty(ans.Text))
 												{
-													AppGlobal.DisplayAlert("Error!", "Enter your answer", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.DARK);
+													AppGlobal.DisplayAlert("Error!", "Enter your answer", "Ok", "", AppPathType.Icons, LorraRoTheme.Black);
 													ans.Focus();
 													return;
 												}
@@ -433,7 +431,7 @@ namespace MyNoteBook
 																await db.UpdateGender_IsMale(false);
 															}
 
-															AppGlobal.DisplayAlert("Account Linked", "Your account is now linked with your app. Kindly open the app again and login with your account credentials.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+															AppGlobal.DisplayAlert("Account Linked", "Your account is now linked with your app. Kindly open the app again and login with your account credentials.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 															await Task.Delay(500);
 															alert.ClosePopUp();
 														}
@@ -442,14 +440,14 @@ namespace MyNoteBook
 												}
 
 											};
-											alert = await AppGlobal.DisplayAlert("Security Answer", stl, LorraRoTheme.LIGHT, "", "", "", "", "", "", false, (button) => { }, false);
+											alert = await AppGlobal.DisplayAlert("Security Answer", stl, LorraRoTheme.Gray, "", "", "", "", "", "", false, (button) => { }, false);
 
 										}
 
 									}
 									else
 									{
-										AppGlobal.DisplayAlert("Wrong OTP", "Enter the correct OTP sent to your email address", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+										AppGlobal.DisplayAlert("Wrong OTP", "Enter the correct OTP sent to your email address", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 										enteredotp.Focus();
 									}
 								}
@@ -464,7 +462,7 @@ namespace MyNoteBook
 						}
 						else
 						{
-							AppGlobal.DisplayAlert("Error Occurred!", "Please try after sometime.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+							AppGlobal.DisplayAlert("Error Occurred!", "Please try after sometime.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 							return;
 						}
 
@@ -473,14 +471,14 @@ namespace MyNoteBook
 					{
 						if (result[0] == "-23")
 						{
-							AppGlobal.DisplayAlert("Error!", "Your account is not activated yet. Please visit www.notebook-help.example and complete the account activation process.", "Ok", "", AppPathType.MANIFEST, LorraRoTheme.LIGHT);
+							AppGlobal.DisplayAlert("Error!", "Your account is not activated yet. Please visit www.notebook-help.example and complete the account activation process.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 							return;
 
 
 						}
 
 
-						AppGlobal.DisplayAlert("Login Failed", new Label() { Margin=5, Text = "Incorrect login credentials.", FontSize=18 }, LorraRoTheme.DARK, "OK", "", "", "", "", "", false, null, true);
+						AppGlobal.DisplayAlert("Login Failed", new Label() { Margin=5, Text = "Incorrect login credentials.", FontSize=18 }, LorraRoTheme.Black, "OK", "", "", "", "", "", false, null, true);
 						return;
 
 					}
@@ -500,7 +498,7 @@ namespace MyNoteBook
 				var editButton = new LorraRoButton(false, 50);
 				editButton.Margin = 20;
 				editButton.Text = "Close";
-				editButton.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.MANIFEST, "close.png");
+				editButton.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "close.png");
 				editButton.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.CenterAndExpand;
 				editButton.Clicked += async (s, e) => {
 

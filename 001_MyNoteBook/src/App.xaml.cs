@@ -36,12 +36,12 @@ namespace MyNoteBook
                                     "All data transmission is done with a high level of end to end data encryption & security", };
 
 
-            // Every branch below assigns the startup page; a null status falls into the first-run
-            // setup, and any status not listed falls to the plain login page.
+            // Every branch below assigns the startup page; any status not listed falls to the plain
+            // login page.
             MyGlobal.AppInitialisationStatus = AppGlobal.GetStartUpStatus();
             switch (MyGlobal.AppInitialisationStatus)
             {
-                case null:
+                case InitialisationStatus.FirstRun:
                     {
                         InitialSetUpInstructions initialSetUpInstructions = new InitialSetUpInstructions(InitialInfo, true, false, true);
                         initialSetUpInstructions.TargetPage = new Settings();
@@ -54,10 +54,10 @@ namespace MyNoteBook
                         Microsoft.Maui.Controls.Application.Current.MainPage = initialsetup;
                         break;
                     }
-                // Both waiting states share this branch, and only these states run the migration
-                // and set-up completion steps.
-                case InitialisationStatus.Waiting_For_Approval:
-                case InitialisationStatus.Waiting_For_Payment:
+                // Both not-completed states share this branch, and only these states run the
+                // migration and set-up completion steps.
+                case InitialisationStatus.SystemSetUpNotCompleted:
+                case InitialisationStatus.UserSettingNotCompleted:
                     {
                         InitialSetUpInstructions initialSetUpInstructions = new InitialSetUpInstructions(InitialInfo, true, false, true);
                         initialSetUpInstructions.TargetPage = new Settings();
@@ -90,22 +90,22 @@ namespace MyNoteBook
 
                         break;
                     }
-                case InitialisationStatus.Activated:
+                case InitialisationStatus.AppUpdated:
                     {
 
                         InitialSetUpInstructions initialSetUpInstructions = new InitialSetUpInstructions(InitialInfo, true, false, true);
-                        // After setup, an activated product goes to the login page instead of the
+                        // After setup, an updated app goes to the login page instead of the
                         // settings page.
                         initialSetUpInstructions.TargetPage = new Login(fp);
                         initialSetUpInstructions.AdditionalFilesToDownload = new string[] { "1357e51331419a57cb2.pss", "s11a7e5151103d04365a.pss", "s317e7142322fdad9dc.pss", "s317e71423182250b2d0.pss" };
-                        // The first argument is true only for an activated product; the other
-                        // setup branches pass false.
+                        // The first argument is true only for an updated app; the other setup
+                        // branches pass false.
                         InitialSetUp initialsetup = new InitialSetUp(true, "producticon.png", "", null, initialSetUpInstructions);
                         AppGlobal.InitialiseLorraRo(initialsetup, g, d, true);
                         Microsoft.Maui.Controls.Application.Current.MainPage = initialsetup;
                         break;
                     }
-                case InitialisationStatus.App_Version_Is_Expired:
+                case InitialisationStatus.AppExpired:
                     {
                         // The expired and disabled screens receive a login page but no setup
                         // instructions.
@@ -115,7 +115,7 @@ namespace MyNoteBook
 
                         break;
                     }
-                case InitialisationStatus.App_Disbled_By_Admin:
+                case InitialisationStatus.AppDisabled:
                     {
                         AppDisabled initialsetup = new AppDisabled(null, new Login(fp));
                         AppGlobal.InitialiseLorraRo(initialsetup, g, d,true);

@@ -155,7 +155,7 @@ namespace MyNoteBook
 
                 // Option 0 is Yes. The page list is cleared while the closing text animates, then
                 // the app closes.
-                AppGlobal.DisplayAlert("Close MyNoteBook", l, LorraRoTheme.White,
+                AppGlobal.DisplayAlert("Close MyNoteBook", l, LorraRoTheme.Gray,
                        "Yes", "closebook.png",
                        "No", "cancel.png", "", "",
                        true, async (e1) =>
@@ -197,16 +197,16 @@ namespace MyNoteBook
 
             // Tab order matters: the TabClicked handler below dispatches on index, 0 New through 7
             // About, so reordering these calls changes which action each tab runs.
-            this.AddBottomTab("New", "add2.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Sync", "synchronise2.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Communique", "Communique.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Refer", "refer.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Change PIN", "key2.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Settings", "settings.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("Feedback", "feedback.png", AppPathType.AppPackagePath);
-            this.AddBottomTab("About", "producticon.png", AppPathType.AppPackagePath);
+            this.AddBottomTab("New", "add2.png", AppPathType.Icons);
+            this.AddBottomTab("Sync", "synchronise2.png", AppPathType.Icons);
+            this.AddBottomTab("Communique", "Communique.png", AppPathType.Icons);
+            this.AddBottomTab("Refer", "refer.png", AppPathType.Icons);
+            this.AddBottomTab("Change PIN", "key2.png", AppPathType.Icons);
+            this.AddBottomTab("Settings", "settings.png", AppPathType.Icons);
+            this.AddBottomTab("Feedback", "feedback.png", AppPathType.Icons);
+            this.AddBottomTab("About", "producticon.png", AppPathType.Icons);
 
-            this.GetTabsControl.TabClicked = this.GetTabsControl.TabClicked + (async (s, e) =>
+            this.GetTabsControl.TabClicked += (async (s, e) =>
             {
 
                 if (e.TabIndex == 0)
@@ -230,7 +230,7 @@ namespace MyNoteBook
 
                     // Option 0 is Create and option 1 is Cancel. The title is encrypted with the
                     // app password before it is stored.
-                    alert = await AppGlobal.DisplayAlert("New Page", stackLayout, LorraRoTheme.White,
+                    alert = await AppGlobal.DisplayAlert("New Page", stackLayout, LorraRoTheme.Gray,
                         "Create", "add2.png",
                         "Cancel", "cancel.png", "", "",
                         true, async (e1) =>
@@ -372,7 +372,7 @@ namespace MyNoteBook
                         {
                             Margin = 20,
                             Text = "Next",
-                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppPackagePath, "forward.png"),
+                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
 
@@ -411,7 +411,7 @@ namespace MyNoteBook
                                      Text = "Enter your existing pin to set new PIN.",
                                      FontSize = 18
                                  }
-                                  , LorraRoTheme.Coal,
+                                  , LorraRoTheme.Black,
                                   "OK", "",
                                   "", "", "", "",
                                   false, null);
@@ -428,11 +428,11 @@ namespace MyNoteBook
                                              {
                                                 if (login.Text == "Set PIN")
                                                 {
-                                                    AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                    AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                                 }
                                                 else
                                                 {
-                                                    AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                    AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                                 }
                                                 
                                                 password.Focus();
@@ -441,11 +441,11 @@ namespace MyNoteBook
                                              {
                                             if (login.Text == "Set PIN")
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             else
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             
                                             password.Focus();
@@ -454,11 +454,11 @@ namespace MyNoteBook
                                              {
                                             if (login.Text == "Set PIN")
                                             {
-                                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             else
                                             {
-                                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
 
                                             password2.Focus();
@@ -470,7 +470,7 @@ namespace MyNoteBook
                                                  // decrypted for the check above.
                                                  await db.SetAppPIN(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
 
-                                                 AppGlobal.DisplayAlert("Pin Changed", "Login PIN changed successfully", "Ok", "", AppPathType.AppPackagePath, LorraRoTheme.White);
+                                                 AppGlobal.DisplayAlert("Pin Changed", "Login PIN changed successfully", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
                                                  
                                                   await Task.Delay(500);
                                                  alert.ClosePopUp();
@@ -495,7 +495,7 @@ namespace MyNoteBook
                                         Text = "Enter your correct existing pin to set new pin.",
                                         FontSize = 18
                                     }
-                                     , LorraRoTheme.Coal,
+                                     , LorraRoTheme.Black,
                                      "OK", "",
                                      "", "", "", "",
                                      false, null);
@@ -507,7 +507,7 @@ namespace MyNoteBook
                         // The popup has no buttons of its own; the Next/Set button inside the
                         // layout drives every step and closes it.
                         alert = await AppGlobal.DisplayAlert("Change PIN", stackLayout,
-                            LorraRoTheme.NavigationBarBlue, "", "", "", "", "", "", false, null);
+                            LorraRoTheme.Blue, "", "", "", "", "", "", false, null);
 
                         password.Focus();
 
@@ -553,7 +553,7 @@ namespace MyNoteBook
                         {
                             Margin = 20,
                             Text = "Next",
-                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppPackagePath, "forward.png"),
+                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
 
@@ -591,7 +591,7 @@ namespace MyNoteBook
                                     Text = "Enter your existing password to set new password.",
                                     FontSize = 18
                                 }
-                                 , LorraRoTheme.Coal,
+                                 , LorraRoTheme.Black,
                                  "OK", "",
                                  "", "", "", "",
                                  false, null);
@@ -606,11 +606,11 @@ namespace MyNoteBook
                                         {
                                             if (login.Text == "Set PIN")
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             else
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
 
                                             password.Focus();
@@ -619,11 +619,11 @@ namespace MyNoteBook
                                         {
                                             if (login.Text == "Set PIN")
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             else
                                             {
-                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
 
                                             password.Focus();
@@ -632,11 +632,11 @@ namespace MyNoteBook
                                         {
                                             if (login.Text == "Set PIN")
                                             {
-                                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
                                             else
                                             {
-                                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.AppPackagePath, LorraRoTheme.Coal);
+                                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
 
                                             password2.Focus();
@@ -647,7 +647,7 @@ namespace MyNoteBook
                                             // before it is saved.
                                             await db.SetAppPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
 
-                                            AppGlobal.DisplayAlert("PassWord Changed", "Login PassWord changed successfully", "Ok", "", AppPathType.AppPackagePath, LorraRoTheme.White);
+                                            AppGlobal.DisplayAlert("PassWord Changed", "Login PassWord changed successfully", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
 
                                             await Task.Delay(500);
                                             alert.ClosePopUp();
@@ -672,7 +672,7 @@ namespace MyNoteBook
                                         Text = "Enter your existing correct password to set new password.",
                                         FontSize = 18
                                     }
-                                     , LorraRoTheme.Coal,
+                                     , LorraRoTheme.Black,
                                      "OK", "",
                                      "", "", "", "",
                                      false, null);
@@ -682,7 +682,7 @@ namespace MyNoteBook
                         });
 
                         alert = await AppGlobal.DisplayAlert("Change Password", stackLayout,
-                            LorraRoTheme.NavigationBarBlue, "", "", "", "", "", "", false, null);
+                            LorraRoTheme.Blue, "", "", "", "", "", "", false, null);
 
                         password.Focus();
 
@@ -747,7 +747,7 @@ namespace MyNoteBook
                                 Subject = AppInfo.Name + " Ver:" + AppInfo.VersionString + "- FeedBack" + " (" + AppGlobal.GetUserOS + ")",
                                 Body = "",
                                 BodyFormat = EmailBodyFormat.PlainText,
-                                To = new List<string> { AppGlobal.GetEmailAddress(LorraRoEmailTypes.FeedBack) }
+                                To = new List<string> { AppGlobal.GetEmailAddress(LorraRoEmailTypes.feedback) }
                             };
 
                             await Task.Delay(500);
@@ -761,7 +761,7 @@ namespace MyNoteBook
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("Email Compose", "Unable to process the request as email compose is not supported in your device.", "Ok", "", AppPathType.AppPackagePath, LorraRoTheme.White);
+                            AppGlobal.DisplayAlert("Email Compose", "Unable to process the request as email compose is not supported in your device.", "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
                         }
                     }
                     catch { }
@@ -1097,6 +1097,14 @@ namespace MyNoteBook
             }
         }
 
+        /// <summary>
+        /// Opens a page of the list: read-only first when that setting is on, else in the editor.
+        /// </summary>
+        internal async Task OpenPage(string pageid)
+        {
+            await this.Navigation.PushAsync(MyGlobal.InitiallyPageReadOnly ? new PagePreview(pageid) : new PageEditor(pageid), true);
+        }
+
         private void RetrieveMoreNewsItems()
         {
 
@@ -1383,7 +1391,7 @@ namespace MyNoteBook
             catch (Exception ex)
             {
                 // Shows the full exception text to the user if the page cannot be opened.
-                AppGlobal.DisplayAlert("Error", ex.ToString(), "Ok", "", AppPathType.AppPackagePath, LorraRoTheme.White);
+                AppGlobal.DisplayAlert("Error", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Gray);
             }
 
         }
@@ -1452,6 +1460,12 @@ namespace MyNoteBook
                     }
                 }
 
+            }
+
+            protected override async void OnItemSelected(object item)
+            {
+                base.OnItemSelected(item);
+                await MyGlobal.MyAppMainPage.OpenPage(((NoteBookPageViewData)item).Id);
             }
         }
     }

@@ -115,7 +115,7 @@ namespace MyNoteBook
                         {
                             string subject = AppInfo.Name + " Ver:" + AppInfo.VersionString + "- FeedBack (" + AppGlobal.GetUserOS + ")";
                             string body = "";
-                            string[] recipients = new[] { AppGlobal.GetEmailAddress(LorraRoEmailTypes.IDEAL) };
+                            string[] recipients = new[] { AppGlobal.GetEmailAddress(LorraRoEmailTypes.support) };
                             var message = new EmailMessage
                             {
                                 Subject = subject,
@@ -127,12 +127,12 @@ namespace MyNoteBook
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("Email Compose", "Unable to process the request as email compose is not supported in your device.", "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                            AppGlobal.DisplayAlert("Email Compose", "Unable to process the request as email compose is not supported in your device.", "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                         }
                     }
                     catch (Exception ex)
                     {
-                        AppGlobal.DisplayAlert("Error!", ex.ToString(), "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                        AppGlobal.DisplayAlert("Error!", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
 
                     }
                     await sl.ScaleTo(1.2, 500);
@@ -142,7 +142,7 @@ namespace MyNoteBook
                 var lbl = new Label
                 {
                     TextColor = Colors.Orange,
-                    Text = AppGlobal.GetEmailAddress(LorraRoEmailTypes.IDEAL),
+                    Text = AppGlobal.GetEmailAddress(LorraRoEmailTypes.support),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
@@ -218,7 +218,7 @@ namespace MyNoteBook
                         //result[3]-Middlename
                         //result[4]-Familyname
                         string profileimage = TextEncryption.Decrypt(result[1], AppGlobal.GetPassword);
-                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, profileimage + ".jpg");
+                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, profileimage + ".jpg");
                         string temppath = AppGlobal.GetAppInternalDataPath(AppPathType.TEMP, AppGlobal.GetUniqueID() + ".jpg");
                         // The image is first downloaded into a uniquely named temp file. It is
                         // shown from there and then copied to the profile path in the background.
@@ -273,7 +273,7 @@ namespace MyNoteBook
                             }
                             catch (Exception ex)
                             {
-                                AppGlobal.DisplayAlert("Errr", new Label { Text = ex.ToString(), FontSize = 18 }, LorraRoTheme.NoImage, "OK", "");
+                                AppGlobal.DisplayAlert("Errr", new Label { Text = ex.ToString(), FontSize = 18 }, LorraRoTheme.Gray, "OK", "");
                             }
                         });
                         // Returns so that the fallback LinkAccount view at the end is not applied
@@ -299,7 +299,7 @@ namespace MyNoteBook
 
                         // After the wrong-credentials alert this falls through to LinkAccount,
                         // which shows the stored email as read-only.
-                        AppGlobal.DisplayAlert("Login Failed", new Label { Padding = 10, Text = "Incorrect login credentials.", FontSize = 18 }, LorraRoTheme.NoImage, "OK", "");
+                        AppGlobal.DisplayAlert("Login Failed", new Label { Padding = 10, Text = "Incorrect login credentials.", FontSize = 18 }, LorraRoTheme.Gray, "OK", "");
                     }
                 }
                 MainThread.InvokeOnMainThreadAsync(() =>
@@ -355,14 +355,14 @@ namespace MyNoteBook
                 {
                     Task.Run(async () =>
                     {
-                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName)))
+                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName), true, false);
+                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName), true, false);
                         }
-                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName)))
+                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
                             byte[] data = null;
-                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName));
+                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
                                 System.IO.Stream stream = new MemoryStream(data);
@@ -430,7 +430,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = "Login",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "unlock.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "unlock.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 login.Clicked += login_Click;
@@ -455,7 +455,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = "Create Now",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "registration.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "registration.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 sl.Children.Add(createnow);
@@ -492,7 +492,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Enter your registered email address.",
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         email.Focus();
                         return;
                     }
@@ -503,7 +503,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Enter your account password.",
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         password.Focus();
                         return;
                     }
@@ -555,7 +555,7 @@ namespace MyNoteBook
                         MyGlobal.IsLorraRoAccountLogged = true;
                         // Unlike the startup path, the name parts here are not title-cased.
                         string imagename = TextEncryption.Decrypt(result[1], AppGlobal.GetPassword);
-                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, imagename + ".jpg");
+                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, imagename + ".jpg");
                         string temppath = AppGlobal.GetAppInternalDataPath(AppPathType.TEMP, AppGlobal.GetUniqueID() + ".jpg");
                         await AppGlobal.DownloadSystemFile(imagename + ".pss", temppath, true, true);
                         MainThread.InvokeOnMainThreadAsync(() =>
@@ -632,7 +632,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Incorrect login credentials.\n Error Code : " + result[0],
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                     }
                 }
 
@@ -642,7 +642,7 @@ namespace MyNoteBook
                     // is refused and the promotional block is hidden.
                     if (email.entry.IsReadOnly)
                     {
-                        AppGlobal.DisplayAlert("Account Creation", "You have already linked your LorraRo Account with this application.", "Ok", "ok.png", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                        AppGlobal.DisplayAlert("Account Creation", "You have already linked your LorraRo Account with this application.", "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Orange);
                         notyet.IsVisible = false;
                         createnow.IsVisible = false;
                         line.IsVisible = false;
@@ -683,14 +683,14 @@ namespace MyNoteBook
                 {
                     Task.Run(async () =>
                     {
-                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName)))
+                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName), true, false);
+                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName), true, false);
                         }
-                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName)))
+                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
                             byte[] data = null;
-                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, AppGlobal.CompanyLogoFileName));
+                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
                                 System.IO.Stream stream = new MemoryStream(data);
@@ -758,14 +758,14 @@ namespace MyNoteBook
                     Margin = 5,
                     ButtonWidth = 150,
                     Text = "SEND OTP",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "otp.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "otp.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 LorraRoButton skip = new LorraRoButton
                 {
                     Margin = 5,
                     Text = "Skip",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "cancel.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 skip.Clicked += skip_Click;
@@ -792,7 +792,7 @@ namespace MyNoteBook
                 {
                     Margin = 5,
                     Text = "Verify",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "otp.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "otp.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     IsVisible = false
                 };
@@ -802,7 +802,7 @@ namespace MyNoteBook
                 {
                     Margin = 5,
                     Text = "Skip",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "cancel.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     IsVisible = false
                 };
@@ -823,7 +823,7 @@ namespace MyNoteBook
                         Margin = 5,
                         Text = "Are you sure to skip the verification. This email verification is mandatory to activate your account.",
                         FontSize = 18
-                    }, LorraRoTheme.NoImage, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
+                    }, LorraRoTheme.Gray, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
                     {
                         if (res == 1)
                         {
@@ -845,7 +845,7 @@ namespace MyNoteBook
                         Margin = 5,
                         Text = "Are you sure to skip the verification. This email verification is mandatory to activate your account.",
                         FontSize = 18
-                    }, LorraRoTheme.NoImage, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
+                    }, LorraRoTheme.Gray, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
                     {
                         if (res == 1)
                         {
@@ -869,7 +869,7 @@ namespace MyNoteBook
                     {
                         if (string.IsNullOrEmpty(email.Text))
                         {
-                            AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                            AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                             return;
                         }
                         emailaddress = email.Text;
@@ -914,7 +914,7 @@ namespace MyNoteBook
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("Verification", "Unable to send OTP (Error Code : " + result + "). \n Please try after sometime.", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                        AppGlobal.DisplayAlert("Verification", "Unable to send OTP (Error Code : " + result + "). \n Please try after sometime.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                     }
                 }
 
@@ -927,7 +927,7 @@ namespace MyNoteBook
                     {
                         if (string.IsNullOrEmpty(email.Text))
                         {
-                            AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                            AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                             return;
                         }
                         emailaddress = email.Text;
@@ -943,7 +943,7 @@ namespace MyNoteBook
                     id = userid;
                     if (string.IsNullOrEmpty(otp.Text))
                     {
-                        AppGlobal.DisplayAlert("Error!", "Enter OTP for verification", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                        AppGlobal.DisplayAlert("Error!", "Enter OTP for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                         return;
                     }
                     List<string> data = new List<string>
@@ -963,7 +963,7 @@ namespace MyNoteBook
                     }
                     if (result == "1")
                     {
-                        AppGlobal.DisplayAlert("Verification", "Email address verified", "Ok", "ok.png", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                        AppGlobal.DisplayAlert("Verification", "Email address verified", "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Orange);
                         MainThread.InvokeOnMainThreadAsync(() =>
                         {
                             FlyoutContentTemplate = new DataTemplate(() =>
@@ -976,7 +976,7 @@ namespace MyNoteBook
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("InCorrect OTP!", "Please enter the correct OTP from the information sent to you through email.", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                        AppGlobal.DisplayAlert("InCorrect OTP!", "Please enter the correct OTP from the information sent to you through email.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                         otp.Focus();
                     }
                 }
@@ -1175,7 +1175,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Synchronisation unsuccessful with error code : " + serverpagelist.ElementAt(0).Value,
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         IsSyncing = false;
                         MainThread.InvokeOnMainThreadAsync(() =>
                         {
@@ -1232,7 +1232,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Error occurred while synchronisation. \nError code : " + result,
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         IsSyncing = false;
                         MainThread.InvokeOnMainThreadAsync(() =>
                         {
@@ -1349,7 +1349,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Error occurred while synchronisation. Please retry after sometime. \nError code : " + result,
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         IsSyncing = false;
                         MainThread.InvokeOnMainThreadAsync(() =>
                         {
@@ -1436,7 +1436,7 @@ namespace MyNoteBook
                 }
                 catch (Exception ex)
                 {
-                    AppGlobal.DisplayAlert("Error", ex.ToString(), "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                    AppGlobal.DisplayAlert("Error", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                 }
             });
             return all;
@@ -1517,7 +1517,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = "Next",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "forward.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 layout.Children.Add(login);
@@ -1530,7 +1530,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Enter your existing password.",
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                     }
                     else
                     {
@@ -1545,7 +1545,7 @@ namespace MyNoteBook
                             {
                                 if (string.IsNullOrEmpty(password.Text))
                                 {
-                                    AppGlobal.DisplayAlert("Account PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                                    AppGlobal.DisplayAlert("Account PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                                     password.Focus();
                                     return;
                                 }
@@ -1553,13 +1553,13 @@ namespace MyNoteBook
                                 // 20.
                                 if (password.Text.Length < 6)
                                 {
-                                    AppGlobal.DisplayAlert("Account PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                                    AppGlobal.DisplayAlert("Account PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                                     password.Focus();
                                     return;
                                 }
                                 if (password.Text != password2.Text)
                                 {
-                                    AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                                    AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                                     password2.Focus();
                                     return;
                                 }
@@ -1578,7 +1578,7 @@ namespace MyNoteBook
                                 }
                                 else
                                 {
-                                    AppGlobal.DisplayAlert("Process Failed!", "Error Code : " + result, "Close", "close.png", AppPathType.IMAGE, LorraRoTheme.NoImage);
+                                    AppGlobal.DisplayAlert("Process Failed!", "Error Code : " + result, "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
                                 }
                             }
                             else
@@ -1598,7 +1598,7 @@ namespace MyNoteBook
                                 Margin = 5,
                                 Text = "Enter your existing password to change new password.",
                                 FontSize = 18
-                            }, LorraRoTheme.NoImage, "OK", "");
+                            }, LorraRoTheme.Gray, "OK", "");
                         }
                     }
                 };
@@ -1638,7 +1638,7 @@ namespace MyNoteBook
                 Label lbl = new Label() { FontSize = 18, Text = "Auto Synchronisation", VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center, VerticalOptions = LayoutOptions.CenterAndExpand };
                 sl.Children.Add(cb);
                 sl.Children.Add(lbl);
-                AppGlobal.DisplayAlert("Synchronisation", sl, LorraRo.LorraRoTheme.AlertPage,
+                AppGlobal.DisplayAlert("Synchronisation", sl, LorraRo.LorraRoTheme.Orange,
                     "Ok", "ok.png", "Cancel", "cancel.png", "", "", true, async (res) =>
                     {
                         await MyGlobal.MyDatabase.SetAutoSyncOption(cb.IsChecked);
@@ -1657,11 +1657,11 @@ namespace MyNoteBook
 
                 if (lastsync != null && lastsync.HasValue)
                 {
-                    AppGlobal.DisplayAlert("Last Sync Info", "Last synchronised on " + lastsync.Value.ToLocalTime().ToString(), "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                    AppGlobal.DisplayAlert("Last Sync Info", "Last synchronised on " + lastsync.Value.ToLocalTime().ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                 }
                 else
                 {
-                    AppGlobal.DisplayAlert("Last Sync Info", "NO SYNC DATA AVAILABLE.", "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                    AppGlobal.DisplayAlert("Last Sync Info", "NO SYNC DATA AVAILABLE.", "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                 }
             };
             var appsetting = new LorraRoButton
@@ -1724,7 +1724,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = "Next",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.IMAGE, "forward.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 layout.Children.Add(login);
@@ -1737,7 +1737,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Enter your account password.",
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                     }
                     else
                     {
@@ -1759,7 +1759,7 @@ namespace MyNoteBook
                                 Margin = 5,
                                 Text = "Enter your account password to set new App PIN / Password.",
                                 FontSize = 18
-                            }, LorraRoTheme.NoImage, "OK", "");
+                            }, LorraRoTheme.Gray, "OK", "");
                         }
                     }
                 };
@@ -1873,13 +1873,13 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Insufficient parameters for execution. Please relogin your account and try again.",
                             FontSize = 18
-                        }, LorraRoTheme.NoImage, "OK", "");
+                        }, LorraRoTheme.Gray, "OK", "");
                         return;
                     }
                     // The stored user id is encrypted. Its decrypted form names both the local
                     // profile image file and the server file.
                     id = TextEncryption.Decrypt(id, AppGlobal.GetPassword);
-                    string path = AppGlobal.GetAppInternalDataPath(AppPathType.PROFILEIMAGE, id + ".jpg");
+                    string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, id + ".jpg");
                     var capture = new LorraRoButton
                     {
                         Margin = 10,
@@ -1960,7 +1960,7 @@ namespace MyNoteBook
                                 Margin = 5,
                                 Text = "There is no internet connectivity to perform the task.",
                                 FontSize = 18
-                            }, LorraRoTheme.Warning, "OK", "");
+                            }, LorraRoTheme.Orange, "OK", "");
                             return;
                         }
                         // The local image is deleted only after the server confirms deletion with
@@ -1991,7 +1991,7 @@ namespace MyNoteBook
                         remove.ImageSource = profileimage.Source;
                         layout.Children.Add(remove);
                     }
-                    alert = await AppGlobal.DisplayAlert("Select Option", layout, LorraRoTheme.AlertPage, "", "", "", "", "", "", false, null, true);
+                    alert = await AppGlobal.DisplayAlert("Select Option", layout, LorraRoTheme.Orange, "", "", "", "", "", "", false, null, true);
 
                     async Task UpdateProfileImage(FileResult photo)
                     {
@@ -2031,11 +2031,11 @@ namespace MyNoteBook
                                 h = 400;
                             }
                             File.Delete(path);
-                            await AppGlobal.GraphicsServices.SaveImageAsync(imagedata, path, LorraRo.ImageFormat.Jpeg, w, h, 100);
+                            await AppGlobal.GraphicsServices.SaveImageAsync(imagedata, path, LorraRo.ImageFormat.JPEG, w, h, 100);
                         }
                         catch (Exception ex)
                         {
-                            AppGlobal.DisplayAlert("Errrr", ex.ToString(), "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                            AppGlobal.DisplayAlert("Errrr", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                         }
                         if (!AppGlobal.IsInternetAvailable)
                         {
@@ -2044,7 +2044,7 @@ namespace MyNoteBook
                                 Margin = 5,
                                 Text = "There is no internet connectivity to perform the task.",
                                 FontSize = 18
-                            }, LorraRoTheme.Warning, "OK", "");
+                            }, LorraRoTheme.Orange, "OK", "");
                             return;
                         }
                         List<string> result = await AppGlobal.UploadProfileImage(path, true);
@@ -2058,7 +2058,7 @@ namespace MyNoteBook
                                 // The header shows a uniquely named temp copy, so the image
                                 // control does not keep showing a cached older file at the same
                                 // path.
-                                if (await AppGlobal.GraphicsServices.SaveImageAsync(File.ReadAllBytes(path), temppath, LorraRo.ImageFormat.Jpeg, w, h, 100))
+                                if (await AppGlobal.GraphicsServices.SaveImageAsync(File.ReadAllBytes(path), temppath, LorraRo.ImageFormat.JPEG, w, h, 100))
                                 {
                                     MainThread.InvokeOnMainThreadAsync(() =>
                                     {
@@ -2075,7 +2075,7 @@ namespace MyNoteBook
                                 Margin = 5,
                                 Text = "Error Occurred!\nError Code : " + result[0],
                                 FontSize = 18
-                            }, LorraRoTheme.NoImage, "OK", "");
+                            }, LorraRoTheme.Gray, "OK", "");
                         }
                     }
                 }
@@ -2130,7 +2130,7 @@ namespace MyNoteBook
                 {
                     if (IsSyncing)
                     {
-                        AppGlobal.DisplayAlert("Synchronisation", "Synchronisation is already in progress.", "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                        AppGlobal.DisplayAlert("Synchronisation", "Synchronisation is already in progress.", "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                     }
                     else
                     {
@@ -2174,7 +2174,7 @@ namespace MyNoteBook
                 }
                 catch (Exception ex)
                 {
-                    AppGlobal.DisplayAlert("eeer", ex.ToString(), "Ok", "", AppPathType.IMAGE, LorraRoTheme.AlertPage);
+                    AppGlobal.DisplayAlert("eeer", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
                 }
             });
             return new ScrollView

@@ -37,7 +37,7 @@ internal class DATABASE
             // Migration runs only when the old database exists and APPDATA.db3 does not yet exist.
             // The first OpenDataBaseAsync call creates that file, so migration is attempted at
             // most once, even if it then fails part way.
-            if (oldbd.IsOldDatabaseExists() && !File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.SystemData, "APPDATA.db3")))
+            if (oldbd.IsOldDatabaseExists() && !File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3")))
             {
                 try
                 {
@@ -194,20 +194,20 @@ internal class DATABASE
             #region Check if folders exists
             // Both app folders are created if missing, so the database file and crash logs have
             // somewhere to go on first launch.
-            if (Directory.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.CrashLogs, "")) == false)
+            if (Directory.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "")) == false)
             {
-                Directory.CreateDirectory(AppGlobal.GetAppInternalDataPath(AppPathType.CrashLogs, ""));
+                Directory.CreateDirectory(AppGlobal.GetAppInternalDataPath(AppPathType.Data, ""));
             }
-            if (Directory.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.SystemData, "")) == false)
+            if (Directory.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "")) == false)
             {
-                Directory.CreateDirectory(AppGlobal.GetAppInternalDataPath(AppPathType.SystemData, ""));
+                Directory.CreateDirectory(AppGlobal.GetAppInternalDataPath(AppPathType.Data, ""));
             }
             #endregion
 
             // DateTime values are stored as ticks. The ModifiedTime >= ? comparison in
             // GetModifiedPagesList is therefore a numeric comparison. FullMutex serialises access
             // on this connection.
-            SQLiteAsyncConnection mycon = new SQLiteAsyncConnection(AppGlobal.GetAppInternalDataPath(AppPathType.SystemData, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
+            SQLiteAsyncConnection mycon = new SQLiteAsyncConnection(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
             if (mycon == null)
             {
                 return null;
@@ -235,7 +235,7 @@ internal class DATABASE
         try
         {
             SQLiteConnection mycon = null;
-            mycon = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.SystemData, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
+            mycon = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
             if (mycon == null)
             {
                 return null;

@@ -44,15 +44,15 @@ namespace MyNoteBook
                     // present.
                     Task.Run(async () =>
                     {
-                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.FILES, AppGlobal.CompanyLogoFileName)))
+                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.FILES, AppGlobal.CompanyLogoFileName));
+                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                         }
                         
-                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.FILES, AppGlobal.CompanyLogoFileName)))
+                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
                             byte[] imageAsBytes = null;
-                            imageAsBytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.FILES, AppGlobal.CompanyLogoFileName));
+                            imageAsBytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
 
                             if (imageAsBytes != null)
                             {
@@ -126,7 +126,7 @@ namespace MyNoteBook
                 {
                     Margin=5,
                     Text = "SEND OTP",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.ASSETS, "otp.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "otp.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
 
@@ -134,7 +134,7 @@ namespace MyNoteBook
                 {
                     Margin = 2,
                     Text = "Skip",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.ASSETS, "cancel.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
                 skip.Clicked += (s, e) =>
@@ -144,7 +144,7 @@ namespace MyNoteBook
                             Margin = 5,
                             Text = "Are you sure to skip the verification. This email verification is mandatory to activate your account.",
                             FontSize = 18
-                        }, LorraRoTheme.ERROR, "Continue Verification", "", "Skip", "", "", "", true, (b) =>
+                        }, LorraRoTheme.Red, "Continue Verification", "", "Skip", "", "", "", true, (b) =>
                         {
                             // Only result 1 leaves the page. Any other result just closes the
                             // dialog and keeps the user here. Leaving this way does not set
@@ -191,7 +191,7 @@ namespace MyNoteBook
                     IsVisible=false,
                     Margin = 5,
                     Text = "Verify OTP",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.ASSETS, "otp.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "otp.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
 
@@ -203,7 +203,7 @@ namespace MyNoteBook
                     IsVisible = false,
                     Margin = 5,
                     Text = "Skip",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.ASSETS, "cancel.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
                 skip2.Clicked += (s, e) =>
@@ -213,7 +213,7 @@ namespace MyNoteBook
                         Margin = 5,
                         Text = "Are you sure to skip the verification. This email verification is mandatory to activate your account.",
                         FontSize = 18
-                    }, LorraRoTheme.ERROR, "Continue Verification", "", "Skip", "", "", "", true, (b) =>
+                    }, LorraRoTheme.Red, "Continue Verification", "", "Skip", "", "", "", true, (b) =>
                     {
                         if (b == 1)
                         {
@@ -254,7 +254,7 @@ namespace MyNoteBook
                 {
                     if (string.IsNullOrEmpty(email.Text))
                     {
-                        AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.ASSETS, LorraRoTheme.ERROR);
+                        AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                         return;
                     }
                     else
@@ -312,7 +312,7 @@ namespace MyNoteBook
                 else
                 {
                     // The raw reply, whatever it is, appears as the error code.
-                    AppGlobal.DisplayAlert("Verification", "Unable to send OTP (Error Code : " + returnResult + "). \n Please try after sometime.", "Close", "close.png", AppPathType.ASSETS, LorraRoTheme.ERROR);
+                    AppGlobal.DisplayAlert("Verification", "Unable to send OTP (Error Code : " + returnResult + "). \n Please try after sometime.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                 }
             }
 
@@ -328,7 +328,7 @@ namespace MyNoteBook
                 {
                     if (string.IsNullOrEmpty(email.Text))
                     {
-                        AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.ASSETS, LorraRoTheme.ERROR);
+                        AppGlobal.DisplayAlert("Error!", "Enter email address for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                         return;
                     }
                     else
@@ -352,7 +352,7 @@ namespace MyNoteBook
 
                 if (string.IsNullOrEmpty(otp.Text))
                 {
-                    AppGlobal.DisplayAlert("Error!", "Enter OTP for verification", "Close", "close.png", AppPathType.ASSETS, LorraRoTheme.ERROR);
+                    AppGlobal.DisplayAlert("Error!", "Enter OTP for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                     return;
                 }
 
@@ -372,7 +372,7 @@ namespace MyNoteBook
                 }
                 if (returnResult == "1")
                 {
-                    AppGlobal.DisplayAlert("Verification", "Email address verified", "Ok", "ok.png", AppPathType.ASSETS, LorraRoTheme.SUCCESS);
+                    AppGlobal.DisplayAlert("Verification", "Email address verified", "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Green);
                     // The flag is set before the page is swapped, so the new shell sees the
                     // account as logged in.
                     MyGlobal.IsLorraRoAccountLogged = true;
@@ -382,7 +382,7 @@ namespace MyNoteBook
                 {
                     // Every failure, including a server or connection problem, is reported as a
                     // wrong OTP. Focus returns to the box for another try.
-                    AppGlobal.DisplayAlert("InCorrect OTP!", "Please enter the correct OTP from the information sent to you through email.", "Close", "close.png", AppPathType.ASSETS, LorraRoTheme.ERROR);
+                    AppGlobal.DisplayAlert("InCorrect OTP!", "Please enter the correct OTP from the information sent to you through email.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                     otp.Focus();
                 }
             }

@@ -40,14 +40,14 @@ namespace MyNoteBook
                         // The file is downloaded only when it is not cached yet. The existence
                         // check is repeated afterwards because the download may not produce the
                         // file.
-                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.InternalData, AppGlobal.CompanyLogoFileName)))
+                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.InternalData, AppGlobal.CompanyLogoFileName));
+                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                         }
 
-                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.InternalData, AppGlobal.CompanyLogoFileName)))
+                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            byte[]? imageData = null; imageData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.InternalData, AppGlobal.CompanyLogoFileName));
+                            byte[]? imageData = null; imageData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
 
                             if (imageData != null)
                             {
@@ -112,7 +112,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = $"Login",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.InternalApp, "unlock.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "unlock.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
 
@@ -220,7 +220,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = $"Skip",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.InternalApp, "cancel.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 skip.Clicked += (s, e) =>
@@ -234,7 +234,7 @@ namespace MyNoteBook
                         Text = $"Are you sure to skip the linking of your cloud account? \n" +
                             $"You will not be able to sync the page contents with your cloud account or other devices.",
                         FontSize = 18
-                    }, LorraRoTheme.Info, "Link Account", "", "Skip", "", "", "", true, (b) =>
+                    }, LorraRoTheme.Blue, "Link Account", "", "Skip", "", "", "", true, (b) =>
                     {
                         if (b == 1)
                         {
@@ -268,7 +268,7 @@ namespace MyNoteBook
                 {
                     Margin = 20,
                     Text = $"Create Now",
-                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.InternalApp, "registration.png"),
+                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "registration.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
                 vertical.Children.Add(create);

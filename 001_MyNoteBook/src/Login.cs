@@ -32,7 +32,7 @@ namespace MyNoteBook
             loginitems.Add(new LoginOptions()
             {
                 enabled = true,
-                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.AppMediaFiles, "s11a7e5151103d04365a.pss"),
+                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.System, "s11a7e5151103d04365a.pss"),
                 Text = "◄ Fingerprint Login ►",
                 clicked = async () =>
                 {
@@ -41,7 +41,7 @@ namespace MyNoteBook
                     if (!f)
                     {
                         AppGlobal.DisplayAlert("Not Enabled", "Biometric authentication option is not enabled. To use this feature, please check in your app settings and enable the same.",
-                               "Close", "close.png", AppPathType.AppIconFiles, LorraRoTheme.Info);
+                               "Close", "close.png", AppPathType.Icons, LorraRoTheme.Blue);
                         return;
                     }
                     if ((await fingerprint.IsAvailableAsync(false)))
@@ -61,7 +61,7 @@ namespace MyNoteBook
                             else
                             {
                                 AppGlobal.DisplayAlert("Access Denied", "Fingerprint Mis-Matched.",
-                               "Close", "close.png", AppPathType.AppIconFiles, LorraRoTheme.Error);
+                               "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                             }
                         }
                             catch (Exception) { }
@@ -71,14 +71,14 @@ namespace MyNoteBook
                     else
                     {
                         AppGlobal.DisplayAlert("Not Available", "Biometric authentication feature is not available in your device.",
-                               "Close", "close.png", AppPathType.AppIconFiles, LorraRoTheme.Info);
+                               "Close", "close.png", AppPathType.Icons, LorraRoTheme.Blue);
                     }
                 }
             });
             loginitems.Add(new LoginOptions()
             {
                 enabled = true,
-                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.AppMediaFiles, "1357e51331419a57cb2.pss"),
+                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.System, "1357e51331419a57cb2.pss"),
                 Text = "◄ Password/Pin Login ►",
                 clicked = async () =>
                 {
@@ -93,7 +93,7 @@ namespace MyNoteBook
                         {
                             Margin = 20,
                             Text = "UnLock",
-                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconFiles, "unlock.png"),
+                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "unlock.png"),
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
                         login.Clicked += (s, e) =>
@@ -107,7 +107,7 @@ namespace MyNoteBook
                                     HorizontalTextAlignment = TextAlignment.Center,
                                     Text = "Enter your pin to UnLock MyNoteBook.",
                                     FontSize = 18
-                                }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                 return;
                             }
                             if (password.Text == TextEncryption.Decrypt(pin, AppGlobal.GetPassword))
@@ -125,7 +125,7 @@ namespace MyNoteBook
                                     HorizontalTextAlignment = TextAlignment.Center,
                                     Text = "Enter your correct pin to UnLock MyNoteBook.",
                                     FontSize = 18
-                                }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                             }
                         };
                         password.entry.ReturnType = ReturnType.Go;
@@ -152,7 +152,7 @@ namespace MyNoteBook
                             password,
                             login}
                         };
-                        alert = await AppGlobal.DisplayAlert("UnLock MyNoteBook", pinview, LorraRoTheme.Default,
+                        alert = await AppGlobal.DisplayAlert("UnLock MyNoteBook", pinview, LorraRoTheme.Blue,
                               "", "", "", "", "", "");
                         password.Focus();
                     }
@@ -164,7 +164,7 @@ namespace MyNoteBook
                         {
                             Margin = 20,
                             Text = "UnLock",
-                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconFiles, "unlock.png"),
+                            ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "unlock.png"),
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
                         login.Clicked += (s, e) =>
@@ -178,7 +178,7 @@ namespace MyNoteBook
                                     HorizontalTextAlignment = TextAlignment.Center,
                                     Text = "Enter your password to UnLock MyNoteBook.",
                                     FontSize = 18
-                                }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                 return;
                             }
                             if (password.Text == TextEncryption.Decrypt(pass, AppGlobal.GetPassword))
@@ -196,7 +196,7 @@ namespace MyNoteBook
                                     HorizontalTextAlignment = TextAlignment.Center,
                                     Text = "Enter your correct password to UnLock MyNoteBook.",
                                     FontSize = 18
-                                }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                             }
                         };
                         password.entry.ReturnType = ReturnType.Go;
@@ -223,7 +223,7 @@ namespace MyNoteBook
                             password,
                             login}
                         };
-                        alert = await AppGlobal.DisplayAlert("UnLock MyNoteBook", pinview, LorraRoTheme.Default,
+                        alert = await AppGlobal.DisplayAlert("UnLock MyNoteBook", pinview, LorraRoTheme.Blue,
                                 "", "", "", "", "", "");
                         password.Focus();
                     }
@@ -237,7 +237,7 @@ namespace MyNoteBook
             loginitems.Add(new LoginOptions()
             {
                 enabled = true,
-                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.AppMediaFiles, "s317e7142322fdad9dc.pss"),
+                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.System, "s317e7142322fdad9dc.pss"),
                 Text = "◄ Account Login ►",
                 clicked = async () =>
                 {
@@ -249,7 +249,7 @@ namespace MyNoteBook
                             Text = "There is no internet connectivity.",
                             FontSize = 18,
                         };
-                        AppGlobal.DisplayAlert("Internet Connectivity", lb, LorraRoTheme.Alert, "OK", "", "", "", "", "");
+                        AppGlobal.DisplayAlert("Internet Connectivity", lb, LorraRoTheme.Orange, "OK", "", "", "", "", "");
                         return;
                     }
 
@@ -263,7 +263,7 @@ namespace MyNoteBook
                             Text = "This option is not enabled to unlock MyNoteBook.",
                             FontSize = 18,
                         };
-                        AppGlobal.DisplayAlert("Account Not Linked", lb, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                        AppGlobal.DisplayAlert("Account Not Linked", lb, LorraRoTheme.Red, "OK", "", "", "", "", "");
                     }
                     else
                     {
@@ -287,14 +287,14 @@ namespace MyNoteBook
                             {
                                 _= Task.Run(async () =>
                                 {
-                                    if (!(File.Exists(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName))))
+                                    if (!(File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                                     {
-                                        await DownloadSystemFile(CompanyLogoFileName, GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName), true, false);
+                                        await DownloadSystemFile(CompanyLogoFileName, GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName), true, false);
                                     }
-                                    if ((File.Exists(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName))))
+                                    if ((File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                                     {
                                         byte[] binaryimage = null;
-                                        binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName));
+                                        binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
 
                                         if (binaryimage != null)
                                         {
@@ -336,7 +336,7 @@ namespace MyNoteBook
                                 {
                                     Margin = 20,
                                     Text = "UnLock",
-                                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconFiles, "unlock.png"),
+                                    ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "unlock.png"),
                                     HorizontalOptions = LayoutOptions.CenterAndExpand
                                 })
                                 }
@@ -350,7 +350,7 @@ namespace MyNoteBook
                                         Margin = 5,
                                         Text = "Enter your registered email address.",
                                         FontSize = 18,
-                                    }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                    }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                     email.Focus();
                                     return;
                                 }
@@ -361,7 +361,7 @@ namespace MyNoteBook
                                         Margin = 5,
                                         Text = "Enter your account password.",
                                         FontSize = 18,
-                                    }, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                    }, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                     password.Focus();
                                     return;
                                 }
@@ -374,7 +374,7 @@ namespace MyNoteBook
                                         Text = "Incorrect login details. You need to enter the details of account which is linked with your MyNoteBook.",
                                         FontSize = 18,
                                     };
-                                    AppGlobal.DisplayAlert("Login Failed", lb, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                    AppGlobal.DisplayAlert("Login Failed", lb, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                     return;
                                 }
                                 List<string> data = new List<string>();
@@ -418,7 +418,7 @@ namespace MyNoteBook
                                         Text = "Your account is not active as email address is not verified yet.",
                                         FontSize = 18,
                                     };
-                                    AppGlobal.DisplayAlert("Email not verified", lb, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                    AppGlobal.DisplayAlert("Email not verified", lb, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                 }
                                 else
                                 {
@@ -428,13 +428,13 @@ namespace MyNoteBook
                                         Text = "Incorrect login credentials. \nError Code : " + checkresult[0],
                                         FontSize = 18,
                                     };
-                                    AppGlobal.DisplayAlert("Login Failed", lb, LorraRoTheme.Error, "OK", "", "", "", "", "");
+                                    AppGlobal.DisplayAlert("Login Failed", lb, LorraRoTheme.Red, "OK", "", "", "", "", "");
                                     return;
                                 }
 
                             };
 
-                            usernameinfo = await AppGlobal.DisplayAlert("Login", logincontent, LorraRoTheme.Default, "", "", "", "", "", "");
+                            usernameinfo = await AppGlobal.DisplayAlert("Login", logincontent, LorraRoTheme.Blue, "", "", "", "", "", "");
                             email.entry.Focus();
                             email.entry.ReturnCommand = new Command(() => { password.entry.Focus(); });
                             password.entry.ReturnCommand = new Command(() => { login.PerformClick(); });
@@ -449,7 +449,7 @@ namespace MyNoteBook
             loginitems.Add(new LoginOptions()
             {
                 enabled = true,
-                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.AppMediaFiles, "s317e71423182250b2d0.pss"),
+                imagepath = AppGlobal.GetAppInternalDataPath(AppPathType.System, "s317e71423182250b2d0.pss"),
                 Text = "◄ Forgot Pin / Password? ►",
                 clicked = async () =>
                 {
@@ -463,7 +463,7 @@ namespace MyNoteBook
                         "and set your new Pin / Password."
                     };
                     AppGlobal.DisplayAlert("Pin / PassWord recovery", lb,
-                         LorraRoTheme.Info, "Ok", "ok.png",
+                         LorraRoTheme.Blue, "Ok", "ok.png",
                          "Link Now", "shortlogo.png", "", "", true, async (results) =>
                          {
                              if (results == 0) { loginoptions.Position = 2; }
@@ -506,14 +506,14 @@ namespace MyNoteBook
             {
                 _ = Task.Run(async () =>
                   {
-                      if (!(File.Exists(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName))))
+                      if (!(File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                       {
-                          await DownloadSystemFile(CompanyLogoFileName, GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName), true, false);
+                          await DownloadSystemFile(CompanyLogoFileName, GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName), true, false);
                       }
-                      if ((File.Exists(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName))))
+                      if ((File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                       {
                           byte[] binaryimage = null;
-                          binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.AppMediaFiles, CompanyLogoFileName));
+                          binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
 
                           if (binaryimage != null)
                           {

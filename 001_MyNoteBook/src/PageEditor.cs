@@ -69,9 +69,9 @@ namespace MyNoteBook
             // come after the textarea so init.js can find the element with id 'editor'.
             if (AppGlobal.GetUserOS == UserOS.Android)
             {
-                htmlSource += $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Package, "")}/js/jquery.min.js' ></script>" +
-                    $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Package, "")}/plugin/tinymce/tinymce.min.js' ></script>" +
-                    $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Package, "")}/plugin/tinymce/init.js' ></script>";
+                htmlSource += $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Editor, "")}/js/jquery.min.js' ></script>" +
+                    $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Editor, "")}/plugin/tinymce/tinymce.min.js' ></script>" +
+                    $"<script  type='text/javascript'  src='file:///{AppGlobal.GetAppInternalDataPath(AppPathType.Editor, "")}/plugin/tinymce/init.js' ></script>";
             }
             htmlSource += "</body></html>";
             webView = new HybridWebView
@@ -141,7 +141,7 @@ namespace MyNoteBook
                         // success alert shows only when the database reports true.
                         if (await MyGlobal.MyDatabase.SaveNoteBookPage(_pageid, TextEncryption.Encrypt(e.Payload, AppGlobal.GetPassword)))
                         {
-                            AppGlobal.DisplayAlert("Save", "Page saved successfully.", "Ok", "", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                            AppGlobal.DisplayAlert("Save", "Page saved successfully.", "Ok", "", AppPathType.Icons, LorraRoTheme.Black);
                         }
                     }
 
@@ -167,11 +167,11 @@ namespace MyNoteBook
             base.SetPageContent(grid);
             // Tab order sets TabIndex: 0 Save, 1 Change Title, 2 Reminder, 3 Task Completed, 4
             // Delete Page. The handler below depends on this order.
-            base.AddBottomTab("Save", "save.png", AppPathType.AssetImageFolder);
-            base.AddBottomTab("Change Title", "title.png", AppPathType.AssetImageFolder);
-            base.AddBottomTab("Reminder", "reminder.png", AppPathType.AssetImageFolder);
-            base.AddBottomTab("Task Completed", "taskcompleted.png", AppPathType.AssetImageFolder);
-            base.AddBottomTab("Delete Page", "delete.png", AppPathType.AssetImageFolder);
+            base.AddBottomTab("Save", "save.png", AppPathType.Icons);
+            base.AddBottomTab("Change Title", "title.png", AppPathType.Icons);
+            base.AddBottomTab("Reminder", "reminder.png", AppPathType.Icons);
+            base.AddBottomTab("Task Completed", "taskcompleted.png", AppPathType.Icons);
+            base.AddBottomTab("Delete Page", "delete.png", AppPathType.Icons);
             this.GetTabsControl.TabClicked += async (s, e) =>
             {
                 if (e.TabIndex == 0)
@@ -193,7 +193,7 @@ namespace MyNoteBook
                     // assignment.
                     LorraRoPopUp? alert = null;
                     var response = await AppGlobal.DisplayAlert("Change Page Title", new StackLayout() { Children = { lbl, title } },
-                        LorraRoTheme.Dark, "Change", "title.png", "Cancel", "cancel.png", "", "", true, async (i) =>
+                        LorraRoTheme.Black, "Change", "title.png", "Cancel", "cancel.png", "", "", true, async (i) =>
                         {
                             // Button 0 is Change and button 1 is Cancel, in the order they are
                             // passed to DisplayAlert.
@@ -373,20 +373,20 @@ namespace MyNoteBook
                     sl.Children.Add(finaldate);
                     LorraRoPopUp? alert = null;
                     var response = await AppGlobal.DisplayAlert("Set Reminder", sl,
-                        LorraRoTheme.Dark, "Save", "alarm.png", "Cancel", "close.png", "", "", true,
+                        LorraRoTheme.Black, "Save", "alarm.png", "Cancel", "close.png", "", "", true,
                         async (i) =>
                         {
                             if (i == 0)
                             {
                                 // The final moment uses the target's time of day, because there is
                                 // no separate final time picker.
-                                DateTime _target = new DateTime(targetdate.Date.Year, targetdate.Date.Month, targetdate.Date.Day, targettime.Time.Hours, targettime.Time.Minutes, targettime.Time.Seconds);
-                                DateTime _final = new DateTime(finaldate.Date.Year, finaldate.Date.Month, finaldate.Date.Day, targettime.Time.Hours, targettime.Time.Minutes, targettime.Time.Seconds);
+                                DateTime _target = new DateTime(targetdate.Date.Value.Year, targetdate.Date.Value.Month, targetdate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
+                                DateTime _final = new DateTime(finaldate.Date.Value.Year, finaldate.Date.Value.Month, finaldate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
                                 // A target time already in the past is refused and the popup stays
                                 // open.
                                 if ((_target - DateTime.Now).TotalSeconds < 0)
                                 {
-                                    AppGlobal.DisplayAlert("Task Alert", "InValid target date mentioned.", "Ok", "", AppPathType.AssetImageFolder, LorraRoTheme.Flamingo);
+                                    AppGlobal.DisplayAlert("Task Alert", "InValid target date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                     return;
                                 }
                                 // A final date earlier than the target is moved to the target. For
@@ -402,7 +402,7 @@ namespace MyNoteBook
                                     // earlier than the target.
                                     if ((_final - DateTime.Now).TotalSeconds < 0)
                                     {
-                                        AppGlobal.DisplayAlert("Task Alert", "InValid final date mentioned.", "Ok", "", AppPathType.AssetImageFolder, LorraRoTheme.Flamingo);
+                                        AppGlobal.DisplayAlert("Task Alert", "InValid final date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                         return;
                                     }
                                 }
@@ -420,10 +420,10 @@ namespace MyNoteBook
                                     // scheduled and the popup left open.
                                     if (DeviceInfo.Platform == DevicePlatform.Android)
                                     {
-                                        var status = await Permissions.CheckStatusAsync<PostNotifications>();
+                                        var status = await Permissions.CheckStatusAsync<Permissions.PostNotifications>();
                                         if (status != PermissionStatus.Granted)
                                         {
-                                            status = await Permissions.RequestAsync<PostNotifications>();
+                                            status = await Permissions.RequestAsync<Permissions.PostNotifications>();
                                         }
                                         if (status != PermissionStatus.Granted)
                                         {
@@ -463,7 +463,7 @@ namespace MyNoteBook
                                         };
                                         if (!await LocalNotificationCenter.Current.Show(request))
                                         {
-                                            AppGlobal.DisplayAlert("Reminder alert", "Error occurred while creating reminder.", "Close", "", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                            AppGlobal.DisplayAlert("Reminder alert", "Error occurred while creating reminder.", "Close", "", AppPathType.Icons, LorraRoTheme.Black);
                                         }
                                     }
                                 }
@@ -493,7 +493,7 @@ namespace MyNoteBook
                         // REMTYPE 0 marks a plain page with no task.
                         if (mypage.REMTYPE == 0)
                         {
-                            AppGlobal.DisplayAlert("Normal Page", "You have not assigned task in this page.", "Ok", "", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                            AppGlobal.DisplayAlert("Normal Page", "You have not assigned task in this page.", "Ok", "", AppPathType.Icons, LorraRoTheme.Black);
                             return;
                         }
                         // task tracks the state after completion. It is set to None when the task
@@ -505,7 +505,7 @@ namespace MyNoteBook
                                 // A one-time task ends by storing type 0 with its dates unchanged.
                                 await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                 task = ReminderType.None;
-                                AppGlobal.DisplayAlert("OneTime Task", "Your one time task is marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                AppGlobal.DisplayAlert("OneTime Task", "Your one time task is marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                 break;
                             case ReminderType.Daily:
                                 // Daily advances exactly one day. If the next day is past the
@@ -516,12 +516,12 @@ namespace MyNoteBook
                                 {
                                     await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                     task = ReminderType.None;
-                                    AppGlobal.DisplayAlert("Daily Task", "Your daily task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                    AppGlobal.DisplayAlert("Daily Task", "Your daily task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                 }
                                 else
                                 {
                                     await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, mypage.TARGETDT, mypage.FINALDT);
-                                    AppGlobal.DisplayAlert("Daily Task", "Your next date for this task is set on " + mypage.TARGETDT.ToLocalTime().ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                    AppGlobal.DisplayAlert("Daily Task", "Your next date for this task is set on " + mypage.TARGETDT.ToLocalTime().ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                 }
                                 break;
                             case ReminderType.Fortnightly:
@@ -548,7 +548,7 @@ namespace MyNoteBook
                                         // skipped.
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("Fortnightly Task", "Your fortnightly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Fortnightly Task", "Your fortnightly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -575,17 +575,17 @@ namespace MyNoteBook
                                 // This dialog is not awaited. The code after the switch runs at
                                 // once and schedules the notification from the computed date,
                                 // before the user confirms a date.
-                                AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
                                         // The picked day is combined with the original time of
                                         // day, so the reminder hour stays the same.
-                                        DateTime newdate = new DateTime(targetdate.Date.Year, targetdate.Date.Month, targetdate.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate.Date.Value.Year, targetdate.Date.Value.Month, targetdate.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("Fortnightly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Fortnightly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -605,7 +605,7 @@ namespace MyNoteBook
                                     {
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("Monthly Task", "Your monthly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Monthly Task", "Your monthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -627,15 +627,15 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate1 }
                                 };
-                                AppGlobal.DisplayAlert("Monthly Task", sl1, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Monthly Task", sl1, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
-                                        DateTime newdate = new DateTime(targetdate1.Date.Year, targetdate1.Date.Month, targetdate1.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate1.Date.Value.Year, targetdate1.Date.Value.Month, targetdate1.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("Monthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Monthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -653,7 +653,7 @@ namespace MyNoteBook
                                     {
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("BiMonthly Task", "Your BiMonthly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("BiMonthly Task", "Your BiMonthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -675,15 +675,15 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate2 }
                                 };
-                                AppGlobal.DisplayAlert("BiMonthly Task", sl2, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("BiMonthly Task", sl2, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
-                                        DateTime newdate = new DateTime(targetdate2.Date.Year, targetdate2.Date.Month, targetdate2.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate2.Date.Value.Year, targetdate2.Date.Value.Month, targetdate2.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("BiMonthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("BiMonthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -702,7 +702,7 @@ namespace MyNoteBook
                                     {
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("Half-Yearly Task", "Your Half-Yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Half-Yearly Task", "Your Half-Yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -724,15 +724,15 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate3 }
                                 };
-                                AppGlobal.DisplayAlert("Half-Yearly Task", sl3, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Half-Yearly Task", sl3, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
-                                        DateTime newdate = new DateTime(targetdate3.Date.Year, targetdate3.Date.Month, targetdate3.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate3.Date.Value.Year, targetdate3.Date.Value.Month, targetdate3.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("Half-Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Half-Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -750,7 +750,7 @@ namespace MyNoteBook
                                     {
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("Weekly Task", "Your Weekly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Weekly Task", "Your Weekly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -772,15 +772,15 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate4 }
                                 };
-                                AppGlobal.DisplayAlert("Weekly Task", sl4, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Weekly Task", sl4, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
-                                        DateTime newdate = new DateTime(targetdate4.Date.Year, targetdate4.Date.Month, targetdate4.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate4.Date.Value.Year, targetdate4.Date.Value.Month, targetdate4.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("Weekly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Weekly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -798,7 +798,7 @@ namespace MyNoteBook
                                     {
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
-                                        AppGlobal.DisplayAlert("Yearly Task", "Your yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Yearly Task", "Your yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
                                             ((AppShell)Shell.Current).startsync();
@@ -820,15 +820,15 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate5 }
                                 };
-                                AppGlobal.DisplayAlert("Yearly Task", sl5, LorraRoTheme.Dark, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Yearly Task", sl5, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
                                     {
-                                        DateTime newdate = new DateTime(targetdate5.Date.Year, targetdate5.Date.Month, targetdate5.Date.Day,
+                                        DateTime newdate = new DateTime(targetdate5.Date.Value.Year, targetdate5.Date.Value.Month, targetdate5.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
                                         await MyGlobal.MyDatabase.SetReminder(_pageid, mypage.REMTYPE, newdate.ToUniversalTime(), mypage.FINALDT);
                                         mypage.TARGETDT = newdate.ToUniversalTime();
-                                        AppGlobal.DisplayAlert("Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                        AppGlobal.DisplayAlert("Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
                                 }, true);
                                 break;
@@ -842,10 +842,10 @@ namespace MyNoteBook
 
                         if (DeviceInfo.Platform == DevicePlatform.Android)
                         {
-                            var status = await Permissions.CheckStatusAsync<PostNotifications>();
+                            var status = await Permissions.CheckStatusAsync<Permissions.PostNotifications>();
                             if (status != PermissionStatus.Granted)
                             {
-                                status = await Permissions.RequestAsync<PostNotifications>();
+                                status = await Permissions.RequestAsync<Permissions.PostNotifications>();
                             }
                             if (status != PermissionStatus.Granted)
                             {
@@ -880,7 +880,7 @@ namespace MyNoteBook
                                 };
                                 if (!await LocalNotificationCenter.Current.Show(request))
                                 {
-                                    AppGlobal.DisplayAlert("Reminder alert", "Error occurred while creating reminder.", "Close", "", AppPathType.AssetImageFolder, LorraRoTheme.Dark);
+                                    AppGlobal.DisplayAlert("Reminder alert", "Error occurred while creating reminder.", "Close", "", AppPathType.Icons, LorraRoTheme.Black);
                                 }
                             }
                         }
@@ -900,7 +900,7 @@ namespace MyNoteBook
                         Margin = 5,
                         Text = "Are you sure to delete page - " + base.Title,
                         FontSize = 18
-                    }, LorraRoTheme.Dark, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (i) =>
+                    }, LorraRoTheme.Black, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (i) =>
                     {
                         if (i == 0)
                         {

@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Media;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Maui.Core.Extensions;
-using CommunityToolkit.Maui.Core.Views;
 using System.ComponentModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 #if ANDROID
@@ -89,7 +87,7 @@ namespace MyNoteBook
                     if (AppGlobal.ScreenDisplayHeight > AppGlobal.ScreenDisplayWidth)
                     {
                         if (AppGlobal.ScreenDisplayWidth / AppGlobal.ScreenDisplayDensity > 400)
-                            ads = new LorraRoAdvertisement(AdDisplayType.Vertical, ouletHeigth: 400);  //if the device maximum supported resolution is greater than 400 px, we do not need to exceed 400
+                            ads = new LorraRoAdvertisement(AdDisplayType.Vertical, FixedHeight: 400);  //if the device maximum supported resolution is greater than 400 px, we do not need to exceed 400
                         else
                             ads = new LorraRoAdvertisement(AdDisplayType.Vertical);  // if not it will be automatcally adjusted to your device screen.
                     }
@@ -108,7 +106,7 @@ namespace MyNoteBook
                             };
                             contpanel.Children.Add(ads.GetControl());
                             g.Add(contpanel, 0, 1);
-                            ads.SetAdvertisementTypes(AdProductType.VideoAd, AdProductType.StreamingBT, AdProductType.FlashGameAd, AdProductType.AutodialPhoneCalling, AdProductType.FastRunnerGame);
+                            ads.SetAdvertisementTypes(AdProductType.MoviesOrMusic, AdProductType.FireTVStick, AdProductType.Games, AdProductType.Mobile);
                             ads.RetrieveAndDisplayAd();
                         }
                     });
@@ -130,10 +128,10 @@ namespace MyNoteBook
             };
 
             this.AddTitlebarIconButton(btnEdit);
-            base.AddBottomTab("Edit", "edit.png", AppPathType.AssetImages);
-            base.AddBottomTab("Share", "share.png", AppPathType.AssetImages);
-            base.AddBottomTab("Export", "export.png", AppPathType.AssetImages);
-            base.AddBottomTab("back", "back.png", AppPathType.AssetImages);
+            base.AddBottomTab("Edit", "edit.png", AppPathType.Icons);
+            base.AddBottomTab("Share", "share.png", AppPathType.Icons);
+            base.AddBottomTab("Export", "export.png", AppPathType.Icons);
+            base.AddBottomTab("back", "back.png", AppPathType.Icons);
             base.GetTabsControl.TabClicked += async (s, e) =>
             {
                 if (e.TabIndex == 0)
@@ -154,7 +152,7 @@ namespace MyNoteBook
                         string data = "<h1>" + TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword) + "</h1>";
                         data += "<hr/>";
                         data += ConvertHTML(TextEncryption.Decrypt(page.PageContents, AppGlobal.GetPassword));
-                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.PrivateFiles);
+                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.Cache);
                         path = Path.Combine(path, TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword) + ".html");
 
                         var myBytes = Encoding.ASCII.GetBytes(data);
@@ -174,7 +172,7 @@ namespace MyNoteBook
                 {
                     await Task.Delay(500);
 
-                    AppGlobal.DisplayAlert("Export Page", new Label() { Text = "Do you want this page to be exported into your Documents folder?", Padding = 10, FontSize = 18 }, LorraRoTheme.Auto, "Yes", "ok.png", "No", "cancel.png", "", "", true, async (casevalue) =>
+                    AppGlobal.DisplayAlert("Export Page", new Label() { Text = "Do you want this page to be exported into your Documents folder?", Padding = 10, FontSize = 18 }, LorraRoTheme.Blue, "Yes", "ok.png", "No", "cancel.png", "", "", true, async (casevalue) =>
                     {
                         if (casevalue == 0)
                         {
@@ -205,11 +203,11 @@ namespace MyNoteBook
                                     await mySourceStream.FlushAsync();
                                 }
 
-                                AppGlobal.DisplayAlert("Page Export", "The page is successfully exported in your Document folder.\nPath : " + path, "Ok", "ok.png", AppPathType.AssetImages, LorraRoTheme.Auto);
+                                AppGlobal.DisplayAlert("Page Export", "The page is successfully exported in your Document folder.\nPath : " + path, "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Blue);
                             }
                             catch
                             {
-                                AppGlobal.DisplayAlert("Error occurred!", "Export failed due to an error.", "Ok", "", AppPathType.AssetImages, LorraRoTheme.Auto);
+                                AppGlobal.DisplayAlert("Error occurred!", "Export failed due to an error.", "Ok", "", AppPathType.Icons, LorraRoTheme.Blue);
                             }
                         }
                     }, true);

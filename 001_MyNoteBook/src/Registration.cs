@@ -1,8 +1,5 @@
 using Android.Content;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Extensions;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using LorraRo;
 using System.Windows.Input;
@@ -35,15 +32,15 @@ namespace MyNoteBook
                 {
                     Task.Run(async () =>
                     {
-                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Public_Download, AppGlobal.CompanyLogoFileName)))
+                        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.Public_Download, AppGlobal.CompanyLogoFileName));
+                            await AppGlobal.DownloadSystemFile(AppGlobal.CompanyLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                         }
-                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Public_Download, AppGlobal.CompanyLogoFileName)))
+                        if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
                             byte[] imagebytes = null;
 
-                            imagebytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.Public_Download, AppGlobal.CompanyLogoFileName));
+                            imagebytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (imagebytes != null)
                             {
                                 Stream stream = new MemoryStream(imagebytes);
@@ -105,14 +102,14 @@ namespace MyNoteBook
                 password2 = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 }; password2.entry.ReturnType = ReturnType.Done;
                 data.Children.Add(password2);
 
-                register = new LorraRoButton { Margin = new Thickness(1, 10, 1, 10), Text = "Create", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.RunningAssets, "registration.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                register = new LorraRoButton { Margin = new Thickness(1, 10, 1, 10), Text = "Create", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "registration.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 data.Children.Add(new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     Children = {
                      register,
-                     new LorraRoButton { Margin = new Thickness(1, 10, 1, 10), Text="Cancel" ,ImageSource= AppGlobal.GetAppInternalDataPath( AppPathType.RunningAssets , "cancel.png"), HorizontalOptions=LayoutOptions.CenterAndExpand, Clicked = (s, e) => { AppGlobal.DisplayAlert("Cloud Account", new Label {Margin=5, Text = "Are you sure to cancel the cloud account creation? "+Environment.NewLine+"You will not be able to sync your contents with your cloud account or other devices.", FontSize=18}, LorraRoTheme.Orange,"Continue","","Cancel","","", "", true, (b)=> { if(b== (int)PopupResponseType.No) { Application.Current.MainPage = new AppShell(); } } , true); } }
+                     new LorraRoButton { Margin = new Thickness(1, 10, 1, 10), Text="Cancel" ,ImageSource= AppGlobal.GetAppInternalDataPath( AppPathType.Icons , "cancel.png"), HorizontalOptions=LayoutOptions.CenterAndExpand, Clicked = (s, e) => { AppGlobal.DisplayAlert("Cloud Account", new Label {Margin=5, Text = "Are you sure to cancel the cloud account creation? "+Environment.NewLine+"You will not be able to sync your contents with your cloud account or other devices.", FontSize=18}, LorraRoTheme.Orange,"Continue","","Cancel","","", "", true, (b)=> { if(b== (int)PopupResponseType.No) { Application.Current.MainPage = new AppShell(); } } , true); } }
                     }
                 });
                 data.Children.Add(new Label { HeightRequest = 500 });
@@ -121,13 +118,13 @@ namespace MyNoteBook
                 {
                     if (!male.IsChecked && !female.IsChecked)
                     {
-                        AppGlobal.DisplayAlert("Gender", "Select your gender", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Gender", "Select your gender", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         return;
                     }
 
                     if (string.IsNullOrEmpty(fname.Text))
                     {
-                        AppGlobal.DisplayAlert("First Name", "Enter your first name", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("First Name", "Enter your first name", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         fname.Focus();
                         return;
                     }
@@ -140,7 +137,7 @@ namespace MyNoteBook
 
                     if (string.IsNullOrEmpty(lname.Text))
                     {
-                        AppGlobal.DisplayAlert("Last / Sur Name", "Enter your last name", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Last / Sur Name", "Enter your last name", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         lname.Focus();
                         return;
                     }
@@ -148,25 +145,25 @@ namespace MyNoteBook
 
                     if (string.IsNullOrEmpty(email.Text))
                     {
-                        AppGlobal.DisplayAlert("EMail Address", "Enter your email address", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("EMail Address", "Enter your email address", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         email.Focus();
                         return;
                     }
                     if (email.Text.IndexOf("@") == -1)
                     {
-                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         email.Focus();
                         return;
                     }
                     if (email.Text.Substring(email.Text.IndexOf("@") + 1).IndexOf(".") == -1)
                     {
-                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         email.Focus();
                         return;
                     }
                     if (email.Text.Substring(email.Text.Length - 1) == "." || email.Text.Substring(email.Text.Length - 1) == "@")
                     {
-                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("InValid EMail Address", "Enter your valid email address", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         email.Focus();
                         return;
                     }
@@ -174,36 +171,36 @@ namespace MyNoteBook
 
                     if (!string.IsNullOrEmpty(mobileno.Text) && mobileno.Text.Length < 10)
                     {
-                        AppGlobal.DisplayAlert("Mobile Number", "Check your mobile number.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Mobile Number", "Check your mobile number.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         mobileno.Focus();
                         return;
                     }
 
                     if (string.IsNullOrEmpty(password1.Text))
                     {
-                        AppGlobal.DisplayAlert("Password", "Enter password for your account", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Password", "Enter password for your account", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         password1.Focus();
                         return;
                     }
                     if (password1.Text.Length < 6)
                     {
-                        AppGlobal.DisplayAlert("Password length", "Your password must have minimum 6 characters including alphabets, digits or special characters.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Password length", "Your password must have minimum 6 characters including alphabets, digits or special characters.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         password1.Focus();
                         return;
                     }
                     if (string.IsNullOrEmpty(password2.Text))
                     {
-                        AppGlobal.DisplayAlert("Password", "Re-enter password for your account", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Password", "Re-enter password for your account", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         password2.Focus();
                         return;
                     }
                     if (password1.Text != password2.Text)
                     {
-                        AppGlobal.DisplayAlert("Password Mis-matched!", "Re-enter the same password for your account", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                        AppGlobal.DisplayAlert("Password Mis-matched!", "Re-enter the same password for your account", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                         password2.Focus();
                         return;
                     }
-                    AppGlobal.DisplayAlert("Confirmation", new Label { Text = $"As per date of birth specified, your current age is {Math.Round((DateTime.Now - dob.Date).TotalDays / 365, 0, MidpointRounding.ToNegativeInfinity).ToString()} years. " + Environment.NewLine + Environment.NewLine + "Is this correct?", FontSize = 18, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center }, LorraRoTheme.Red, "Yes", "ok.png", "No", "cancel.png", "", "", true, async i => {
+                    AppGlobal.DisplayAlert("Confirmation", new Label { Text = $"As per date of birth specified, your current age is {Math.Round((DateTime.Now - dob.Date.Value).TotalDays / 365, 0, MidpointRounding.ToNegativeInfinity).ToString()} years. " + Environment.NewLine + Environment.NewLine + "Is this correct?", FontSize = 18, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center }, LorraRoTheme.Red, "Yes", "ok.png", "No", "cancel.png", "", "", true, async i => {
                         if (i == (int)PopupResponseType.Yes)
                         {
                             await Task.Delay(500);
@@ -212,7 +209,7 @@ namespace MyNoteBook
                             await sc.ScrollToAsync(0, 0, true);
                             if (!AppGlobal.IsInternetAvailable)
                             {
-                                AppGlobal.DisplayAlert("No Internet", "Please check your internet connectivity.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                AppGlobal.DisplayAlert("No Internet", "Please check your internet connectivity.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                 return;
                             }
                             List<string> pars = new List<string>();
@@ -227,7 +224,7 @@ namespace MyNoteBook
                             pars.Add(!String.IsNullOrEmpty(AppGlobal.GetUserRegionName) ? TextEncryption.Encrypt(AppGlobal.GetUserRegionName.ToUpper(), AppGlobal.GetPassword) : "");
                             pars.Add(!String.IsNullOrEmpty(AppGlobal.GetUserCountryName) ? TextEncryption.Encrypt(AppGlobal.GetUserCountryName.ToUpper(), AppGlobal.GetPassword) : "");
                             pars.Add("");
-                            pars.Add(AppGlobal.GetServerDateFormat(dob.Date, true));
+                            pars.Add(AppGlobal.GetServerDateFormat(dob.Date.Value, true));
                             pars.Add((countrycode.SelectedIndex != -1) ? TextEncryption.Encrypt(countrycode.SelectedItem.ToString(), AppGlobal.GetPassword) : "");
                             ClientLorraRo client = new ClientLorraRo();
                             var returnlist = await client.CreateAccount(pars);
@@ -247,7 +244,7 @@ namespace MyNoteBook
                                     if (returnlist[0] == "1")
                                     {
                                         var em = email.Text;
-                                        AppGlobal.DisplayAlert("Account Creation", "LorraRo Account is created successfully.", "Ok", "ok.png", AppPathType.RunningAssets, LorraRoTheme.Red);
+                                        AppGlobal.DisplayAlert("Account Creation", "LorraRo Account is created successfully.", "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Red);
                                         AppDatabase db = new AppDatabase();
                                         await db.SaveUserEmailAdress(TextEncryption.Encrypt(em, AppGlobal.GetPassword));
                                         await db.SaveUserID(returnlist[1]);
@@ -257,39 +254,39 @@ namespace MyNoteBook
                                     {
                                         if (returnlist[0] == "-11")
                                         {
-                                            AppGlobal.DisplayAlert("Account Creation", "Error! Unable to access server.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                            AppGlobal.DisplayAlert("Account Creation", "Error! Unable to access server.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                             return;
                                         }
                                         if (returnlist[0] == "-13" || returnlist[0] == "-5")
                                         {
-                                            AppGlobal.DisplayAlert("Account Creation", "Server Error occurred. Please try after sometime.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                            AppGlobal.DisplayAlert("Account Creation", "Server Error occurred. Please try after sometime.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                             return;
                                         }
                                         if (returnlist[0] == "-26")
                                         {
-                                            AppGlobal.DisplayAlert("Account Creation", "Mentioned email address is already registrated.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                            AppGlobal.DisplayAlert("Account Creation", "Mentioned email address is already registrated.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                             email.Focus();
                                             return;
                                         }
                                         if (returnlist[0] == "-27")
                                         {
-                                            AppGlobal.DisplayAlert("Account Creation", "Mentioned mobile number is already registrated.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                            AppGlobal.DisplayAlert("Account Creation", "Mentioned mobile number is already registrated.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                             mobileno.Focus();
                                             return;
                                         }
-                                        AppGlobal.DisplayAlert("Error!", "Account creation failed with error code " + returnlist[0], "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                        AppGlobal.DisplayAlert("Error!", "Account creation failed with error code " + returnlist[0], "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                         return;
                                     }
                                 }
                                 else
                                 {
-                                    AppGlobal.DisplayAlert("Account Creation", "Account creation failed.", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                    AppGlobal.DisplayAlert("Account Creation", "Account creation failed.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                     return;
                                 }
                             }
                             else
                             {
-                                AppGlobal.DisplayAlert("Account Creation", "Account creation failed with null response", "Close", "close.png", AppPathType.RunningAssets, LorraRoTheme.Orange);
+                                AppGlobal.DisplayAlert("Account Creation", "Account creation failed with null response", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                 return;
                             }
 

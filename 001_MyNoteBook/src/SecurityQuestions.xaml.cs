@@ -109,7 +109,7 @@ public class SecurityQuestions : LorraRoPage
 		LorraRoButton Save = new LorraRoButton(false, 50)
 		{
 			Text = "Save",
-			ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.LorraRo, "save.png")),
+			ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "save.png")),
 			HorizontalOptions = LayoutOptions.CenterAndExpand,
 		};
 		// One database instance is shared by the save, skip and load code.
@@ -180,12 +180,12 @@ public class SecurityQuestions : LorraRoPage
 		if (IsSecurityQuestionsOnly)
 		{
 			skip.Text = "Cancel";
-			skip.ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.LorraRo, "cancel.png"));
+			skip.ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"));
 		}
 		else
 		{
 			skip.Text = "Skip";
-			skip.ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.LorraRo, "forward.png"));
+			skip.ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"));
 		}
 		skip.Clicked += async (s, e) =>
 		{

@@ -23,14 +23,14 @@ public class Settings : LorraRoPage
 			// downloaded first. It is shown only if the file exists afterwards.
 			Task.Run(async () =>
 			{
-				if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.downloads, AppGlobal.ProductLogoFileName)))
+				if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName)))
 				{
-					await AppGlobal.DownloadSystemFile(AppGlobal.ProductLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.downloads, AppGlobal.ProductLogoFileName), true, false);
+					await AppGlobal.DownloadSystemFile(AppGlobal.ProductLogoFileName, AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName), true, false);
 				}
-				if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.downloads, AppGlobal.ProductLogoFileName)))
+				if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName)))
 				{
 					byte[] image = null;
-					image = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.downloads, AppGlobal.ProductLogoFileName));
+					image = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
 					if (image != null)
 					{
 						// The stream is created once and handed back by the FromStream factory, so
@@ -110,8 +110,8 @@ public class Settings : LorraRoPage
 			password1.MaxLength = 20;
 			password2.MaxLength = 20;
 		};
-		password1 = new LorraRoEntry(isbubble: true) { IsVisible = false, WidthRequest = 200, ImageSource =AppGlobal.GetAppIconPath("key2.png"),Ispassword =true};
-		password2 = new LorraRoEntry(isbubble: true) { IsVisible = false, WidthRequest = 200, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true };
+		password1 = new LorraRoEntry(true) { IsVisible = false, WidthRequest = 200, ImageSource =AppGlobal.GetAppIconPath("key2.png"),Ispassword =true};
+		password2 = new LorraRoEntry(true) { IsVisible = false, WidthRequest = 200, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true };
 		save = new LorraRoButton(false, 50) { IsVisible = false, ImageSource = AppGlobal.GetAppIconPath("key2.png"), HorizontalOptions = LayoutOptions.CenterAndExpand,Margin = 10 };
 		// The mode is read back from save.Text, so "Set PIN" must match the label set in the Set
 		// Pin handler exactly. Any other label is treated as password mode. Checks run in this
@@ -126,11 +126,11 @@ public class Settings : LorraRoPage
 			{
 				if (save.Text == "Set PIN")
 				{
-					AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons);
 				}
 				else
 				{
-					AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.Icons);
 				}
 				password1.Focus();
 				return;
@@ -140,11 +140,11 @@ public class Settings : LorraRoPage
 			{
 				if (save.Text == "Set PIN")
 				{
-					AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons);
 				}
 				else
 				{
-					AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.Icons);
 				}
 				password1.Focus();
 				return;
@@ -155,11 +155,11 @@ public class Settings : LorraRoPage
 			{
 				if (save.Text == "Set PIN")
 				{
-					AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons);
 				}
 				else
 				{
-					AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.icons);
+					AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.Icons);
 				}
 				password2.Focus();
 				return;
@@ -181,10 +181,10 @@ public class Settings : LorraRoPage
 					stk.Children.Add(new Label() {  Text = "Enter old PIN", FontSize = 18, Margin = new Thickness(0, 10, 0, 0),  HorizontalOptions = LayoutOptions.CenterAndExpand });
 					// Same 20-character limit as a password entry, with a numeric keyboard for the
 					// old PIN.
-					var passentry = new LorraRoEntry(isbubble: true) { WidthRequest = 250 , ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true,MaxLength=20,KeyboardType=Keyboard.Numeric};
+					var passentry = new LorraRoEntry(true) { WidthRequest = 250 , ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true,MaxLength=20,KeyboardType=Keyboard.Numeric};
 
 					stk.Children.Add(passentry);
-					var okbtn = new LorraRoButton(false, 50) { Margin = 20,  Text = "Set New PIN", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+					var okbtn = new LorraRoButton(false, 50) { Margin = 20,  Text = "Set New PIN", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
 
 					stk.Children.Add(okbtn);
 					okbtn.Clicked += async (s, e) =>
@@ -243,7 +243,7 @@ public class Settings : LorraRoPage
 				
 					// The click handler above closes this popup through alert. That variable is
 					// only assigned here, after the popup is shown.
-					alert = await AppGlobal.DisplayAlert("Old PIN", stk, and: true);
+					alert = await AppGlobal.DisplayAlert("Old PIN", stk, AutoCloseOnButtonAction: true);
 					passentry.Focus();
 					return;
 				}
@@ -253,10 +253,10 @@ public class Settings : LorraRoPage
 					var stk = new StackLayout() { Margin = 5, BackgroundColor = Colors.AliceBlue };
 					stk.Children.Add(new Image() { HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 100, Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png")) });
 					stk.Children.Add(new Label() { Text = "Enter PassWord", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand });
-					var passentry = new LorraRoEntry(isbubble: true) { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
+					var passentry = new LorraRoEntry(true) { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
 
 					stk.Children.Add(passentry);
-					var okbtn = new LorraRoButton(false, 50) { Margin = 20, Text="Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+					var okbtn = new LorraRoButton(false, 50) { Margin = 20, Text="Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
 					 
 					stk.Children.Add(okbtn);
 					okbtn.Clicked += async (s, e) =>
@@ -303,7 +303,7 @@ public class Settings : LorraRoPage
 						}
 					};
 					
-					alert = await AppGlobal.DisplayAlert("Old Password", stk, and: true);
+					alert = await AppGlobal.DisplayAlert("Old Password", stk, AutoCloseOnButtonAction: true);
 					passentry.Focus();
 					return;
 				}

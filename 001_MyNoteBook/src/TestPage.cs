@@ -1,11 +1,9 @@
 using Android;
-using Android.Net.Wifi.Aware;
 using Android.Webkit;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
 using LorraRo;
-using static LorraRo.CoreAppGlobal;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace MyNoteBook
@@ -26,8 +24,8 @@ namespace MyNoteBook
 
 </div>
 
-     <script  type=""text/javascript""  src=""file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.SystemData) + "/js/jquery.min.js\"></script>\r\n     <script  type=\"text/javascript\"  src=\"file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.SystemData) + "/plugin/tinymce/tinymce.min.js\"></script>\r\n " +
-@"<script  type=""text/javascript""  src=""file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.SystemData) + @"/plugin/tinymce/init.js""></script>
+     <script  type=""text/javascript""  src=""file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.Editor) + "/js/jquery.min.js\"></script>\r\n     <script  type=\"text/javascript\"  src=\"file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.Editor) + "/plugin/tinymce/tinymce.min.js\"></script>\r\n " +
+@"<script  type=""text/javascript""  src=""file:///" + AppGlobal.GetAppInternalDataPath(AppPathType.Editor) + @"/plugin/tinymce/init.js""></script>
 
 
 </body>

@@ -61,7 +61,7 @@ public class SettingsPage : LorraRoPage
                 var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20, KeyboardType = Keyboard.Numeric };
                 var enterpass2 = new Label { IsVisible = false, Text = "RE-Enter new PIN", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 var password2 = new LorraRoEntry { IsVisible = false, WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20, KeyboardType = Keyboard.Numeric };
-                var login = new LorraRoButton { Margin = 20, Text = "Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                var login = new LorraRoButton { Margin = 20, Text = "Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 // The button text doubles as the dialog's state. "Next" means the old PIN is being
                 // checked, and "Set PIN" means a new one is being entered.
                 login.Clicked += async (s, e) =>
@@ -70,7 +70,7 @@ public class SettingsPage : LorraRoPage
                     // empty check below handles it with its own message.
                     if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
                     {
-                        AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, Text = "Enter your existing pin to set new PIN.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, Text = "Enter your existing pin to set new PIN.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         return;
                     }
 
@@ -85,19 +85,19 @@ public class SettingsPage : LorraRoPage
                         {
                             if (string.IsNullOrEmpty(password.Text))
                             {
-                                AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password.Focus();
                                 return;
                             }
                             else if (password.Text.Length < 6)
                             {
-                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password.Focus();
                                 return;
                             }
                             else if (password.Text != password2.Text)
                             {
-                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password2.Focus();
                                 return;
                             }
@@ -107,7 +107,7 @@ public class SettingsPage : LorraRoPage
                                 // decrypt it. Decrypt calls elsewhere on this page depend on that
                                 // pairing.
                                 await new AppDatabase().SetAppPIN(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
-                                AppGlobal.DisplayAlert("Pin Changed", "Login PIN changed successfully", "Ok", "", AppPathType.AppIconPath, LorraRoTheme.Information);
+                                AppGlobal.DisplayAlert("Pin Changed", "Login PIN changed successfully", "Ok", "", AppPathType.Icons, LorraRoTheme.Blue);
                                 // Short pause so the success alert is visible before the popup
                                 // closes.
                                 await Task.Delay(500);
@@ -130,7 +130,7 @@ public class SettingsPage : LorraRoPage
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, Text = "Enter your existing correct pin to set new pin.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, Text = "Enter your existing correct pin to set new pin.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                     }
                 };
                 alertcontent.Children.Add(password);
@@ -138,7 +138,7 @@ public class SettingsPage : LorraRoPage
                 alertcontent.Children.Add(password2);
                 alertcontent.Children.Add(login);
                 // Awaited so that alert is set before the user can press the button inside it.
-                alert = await AppGlobal.DisplayAlert("Change PIN", alertcontent, LorraRoTheme.Success, "");
+                alert = await AppGlobal.DisplayAlert("Change PIN", alertcontent, LorraRoTheme.Green, "");
                 // Focus is requested after the popup is shown, because the entry is not on screen
                 // before then.
                 password.Focus();
@@ -159,14 +159,14 @@ public class SettingsPage : LorraRoPage
                 var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
                 var enterpass2 = new Label { IsVisible = false, Text = "RE-Enter new PassWord", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 var password2 = new LorraRoEntry { IsVisible = false, WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
-                var login = new LorraRoButton { Margin = 20, Text = "Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                var login = new LorraRoButton { Margin = 20, Text = "Next", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 // Password version of the flow above. The state text is "Set PassWord" instead of
                 // "Set PIN", and no numeric keyboard is used.
                 login.Clicked += async (s, e) =>
                 {
                     if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
                     {
-                        AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, Text = "Enter your existing password to set new password.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, Text = "Enter your existing password to set new password.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         return;
                     }
 
@@ -179,19 +179,19 @@ public class SettingsPage : LorraRoPage
                         {
                             if (string.IsNullOrEmpty(password.Text))
                             {
-                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Please enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password.Focus();
                                 return;
                             }
                             else if (password.Text.Length < 6)
                             {
-                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("MyNoteBook PassWord", "Minimum 6 character password is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password.Focus();
                                 return;
                             }
                             else if (password.Text != password2.Text)
                             {
-                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.AppIconPath, LorraRoTheme.Error);
+                                AppGlobal.DisplayAlert("PassWord mis-matched", "Please re-enter your PassWord", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Red);
                                 password2.Focus();
                                 return;
                             }
@@ -200,7 +200,7 @@ public class SettingsPage : LorraRoPage
                                 // Stored encrypted with AppGlobal.GetPassword, the same key every
                                 // Decrypt on this page uses.
                                 await new AppDatabase().SetAppPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
-                                AppGlobal.DisplayAlert("PassWord Changed", "Login PassWord changed successfully", "Ok", "", AppPathType.AppIconPath, LorraRoTheme.Information);
+                                AppGlobal.DisplayAlert("PassWord Changed", "Login PassWord changed successfully", "Ok", "", AppPathType.Icons, LorraRoTheme.Blue);
                                 await Task.Delay(500);
                                 alert.ClosePopUp();
                             }
@@ -217,14 +217,14 @@ public class SettingsPage : LorraRoPage
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, Text = "Enter your existing correct password to set new password.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, Text = "Enter your existing correct password to set new password.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                     }
                 };
                 alertcontent.Children.Add(password);
                 alertcontent.Children.Add(enterpass2);
                 alertcontent.Children.Add(password2);
                 alertcontent.Children.Add(login);
-                alert = await AppGlobal.DisplayAlert("Change Password", alertcontent, LorraRoTheme.Success, "");
+                alert = await AppGlobal.DisplayAlert("Change Password", alertcontent, LorraRoTheme.Green, "");
                 password.Focus();
             }
         };
@@ -254,12 +254,12 @@ public class SettingsPage : LorraRoPage
                 // layout, but nothing reads them.
                 var enterpass2 = new Label { IsVisible = false, Text = "RE-Enter new PIN", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 var password2 = new LorraRoEntry { IsVisible = false, WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20, KeyboardType = Keyboard.Numeric };
-                var login = new LorraRoButton { Margin = 20, Text = "Open", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                var login = new LorraRoButton { Margin = 20, Text = "Open", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 login.Clicked += async (s, e) =>
                 {
                     if (string.IsNullOrEmpty(password.Text) && login.Text == "Open")
                     {
-                        AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, Text = "Enter your pin to open security questions.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, Text = "Enter your pin to open security questions.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         return;
                     }
 
@@ -277,14 +277,14 @@ public class SettingsPage : LorraRoPage
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, Text = "Enter your pin to open security questions.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, Text = "Enter your pin to open security questions.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                     }
                 };
                 alertcontent.Children.Add(password);
                 alertcontent.Children.Add(enterpass2);
                 alertcontent.Children.Add(password2);
                 alertcontent.Children.Add(login);
-                alert = await AppGlobal.DisplayAlert("Security Questions", alertcontent, LorraRoTheme.Success, "");
+                alert = await AppGlobal.DisplayAlert("Security Questions", alertcontent, LorraRoTheme.Green, "");
                 password.Focus();
             }
             else if (!string.IsNullOrEmpty(pass))
@@ -302,12 +302,12 @@ public class SettingsPage : LorraRoPage
                 var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
                 var enterpass2 = new Label { IsVisible = false, Text = "RE-Enter new PassWord", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 var password2 = new LorraRoEntry { IsVisible = false, WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
-                var login = new LorraRoButton { Margin = 20, Text = "Open", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                var login = new LorraRoButton { Margin = 20, Text = "Open", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                 login.Clicked += async (s, e) =>
                 {
                     if (string.IsNullOrEmpty(password.Text) && login.Text == "Open")
                     {
-                        AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, Text = "Enter your password to open security questions.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, Text = "Enter your password to open security questions.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         return;
                     }
 
@@ -320,14 +320,14 @@ public class SettingsPage : LorraRoPage
                     }
                     else
                     {
-                        AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, Text = "Enter your correct password to open security questions.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                        AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, Text = "Enter your correct password to open security questions.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                     }
                 };
                 alertcontent.Children.Add(password);
                 alertcontent.Children.Add(enterpass2);
                 alertcontent.Children.Add(password2);
                 alertcontent.Children.Add(login);
-                alert = await AppGlobal.DisplayAlert("Security Questions", alertcontent, LorraRoTheme.Success, "");
+                alert = await AppGlobal.DisplayAlert("Security Questions", alertcontent, LorraRoTheme.Green, "");
                 password.Focus();
             }
         };
@@ -360,12 +360,12 @@ public class SettingsPage : LorraRoPage
                     alertcontent.Children.Add(new Image { Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png")), HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 100 });
                     alertcontent.Children.Add(new Label { Text = "Enter PIN to enable biometric authentication option.", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center });
                     var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20, KeyboardType = Keyboard.Numeric };
-                    var login = new LorraRoButton { Margin = 20, Text = "Enable Biometric", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "fingerprint4.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                    var login = new LorraRoButton { Margin = 20, Text = "Enable Biometric", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "fingerprint4.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                     login.Clicked += async (s, e) =>
                     {
                         if (string.IsNullOrEmpty(password.Text))
                         {
-                            AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your pin to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your pin to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                             return;
                         }
 
@@ -382,12 +382,12 @@ public class SettingsPage : LorraRoPage
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct pin to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct pin to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         }
                     };
                     alertcontent.Children.Add(password);
                     alertcontent.Children.Add(login);
-                    alert = await AppGlobal.DisplayAlert("Biometric Authentication", alertcontent, LorraRoTheme.Success, "");
+                    alert = await AppGlobal.DisplayAlert("Biometric Authentication", alertcontent, LorraRoTheme.Green, "");
                     password.Focus();
                 }
                 else if (!string.IsNullOrEmpty(pass))
@@ -403,12 +403,12 @@ public class SettingsPage : LorraRoPage
                     alertcontent.Children.Add(new Image { Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png")), HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 100 });
                     alertcontent.Children.Add(new Label { Text = "Enter PassWord to enable biometric authentication option.", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center });
                     var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
-                    var login = new LorraRoButton { Margin = 20, Text = "Enable Biometric", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "fingerprint4.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                    var login = new LorraRoButton { Margin = 20, Text = "Enable Biometric", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "fingerprint4.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                     login.Clicked += async (s, e) =>
                     {
                         if (string.IsNullOrEmpty(password.Text))
                         {
-                            AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your password to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your password to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                             return;
                         }
 
@@ -420,12 +420,12 @@ public class SettingsPage : LorraRoPage
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct password to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct password to enable biometric authentication option.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         }
                     };
                     alertcontent.Children.Add(password);
                     alertcontent.Children.Add(login);
-                    alert = await AppGlobal.DisplayAlert("Biometric Authentication", alertcontent, LorraRoTheme.Success, "");
+                    alert = await AppGlobal.DisplayAlert("Biometric Authentication", alertcontent, LorraRoTheme.Green, "");
                     password.Focus();
                 }
 
@@ -433,7 +433,7 @@ public class SettingsPage : LorraRoPage
                 {
                     // Shown when no PIN or password is stored. Choosing "Yes" (index 0) switches
                     // the main page to the Settings page.
-                    AppGlobal.DisplayAlert("Set Pin / PassWord", new Label { Text = "You must set Pin / PassWord to enable biometric authentication option. Do you want to set your PIN / PassWord now ?", FontSize = 18, Padding = 10 }, LorraRoTheme.Information, "Yes", "ok.png", "No", "cancel.png","","",true,(e)=> { 
+                    AppGlobal.DisplayAlert("Set Pin / PassWord", new Label { Text = "You must set Pin / PassWord to enable biometric authentication option. Do you want to set your PIN / PassWord now ?", FontSize = 18, Padding = 10 }, LorraRoTheme.Blue, "Yes", "ok.png", "No", "cancel.png","","",true,(e)=> { 
                     
                         if(e==0)
                         {
@@ -540,7 +540,7 @@ public class SettingsPage : LorraRoPage
 
                     if (MyGlobal.IsLorraRoAccountLogged == false)
                     {
-                        AppGlobal.DisplayAlert("LogIn ", "Kindly login into your account for auto synchronisation", "Ok", "", AppPathType.AppIconPath, LorraRoTheme.Information);
+                        AppGlobal.DisplayAlert("LogIn ", "Kindly login into your account for auto synchronisation", "Ok", "", AppPathType.Icons, LorraRoTheme.Blue);
                         // Opens the shell flyout so the user can reach the account login.
                         Shell.Current.FlyoutIsPresented = true;
                     }
@@ -574,7 +574,7 @@ public class SettingsPage : LorraRoPage
         // secret is stored, the delete is never performed.
         delBtn.Clicked += (s, e) =>
         {
-            AppGlobal.DisplayAlert("Delete All Pages", new Label { Text = "Are you sure to delete all the pages.", FontSize = 18, Margin = 5 }, LorraRoTheme.Warning, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (e) =>
+            AppGlobal.DisplayAlert("Delete All Pages", new Label { Text = "Are you sure to delete all the pages.", FontSize = 18, Margin = 5 }, LorraRoTheme.Orange, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (e) =>
             {
                 // Only the first button (index 0, "Delete") continues. "Cancel" or dismissing the
                 // alert does nothing.
@@ -596,12 +596,12 @@ public class SettingsPage : LorraRoPage
 
                     alertcontent.Children.Add(new Label { Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter PIN to delete all MyNoteBook pages.", FontSize = 18 });
                     var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20, KeyboardType = Keyboard.Numeric };
-                    var del = new LorraRoButton { Margin = 20, Text = "Delete All Pages", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "delete.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                    var del = new LorraRoButton { Margin = 20, Text = "Delete All Pages", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "delete.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                     del.Clicked += async (s, e) =>
                     {
                         if (string.IsNullOrEmpty(password.Text))
                         {
-                            AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your pin to delete all MyNoteBook pages..", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("PIN Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your pin to delete all MyNoteBook pages..", FontSize = 18 }, LorraRoTheme.Red, "OK");
                             return;
                         }
 
@@ -616,12 +616,12 @@ public class SettingsPage : LorraRoPage
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct pin to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("InCorrect PIN", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct pin to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         }
                     };
                     alertcontent.Children.Add(password);
                     alertcontent.Children.Add(del);
-                    alert = await AppGlobal.DisplayAlert("Delete All Pages", alertcontent, LorraRoTheme.Warning, "");
+                    alert = await AppGlobal.DisplayAlert("Delete All Pages", alertcontent, LorraRoTheme.Orange, "");
                     password.Focus();
                 }
                 else if (!string.IsNullOrEmpty(pass))
@@ -637,12 +637,12 @@ public class SettingsPage : LorraRoPage
                     alertcontent.Children.Add(new Image { Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png")), HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = 100 });
                     alertcontent.Children.Add(new Label { Text = "Enter PassWord to delete all MyNoteBook pages.", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center });
                     var password = new LorraRoEntry { WidthRequest = 250, ImageSource = AppGlobal.GetAppIconPath("key2.png"), Ispassword = true, MaxLength = 20 };
-                    var del = new LorraRoButton { Margin = 20, Text = "Delete All Pages", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.AppIconPath, "delete.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
+                    var del = new LorraRoButton { Margin = 20, Text = "Delete All Pages", ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "delete.png"), HorizontalOptions = LayoutOptions.CenterAndExpand };
                     del.Clicked += async (s, e) =>
                     {
                         if (string.IsNullOrEmpty(password.Text))
                         {
-                            AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your password to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("PassWord Required", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your password to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                             return;
                         }
 
@@ -655,12 +655,12 @@ public class SettingsPage : LorraRoPage
                         }
                         else
                         {
-                            AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct password to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Error, "OK");
+                            AppGlobal.DisplayAlert("InCorrect PassWord", new Label { Margin = 5, HorizontalOptions = LayoutOptions.CenterAndExpand, HorizontalTextAlignment = TextAlignment.Center, Text = "Enter your correct password to delete all MyNoteBook pages.", FontSize = 18 }, LorraRoTheme.Red, "OK");
                         }
                     };
                     alertcontent.Children.Add(password);
                     alertcontent.Children.Add(del);
-                    alert = await AppGlobal.DisplayAlert("Delete All Pages", alertcontent, LorraRoTheme.Warning, "");
+                    alert = await AppGlobal.DisplayAlert("Delete All Pages", alertcontent, LorraRoTheme.Orange, "");
                     password.Focus();
                 }
             });
@@ -780,7 +780,7 @@ public class SettingsPage : LorraRoPage
             // prompted on every visit until one exists.
             if (string.IsNullOrEmpty(await db.GetSecurityQuestion1()))
             {
-                AppGlobal.DisplayAlert("Security Questions", new Label { Text = "You have not set your security questions yet. This is an additional layer of security to prevent unauthorised access to your app. Additionally, these questions will be used to verify your identity to recover and set up a new app pin/password.\n\nDo you want to set the same now?.", FontSize = 18, Padding = 5 }, LorraRoTheme.Information, "Yes", "ok.png", "Cancel", "cancel.png", "", "", true, async (e) =>
+                AppGlobal.DisplayAlert("Security Questions", new Label { Text = "You have not set your security questions yet. This is an additional layer of security to prevent unauthorised access to your app. Additionally, these questions will be used to verify your identity to recover and set up a new app pin/password.\n\nDo you want to set the same now?.", FontSize = 18, Padding = 5 }, LorraRoTheme.Blue, "Yes", "ok.png", "Cancel", "cancel.png", "", "", true, async (e) =>
                 {
 
                     // Index 0 is "Yes". Cancel or dismissing the alert leaves the user on this

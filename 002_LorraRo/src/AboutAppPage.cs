@@ -143,7 +143,7 @@ public class AboutAppPage : LorraRoPage
             contentLayout.Children.Add(containerLayout);
             // The ad fetch is started without being awaited; the ad fills its control once it
             // arrives.
-            Task<string> t4 = ad.RetrieveAndDisplayAd(NavigationStack.Last());
+            Task<string> t4 = ad.RetrieveAndDisplayAd();
         }
 
         // This empty label adds 50 units of space at the bottom of the scrolled content.

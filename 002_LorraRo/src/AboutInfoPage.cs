@@ -159,7 +159,7 @@ namespace LorraRo
                 SL.Children.Add(AD);
                 // The returned result is not awaited here, so the advert loads after the page is
                 // shown.
-                var result = LorraRoAd.RetrieveAndDisplayAd("AboutInfoPage");
+                var result = LorraRoAd.RetrieveAndDisplayAd();
 
             }
             GD = new Grid
@@ -231,7 +231,7 @@ namespace LorraRo
                             });
                             // The expiry date is read only after the server call has completed, so
                             // on this path it reflects whatever that call stored.
-                            DateTime? expiryDate = await DATABASE.GetExpiryDateUTC();
+                            DateTime? expiryDate = await DATABASE.GetED();
                             if (expiryDate != null)
                             {
                                 // The expiry row shows a date only when the stored expiry, rounded
@@ -342,7 +342,7 @@ namespace LorraRo
                             TextColor = Colors.Black,
                             DetailColor = Colors.Gray
                         });
-                        DateTime? expiryDate = await DATABASE.GetExpiryDateUTC();
+                        DateTime? expiryDate = await DATABASE.GetED();
                         if (expiryDate != null)
                         {
                             // Same sentinel test as the online branch, but here the stored UTC

@@ -3,29 +3,13 @@ using System.Threading.Tasks;
 using Microsoft.Maui.Controls.Shapes;
 using LorraRo;
 
-public enum LorraRoButtonOrientation
-{
-    LeftImage = 0,
-    TopImage = 1,
-    RightImage = 2,
-    BottomImage = 3,
-}
-
-public enum LorraRoTheme
-{
-    Red = 0,
-    Green = 1,
-    Blue = 2,
-    Orange = 3,
-    Black = 4,
-}
-
-
 namespace LorraRo
 {
-    public class LorraRoButton : ContentView
+    public partial class LorraRoButton : ContentView
     {
         public Action<object, TappedEventArgs> Clicked;
+        /// <summary>Raised with Clicked, for callers that subscribe as to a gesture's Tapped.</summary>
+        public event EventHandler<TappedEventArgs> Tapped;
         Border border;
         Image img;
         Label label;
@@ -122,6 +106,7 @@ namespace LorraRo
                 // second still gets one click per second.
                 clickedon = DateTime.Now;
                 Clicked?.Invoke(s, new TappedEventArgs(s));
+                Tapped?.Invoke(this, new TappedEventArgs(s));
 
                 // The press effect runs off the tap handler, so Clicked has already returned
                 // before the colours change; each UI change is marshalled back to the main thread.

@@ -215,8 +215,8 @@ namespace LorraRo
                     {
                         // A stored value of exactly 0 counts as unset, so a real longitude of 0
                         // falls through to Locale.
-                        if (LoctblAppSettings[0].GLO != 0)
-                            longitude = LoctblAppSettings[0].GLO;
+                        if (LoctblAppSettings[0].GameLongitude != 0)
+                            longitude = LoctblAppSettings[0].GameLongitude;
                         else
                             if ((LoctblAppSettings[0].Locale != "" && (LoctblAppSettings[0].Locale != null)))
                             longitude = Convert.ToDouble(LoctblAppSettings[0].Locale.Substring(LoctblAppSettings[0].Locale.IndexOf(",")+1));

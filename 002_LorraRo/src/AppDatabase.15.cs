@@ -192,6 +192,8 @@ namespace LorraRo
             SQLiteAsyncConnection SQLData = null;
             try
             {
+                // SQLite creates the file but not its folder.
+                Directory.CreateDirectory(AppGlobal.GetAppInternalDataPath(AppPathType.System, ""));
                 SQLData = new SQLiteAsyncConnection(AppGlobal.GetAppInternalDataPath(AppPathType.System, "SYSDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, true);
                 if (SQLData != null)
                 {

@@ -180,7 +180,7 @@ namespace LorraRo
 
                 if (existing.Count() >= 1)
                 {
-                    existing[0].EMA = emailaddress;
+                    existing[0].UserName = emailaddress;
                     return await conn.UpdateAsync(existing[0], typeof(AppSettings));
 
                 }

@@ -183,7 +183,7 @@ namespace LorraRo
                     var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
-                        TAppSettings[0].PA = AppPassword;
+                        TAppSettings[0].PhotoDirectory = AppPassword;
                         TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else

@@ -12,7 +12,7 @@ namespace LorraRo
         /// rows updated, -1 if the database cannot be opened, 0 if no row exists, -3 on any
         /// exception.
         /// </summary>
-        async Task<int> UpdateSecurityQuestion2(string SecurityQuestion2)
+        public async Task<int> UpdateSecurityQuestion2(string SecurityQuestion2)
         {
             SQLiteAsyncConnection database = null;
             
@@ -54,7 +54,7 @@ namespace LorraRo
         /// The service code is stored in StartingStarCount; the return codes follow
         /// UpdateSecurityQuestion2.
         /// </summary>
-        async Task<int> UpdateServiceServerCode(int ServiceServerCode)
+        public async Task<int> UpdateServiceServerCode(int ServiceServerCode)
         {
             SQLiteAsyncConnection database = null;
 
@@ -89,7 +89,7 @@ namespace LorraRo
         /// <summary>
         /// The site code is stored in WeeklyStarCount, with the same return codes.
         /// </summary>
-        async Task<int> UpdateWebSiteCode(int WebSiteCode)
+        public async Task<int> UpdateWebSiteCode(int WebSiteCode)
         {
             SQLiteAsyncConnection database = null;
 
@@ -125,7 +125,7 @@ namespace LorraRo
         /// All four advertisement values go in one UpdateAsync, so they are saved together or not
         /// at all. The date is stored as given; its name expects UTC.
         /// </summary>
-        async Task<int> UpdateAdvertisementSettings(bool displayLorraRoAds, bool displayGoogleAds, DateTime DisplayGoogleAdsFromUTC, bool displayAmazonAds)
+        public async Task<int> UpdateAdvertisementSettings(bool displayLorraRoAds, bool displayGoogleAds, DateTime DisplayGoogleAdsFromUTC, bool displayAmazonAds)
         {
             SQLiteAsyncConnection database = null;
 
@@ -162,10 +162,10 @@ namespace LorraRo
 
         /// <summary>
         /// Unlike the other updates, both "cannot open" and "no settings row" return
-        /// PSMessageType.DBError here, so callers cannot tell them apart; a thrown exception still
+        /// ExecutionResult.SQLExecutionError here, so callers cannot tell them apart; a thrown exception still
         /// gives -3.
         /// </summary>
-        async Task<int> UpdateAppSettingsProductExpiryDate(DateTime? ProductExpiryDate_UniversalTime)
+        public async Task<int> UpdateAppSettingsProductExpiryDate(DateTime? ProductExpiryDate_UniversalTime)
         {
             SQLiteAsyncConnection database = null;
 
@@ -173,14 +173,14 @@ namespace LorraRo
             {
                 database = await this.OpenDataBaseAsync();
                 if (database == null)
-                    return (int)PSMessageType.DBError;
+                    return (int)ExecutionResult.SQLExecutionError;
 
                 var AppSetting = await database.QueryAsync<Models.AppSettings>("SELECT * FROM APPSETTINGS");
                 if (AppSetting.Count() < 1)
-                    return (int)PSMessageType.DBError;
+                    return (int)ExecutionResult.SQLExecutionError;
 
                 // A null value is stored as well, clearing the expiry date.
-                AppSetting[0].PXDU = ProductExpiryDate_UniversalTime;
+                AppSetting[0].ExpiryDate = ProductExpiryDate_UniversalTime;
                 int count = await database.UpdateAsync(AppSetting[0], typeof(Models.AppSettings));
                 return count;
             }

@@ -11,6 +11,29 @@ namespace LorraRo
 {
 	public partial class AppDatabase
 	{
+		SQLiteAsyncConnection _database;
+
+		/// <summary>
+		/// SYSDATA.db3, where GetAppSettingsTableData reads the APPSETTINGS row too; opened, with the
+		/// PageSettings and APPSETTINGS tables created, on first use. PrivateCache keeps it apart in
+		/// sqlite-net's pool, so the CloseAsync of OpenDataBaseAsync's callers does not close it.
+		/// </summary>
+		SQLiteAsyncConnection Database
+		{
+			get
+			{
+				if (_database == null)
+				{
+					string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, "SYSDATA.db3");
+					Directory.CreateDirectory(Path.GetDirectoryName(path));
+					var conn = new SQLiteAsyncConnection(path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex | SQLiteOpenFlags.PrivateCache, true);
+					conn.CreateTablesAsync<PageSettings, AppSettings>().Wait();
+					_database = conn;
+				}
+				return _database;
+			}
+		}
+
 		public async Task<string> GetPageBackGroundPortraitImageFilename()
 		{
 			var ItemSettings = await Database.Table<PageSettings>().Where(x => x.ID == 1).FirstOrDefaultAsync();
@@ -939,7 +962,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return ASs.UserID;
+					return ASs.UserIdentifier;
 				}
 				else
 				{
@@ -963,7 +986,7 @@ namespace LorraRo
 				if (ASs != null && UserID.Length > 2)
 				{
 
-					ASs.UserID = UserID;
+					ASs.UserIdentifier = UserID;
 
 
 					return await Database.UpdateAsync(ASs);
@@ -986,7 +1009,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return ASs.UserIsMale;
+					return ASs.IsMuted;
 				}
 				else
 				{
@@ -1010,7 +1033,7 @@ namespace LorraRo
 				if (ASs != null)
 				{
 
-					ASs.UserIsMale = IsMale;
+					ASs.IsMuted = IsMale;
 
 					return await Database.UpdateAsync(ASs);
 				}
@@ -1032,7 +1055,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return AppEncryptDecrypt.SimpleDecrypt(ASs.SecurityQuestion1);
+					return AppEncryptDecrypt.SimpleDecrypt(ASs.StatusQueryOne);
 				}
 				else
 				{
@@ -1056,7 +1079,7 @@ namespace LorraRo
 				if (ASs != null)
 				{
 
-					ASs.SecurityQuestion1 = AppEncryptDecrypt.SimpleEncrypt(SecurityQuestion1);
+					ASs.StatusQueryOne = AppEncryptDecrypt.SimpleEncrypt(SecurityQuestion1);
 
 					return await Database.UpdateAsync(ASs);
 				}
@@ -1078,7 +1101,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return AppEncryptDecrypt.SimpleDecrypt(ASs.SecurityQuestion2);
+					return AppEncryptDecrypt.SimpleDecrypt(ASs.StatusQueryTwo);
 				}
 				else
 				{
@@ -1102,7 +1125,7 @@ namespace LorraRo
 				if (ASs != null)
 				{
 
-					ASs.SecurityQuestion2 = AppEncryptDecrypt.SimpleEncrypt(SecurityQuestion2);
+					ASs.StatusQueryTwo = AppEncryptDecrypt.SimpleEncrypt(SecurityQuestion2);
 
 					return await Database.UpdateAsync(ASs);
 				}
@@ -1124,7 +1147,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return AppEncryptDecrypt.SimpleDecrypt(ASs.SecurityAnswer1);
+					return AppEncryptDecrypt.SimpleDecrypt(ASs.StatusAnswerOne);
 				}
 				else
 				{
@@ -1148,7 +1171,7 @@ namespace LorraRo
 				if (ASs != null)
 				{
 
-					ASs.SecurityAnswer1 = AppEncryptDecrypt.SimpleEncrypt(SecurityAnswer1);
+					ASs.StatusAnswerOne = AppEncryptDecrypt.SimpleEncrypt(SecurityAnswer1);
 
 
 					return await Database.UpdateAsync(ASs);
@@ -1171,7 +1194,7 @@ namespace LorraRo
 
 				if (ASs != null)
 				{
-					return AppEncryptDecrypt.SimpleDecrypt(ASs.SecurityAnswer2);
+					return AppEncryptDecrypt.SimpleDecrypt(ASs.StatusAnswerTwo);
 				}
 				else
 				{
@@ -1195,7 +1218,7 @@ namespace LorraRo
 				if (ASs != null)
 				{
 
-					ASs.SecurityAnswer2 = AppEncryptDecrypt.SimpleEncrypt(SecurityAnswer2);
+					ASs.StatusAnswerTwo = AppEncryptDecrypt.SimpleEncrypt(SecurityAnswer2);
 
 
 					return await Database.UpdateAsync(ASs);

@@ -131,10 +131,9 @@ namespace LorraRo
                 {
                     try
                     {
-                        var controller = new IOController();
                         var url = new Uri($"http://ip-api.com/line/{ipaddress}?fields=82847"
                             + "&lang=en");
-                        xmlstring = controller.GetContentsFromURL(url);
+                        xmlstring = new ClientLorraRo().ReadWebResponseStringAsync(url.ToString(), LorraRo_FileTypes.TXT).Result;
                         if (string.IsNullOrEmpty(xmlstring))
                             return Task.FromResult(false);
 

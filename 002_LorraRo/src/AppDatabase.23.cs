@@ -32,7 +32,7 @@ public partial class AppDatabase
             }
             else
             {
-                getResponse = new System.Net.WebClient().DownloadString("https://ipapi.co/" + ipaddress + "/json");
+                getResponse = new System.Net.WebClient().DownloadString(Platform.RestUrl("https://ipapi.co/" + ipaddress + "/json"));
             }
 
 
@@ -179,24 +179,24 @@ public partial class AppDatabase
 
             if (cnn != null)
             {
-                List<AppSettings> info = await cnn.QueryAsync<AppSettings>(SqLiteCommands.GetAppSetting);
+                List<AppSettings> info = await cnn.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
 
                 if (info.Count() > 0)
                 {
 
-                    info[0].SUC = UserSetUpCompleted;
+                    info[0].UserSettingsChanged = UserSetUpCompleted;
 
                     intRsponse = await cnn.UpdateAsync(info[0], typeof(AppSettings));
                 }
                 else
                 {
-                    intRsponse = (int)DbReturnResult.RecordDoesntExist;
+                    intRsponse = 0;
                 }
             }
         }
         catch
         {
-            intRsponse = (int)DbReturnResult.ErrorAttemptingToDoTask;
+            intRsponse = -3;
         }
         finally
         {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using SQLite;
 using System.Linq;
 using Microsoft.Maui.ApplicationModel;
-using Android.Content;
 using Microsoft.Maui.Controls;
 using System.Net.Http;
 
@@ -26,7 +25,7 @@ namespace LorraRo
         }
         /// <summary>
         /// Returns 1 when the single settings row was updated, 0 when no connection, no row or no
-        /// row changed, GeoIP_FailToRetrieve when the lookup yields no country, UnknowErrorSql on a
+        /// row changed, UnableToRetrieveClientLocation when the lookup yields no country, SQLExecutionError on a
         /// database exception, and -1 on any other exception.
         /// </summary>
         public async Task<int> GetIPLOCATION_IPWHOIS(string ipaddress)
@@ -40,7 +39,7 @@ namespace LorraRo
                 ClientLorraRo web = new ClientLorraRo();
                 jsonstring = await web.ReadWebResponseStringAsync("https://ipwhois.app/json/" + ipaddress, LorraRo_FileTypes.XML);
                 // Bodies of three characters or fewer are treated as no result, so APPSETT stays
-                // null and the method reports GeoIP_FailToRetrieve.
+                // null and the method reports UnableToRetrieveClientLocation.
                 if (jsonstring.Length > 3)
                 {
                     UserLocation_IpWhoIs ip_api = JsonConvert.DeserializeObject<Models.UserLocation_IpWhoIs>(jsonstring);
@@ -51,7 +50,7 @@ namespace LorraRo
                 // the country branch below always encrypts.
                 if (APPSETT == null || string.IsNullOrEmpty(APPSETT.country))
                 {
-                    return (int)ErrorCode.GeoIP_FailToRetrieve;
+                    return (int)ExecutionResult.UnableToRetrieveClientLocation;
                 }
 
                 SQLiteAsyncConnection conn = null;
@@ -85,7 +84,7 @@ namespace LorraRo
                 }
                 catch (Exception)
                 {
-                    return retvalue = (int)ErrorCode.UnknowErrorSql;
+                    return retvalue = (int)ExecutionResult.SQLExecutionError;
                 }
                 finally
                 {
@@ -127,7 +126,7 @@ namespace LorraRo
 
                 if (APPSETT == null || string.IsNullOrEmpty(APPSETT.country))
                 {
-                    return (int)ErrorCode.GeoIP_FailToRetrieve;
+                    return (int)ExecutionResult.UnableToRetrieveClientLocation;
                 }
 
                 SQLiteAsyncConnection conn = null;
@@ -155,7 +154,7 @@ namespace LorraRo
                 }
                 catch (Exception)
                 {
-                    return retvalue = (int)ErrorCode.UnknowErrorSql;
+                    return retvalue = (int)ExecutionResult.SQLExecutionError;
                 }
                 finally
                 {

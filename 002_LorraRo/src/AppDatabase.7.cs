@@ -6,8 +6,6 @@ using LorraRo.Models;
 using System.IO.Compression;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
-using Android.Content;
-using Android.Provider;
 using System.Web;
 
 namespace LorraRo

@@ -73,7 +73,7 @@ public partial class AppDatabase
 
     if (locationfound == false)
 		{
-      retval = await UpdateUserLocationFromArcGIS(ipaddress);
+      retval = await UpdateUserLocationFromIpLocate(ipaddress);
 			if (retval != -1)
 			{
                 locationfound = true;
@@ -144,7 +144,7 @@ public partial class AppDatabase
             {
                 TimeSpan ts = new TimeSpan(0, 0, 120);
                 client.Timeout = ts;
-                client.DefaultRequestHeaders.Add("content-type", "application/json");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
                 client.DefaultRequestHeaders.ExpectContinue = false;
 
                 try
@@ -302,7 +302,7 @@ public partial class AppDatabase
 		{
 			TimeSpan ts = new TimeSpan(0, 0, 120);
 			client.Timeout = ts;
-			client.DefaultRequestHeaders.Add("content-type", "application/json");
+			client.DefaultRequestHeaders.Add("Accept", "application/json");
 			client.DefaultRequestHeaders.ExpectContinue = false;
 
 			try
@@ -454,7 +454,7 @@ public partial class AppDatabase
             {
                 TimeSpan ts = new TimeSpan(0, 0, 120);
                 client.Timeout = ts;
-                client.DefaultRequestHeaders.Add("content-type", "application/json");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
                 client.DefaultRequestHeaders.ExpectContinue = false;
 
                 try
@@ -604,7 +604,7 @@ public partial class AppDatabase
             {
                 TimeSpan ts = new TimeSpan(0, 0, 120);
                 client.Timeout = ts;
-                client.DefaultRequestHeaders.Add("content-type", "application/json");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
                 client.DefaultRequestHeaders.ExpectContinue = false;
 
                 try
@@ -756,7 +756,7 @@ public partial class AppDatabase
             {
                 TimeSpan ts = new TimeSpan(0, 0, 120);
                 client.Timeout = ts;
-                client.DefaultRequestHeaders.Add("content-type", "application/json");
+                client.DefaultRequestHeaders.Add("Accept", "application/json");
                 client.DefaultRequestHeaders.ExpectContinue = false;
 
                 try
@@ -883,6 +883,27 @@ public partial class AppDatabase
 
     #endregion
 
+	/// <summary>
+	/// Opens the user/app database whose tables this file's SQL names, and creates them with
+	/// their single rows (UserCode_1, LORRAROAPP) when missing. Dates are stored as ticks.
+	/// </summary>
+	protected async Task<SQLiteAsyncConnection> OpenLorraRoDataBaseAsync()
+	{
+		var path = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, LorraRoAppSettings.DatabaseFilename);
+		var _database = new SQLiteAsyncConnection(path, LorraRoAppSettings.Flags);
+
+		await _database.ExecuteAsync("CREATE TABLE IF NOT EXISTS UserInfo (UserCode varchar PRIMARY KEY, ProductExpiryDate_UniversalTime bigint, UserLatitude float, UserLongitude float, GPS_Latitude float, GPS_Longitude float, EmailAddress varchar, PhoneNumber varchar, LorraRoPassword varchar, UserRegionName varchar, UserCityName varchar, UserZipCode varchar, UserCountryName varchar, LastDataSyncedUpto_UniversalTime bigint, LastDataSyncedOn_UniversalTime bigint, ServerCommunicated_UniversalTime bigint, ServerCommunicationFailed integer NOT NULL DEFAULT 0, ServerComFailedTimes integer NOT NULL DEFAULT 0, IsFirstRunAfterInstallOrUpdate integer NOT NULL DEFAULT 1, PageBackgroundPortraitImagePath varchar, PageBackgroundLandscapeImagePath varchar)");
+		await _database.ExecuteAsync("CREATE TABLE IF NOT EXISTS AppInfo (AppId varchar PRIMARY KEY, IsNewVersionAvailable integer NOT NULL DEFAULT 0, LatestVersion varchar, InstalledVersion integer NOT NULL DEFAULT 0, DisplayGoogleAds integer NOT NULL DEFAULT 0, DisplayAmazonAds integer NOT NULL DEFAULT 0, DisplayGoogleAdsFromUTC bigint, DisplayLorraRoAds integer NOT NULL DEFAULT 1, IsAppEnabled integer NOT NULL DEFAULT 1, ApplicationCountryName varchar)");
+		await _database.ExecuteAsync("CREATE TABLE IF NOT EXISTS Admob (UserCode varchar PRIMARY KEY, AdMobID_ITEM0 varchar, AdMobIntBanner1ID_ITEM1 varchar, AdMobIntBanner2ID_ITEM2 varchar, AdMobIntInterstitial1ID_ITEM3 varchar, AdMobIntInterstitial2ID_ITEM4 varchar, AdMobActive integer NOT NULL DEFAULT 1, ProductGoogleAdsFromUTC bigint)");
+
+		// The days since the last server contact count from the install until a contact is made.
+		await _database.ExecuteAsync("INSERT OR IGNORE INTO UserInfo (UserCode, ServerCommunicated_UniversalTime) VALUES (?, ?)", "UserCode_1", DateTime.UtcNow);
+		await _database.ExecuteAsync("INSERT OR IGNORE INTO AppInfo (AppId) VALUES (?)", "LORRAROAPP");
+		await _database.ExecuteAsync("INSERT OR IGNORE INTO Admob (UserCode) VALUES (?)", "UserCode_1");
+
+		return _database;
+	}
+
 
 	#endregion 
 
@@ -892,7 +913,7 @@ public partial class AppDatabase
 
 		DateTime? retval = null;
 
-		var _database = await OpenDataBaseAsync();
+		var _database = await OpenLorraRoDataBaseAsync();
 
 		string Query = "SELECT ProductExpiryDate_UniversalTime FROM UserInfo";
 
@@ -915,7 +936,7 @@ public partial class AppDatabase
 
 			DateTime? retval = null;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string Query = "SELECT ProductGoogleAdsFromUTC FROM Admob";
 
@@ -936,7 +957,7 @@ public partial class AppDatabase
 		public async Task<string> GetGoogleAdMobID()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = LorraRoAppSettings.ADMOBID;
 
@@ -959,7 +980,7 @@ public partial class AppDatabase
 		public async Task<string> GetGoogleAdMobIntBanner1ID()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = LorraRoAppSettings.ADMODBANNER1;
 
@@ -981,7 +1002,7 @@ public partial class AppDatabase
 		public async Task<string> GetGoogleAdMobIntBanner2ID()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = LorraRoAppSettings.ADMODBANNER2;
 
@@ -1003,7 +1024,7 @@ public partial class AppDatabase
 		public async Task<string> GetGoogleAdMobIntInterstitial1ID()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = LorraRoAppSettings.ADMODInterstitial1;
 
@@ -1024,7 +1045,7 @@ public partial class AppDatabase
 		public async Task<string> GetGoogleAdMobIntInterstitial2ID()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = LorraRoAppSettings.ADMODInterstitial2;
 
@@ -1050,7 +1071,7 @@ public partial class AppDatabase
 		{
 			bool retval = false;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string Query = "SELECT IsNewVersionAvailable FROM AppInfo";
 
@@ -1071,7 +1092,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string Query = "SELECT InstalledVersion FROM AppInfo";
 
@@ -1090,7 +1111,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetNewVersionName()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			string retval = "";
 
 			string Query = "SELECT LatestVersion FROM AppInfo";
@@ -1113,7 +1134,7 @@ public partial class AppDatabase
 		public async Task<double> GetUserLatitude()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			double retval = 0;
 
 			string Query = "SELECT UserLatitude FROM UserInfo";
@@ -1136,7 +1157,7 @@ public partial class AppDatabase
 		public async Task<double> GetUserLongitude()
 		{
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			double retval = 0;
 
 			string Query = "SELECT UserLongitude FROM UserInfo";
@@ -1156,7 +1177,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserEmailAddress()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1177,7 +1198,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserPhoneNumber()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1198,7 +1219,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserLorraRoPassword()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1222,7 +1243,7 @@ public partial class AppDatabase
 
 		public async Task<int> SaveUserLorraRoPassword(string LorraRoLoginPassword)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 			string UPDATEQuery = "UPDATE UserInfo SET LorraRoPassword=? WHERE UserCode=?";
 			byte[] DataEncrypted = System.Text.Encoding.Unicode.GetBytes(LorraRoLoginPassword);
@@ -1234,7 +1255,7 @@ public partial class AppDatabase
 
 		public async Task<int> SaveUserEmailAdress(string emailaddress)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			int retval = -1;
 
@@ -1248,7 +1269,7 @@ public partial class AppDatabase
 
 		public async Task<int> SaveGPSLocation(double GPS_Latitude, double GPS_Longitude)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			int retval = -1;
 
@@ -1263,7 +1284,7 @@ public partial class AppDatabase
 		{
 			bool retval = true;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			string Query = "SELECT DisplayLorraRoAds FROM AppInfo";
 
 			var cmd = _database.GetConnection().CreateCommand(Query);
@@ -1283,7 +1304,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetAppCountryName()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1306,7 +1327,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserRegionName(bool Decrypt = false)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1336,7 +1357,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserCityName(bool Decrypt = false)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1365,7 +1386,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserZipCode()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1386,7 +1407,7 @@ public partial class AppDatabase
 
 		public async Task<string> GetUserCountryName(bool Decrypt = false)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string retval = "";
 
@@ -1414,13 +1435,81 @@ public partial class AppDatabase
 		}
 
 
+		// The location an IP lookup found goes into the UserInfo columns read above. Country, region
+		// and city also go into APPSETTINGS, where start-up reads them (AppGlobal.GetStartUpStatus:
+		// country in CityName, city in CountryName; upper case, encrypted).
+
+		public async Task<int> SaveUserCountryName(string countryname)
+		{
+			await SaveUserLocationSetting(s => s.CityName = TextEncryption.Encrypt(countryname.ToUpper(), AppGlobal.GetPassword));
+			return await SaveUserInfo("UserCountryName", countryname);
+		}
+
+		public async Task<int> SaveUserRegionName(string regionname)
+		{
+			await SaveUserLocationSetting(s => s.RegionName = TextEncryption.Encrypt(regionname.ToUpper(), AppGlobal.GetPassword));
+			return await SaveUserInfo("UserRegionName", regionname);
+		}
+
+		public async Task<int> SaveUserCityName(string cityname)
+		{
+			await SaveUserLocationSetting(s => s.CountryName = TextEncryption.Encrypt(cityname.ToUpper(), AppGlobal.GetPassword));
+			return await SaveUserInfo("UserCityName", cityname);
+		}
+
+		public async Task<int> SaveUserZipCode(string zipcode)
+		{
+			return await SaveUserInfo("UserZipCode", zipcode);
+		}
+
+		public async Task<int> SaveUserLatitude(double latitude)
+		{
+			return await SaveUserInfo("UserLatitude", latitude);
+		}
+
+		public async Task<int> SaveUserLongitude(double longitude)
+		{
+			return await SaveUserInfo("UserLongitude", longitude);
+		}
+
+		private async Task<int> SaveUserInfo(string column, object value)
+		{
+			var _database = await OpenLorraRoDataBaseAsync();
+
+			string UPDATEQuery = "UPDATE UserInfo SET " + column + "=? WHERE UserCode=?";
+
+			return await _database.ExecuteAsync(UPDATEQuery, value, "UserCode_1");
+		}
+
+		// Returns the rows updated, 0 without a settings row, -1 without a connection, -3 on error.
+		private async Task<int> SaveUserLocationSetting(Action<Models.AppSettings> set)
+		{
+			SQLiteAsyncConnection SQLData = await OpenDataBaseAsync();
+			if (SQLData == null) { return -1; }
+			try
+			{
+				var rows = await SQLData.QueryAsync<Models.AppSettings>("SELECT * FROM APPSETTINGS");
+				if (rows.Count < 1) { return 0; }
+				set(rows[0]);
+				return await SQLData.UpdateAsync(rows[0], typeof(Models.AppSettings));
+			}
+			catch (Exception)
+			{
+				return -3;
+			}
+			finally
+			{
+				await SQLData.CloseAsync();
+			}
+		}
+
 
 		# endregion
 		#region UPDATING AND SAVING TABLE INFO
 
 		public async Task<int> UpdateLatestVersionName(string LatestVersion, bool IsNewVerAvailable)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 
 			string UPDATEQuery = "UPDATE AppInfo SET LatestVersion=?, IsNewVersionAvailable=? WHERE AppId=?";
@@ -1434,7 +1523,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE AppInfo SET DisplayGoogleAds=?, DisplayAmazonAds=?,DisplayGoogleAdsFromUTC=?, DisplayLorraRoAds=?  WHERE AppId=?";
 
@@ -1445,7 +1534,7 @@ public partial class AppDatabase
 
 		public async Task<int> AppEnabled(bool status)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = 0;
 
 			string UPDATEQuery = "UPDATE AppInfo SET IsAppEnabled=? WHERE AppId=?";
@@ -1459,7 +1548,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE AppInfo SET InstalledVersion=? WHERE AppId=?";
 
@@ -1472,7 +1561,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE UserInfo SET ProductExpiryDate_UniversalTime=? WHERE UserCode=?";
 
@@ -1485,7 +1574,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE UserInfo SET LastDataSyncedUpto_UniversalTime=? WHERE UserCode=?";
 
@@ -1502,7 +1591,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE UserInfo SET LastDataSyncedOn_UniversalTime=? WHERE UserCode=?";
 
@@ -1515,11 +1604,13 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE UserInfo SET ServerCommunicated_UniversalTime=? ,	ServerCommunicationFailed = 0, ServerComFailedTimes = ServerComFailedTimes + 1   WHERE UserCode=?";
 
 			retval = await _database.ExecuteAsync(UPDATEQuery, DateTime.UtcNow, "UserCode_1");
+			// The failure count GetServerComFailedTimes reads is in APPSETTINGS: a contact resets it.
+			await UpdateAppCSAsync();
 
 			return retval;
 		}
@@ -1528,7 +1619,7 @@ public partial class AppDatabase
 		{
 			int retval = 0;
 
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string UPDATEQuery = "UPDATE UserInfo SET ServerCommunicationFailed = 1, ServerComFailedTimes = ServerComFailedTimes + 1 WHERE UserCode=?";
 
@@ -1541,7 +1632,7 @@ public partial class AppDatabase
 		public async Task<DateTime> GetLastServerCommunicatedOnUTC()
 		{
 			DateTime retval = LorraRoApp.ApplicationDeafaultMinDate;
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			string Query = "SELECT ServerCommunicated_UniversalTime FROM UserInfo";
 
@@ -1561,7 +1652,7 @@ public partial class AppDatabase
 
 		public async Task<int> DaysBeforeLastServerCommunicated()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int DaysDiff = 0;
 
 			string Query = "SELECT ServerCommunicated_UniversalTime FROM UserInfo";
@@ -1584,7 +1675,7 @@ public partial class AppDatabase
 
 		public async Task<bool> IsFirstRunAfterInstallOrUpdate()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			bool retval = false;
 
 			string Query1 = "SELECT IsFirstRunAfterInstallOrUpdate FROM UserInfo";
@@ -1647,7 +1738,7 @@ public partial class AppDatabase
 
 		public async Task<int> SaveGoogleAdsID(string AdMobID, string ADMODBANNER1, string ADMODBANNER2, string ADMODInterstitial1, string ADMODInterstitial2)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 			string UPDATEQuery = "UPDATE Admob SET AdMobID_ITEM0=?,AdMobIntBanner1ID_ITEM1=?,AdMobIntBanner2ID_ITEM2=?,AdMobIntInterstitial1ID_ITEM3=?, AdMobIntInterstitial2ID_ITEM4=? WHERE UserCode=?";
 
@@ -1659,7 +1750,7 @@ public partial class AppDatabase
 
 		public async Task<int> SaveAppCountryName(string userSelectedApp_CountryName)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 
 			int retval = -1;
 
@@ -1672,7 +1763,7 @@ public partial class AppDatabase
 
 		public async Task<int> DisableGoogleAds()
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 			string UPDATEQuery = "UPDATE Admob SET AdmobActive=? WHERE UserCode=?";
 
@@ -1682,7 +1773,7 @@ public partial class AppDatabase
 
 		public async Task<int> SavePageBackGroundPortraitImageFilename(string filename)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 
 			string UPDATEQuery = "UPDATE UserInfo SET PageBackgroundPortraitImagePath=? WHERE UserCode=?";
@@ -1694,7 +1785,7 @@ public partial class AppDatabase
 
 		public async Task<int> SavePageBackGroundLandscapeImageFilename(string filename)
 		{
-			var _database = await OpenDataBaseAsync();
+			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 
 			string UPDATEQuery = "UPDATE UserInfo SET PageBackgroundLandscapeImagePath=? WHERE UserCode=?";

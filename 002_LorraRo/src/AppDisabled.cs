@@ -14,7 +14,7 @@ public class AppDisabled : LorraRoPage
 		{
 			Aspect = Microsoft.Maui.Aspect.AspectFit,
 			HeightRequest = 200.0,
-			Margin = global::App.Utilities.ThicknessFactory.ecj(20.0)
+			Margin = new Microsoft.Maui.Thickness(20.0)
 		};
 		// The logo is fetched in the background so the page is built without waiting; the image
 		// stays empty until the download finishes or if the file cannot be found.

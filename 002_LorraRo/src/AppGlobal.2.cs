@@ -8,53 +8,14 @@ namespace LorraRo;
 public static partial class AppGlobal
 {
     /// <summary>
-    /// This is async void, so callers cannot await it or see its errors. Exceptions are caught and
-    /// written only to debug output. Every branch shows the same AlertPopup with only the title and
-    /// message. The button text, icon and theme only change which debug label is written.
+    /// This is async void, so callers cannot await it. It shows the message alert with one button
+    /// (AppGlobal.7.cs).
     /// </summary>
     public static async void DisplayAlert(string Title, string message, string buttonText = "Ok", string SystemIconFileName = "", AppPathType IconPathType = AppPathType.Icons, LorraRoTheme theme = LorraRoTheme.Blue )
     {
-        try
-        {
-            if (string.IsNullOrEmpty(SystemIconFileName))
-            {
-                if (theme == LorraRoTheme.Blue)
-                {
-                    System.Diagnostics.Debug.WriteLine($"Application Display1: {Title}:{message}:{message}:{buttonText}");
+        System.Diagnostics.Debug.WriteLine($"Application Display: {Title}:{message}:{buttonText}");
 
-
-                    var popup = new AlertPopup(Title, message);
-
-                    await AppGlobal.AppMainPage.ShowPopupAsync(popup, CancellationToken.None);
-
-                }
-                else
-                {
-                    System.Diagnostics.Debug.WriteLine($"Application Display2: {Title}:{message}:{message}:{buttonText}");
-
-                    var popup = new AlertPopup(Title, message);
-
-                    await AppGlobal.AppMainPage.ShowPopupAsync(popup, CancellationToken.None);
-
-                }
-
-
-            }
-            else
-            {
-                System.Diagnostics.Debug.WriteLine($"Application Display3: {Title}:{message}:{message}:{buttonText}");
-
-                var popup = new AlertPopup(Title, message);
-
-                await AppGlobal.AppMainPage.ShowPopupAsync(popup, CancellationToken.None);
-
-            }
-        }
-        catch (Exception e)
-        {
-            System.Diagnostics.Debug.WriteLine($"Application Error1: {e}:{e.Message}");
-            
-        }
+        DisplayAlert(Title, message, buttonText, theme, SystemIconFileName, IconPathType);
     }
 
     public static InitialisationStatus GetStartUpStatus()
@@ -201,41 +162,17 @@ public static partial class AppGlobal
             {
                 Func<bool> w = () =>
                 {
-                    string pwd = "";
-
                     string file = Path.Combine(AppGlobal.GetAppInternalDataPath(AppPathType.System, ""), "img.pss");
-                    // If the local file is missing, a download into the same system folder is
-                    // tried once, blocking this background thread. The check is repeated
-                    // afterwards because the download may still leave the file absent.
+                    // If the local file is missing, the key file is downloaded to it once,
+                    // blocking this background thread. The download may still leave it absent.
                     if (!File.Exists(file))
                     {
 
-                        AppGlobal.DownloadSystemFile("797e4416329059b2a" + ".pss", AppGlobal.GetAppInternalDataPath(AppPathType.System, ""), true).Wait();
+                        AppGlobal.DownloadSystemFile("797e4416329059b2a" + ".pss", file, true).Wait();
 
                     }
 
-                    if (File.Exists(file))
-                    {
-                        TextSecurity secure = new TextSecurity();
-
-                        if (!secure.GetTextFromSecuredFile(file, ref pwd))
-                        {
-                            // A failed read stores "-1" as the password rather than leaving it
-                            // empty.
-                            pwd = "-1"; //Error decrypting, reason not validated
-                        }
-                        else
-                        {
-                            pwd = TextEncryption.Decrypt(pwd, "<ENCRYPTION_KEY>");
-                        }
-                        AppGlobal.spassword = pwd.Secure();
-
-                        return true;
-                    }
-
-                    // False is returned only when the file is still absent after the download
-                    // attempt.
-                    return false;
+                    return LoadKeyFile();
                 };
 
 
@@ -251,6 +188,50 @@ public static partial class AppGlobal
         });
     }
 
+
+    /// <summary>
+    /// Reads the password from System/img.pss into spassword. False when the file is absent or
+    /// holds no password.
+    /// </summary>
+    private static bool LoadKeyFile()
+    {
+        string pwd = "";
+
+        string file = Path.Combine(AppGlobal.GetAppInternalDataPath(AppPathType.System, ""), "img.pss");
+
+        if (File.Exists(file))
+        {
+            TextSecurity secure = new TextSecurity();
+
+            if (!secure.GetTextFromSecuredFile(file, ref pwd))
+            {
+                // A failed read stores "-1" as the password rather than leaving it
+                // empty.
+                pwd = "-1"; //Error decrypting, reason not validated
+            }
+            else
+            {
+                pwd = TextEncryption.Decrypt(pwd, "<ENCRYPTION_KEY>");
+            }
+            AppGlobal.spassword = pwd.Secure();
+        }
+
+        return AppGlobal.spassword != null;
+    }
+
+    /// <summary>
+    /// With the key loaded, reads the start-up status again (so the licence state is known) and
+    /// starts the licence and notice check, which reports to the server when it is due.
+    /// </summary>
+    internal static async Task GetAllClassesAsync(ZalnoFenApps status)
+    {
+        if (status != ZalnoFenApps.KeyLoaded)
+        {
+            return;
+        }
+        GetStartUpStatus();
+        await _1_Check();
+    }
 
     public static async Task<ImageSource> GetScreenshotAsync()
     {
@@ -313,7 +294,7 @@ public static partial class AppGlobal
     {
         Microsoft.Maui.Graphics.Size s = await GraphicsServices.GetImageSizeAsync(data);
 
-        ImageFormat format = await GraphicsServices.GetPictureFormatAsync(data);
+        ImageFormat format = await CheckByteArrayFileFormat(data);
 
         return format;
     }

@@ -1,7 +1,62 @@
+using Plugin.StoreReview;
+
 namespace LorraRo;
 
 public static partial class AppGlobal
 {
+    /// <summary>
+    /// The broadcast notice shown over the main page.
+    /// </summary>
+    internal static LorraRoBroadCastMessage BroadCastMessage = new LorraRoBroadCastMessage();
+
+    /// <summary>
+    /// What the app has last handed over to the store or a browser (None once it is back).
+    /// </summary>
+    internal static WriteWebComState ServerComState = WriteWebComState.None;
+
+    /// <summary>
+    /// Notes the hand-over in memory and in the preferences, so it survives the app being left.
+    /// </summary>
+    public static Task WriteServerComState(WriteWebComState state = WriteWebComState.None)
+    {
+        ServerComState = state;
+        Preferences.Default.Set(nameof(WriteWebComState), state.ToString());
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// True for an absolute http or https address.
+    /// </summary>
+    public static bool IsLinkLegit(string url)
+    {
+        return Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp);
+    }
+
+    internal static string PackageName => AppInfo.Current.PackageName;
+
+    /// <summary>
+    /// The action of a prompt button that only closes the prompt.
+    /// </summary>
+    internal static readonly Action emptyaction = () => { };
+
+    /// <summary>
+    /// A message with two buttons: the first runs PositiveAction (and closes the prompt when
+    /// PositiveButtonIsCloseAction), the second closes it and runs NegativeAction.
+    /// </summary>
+    public static async Task<LorraRoPopUp> DisplayAlert(string Title, string message, string Button1text, string Button2text, AppPathType IconPathType, LorraRoTheme theme,
+                                                        Action PositiveAction, bool PositiveButtonIsCloseAction, Action NegativeAction)
+    {
+        LorraRoPopUp popup = null;
+        popup = await DisplayAlert(Title, new Label { Text = message, Margin = new Thickness(10), FontSize = 18 }, theme, Button1text, Button2text, "", (index) =>
+        {
+            if (index != 0 || PositiveButtonIsCloseAction)
+            {
+                popup?.ClosePopUp();
+            }
+            (index == 0 ? PositiveAction : NegativeAction)?.Invoke();
+        }, false, false, "", "", "");
+        return popup;
+    }
 
     /// <summary>
     /// Runs the startup sequence: clears cached notice files, checks how long since the licence was
@@ -51,7 +106,7 @@ public static partial class AppGlobal
                             DisplayAlert("App Disabled", "Please run your installed app online to update the validity of the installed version.", "Close", "cancel.png", AppPathType.Icons, LorraRoTheme.Black);
                             // Stores the disabled state; this persists beyond the current session,
                             // unlike the alert.
-                            int sr = await db.AppEnabled(false);
+                            int sr = await db.UpdateInternetAccess(false);
                         }
                     }
                     else if (k > 10 && await db.GetServerComFailedTimes() > 5)
@@ -75,10 +130,10 @@ public static partial class AppGlobal
                         {
 
                             //server success - so write 0 to db
-                            int j = await db.ServerCommunicated();
+                            int j = await db.UpdateServerCommunicated();
 
                             //calculate days                 
-                            int days = await db.DaysBeforeLastServerCommunicated(0);
+                            int days = await db.DaysBeforeLastServerCommunicated();
                         }
                     };
                 }
@@ -86,7 +141,7 @@ public static partial class AppGlobal
 
 
                 //request message
-                Client c = new ClientLorraRo();
+                ClientLorraRo c = new ClientLorraRo();
 
                 // _data is the request sent to the server; data is the reply, read by fixed index
                 // below.
@@ -485,6 +540,13 @@ public static partial class AppGlobal
                             }
                         }
 
+
+                        // Both buttons are orange; a browser opened by them takes SaddleBrown for its
+                        // bars, and a confirmed positive button closes its prompt.
+                        LorraRoTheme theme = LorraRoTheme.Orange;
+                        Color buttontheme = Colors.DarkOrange;
+                        int buttonerroneousthemesignal = 0;
+                        bool positivebuttoniscloseaction = true;
 
                         //get buttons           
                         LorraRoButton retryButton = new LorraRoButton(false, 50);
@@ -1424,7 +1486,7 @@ public static partial class AppGlobal
                             {
                                 //wait for page to appear before changing it's property
 
-                                await AppGlobal.BroadCastMessage.BroadCastMessageAlert(message, img, retryButton, cancel, BroadCastMessagePrimaryActionType.None, async () =>
+                                await AppGlobal.BroadCastMessage.BroadCastMessageAlert(message, img, retryButton, cancel, LorraRo_BroadCastMessageCommandType.None, async () =>
                                  {
 
                                      // Primary action: asks whether the user's choice should be

@@ -36,20 +36,20 @@ namespace LorraRo
                 if (WanIPAddress.Length < 5) { WanIPAddress = await clientLorraRo.GetExternalIPAddressAsync(ClientLorraRo.ExternalIPAddressRetrievalServers.IPify); }
                 if (WanIPAddress.Length < 5) { WanIPAddress = await clientLorraRo.GetExternalIPAddressAsync(ClientLorraRo.ExternalIPAddressRetrievalServers.iCanhazip); }
                 if (WanIPAddress.Length < 5) { WanIPAddress = await clientLorraRo.GetExternalIPAddressAsync(ClientLorraRo.ExternalIPAddressRetrievalServers.WtfisMyIP); }
-                // Each location service is tried only when the previous one did not return 1, so
+                // Each location service is tried only when the previous one did not return 0 (found), so
                 // at most one successful lookup writes the location.
-                if (await appDatabase.UpdateUserLocationFromIPAPI(WanIPAddress) != 1)
+                if (await appDatabase.UpdateUserLocationFromIPAPI(WanIPAddress) != 0)
                 {
-                    if (await appDatabase.UpdateUserLocationFromIpWhoIs(WanIPAddress) != 1)
+                    if (await appDatabase.UpdateUserLocationFromIpWhoIs(WanIPAddress) != 0)
                     {
-                        if (await appDatabase.UpdateUserLocationFromIpGeoLocation(WanIPAddress) != 1)
+                        if (await appDatabase.UpdateUserLocationFromIpGeoLocation(WanIPAddress) != 0)
                         {
-                            if((await appDatabase.UpdateUserLocationFromIpLocate(WanIPAddress)) != 1)
+                            if((await appDatabase.UpdateUserLocationFromIpLocate(WanIPAddress)) != 0)
                             {
                                 // Only a success from this fifth lookup ends the method with -19
                                 // before anything is sent; when all five fail, the address lookup
                                 // runs and the report still goes out.
-                                if(await appDatabase.UpdateUserLocationFromExtremeIpLookUp(WanIPAddress) != 1)
+                                if(await appDatabase.UpdateUserLocationFromExtremeIpLookUp(WanIPAddress) != 0)
                                 {
                                     var CurrentLocationAddressReturnCode = await appDatabase.UpdateLocationAddress(WanIPAddress);
                                 }
@@ -113,11 +113,11 @@ namespace LorraRo
                     {
                         if (String.IsNullOrEmpty(ReqParams[1]))
                         {
-                            result = await appDatabase.UpdateExpiryDate(null);
+                            result = await appDatabase.UpdateProductExpiryDate(null);
                         }
                         else
                         {
-                            result = await appDatabase.UpdateExpiryDate(Convert.ToDateTime(ReqParams[1]));
+                            result = await appDatabase.UpdateProductExpiryDate(Convert.ToDateTime(ReqParams[1]));
                         }
                     }
                     // Slot 3 is a numeric flag: "0" is false and any other integer is true. It is
@@ -133,8 +133,8 @@ namespace LorraRo
                     if (ReqParams.Count >= 8 && String.IsNullOrEmpty(ReqParams[4])==false && String.IsNullOrEmpty(ReqParams[5]) == false
                         && String.IsNullOrEmpty(ReqParams[6]) == false && String.IsNullOrEmpty(ReqParams[7]) == false)
                     {
-                        result = await appDatabase.UpdateAdv(Convert.ToBoolean(Convert.ToInt32(ReqParams[4])), Convert.ToBoolean(Convert.ToInt32(ReqParams[5])),
-                            Convert.ToDateTime(ReqParams[6]), Convert.ToBoolean(Convert.ToInt32(ReqParams[7])));
+                        result = await appDatabase.UpdateAdvertisementSettings(Convert.ToBoolean(Convert.ToInt32(ReqParams[7])), Convert.ToBoolean(Convert.ToInt32(ReqParams[5])),
+                            Convert.ToDateTime(ReqParams[6]), Convert.ToBoolean(Convert.ToInt32(ReqParams[4])));
                     }
 
                     // Slots 5 and 6 are read here without the count check used above, so a reply
@@ -160,7 +160,7 @@ namespace LorraRo
 
                     if (ReqParams.Count >= 9 && String.IsNullOrEmpty(ReqParams[8])==false)
                     {
-                        result = await appDatabase.AppEnabled(Convert.ToBoolean(Convert.ToInt32(ReqParams[8])));
+                        result = await appDatabase.UpdateInternetAccess(Convert.ToBoolean(Convert.ToInt32(ReqParams[8])));
                     }
 
                     if (ReqParams.Count >= 6 && String.IsNullOrEmpty(ReqParams[5]) == false)
@@ -203,7 +203,7 @@ namespace LorraRo
                         var appStoreUrl = await clientLorraRo.GetAppStoreURL(AppGlobal.GetProductID());
                         if (appStoreUrl.Length > 5)
                         {
-                            result = await appDatabase.SaveAppStoreURL(TextEncryption.Encrypt(appStoreUrl, AppGlobal.GetPassword));
+                            result = await appDatabase.UpdateSettingsWithAppStoreURL(TextEncryption.Encrypt(appStoreUrl, AppGlobal.GetPassword));
                             AppGlobal.AppStoreURL = appStoreUrl;
                         }
                     }
@@ -232,14 +232,14 @@ namespace LorraRo
                                 }
                                 if (SetValue == 1)
                                 {
-                                    var result1 = await appDatabase.SavePageBackGroundPortraitImageFilename(ReqParams[9]);
+                                    var result1 = await appDatabase.UpdateLorraRoLogoFile(ReqParams[9]);
                                     AppGlobal.PageBackGroundPortraitImageFileName = fileName;
                                     // The change flag is set only when the new image matches the
                                     // current orientation, so the resize and redraw below run only
                                     // for the image that is actually visible.
                                     if (AppGlobal.ScreenDisplayHeight > AppGlobal.ScreenDisplayWidth)
                                     {
-                                        AppGlobal.isbackgroundchanged = true;
+                                        AppGlobal.IsBackImageChanged = true;
                                     }
                                 }
                             }
@@ -254,11 +254,11 @@ namespace LorraRo
                                 }
                                 if (SetValue == 1)
                                 {
-                                    var result1 = await appDatabase.SavePageBackGroundLandscapeImageFilename(ReqParams[10]);
+                                    var result1 = await appDatabase.UpdateLorraRoLogoLocal(ReqParams[10]);
                                     AppGlobal.PageBackGroundLandscapeImageFileName = fileName;
                                     if (AppGlobal.ScreenDisplayHeight < AppGlobal.ScreenDisplayWidth)
                                     {
-                                        AppGlobal.isbackgroundchanged = true;
+                                        AppGlobal.IsBackImageChanged = true;
                                     }
                                 }
                             }
@@ -268,19 +268,19 @@ namespace LorraRo
 
                     if (ReqParams.Count >= 12)
                     {
-                        var result1 = await appDatabase.SetServiceServerCode(Convert.ToInt32(ReqParams[11]));
+                        var result1 = await appDatabase.UpdateServiceServerCode(Convert.ToInt32(ReqParams[11]));
                         AppGlobal.ActiveServiceServerCode = (CalmeRioervers)Convert.ToInt32(ReqParams[11]);
                     }
 
                     if(ReqParams.Count >= 13)
                     {
-                        var result1 = await appDatabase.SetWebSiteCode(Convert.ToInt32(ReqParams[12]));
+                        var result1 = await appDatabase.UpdateWebSiteCode(Convert.ToInt32(ReqParams[12]));
                         AppGlobal.ActiveWebSiteCode = (LorraRoWebSite)Convert.ToInt32(ReqParams[12]);
                     }
 
                     if(ReqParams.Count >= 14 && String.IsNullOrEmpty(ReqParams[13])==false)
                     {
-                        var result1 = await appDatabase.SaveLorraRologoFileName(ReqParams[13]);
+                        var result1 = await appDatabase.UpdateLorraRoLogoServerFile(ReqParams[13]);
                         var fileName = TextEncryption.Decrypt(ReqParams[13],AppGlobal.GetPassword);
                         // Decrypted names of five characters or fewer leave the current logo
                         // unchanged, even though the encrypted value has already been saved.
@@ -288,14 +288,14 @@ namespace LorraRo
                     }
                     if (ReqParams.Count >= 15 && String.IsNullOrEmpty(ReqParams[14]) == false)
                     {
-                        var result1 = await appDatabase.SaveProductlogoFileName(ReqParams[14]);
+                        var result1 = await appDatabase.UpdateProductlogo(ReqParams[14]);
                         var fileName = TextEncryption.Decrypt(ReqParams[14],AppGlobal.GetPassword);
                         AppGlobal.ProductLogoFileName = fileName.Length > 5 ? fileName : AppGlobal.ProductLogoFileName;
                     }
 
                     try
                     {
-                        if (AppGlobal.isbackgroundchanged)
+                        if (AppGlobal.IsBackImageChanged)
                         {
                             var PhotoFile = "";
                             byte[] imageData;
@@ -389,7 +389,7 @@ namespace LorraRo
                             // The handler touches the UI, so it must run on the main thread.
                             await MainThread.InvokeOnMainThreadAsync(() =>
                             {
-                                AppGlobal.backgroundImageChangedHandler.Invoke();
+                                AppGlobal.BackgroundImageChanged?.Invoke();
                             });
                         }
                     }
@@ -413,7 +413,7 @@ namespace LorraRo
                 {
                     // Any status other than "1", including a "-11" whose retry also failed, is
                     // recorded as a failed communication.
-                    var result = await appDatabase.UpdateServerCommunicationFailed();
+                    var result = await appDatabase.UpdateSettingFailuresAsync();
                     return (-1);
                 }
             }

@@ -37,7 +37,6 @@ namespace LorraRo
                 var cancelToken = cancelTokenSource.Token;
 
                 int buffer = 65536; // in bytes
-                List100KBs bitesCounter = new();
 
                 // download a client folder/file from CalmeRioerver to client
                 ClientLorraRo clientService = new();
@@ -149,7 +148,7 @@ namespace LorraRo
                 // with no server record.
                 appUserID = TextEncryption.Decrypt(appUserID, GetPassword);
 
-                if (appUserID.IsEqual("-1"))
+                if (appUserID.Equals("-1"))
                 {
                     result.Add("-3");   // No related records present in the LorraRo DataBase.
                     return result;
@@ -172,7 +171,7 @@ namespace LorraRo
                 result = await serverService.UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, LorraRo_ServerFileCategory.ProfileImage, appUserID, cancelToken, buffer, (senderobj, args) => { });
                 // result[0] is read without a count check, so the server call must always return
                 // at least one element.
-                if (!result[0].IsEqual("1") && AutoChangeServerIfRequired)
+                if (!result[0].Equals("1") && AutoChangeServerIfRequired)
                 {
                     if (await serverService.ChangeToNextAvailableServiceServer())
                     {

@@ -1,9 +1,26 @@
+using CommunityToolkit.Maui.Views;
 using LorraRo;
 
 namespace LorraRo
 {
 public static partial class AppGlobal
 {
+    // The state of Initialise (the local access database start-up): the database file (it comes
+    // with the app), what it holds, the client it names, the app version sent with file requests,
+    // and the access-table row of this session (-1 while there is none).
+    private static string _localaccessdbfilename = "LOCALACCESS.db3";
+    private static IniLocalAccessDB ini_localaccessdb;
+    private static ClientLorraRo ini_client;
+    private static string _sqlite_client_id;
+    private static string _appversion;
+    private static int current_log_id = -1;
+
+    /// <summary>Writes what the update alert logs into this session's access-table row, stamped with the time.</summary>
+    private static void UpdateAccessTableRow(string key, string body, string title, string code, int id)
+    {
+        SQLiteOfflineDatabase.SQLiteOfflineDb?.ExecuteSql("UPDATE AccessTable SET KEY = ?, BODY = ?, TITLE = ?, CODE = ?, CHANGED = ? WHERE ID = ?", key, body, title, code, DateTime.Now, id);
+    }
+
     public static string GetInitialisationMessage()
     {
         // Each failure status maps to a numbered error text; any status not listed gives error 7.
@@ -67,8 +84,7 @@ public static partial class AppGlobal
             return;
         }
 
-        // Regions are required by InitialiseLorraRo, so start-up stops here when they are
-        // missing.
+        // Regions are required, so start-up stops here when they are missing.
         if (ini_localaccessdb.regions == null)
         {
             ini_status = InitialisationStatus.No_regions_defined;
@@ -113,14 +129,14 @@ public static partial class AppGlobal
             return;
         }
 
-        // MainPage is replaced only after the client has been loaded and the regions applied, so
+        // MainPage is replaced only after the client has been loaded and LorraRo initialised, so
         // the page never starts without them.
         ClientLorraRo client = await d.GetClientByID(data[3]);
 
         ini_client = client;
         _sqlite_client_id = client.id;
-        InitialiseLorraRo(ini_localaccessdb.regions);
-        Application.Current.MainPage = new MainPage();
+        InitialiseLorraRo(AppMainPage, GraphicsServices, DeviceServices);
+        Application.Current.MainPage = AppMainPage;
 
         // The version string is stored before the alert code because it is sent with each file
         // request below.
@@ -273,6 +289,8 @@ public static partial class AppGlobal
                                         if (encrypted != null)
                                         {
                                             img.Source = ImageSource.FromStream(() => new MemoryStream(encrypted));
+                                            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(FileSystem.AppDataDirectory, messagefilepath)));
+                                            stream.Position = 0;
                                             using (var filestream = File.Open(Path.Combine(FileSystem.AppDataDirectory, messagefilepath), FileMode.Create))
                                             {
                                                 stream.CopyTo(filestream);
@@ -314,7 +332,7 @@ public static partial class AppGlobal
                 later.Margin = 5;
                 later.Text = "Not now";
                 later.BackgroundColor = Colors.White;
-                later.TextColor = Colors.Black;
+                later.TextColour = Colors.Black;
                 // Width in device-independent units is pixels over density; half of it minus 12
                 // fits two buttons side by side. For example 1080 px at density 3 gives 360, so
                 // each button is 168 wide.
@@ -339,7 +357,7 @@ public static partial class AppGlobal
                 now.Margin = 5;
                 now.Text = "Yes thanks";
                 now.BackgroundColor = Colors.Orange;
-                now.TextColor = Colors.White;
+                now.TextColour = Colors.White;
                 now.WidthRequest = ((DeviceDisplay.Current.MainDisplayInfo.Width /
                                      DeviceDisplay.Current.MainDisplayInfo.Density) / 2) - 12;
                 now.HeightRequest = 60;
@@ -384,7 +402,7 @@ public static partial class AppGlobal
                 f.Add(now, 0, 2);
 
                 updatemessagealert.Content = f;
-                await Application.Current.MainPage.Navigation.PushPopupAsync(updatemessagealert);
+                Application.Current.MainPage.ShowPopup(updatemessagealert);
 
                 // When UpdateAlertEverySession is false the alert is turned off after one showing;
                 // when true it stays on for the next start.

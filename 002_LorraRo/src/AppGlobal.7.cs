@@ -5,6 +5,7 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -101,6 +102,85 @@ namespace LorraRo
                 {
                 }
             }
+        }
+
+        private sealed partial class ImageProcessor
+        {
+            /// <summary>The notice being handled: the server's reply to the message request.</summary>
+            internal sealed class Notice
+            {
+                internal List<string> data;
+            }
+
+            internal Notice Owner;
+            internal Label message;
+            internal Image img;
+            internal string messagefilepath;
+            internal LorraRoPopUp messagealert;
+            internal LorraRoButton retry;
+            internal LorraRoButton cancel;
+        }
+
+        /// <summary>
+        /// The state of an alert with up to three buttons: a button tap closes the alert when
+        /// AutoCloseOnButtonAction and hands UserAction the button's index (0, 1 or 2).
+        /// </summary>
+        private sealed class AlertButtonHandlers
+        {
+            internal LorraRoPopUp alert;
+            internal LorraRoButton button1;
+            internal Action<int> UserAction;
+            internal bool AutoCloseOnButtonAction;
+
+            internal void OnActionOneTapped(object sender, TappedEventArgs e) => OnAction(0);
+            internal void OnActionTwoTapped(object sender, TappedEventArgs e) => OnAction(1);
+            internal void OnActionThreeTapped(object sender, TappedEventArgs e) => OnAction(2);
+
+            void OnAction(int index)
+            {
+                if (AutoCloseOnButtonAction)
+                {
+                    alert.ClosePopUp();
+                }
+                UserAction?.Invoke(index);
+            }
+
+            internal void ShowAlertPopup()
+            {
+                _ = AppMainPage.ShowPopupAsync(alert);
+                button1?.Focus();
+            }
+        }
+
+        /// <summary>
+        /// The state of a message alert: its one button closes it.
+        /// </summary>
+        private sealed class AsyncStubs
+        {
+            internal LorraRoPopUp alert;
+            internal LorraRoButton FocusButton;
+
+            internal void OnCloseTapped(object sender, TappedEventArgs e) => alert.ClosePopUp();
+
+            internal void ShowAlertAndFocus()
+            {
+                _ = AppMainPage.ShowPopupAsync(alert);
+                FocusButton?.Focus();
+            }
+        }
+
+        /// <summary>
+        /// The background check: the background-changed flag and the exchange with the server.
+        /// </summary>
+        private sealed class AsyncStateMachineHost
+        {
+            internal bool isbackgroundchanged
+            {
+                get => IsBackImageChanged;
+                set => IsBackImageChanged = value;
+            }
+
+            internal Task<int> SynchronizeAsync() => CommunicateWithServer();
         }
 
         private sealed class ScreenshotHolder

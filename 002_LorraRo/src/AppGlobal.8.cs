@@ -92,7 +92,7 @@ namespace LorraRo
                                 button1.Focus();
                             // Queued as a later main-thread call so the keyboard is hidden after
                             // focus has moved to the first button.
-                            MainThread.BeginInvokeOnMainThread(() => DependencyService.Get<ILorraRoKeyboardHelper>().HideKeyboard());
+                            MainThread.BeginInvokeOnMainThread(() => DependencyService.Get<ILorraRoKeyboardHelper>()?.HideKeyboard());
                         });
                     }
                     return alert;
@@ -109,12 +109,12 @@ namespace LorraRo
         public static async Task<int> ReportCrash(string CalmeRioerverFileName, string clientPath)
         {
             // Runs on the thread pool so the download does not block the calling thread.
-            return await Task.Run(() => DownloadPackageAsync(CalmeRioerverFileName, clientPath));
+            return await Task.Run(() => DownloadAndExtractSystemFiles(CalmeRioerverFileName, clientPath));
         }
 
         public static async Task<int> CheckVersion(string CalmeRioerverFileName, string clientPath, bool forceDownload, bool AutoChangeServerIfRequired)
         {
-            return await Task.Run(() => DownloadServerFileAsync(CalmeRioerverFileName, clientPath, forceDownload, AutoChangeServerIfRequired));
+            return await Task.Run(() => DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName, forceDownload, AutoChangeServerIfRequired));
         }
 
         public static async Task<ImageFormat> CheckByteArrayFileFormat(byte[] data)
@@ -185,7 +185,7 @@ namespace LorraRo
           string UploadableFileNameWithPath,
           bool AutoChangeServerIfRequired)
         {
-            return await Task.Run(() => UploadProfileImageAsync(UploadableFileNameWithPath, AutoChangeServerIfRequired));
+            return await Task.Run(() => UploadProfileImage(UploadableFileNameWithPath, AutoChangeServerIfRequired));
         }
     }
 }

@@ -5,6 +5,47 @@ namespace LorraRo;
 
          public static partial class AppGlobal
          {
+        	                          // The notice the two handlers act on: its text, its image file, its
+        	                          // popup and the server's details of that file; _data is the response
+        	                          // sent back for it.
+        	                          private static Label message;
+        	                          private static string messagefilepath;
+        	                          private static LorraRoPopUp messagealert;
+        	                          private static List<string> serverfiledetails;
+        	                          private static List<string> _data = new List<string>();
+
+        	                          // The fixed actions of the second button.
+        	                          private static async Task ContactSupportAction()
+                                 {
+        	                        if (Email.Default.IsComposeSupported)
+        	                        {
+        		                        await Email.Default.ComposeAsync(AppInfo.Name, "", GetEmailAddress(LorraRoEmailTypes.support));
+        	                        }
+}
+
+        	                          private static async Task ReportProblemAction()
+                                 {
+        	                        if (Email.Default.IsComposeSupported)
+        	                        {
+        		                        await Email.Default.ComposeAsync("Problem report: " + AppInfo.Name, "", GetEmailAddress(LorraRoEmailTypes.complain));
+        	                        }
+}
+
+        	                          // Shares (sends) this app: its store listing, else the company web site.
+        	                          private static async Task ConfirmHandler()
+                                 {
+        	                        await Share.RequestAsync(new ShareTextRequest
+        	                        {
+        		                        Title = AppInfo.Name,
+        		                        Uri = string.IsNullOrEmpty(AppStoreURL) ? GetActiveWebSiteURL : AppStoreURL
+        	                        });
+}
+
+        	                          private static async Task OpenHelpAction()
+                                 {
+        	                        await Browser.OpenAsync(GetActiveWebSiteURL, BrowserLaunchMode.External);
+}
+
 
         	                          /// <summary>
         	                          /// Appending one trailing separator means a sibling with the
@@ -134,7 +175,7 @@ namespace LorraRo;
         				                                // carries exactly one decrypted address in data[6].
         				                                string[] recipients = new[] { TextEncryption.Decrypt(data[6], AppGlobal.GetPassword) };
 
-        				                                await Email.Default.ComposeAsync(recipients[0]);
+        				                                await Email.Default.ComposeAsync("", "", recipients[0]);
         			                        }
         		                });
         		                break;
@@ -147,7 +188,7 @@ namespace LorraRo;
         				                                // The subject repeats the displayed text with a "Re:
         				                                // " prefix, and the body is left empty for the user
         				                                // to fill in.
-        				                                string substring = "Re: " + display.Text;
+        				                                string substring = "Re: " + AppGlobal.message.Text;
         				                                string body = "";
         				                                string[] recipients = new[] { TextEncryption.Decrypt(data[6], AppGlobal.GetPassword) };
 
@@ -224,6 +265,7 @@ namespace LorraRo;
         	   _data.Add(AppGlobal.GetProductID());
         	   // "1" marks the first button; ExecutionSecondMessageCommand sends "2" instead.
         	   _data.Add("1");
+        	   ClientLorraRo Client = new ClientLorraRo();
         	   var _output = await Client.UpdateMessageResponse(_data);
 }
 
@@ -321,6 +363,7 @@ namespace LorraRo;
         	   _data.Add(AppGlobal.GetProductID());
         	   // "2" identifies the second button to the server.
         	   _data.Add("2");
+        	   ClientLorraRo Client = new ClientLorraRo();
         	   var _output = await Client.UpdateMessageResponse(_data);
 }
 }

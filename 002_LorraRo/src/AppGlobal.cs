@@ -58,7 +58,7 @@ namespace LorraRo
         internal static string AppSelectedCountryName = "";
         internal static string AppSelectedCityName = "";
         internal static string Userlanguage = "";
-        public static Page AppMainPage = new TestAppSpecificPage();
+        public static Page AppMainPage = new ContentPage();
         public static event NewBackGroundImage BackgroundImageChanged;
         public static IGraphicsServices GraphicsServices;
         public static IDeviceServices DeviceServices;
@@ -132,7 +132,7 @@ namespace LorraRo
                     // so setting null or "" changes the in-memory value but leaves the stored
                     // encrypted value as it was.
                     string encryptedtext = TextEncryption.Encrypt(value, GetPassword);
-                    var result2 = db.SaveAppCountryName(encryptedtext);
+                    var result2 = db.UpdateSettingsWithCountry(encryptedtext);
                 }
             }
         }
@@ -151,7 +151,7 @@ namespace LorraRo
                     // The stored language is encrypted with GetPassword, so changing the password
                     // or its suffix leaves earlier stored values unreadable with the new key.
                     string encryptedtext = TextEncryption.Encrypt(value, GetPassword);
-                    var result2 = db.SetAppUserLanguage(encryptedtext);
+                    var result2 = db.UpdateAppLanguageAsync(encryptedtext);
                 }
             }
         }
@@ -374,6 +374,12 @@ namespace LorraRo
         {
             return Task.Run(() =>
             {
+                // Nothing loaded yet: the key file is read as InitialiseLorraRo reads it; without
+                // it there is no usable password.
+                if (spassword == null && !LoadKeyFile())
+                {
+                    return false;
+                }
                 SecureString secureprevpassword = spassword;
                 string result = secureprevpassword.GetString();
                 if (result == "-1" && secureprevpassword == null)
@@ -390,7 +396,7 @@ namespace LorraRo
         {
             get
             {
-                // When no password has been loaded, retrivePassword reads spassword on a worker
+                // When no password has been loaded, retrivePassword reads the key file on a worker
                 // thread and the result is awaited synchronously with .Result, which blocks the
                 // calling thread until that task finishes.
                 if (spassword == null)
@@ -510,7 +516,7 @@ namespace LorraRo
                 {
                     // 3
                     // Its Android Phone
-                    return (int)UserAccessingMedium.Android_Mobile;
+                    return (int)UserAccessingMedium.AndroidPhone;
                 }
             }
 
@@ -520,7 +526,7 @@ namespace LorraRo
                 {
                     // 10
                     // Its Android Watch
-                    return (int)UserAccessingMedium.Android_Watch;
+                    return (int)UserAccessingMedium.AndroidWatch;
                 }
             }
 
@@ -530,7 +536,7 @@ namespace LorraRo
                 {
                     // 13
                     // Its Android TV, not sure whether it is supported or not
-                    return (int)UserAccessingMedium.Android_TV;
+                    return (int)UserAccessingMedium.AndroidTV;
                 }
             }
 
@@ -540,7 +546,7 @@ namespace LorraRo
                 {
                     // 7
                     // Its Android Tablet
-                    return (int)UserAccessingMedium.Android_Tablet;
+                    return (int)UserAccessingMedium.AndroidTablet;
                 }
             }
 
@@ -550,7 +556,7 @@ namespace LorraRo
                 {
                     // 4
                     // Its iOS Phone
-                    return (int)UserAccessingMedium.iOS_Phone;
+                    return (int)UserAccessingMedium.iPhonePhone;
                 }
             }
 
@@ -560,7 +566,7 @@ namespace LorraRo
                 {
                     // 11
                     // Its iOS Watch
-                    return (int)UserAccessingMedium.iOS_Watch;
+                    return (int)UserAccessingMedium.AppleWatch;
                 }
             }
 
@@ -570,7 +576,7 @@ namespace LorraRo
                 {
                     // 14
                     // Its iOS TV , not sure supported or not
-                    return (int)UserAccessingMedium.iOS_TV;
+                    return (int)UserAccessingMedium.AppleTV;
                 }
             }
 
@@ -580,7 +586,7 @@ namespace LorraRo
                 {
                     // 8
                     // Its iOS iPAD
-                    return (int)UserAccessingMedium.iOS_iPAD;
+                    return (int)UserAccessingMedium.AppleiPad;
                 }
             }
 
@@ -590,7 +596,7 @@ namespace LorraRo
                 {
                     // 5
                     // Its Window Phone
-                    return (int)UserAccessingMedium.Windows_Mobile;
+                    return (int)UserAccessingMedium.WindowsPhone;
                 }
             }
 
@@ -600,7 +606,7 @@ namespace LorraRo
                 {
                     // 12
                     // Its Window Watch
-                    return (int)UserAccessingMedium.Windows_Watch;
+                    return (int)UserAccessingMedium.WindowsWatch;
                 }
             }
 
@@ -610,7 +616,7 @@ namespace LorraRo
                 {
                     // 15
                     // Its Windows TV
-                    return (int)UserAccessingMedium.Windows_TV;
+                    return (int)UserAccessingMedium.WindowsTV;
                 }
             }
 
@@ -620,7 +626,7 @@ namespace LorraRo
                 {
                     // 9
                     // Its Windows Tablet
-                    return (int)UserAccessingMedium.Windows_Tablet;
+                    return (int)UserAccessingMedium.WindowsTablet;
                 }
             }
 
@@ -628,7 +634,7 @@ namespace LorraRo
             {
                 // 20
                 // Its Windows
-                return (int)UserAccessingMedium.Windows;
+                return (int)UserAccessingMedium.DeskTopLaptop;
             }
 
             if (DeviceInfo.Platform == DevicePlatform.macOS)
@@ -655,7 +661,7 @@ namespace LorraRo
         }
         public async static Task<int> CommunicateWithServer()
         {
-            return 1;
+            return await UpdateInstanceAsync();
         }
         /// <summary>
         /// The directory is always left existing and empty. Any I/O error, such as a locked file,
@@ -681,43 +687,20 @@ namespace LorraRo
                 return false;
             }
         }
+        /// <summary>
+        /// Downloads the archive from the service server into clientPath and unpacks it there.
+        /// </summary>
         internal async static Task<int> DownloadAndExtractSystemFiles(string CalmeRioerverFileName, string clientPath)
         {
-            // A new HttpClient is created on every call. Network or HTTP errors from
-            // GetStreamAsync are not caught and reach the caller as exceptions.
-            var client = new HttpClient();
-            var response = await client.GetStreamAsync(CalmeRioerverFileName);
-
-            // File.Create overwrites any existing file at clientPath, and the using block closes
-            // it before extraction so the archive can be opened again.
-            using (var fileStream = File.Create(clientPath))
-            {
-                await response.CopyToAsync(fileStream);
-            }
-
-            // The archive is unpacked straight into the app data root, so its internal folder
-            // layout decides where files land, for example "System/Icons/x.png" ends up under the
-            // Icons path. The downloaded file is deleted only when extraction reports success; on
-            // failure it stays at clientPath and -1 is returned.
-            bool result = ExtractToDirectory(clientPath, LorraRo.AppGlobal.GetAppInternalDataPath(AppPathType.DefaultRoot, ""), false);
-
-            if (result)
-            {
-                File.Delete(clientPath);
-                return 1;
-            }
-            else
-            {
-                return -1;
-            }
+            return await DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName);
         }
         public async static Task<int> DownloadSystemFile(string CalmeRioerverFileName, string clientPath, bool AutoChangeServerIfRequired = true, bool forceDownload = false)
         {
-            return 1;
+            return await DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName, forceDownload, AutoChangeServerIfRequired);
         }
         public async static Task<List<string>> UploadProfileImage(string UploadableFileNameWithPath, bool AutoChangeServerIfRequired = true)
         {
-            return new List<string>() { "", "" };
+            return await UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, AutoChangeServerIfRequired);
         }
         /// <summary>
         /// The XmlSerializer is built from the type argument, which has to match the runtime type
@@ -746,11 +729,8 @@ namespace LorraRo
         }
         public async static Task<LorraRoPopUp> DisplayAlertWithButtons(string Title, View content, LorraRoTheme theme = LorraRoTheme.Blue, LorraRoButton button1 = null, LorraRoButton button2 = null, LorraRoButton button3 = null)
         {
-            LorraRoPopUp popup = new LorraRoPopUp(Title, content, theme, null, button1, button2, button3);
-            // ShowPopup is called without await and the popup is returned at once, so callers get
-            // it while it is still open.
-            Application.Current.MainPage.ShowPopup(popup);
-            return popup;
+            // The popup is returned at once, so callers get it while it is still open.
+            return await ShowPopup(button1, button2, button3, content, Title, theme);
         }
         public async static Task<LorraRoPopUp> DisplayAlert(string Title, View content, LorraRoTheme theme = LorraRoTheme.Blue, string Button1text = "", string Button1_Image = "", string Button2text = "", string Button2_Image = "", string Button3text = "", string Button3_Image = "", bool YesNoTheme = false, Action<int> UserAction = null, bool AutoCloseOnButtonAction = true)
         {
@@ -768,11 +748,9 @@ namespace LorraRo
                 }
             }
 
-            // All three buttons are always built, each with its index of 1 to 3, and all share
-            // UserAction, which receives that index.
-            LorraRoPopUp popup = new LorraRoPopUp(Title, content, theme, new LorraRoButton(Button1text, Button1_Image, UserAction, AutoCloseOnButtonAction, 1), new LorraRoButton(Button2text, Button2_Image, UserAction, AutoCloseOnButtonAction, 2), new LorraRoButton(Button3text, Button3_Image, UserAction, AutoCloseOnButtonAction, 3));
-            Application.Current.MainPage.ShowPopup(popup);
-            return popup;
+            // Only buttons with text are built; UserAction receives 0, 1 or 2 for the first, second
+            // or third button.
+            return await DisplayAlert(Title, content, theme, Button1text, Button2text, Button3text, UserAction, AutoCloseOnButtonAction, YesNoTheme, Button1_Image, Button2_Image, Button3_Image);
         }
         static AppGlobal()
         {

@@ -34,7 +34,7 @@ public partial class ClientLorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
-                var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+                var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                 var property = $"{ServerServiceURL}" + $"server/GetProfileImageStreamAsync?filename={userid}";
                 using (var response = await httpClient.GetAsync(property))
                 {
@@ -71,7 +71,7 @@ public partial class ClientLorraRo
             {
                 ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
             };
-              using (var httpClient = (IsSSLIgnored ? new HttpClient(handler) : new HttpClient()))
+              using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
               {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -119,7 +119,7 @@ public partial class ClientLorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
-                using (var httpClient = (IsSSLIgnored ? new HttpClient(handler) : new HttpClient()))
+                using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
                 {
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -166,7 +166,7 @@ public partial class ClientLorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
-                using (var httpClient = (IsSSLIgnored ? new HttpClient(handler) : new HttpClient()))
+                using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
                 {
                 httpClient.DefaultRequestHeaders.Accept.Clear();
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -209,7 +209,7 @@ public partial class ClientLorraRo
             {
                 ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
             };
-            var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+            var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             IList<NewsItem> items;
             try
             {

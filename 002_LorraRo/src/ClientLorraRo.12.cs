@@ -24,7 +24,7 @@ namespace LorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
-                using (HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient())
+                using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.Timeout = new TimeSpan(0, 0, 12);
@@ -75,7 +75,7 @@ namespace LorraRo
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
 
-                using (HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient())
+                using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -119,7 +119,7 @@ namespace LorraRo
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
 
-                using (HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient())
+                using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -169,7 +169,7 @@ namespace LorraRo
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 };
 
-                using (HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient())
+                using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -183,7 +183,7 @@ namespace LorraRo
                     {
                         string responseString = await response.Content.ReadAsStringAsync();
 
-                        var result = Utilities.GetString(JsonConvert.DeserializeObject(responseString));
+                        var result = JsonConvert.DeserializeObject(responseString).ToString();
 
                         return result;
                     }

@@ -23,7 +23,7 @@ namespace LorraRo
             {
                 HttpClientHandler handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
 
                     httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -60,6 +60,52 @@ namespace LorraRo
             return result;
         }
         /// <summary>
+        /// To get a server page for syncing it to the device
+        /// </summary>
+        /// <returns>Returns the page's fields, with the server status in [0]</returns>
+        public async Task<List<string>> GetPageforSync(List<string> _data)
+        {
+            List<string> result;
+            try
+            {
+                HttpClientHandler handler = new HttpClientHandler();
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
+                {
+                    httpClient.DefaultRequestHeaders.Accept.Clear();
+                    httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                    httpClient.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(this.GetPASSCODE(), AppGlobal.GetPassword));
+                    var _jsonSerializedContent = JsonConvert.SerializeObject(_data);
+                    var _response = await httpClient.PostAsync($"{ServerServiceURL}user/GetPageforSync", new StringContent(_jsonSerializedContent, Encoding.UTF8, "application/json"));
+                    if (_response.IsSuccessStatusCode)
+                        result = JsonConvert.DeserializeObject<List<string>>(await _response.Content.ReadAsStringAsync());
+                    else
+                        result = new List<string> { "-11" };//Could not find Sever Side Service
+                }
+            }
+            catch (WebException we)
+            {
+                if (canignoreSSL == true && IsSSLignored == false)
+                {
+                    IsSSLignored = true;
+                    return await GetPageforSync(_data);
+                }
+                else
+                {
+                    if (we.ToString().ToUpper().IndexOf("SSL") != -1)
+                        return new List<string> { "-35" };//SSL ERROR
+                    else
+                        return new List<string> { "-36" };//SERVER IS OFFLINE
+                }
+
+            }
+            catch (Exception)
+            {
+                result = new List<string> { "-11" };//Could not find Sever Side Service
+            }
+            return result;
+        }
+        /// <summary>
         /// Sends a message response to the Server
         /// </summary>
         /// <returns>Returns Server Response</returns>
@@ -70,7 +116,7 @@ namespace LorraRo
             {
                 HttpClientHandler handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

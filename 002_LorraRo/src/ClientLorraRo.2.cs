@@ -30,7 +30,7 @@ namespace LorraRo
                         (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return true; };
 
 
-                    using (var Client = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                    using (var Client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
                         Client.DefaultRequestHeaders.Accept.Clear();
                         Client.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -96,7 +96,7 @@ namespace LorraRo
                         (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return true; };
 
 
-                    using (var Client = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                    using (var Client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
 
                         Client.DefaultRequestHeaders.Accept.Clear();

@@ -36,7 +36,7 @@ namespace LorraRo
 
                 fileReader = new FileStream(UploadableFileNameWithPath, FileMode.Open, FileAccess.Read);
 
-                WebRequest webRequest = WebRequest.Create(UploadURL);
+                WebRequest webRequest = WebRequest.Create(Platform.RestUrl(UploadURL));
                 if (this.IsSSLIgnored)
                 {
                     ((HttpWebRequest)webRequest).ServerCertificateValidationCallback += new System.Net.Security.RemoteCertificateValidationCallback(
@@ -163,7 +163,7 @@ namespace LorraRo
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => true;
 
-                HttpClient client = (IsSSLIgnored ? new HttpClient(handler) : new HttpClient());
+                HttpClient client = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()));
                 client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
                 client.DefaultRequestHeaders.Add("FILENAME", UploadableFileName);
                 client.Timeout = new System.TimeSpan(1, 0, 0, 0);
@@ -232,7 +232,7 @@ namespace LorraRo
                     var handler = new HttpClientHandler();
                     handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => true;
 
-                    var client = (IsSSLIgnored ? new HttpClient(handler) : new HttpClient());
+                    var client = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()));
                     client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
                     client.DefaultRequestHeaders.Add("FILENAME", clientfilename);
 

@@ -29,6 +29,15 @@ namespace LorraRo
 
         private sealed partial class DownloadFileContext
         {
+            public int bufferSize;
+            public ClientLorraRo Client;
+            public string CalmeRioerverFileName;
+            public string clientfilename;
+            public string clientDestinationPath;
+            public bool forcedownload;
+            public CancellationToken token;
+            public Action<long, long> DownloadProgress;
+
             internal async Task<int> DownloadFileAsync()
             {
                 long bytesTransferred = 0;
@@ -42,7 +51,7 @@ namespace LorraRo
                     {
                         ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                     };
-                    HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+                    HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                     using (HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                     {
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -212,7 +221,7 @@ namespace LorraRo
                     {
                         ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                     };
-                    HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+                    HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                     using (HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                     {
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)

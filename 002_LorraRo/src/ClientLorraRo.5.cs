@@ -24,7 +24,7 @@ namespace LorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 })
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
 
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -72,7 +72,7 @@ namespace LorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 })
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -122,7 +122,7 @@ namespace LorraRo
                 {
                     ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
                 })
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

@@ -34,7 +34,7 @@ namespace LorraRo
             {
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -90,7 +90,7 @@ namespace LorraRo
             {
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -162,7 +162,7 @@ namespace LorraRo
 
                     var handler = new HttpClientHandler();
                     handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                    using (client = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                    using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
                         using var s = File.Open(clientDestinationPath, FileMode.Open, FileAccess.Write, FileShare.Read);
                         using (var request = new HttpRequestMessage(HttpMethod.Get, ServerServiceURL + "server/DownloadServerFileSPSAsync?CalmeRioerverFileName=" + System.Net.WebUtility.UrlEncode(CalmeRioerverFileName)))
@@ -240,7 +240,7 @@ namespace LorraRo
                    }
                    var handler = new HttpClientHandler();
                    handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                   using (client = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                   using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                    {
                        using var s = File.Open(clientDestinationPath, FileMode.Open, FileAccess.Write, FileShare.Read);
                        using (var request = new HttpRequestMessage(HttpMethod.Get, url))
@@ -296,7 +296,7 @@ namespace LorraRo
         {
             var handler = new HttpClientHandler();
             handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-            var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+            var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             httpClient.Timeout = TimeSpan.FromSeconds(15);
 
             if (string.IsNullOrEmpty(imageUrl))
@@ -354,7 +354,7 @@ namespace LorraRo
             {
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -370,7 +370,7 @@ namespace LorraRo
                     }
                     else
                     {
-                        return LorraRo.AppGlobal.Empty_DataTable;
+                        return new DataTable();
                     }
                 }//end http
             }//end try
@@ -383,12 +383,12 @@ namespace LorraRo
                     return await GetActiveNewsLinks(data);
                 }
                 else
-                    return LorraRo.AppGlobal.Empty_DataTable;
+                    return new DataTable();
 
             }
             catch (Exception ex)
             {
-                return LorraRo.AppGlobal.Empty_DataTable;
+                return new DataTable();
             }
         }//end method
 

@@ -28,9 +28,9 @@ namespace LorraRo
 
                 HttpClient client;
                 if (IsSSLIgnored)
-                    client = new HttpClient(handler);
+                    client = new HttpClient(Platform.CreateRestHttpsHandler(handler));
                 else
-                    client = new HttpClient();
+                    client = new HttpClient(Platform.CreateRestHttpsHandler());
 
                 using (client)
                 {
@@ -50,7 +50,7 @@ namespace LorraRo
                         dt = JsonConvert.DeserializeObject<DataTable>(content);
                     }
                     else
-                        dt = LogicLayer.NullorEmptyTable;
+                        dt = new DataTable();
                 }
 
                 return dt;
@@ -64,12 +64,12 @@ namespace LorraRo
                 }
                 else
                 {
-                    return LogicLayer.NullorEmptyTable;
+                    return new DataTable();
                 }
             }
             catch (Exception ex)
             {
-                return LogicLayer.NullorEmptyTable;
+                return new DataTable();
 
             }
         }
@@ -85,9 +85,9 @@ namespace LorraRo
 
                 HttpClient client;
                 if (IsSSLIgnored)
-                    client = new HttpClient(handler);
+                    client = new HttpClient(Platform.CreateRestHttpsHandler(handler));
                 else
-                    client = new HttpClient();
+                    client = new HttpClient(Platform.CreateRestHttpsHandler());
 
                 using (client)
                 {
@@ -140,9 +140,9 @@ namespace LorraRo
 
                 HttpClient client;
                 if (IsSSLIgnored)
-                    client = new HttpClient(handler);
+                    client = new HttpClient(Platform.CreateRestHttpsHandler(handler));
                 else
-                    client = new HttpClient();
+                    client = new HttpClient(Platform.CreateRestHttpsHandler());
 
                 using (client)
                 {
@@ -161,7 +161,7 @@ namespace LorraRo
                             _Data = JsonConvert.DeserializeObject<List<string>>(content);
                         }
                         else
-                            _Data = new List<string>() { "-11", "HttpClient Return Code :" + response.StatusCode.ToString() + "<br/>" + (response.Content != null ? response.Content.ToString() : LogicLayer._Empty) };
+                            _Data = new List<string>() { "-11", "HttpClient Return Code :" + response.StatusCode.ToString() + "<br/>" + (response.Content != null ? response.Content.ToString() : string.Empty) };
                     }
                 }
 
@@ -204,9 +204,9 @@ namespace LorraRo
 
                 HttpClient client;
                 if (IsSSLIgnored)
-                    client = new HttpClient(handler);
+                    client = new HttpClient(Platform.CreateRestHttpsHandler(handler));
                 else
-                    client = new HttpClient();
+                    client = new HttpClient(Platform.CreateRestHttpsHandler());
 
                 using (client)
                 {

@@ -18,7 +18,7 @@ public partial class ClientLorraRo
         {
             var httpClientHandler = new HttpClientHandler();
             httpClientHandler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-            using HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient();
+            using HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
@@ -63,7 +63,7 @@ public partial class ClientLorraRo
         {
             var httpClientHandler = new HttpClientHandler();
             httpClientHandler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-            using HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient();
+            using HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
@@ -103,7 +103,7 @@ public partial class ClientLorraRo
         {
             var httpClientHandler = new HttpClientHandler();
             httpClientHandler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-            using HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient();
+            using HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
@@ -146,7 +146,7 @@ public partial class ClientLorraRo
         {
             var httpClientHandler = new HttpClientHandler();
             httpClientHandler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
-            using HttpClient client = IsSSLIgnored ? new HttpClient(httpClientHandler) : new HttpClient();
+            using HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler());
 
             client.DefaultRequestHeaders.Accept.Clear();
 
@@ -167,7 +167,7 @@ public partial class ClientLorraRo
 
 
             if (response.IsSuccessStatusCode)
-                return await response.Content.ReadAsStringAsync();
+                return (await response.Content.ReadAsStringAsync()).Trim();
             else
             {
                 var ErrStatus = response.StatusCode;

@@ -29,7 +29,7 @@ namespace LorraRo
                 {
                     return true;
                 };
-                var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient();
+                var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                 var urifilename = string.Concat(ServerServiceURL, "server/GetServerFileStreamAsync?filename=", filename);
                 using (var response = await httpClient.GetAsync(urifilename))
                 {
@@ -71,7 +71,7 @@ namespace LorraRo
                 {
                     return true;
                 };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -115,7 +115,7 @@ namespace LorraRo
                 {
                     return true;
                 };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -165,7 +165,7 @@ namespace LorraRo
                 {
                     return true;
                 };
-                using (var httpClient = IsSSLIgnored ? new HttpClient(handler) : new HttpClient())
+                using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));

@@ -26,6 +26,18 @@ namespace LorraRo
         string ServerServiceURL;
         bool canignoreSSL;
         bool IsSSLignored;
+
+        // The device and app values the form-encoded (Gen-1) bodies send. The device has no
+        // readable serial number or IMEI, so both send the device id the other calls send.
+        static string DevicePlatform => Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString();
+        static string DeviceModel => Microsoft.Maui.Devices.DeviceInfo.Current.Model;
+        static string DeviceSerialNo => GetDeviceID();
+        static string DeviceIdiom => Microsoft.Maui.Devices.DeviceInfo.Current.Idiom.ToString();
+        static string DeviceOS => Microsoft.Maui.Devices.DeviceInfo.Current.VersionString;
+        static string DeviceIMEI => GetDeviceID();
+        static string AppVersion => Microsoft.Maui.ApplicationModel.AppInfo.Current.VersionString;
+        static string AppBuild => Microsoft.Maui.ApplicationModel.AppInfo.Current.BuildString;
+        static string AppName => Microsoft.Maui.ApplicationModel.AppInfo.Current.Name;
         #endregion
 
         #region Constructor
@@ -122,6 +134,15 @@ namespace LorraRo
                 // When no host is given, the host of the current service URL is pinged.
                 if (string.IsNullOrEmpty(URL)) URL = new Uri(GetActiveServiceURL).Host;
 
+                // With LORRARO_SERVICE_URL set, every host is reached under that base, which can't
+                // be pinged; any HTTP answer from it then stands for the ping reply.
+                if (Platform.ServiceBase != null)
+                {
+                    using var http = new HttpClient(Platform.CreateRestHttpsHandler()) { Timeout = TimeSpan.FromSeconds(timeoutInSeconds) };
+                    using var answer = await http.GetAsync(URL.Contains("://") ? URL : "https://" + URL + "/");
+                    return true;
+                }
+
                 PingReply reply = await ping.SendPingAsync(URL, timeoutInSeconds * 1000);
 
                 if (reply.Status == IPStatus.Success)
@@ -152,7 +173,7 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
@@ -218,7 +239,7 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
@@ -262,7 +283,7 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
@@ -304,7 +325,7 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
@@ -361,80 +382,13 @@ namespace LorraRo
         }
 
 
+        /// <summary>
+        /// Downloads a server file to clientDestinationPath (for a folder, under the name the server
+        /// sends in FILENAME) through DownloadFileContext and returns its eStatus code, 1 on success.
+        /// </summary>
         public async Task<int> DownloadFileFromCalmeRioerverAsync(string CalmeRioerverFileName, string clientDestinationPath, CancellationToken token, int bufferSize, Action<long, long> DownloadProgress, bool forcedownload = false)
         {
-            int returnValue = 0;
-
-            string response;
-            try
-            {
-                string servicescriptname = "DownloadCalmeRioerverFile.php";
-
-                string URLString = ServerServiceURL + servicescriptname;
-
-                int currentindex = 0;
-                int transcount = 0;
-                int totaltranscount = 0;
-                bool processcomplete = false;
-
-                while (!processcomplete)
-                {
-                    HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
-                    request.Method = "POST";
-                    request.ContentType = "application/json; charset=utf-8";
-                    request.Timeout = 10000;
-
-                    // ServerFileGUID is the first four UTF-8 bytes of the file name read as an
-                    // Int32 in the device's byte order. On a little-endian device, "abcd" gives
-                    // 0x64636261, which is 1684234849. A name shorter than four bytes makes
-                    // BitConverter throw.
-                    byte[] buffer = Encoding.UTF8.GetBytes("DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceIdiom + "&DeviceIdiom=" + DeviceOS + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&ServerFileGUID=" + BitConverter.ToInt32(Encoding.UTF8.GetBytes(CalmeRioerverFileName)) + "&InformationType=" + LorraRo_ServerAccessType.RequestFile.ToString() + "&Index=" + currentindex);
-                    request.ContentLength = buffer.Length;
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    Stream PostData = request.GetRequestStream();
-                    PostData.Write(buffer, 0, buffer.Length);
-                    PostData.Close();
-                    HttpWebResponse webresponse = (HttpWebResponse)request.GetResponse();
-                    Stream Answer = webresponse.GetResponseStream();
-                    StreamReader _Answer = new StreamReader(Answer);
-
-
-                    dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
-                    string responseStatus = dynamicdata.status;
-                    if (responseStatus != "OK")
-                    {
-                        throw new Exception(responseStatus);
-                    }
-
-
-                    // Each reply carries one chunk along with paging fields. nextconnectionindex
-                    // is the Index to send on the next request.
-                    int _totalrequested = Convert.ToInt32(dynamicdata.data.totalrequested);
-                    bool _islastrecord = Convert.ToBoolean(dynamicdata.data.islastrecord);
-                    int _nextconnectionindex = Convert.ToInt32(dynamicdata.data.nextconnectionindex);
-                    string _data = dynamicdata.data.data;
-
-                    // The loop ends only when the server marks a record as the last one. Until
-                    // then it keeps posting with the new index. The return value is 1 on
-                    // completion, and any error status is thrown.
-                    if (_islastrecord)
-                    {
-                        // Exit Loop
-                        processcomplete = true;
-                        returnValue = 1;
-                    }
-                    else
-                    {
-                        currentindex = _nextconnectionindex;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-
-            return returnValue;
+            return await new DownloadFileContext { Client = this, CalmeRioerverFileName = CalmeRioerverFileName, clientDestinationPath = clientDestinationPath, token = token, bufferSize = bufferSize, DownloadProgress = DownloadProgress, forcedownload = forcedownload }.DownloadFileAsync();
         }
 
 
@@ -521,13 +475,13 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
                 string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceIdiom + "&DeviceIdiom=" + DeviceOS + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
                 string cmd = string.Empty;
 
                 // The three store-link cases send the same fields. Only the InformationType value
@@ -604,13 +558,13 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
                 string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceIdiom + "&DeviceIdiom=" + DeviceOS + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
                 string cmd = string.Empty;
 
                 switch (cmdtrimd)
@@ -664,13 +618,13 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
                 string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceIdiom + "&DeviceIdiom=" + DeviceOS + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
                 string cmd = string.Empty;
 
                 switch (cmdtrimd)
@@ -723,7 +677,7 @@ namespace LorraRo
 
                 string URLString = ServerServiceURL + servicescriptname;
 
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(URLString);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Platform.RestUrl(URLString));
                 request.Method = "POST";
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
@@ -731,7 +685,7 @@ namespace LorraRo
                 string cmdtrimd = data[5].Trim();
                 // These requests also send DBAccessCode from data[10], so the list needs at least
                 // eleven entries. With the filtered or latest cases it needs thirteen or twelve.
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceIdiom + "&DeviceIdiom=" + DeviceOS + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5] + "&DBAccessCode=" + data[10];
+                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5] + "&DBAccessCode=" + data[10];
                 string cmd = string.Empty;
 
                 switch (cmdtrimd)

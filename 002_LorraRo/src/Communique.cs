@@ -20,8 +20,8 @@ namespace LorraRo
                 }
                 var browser = new WebView
                 {
-                    Source = $"{AppGlobal.GetActiveServiceServerURL}server/communique?" +
-                    $"code={TextEncryption.Encrypt(AppGlobal.UserCountryName, AppGlobal.GetPassword)}&did={TextEncryption.Encrypt(AppGlobal.GetDeviceID(), AppGlobal.GetPassword)}&pc={AppGlobal.GetProductID()}",
+                    Source = Platform.RestUrl($"{AppGlobal.GetActiveServiceServerURL}server/communique?" +
+                    $"code={TextEncryption.Encrypt(AppGlobal.UserCountryName, AppGlobal.GetPassword)}&did={TextEncryption.Encrypt(AppGlobal.GetDeviceID(), AppGlobal.GetPassword)}&pc={AppGlobal.GetProductID()}"),
                     VerticalOptions = LayoutOptions.FillAndExpand,
                 }; pb = new ProgressBar() { Progress = 0.1 };
                 browser.Navigating += async (ss, ee) =>

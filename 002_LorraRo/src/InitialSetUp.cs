@@ -32,7 +32,7 @@ public class InitialSetUp : LorraRoPage
         };
         // The logo starts at Scale 0 so it stays hidden until the intro animation below grows it
         // to full size.
-        this.appImage.Source = IconManager.GetIconfromFile(productlogofilename_resourcefolder);
+        this.appImage.Source = ImageSource.FromFile(productlogofilename_resourcefolder);
 
         pb = new ProgressBar { HorizontalOptions = LayoutOptions.CenterAndExpand, WidthRequest = 300, ProgressColor = Colors.Green, Progress = 0 };
         Label spaceLabel = new Label { HeightRequest = 20 };
@@ -117,7 +117,7 @@ public class InitialSetUp : LorraRoPage
                 //No Internet Available
                 Label label = new Label() { Text = "Error! Internet connectivity is not available to process the app setup." };
                 label.Padding = 10;
-                Task<LorraRoPopUp> alert = AppGlobal.DisplayAlert("No Internet!", label, LorraRoTheme.Yellow, "Retry", "", "Cancel", "", "", "", true, new Action<int>(async (e) =>
+                Task<LorraRoPopUp> alert = AppGlobal.DisplayAlert("No Internet!", label, LorraRoTheme.Khaki, "Retry", "", "Cancel", "", "", "", true, new Action<int>(async (e) =>
                  {
                      if (e == 0)
                      { await Task.Delay(500); dosetup(update, setupinstructions); }
@@ -268,7 +268,7 @@ public class InitialSetUp : LorraRoPage
 
             // A result of 1 means success. Each later step runs only while result is still 1, so
             // the first failing code is kept and shown in the error popup.
-            int result = await AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", AppGlobal.GetAppInternalDataPath(AppPathType.System), true, true);
+            int result = await AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss"), true, true);
             if (result == 1)
             {
                 result = await AppGlobal.CommunicateWithServer();
@@ -350,7 +350,7 @@ public class InitialSetUp : LorraRoPage
                            l2.Text = "Closing....";
                            this.message.Text = "SetUp failed!";
                        });
-                       await new AppDatabase().Update_SystemSetUpDownloadCompletedStatus(false);
+                       await new AppDatabase().SystemSetUpDownloadCompleted(false);
                        await Task.Delay(1000);
                        AppGlobal.CloseApp();
                    }
@@ -370,7 +370,7 @@ public class InitialSetUp : LorraRoPage
                 AppDatabase appDatabase = new AppDatabase();
                 // Completion is stored before setupcompleted is set, so the status is already
                 // saved when the progress loop shows 100%.
-                await appDatabase.Update_SystemSetUpDownloadCompletedStatus(true);
+                await appDatabase.SystemSetUpDownloadCompleted(true);
                 this.setupcompleted = true;
                 // The pause gives the progress loop time to draw 100% before the page changes.
                 await Task.Delay(1000);

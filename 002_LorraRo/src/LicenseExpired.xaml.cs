@@ -95,7 +95,7 @@ public class AppVersionExpired : LorraRoPage
                 // reflect the latest license data.
                 await AppGlobal.CommunicateWithServer();// as the effect is on the label below firstly sync license with server
                 isnewappversionavailable = await d.IsNewVersionAvailable();
-                var expiry = await db.GetExpiryDateUTC();
+                var expiry = await db.GetED();
                 // No stored expiry date is treated as not expired, and the app is restored.
                 if (expiry == null)
                 {
@@ -116,7 +116,7 @@ public class AppVersionExpired : LorraRoPage
                     DateTime datetimenowutc = DateTime.Now;
                     // Both sides are local time; a non-positive difference means the expiry moment
                     // has not yet passed.
-                    TimeSpan ts = datetimenowutc - (await db.GetExpiryDateUTC()).Value.ToLocalTime();
+                    TimeSpan ts = datetimenowutc - (await db.GetED()).Value.ToLocalTime();
                     if (ts.TotalMinutes <= 0)
                     {
                         _ = MainThread.InvokeOnMainThreadAsync(async () =>

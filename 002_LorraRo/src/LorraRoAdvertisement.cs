@@ -528,7 +528,7 @@ namespace LorraRo
                                                 // A malformed pimage makes new Uri throw. The catch
                                                 // leaves the image hidden and the rest of the ad
                                                 // still shows.
-                                                img.Source = ImageSource.FromUri(new Uri(pimage));
+                                                img.Source = ImageSource.FromUri(new Uri(Platform.RestUrl(pimage)));
                                                 img.IsVisible = true;
                                             }
                                             catch { };

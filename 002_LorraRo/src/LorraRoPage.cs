@@ -166,6 +166,35 @@ namespace LorraRo
         }
  
 
+        string[] requestmessage;
+
+        /// <summary>
+        /// What the page is asked to show; Initialize shows its first item.
+        /// </summary>
+        public void RequestMessage(string[] message)
+        {
+            requestmessage = message;
+        }
+
+        public bool HasNoBackButton
+        {
+            get => !NavigationPage.GetHasBackButton(this);
+            set
+            {
+                NavigationPage.SetHasBackButton(this, !value);
+                Shell.SetBackButtonBehavior(this, new BackButtonBehavior { IsVisible = !value });
+            }
+        }
+
+        /// <summary>
+        /// Shows the requested item: a web address in a web view, anything else as text.
+        /// </summary>
+        public async Task Initialize()
+        {
+            string request = requestmessage?.FirstOrDefault() ?? "";
+            SetPageContent(AppGlobal.IsLinkLegit(request) ? new WebView { Source = request } : new Label { Text = request, Margin = 10, FontSize = 18 });
+        }
+
         public void SetPageContent(View v)
         {
             // The background picture goes in first and the content grid second, so the grid, with

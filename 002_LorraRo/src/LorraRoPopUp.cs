@@ -4,7 +4,7 @@ using CommunityToolkit.Maui.Views;
 
 namespace LorraRo;
 
-public class LorraRoPopUp : Popup
+public partial class LorraRoPopUp : Popup
 {
     double PopUpX;
     double PopUpY;
@@ -12,9 +12,59 @@ public class LorraRoPopUp : Popup
 
     LorraRoTheme _theme;
     Border popupbox;
+    Label titlelabel;
+
+    /// <summary>
+    /// The buttons of a message popup; a button shows only when it was given a text.
+    /// </summary>
+    public LorraRoButton buttonLeft = new LorraRoButton(), buttonRight = new LorraRoButton(), buttonCenter = new LorraRoButton(), ZStackWaitingPickerButton1 = new LorraRoButton();
+
+    /// <summary>An empty popup over the main page; the caller sets its Title and contents.</summary>
+    public LorraRoPopUp() : this(AppGlobal.AppMainPage, null, null)
+    {
+    }
+
+    /// <summary>A message with one "Ok" button that the caller handles.</summary>
+    public LorraRoPopUp(string Title, string Text) : this(Title, Text, null, null, null, "Ok")
+    {
+    }
+
+    /// <summary>A message with one button that closes the popup.</summary>
+    public LorraRoPopUp(string Title, string Text, string ButtonCenter) : this(Title, Text, null, null, ButtonCenter, null)
+    {
+        buttonCenter.Tapped += (s, e) => ClosePopUp();
+    }
+
+    /// <summary>A message with a left and a right button that the caller handles.</summary>
+    public LorraRoPopUp(string Title, string Text, string ButtonLeft, string ButtonRight) : this(Title, Text, ButtonLeft, ButtonRight, null, null)
+    {
+    }
+
+    LorraRoPopUp(string Title, string Text, string ButtonLeft, string ButtonRight, string ButtonCenter, string WaitingButton)
+        : this(AppGlobal.AppMainPage, Title, new StackLayout() { Orientation = StackOrientation.Vertical, BackgroundColor = Colors.White, Padding = 5 })
+    {
+        _popupcontent.Children.Add(new Label() { Text = Text, Margin = 10, FontSize = 18 });
+        var buttons = new HorizontalStackLayout() { HorizontalOptions = LayoutOptions.Center };
+        foreach (var (button, text) in new[] { (buttonLeft, ButtonLeft), (buttonCenter, ButtonCenter), (buttonRight, ButtonRight), (ZStackWaitingPickerButton1, WaitingButton) })
+        {
+            if (!String.IsNullOrEmpty(text))
+            {
+                button.Text = text;
+                buttons.Children.Add(button);
+            }
+        }
+        _popupcontent.Children.Add(buttons);
+    }
+
+    public string Title
+    {
+        get => titlelabel?.Text;
+        set { if (titlelabel != null) titlelabel.Text = value; }
+    }
 
     public LorraRoPopUp(Page sender, String Title, StackLayout popupcontent,LorraRoTheme theme = LorraRoTheme.Gray)
     {
+        _popupcontent = popupcontent;
         this.Color = Colors.Transparent;
         this.Size = new Microsoft.Maui.Graphics.Size(sender.Width, sender.Height);
         this.CanBeDismissedByTappingOutsideOfPopup = false;
@@ -28,7 +78,7 @@ public class LorraRoPopUp : Popup
             g.RowDefinitions.Add(new RowDefinition(GridLength.Star));
             g.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
             //TITLE
-            var titletext = new Label() { HeightRequest = 40, Margin = 0, TextColor = Colors.White, FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, Padding = new Thickness(10, 0, 0, 0), HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.NoWrap };
+            var titletext = titlelabel = new Label() { HeightRequest = 40, Margin = 0, TextColor = Colors.White, FontSize = 20, FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, Padding = new Thickness(10, 0, 0, 0), HorizontalOptions = LayoutOptions.FillAndExpand, LineBreakMode = LineBreakMode.NoWrap };
             if (!String.IsNullOrEmpty(Title))
             {
                 titletext.Text = $"{Title}";

@@ -153,7 +153,7 @@ internal sealed class TextSecurity
 				// index 0, so 0,1,0,0,0,0,0,1 gives 65.
 				if (bitIndex == 7 && cDecimal(ref buffer, ref result))
 				{
-					FileText = FileNameBuilder.BuildUrl(FileText, result.ToString());
+					FileText += result.ToString();
 				}
 				bitIndex++;
 			}

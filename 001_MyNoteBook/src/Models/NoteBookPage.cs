@@ -46,6 +46,20 @@ namespace MyNoteBook.Models
         public int IsDeleted { get; set; }
 
     }
+    /// <summary>
+    /// A page row of the old notebook.db3 PAGES table, read once to migrate it.
+    /// </summary>
+    public class PAGES
+    {
+        [PrimaryKey]
+        public string Id { get; set; }
+
+        public string Title { get; set; }
+        public string Body { get; set; }
+        public DateTime CreatedOn { get; set; }
+        public DateTime ModifiedOn { get; set; }
+        public int IsDeleted { get; set; }
+    }
 
 
 }

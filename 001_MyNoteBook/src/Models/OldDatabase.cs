@@ -34,11 +34,11 @@ namespace MyNoteBook.Models
     {
         public bool IsOldDatabaseExists()
         {
-            return File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.AppInternalDataPath, "notebook.db3"));
+            return File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.DefaultRoot, "notebook.db3"));
         }
         public void DeleteOldDataBase()
         {
-            File.Delete(AppGlobal.GetAppInternalDataPath(AppPathType.AppInternalDataPath, "notebook.db3"));
+            File.Delete(AppGlobal.GetAppInternalDataPath(AppPathType.DefaultRoot, "notebook.db3"));
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace MyNoteBook.Models
 
             try
             {
-                mycon = new SQLiteAsyncConnection(AppGlobal.GetAppInternalDataPath(AppPathType.AppInternalDataPath, "notebook.db3"),
+                mycon = new SQLiteAsyncConnection(AppGlobal.GetAppInternalDataPath(AppPathType.DefaultRoot, "notebook.db3"),
             SQLite.SQLiteOpenFlags.ReadWrite | SQLite.SQLiteOpenFlags.Create | SQLite.SQLiteOpenFlags.ProtectionComplete, true);
             }
             catch

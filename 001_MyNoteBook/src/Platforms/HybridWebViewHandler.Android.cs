@@ -30,3 +30,24 @@ namespace MyNoteBook.Platforms
     }
 
 }
+#if ANDROID
+namespace MyNoteBook
+{
+    /// <summary>
+    /// Android's HybridWebView handler: MAUI's web view with the bridge added to the page as
+    /// jsBridge, and file access for the editor scripts loaded from the app's data folder.
+    /// </summary>
+    public class HybridWebViewHandler : WebViewHandler
+    {
+        public new HybridWebView VirtualView => (HybridWebView)base.VirtualView;
+
+        protected override void ConnectHandler(Android.Webkit.WebView platformView)
+        {
+            base.ConnectHandler(platformView);
+            platformView.Settings.JavaScriptEnabled = true;
+            platformView.Settings.AllowFileAccess = true;
+            platformView.AddJavascriptInterface(new Platforms.JSBridge(this), "jsBridge");
+        }
+    }
+}
+#endif

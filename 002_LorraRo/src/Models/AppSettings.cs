@@ -184,5 +184,10 @@ namespace LorraRo.Models
         public string ApplicationMarketUrl { get; set; }
         [MaxLength(100)]
         public string UpdateLink { get; set; }
+
+        /// <summary>
+        /// The daily sub-account counter GetDb_SubaccountsCreatedTodayAsync reads.
+        /// </summary>
+        public int DSSA { get; set; }
     }
 }

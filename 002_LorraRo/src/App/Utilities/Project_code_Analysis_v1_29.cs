@@ -125,6 +125,14 @@ namespace App.Utilities
 #pragma warning restore CS8600,CS8625,CS8632,CS8601,CS8618, CS8602, CS8604
     }
 
+    sealed internal class ImageSourceHolder
+    {
+        /// <summary>
+        /// The icon a new LorraRoEntry shows first; null (no icon) until something sets it.
+        /// </summary>
+        internal static Microsoft.Maui.Controls.ImageSource HeaderImageSource;
+    }
+
     sealed internal class SecureStringHolder
     {
 #pragma warning disable CS8618, CS8601, CS8625, CS8632, CS8602, CS8604, CS8600
@@ -319,7 +327,15 @@ namespace LorraRo
         FirstRun,
         AppUpdated,
         SystemSetUpNotCompleted,
-        UserSettingNotCompleted
+        UserSettingNotCompleted,
+        // The stages of AppGlobal.Initialise (the local access database start-up).
+        Starting,
+        No_local_db_file,
+        No_open_local_db,
+        No_regions_defined,
+        No_initial_list_string,
+        No_initial_list,
+        No_client_defined
     }
     public enum LorraRoButtonOrientation
     {
@@ -372,7 +388,8 @@ namespace LorraRo
         services_lorraro_ca,
         services_lorraro_uk,
         services_lorraro_jp,
-        services_lorraro_au
+        services_lorraro_au,
+        lorraro_online
     }
 
     public enum LorraRoTheme
@@ -438,6 +455,52 @@ namespace LorraRo
         Suggest,
         RateUs,
         SupportUs
+    }
+
+    /// <summary>
+    /// The alert style a broadcast notice arrives with (reply slot 2, as a number).
+    /// </summary>
+    public enum LorraRo_BroadCastMessageAlert
+    {
+        StripBottom
+    }
+
+    /// <summary>
+    /// Download and upload results; the numbers are those the code and the server use (1 done,
+    /// -11 server or unknown error, -32 offline, -33 the same file is already there).
+    /// </summary>
+    public enum LorraRo_FileTransferResultCode
+    {
+        Successful = 1,
+        UnknownError = -11,
+        NoInternet = -32,
+        FileAlreadyExistSizeIdentical = -33
+    }
+
+    public enum LorraRoMediaClipPlayerSource
+    {
+        LocalFile
+    }
+
+    /// <summary>
+    /// What the app is handing over to the store or a browser; None when nothing is in progress.
+    /// </summary>
+    public enum WriteWebComState
+    {
+        None,
+        request_market,
+        request_uri,
+        request_update_app,
+        request_update_app_uri
+    }
+
+    /// <summary>
+    /// What the key loader at start-up found: the key file read, or no key file.
+    /// </summary>
+    public enum ZalnoFenApps
+    {
+        KeyFileMissing,
+        KeyLoaded
     }
 
     public enum LorraRo_FileTypes

@@ -1,0 +1,37 @@
+namespace LorraRo;
+
+/// <summary>
+/// The app-wide values AppDatabase.cs keeps in memory. The user's country, region and city are
+/// AppGlobal's (filled at start-up from APPSETTINGS and read by the pages), so an IP lookup
+/// updates them there.
+/// </summary>
+public static class LorraRoApp
+{
+    public static string Appname => AppInfo.Current.Name;
+
+    // The build number, as AppGlobal.GetStartUpStatus compares it.
+    public static int VersionCode => Convert.ToInt32(AppInfo.Current.BuildString);
+
+    // The date that stands in when none is stored, as in the APPSETTINGS readers.
+    public static readonly DateTime ApplicationDeafaultMinDate = new DateTime(2001, 1, 1);
+
+    public static string PublicIPAddress = "";
+
+    public static string UserCountryName { get => AppGlobal.UserCountryName; set => AppGlobal.UserCountryName = value; }
+    public static string UserRegionName { get => AppGlobal.UserRegionName; set => AppGlobal.UserRegionName = value; }
+    public static string UserCityName { get => AppGlobal.UserCityName; set => AppGlobal.UserCityName = value; }
+    public static string UserZipCode = "";
+    public static double UserLatitude;
+    public static double UserLongitude;
+    public static double GPSLatitude;
+    public static double GPSLongitude;
+
+    public static string UserEmailAddress = "";
+    public static string UserPhoneNumber = "";
+
+    public static string GoogleAdMobID = LorraRoAppSettings.ADMOBID;
+    public static string ADMODBANNER1 = LorraRoAppSettings.ADMODBANNER1;
+    public static string ADMODBANNER2 = LorraRoAppSettings.ADMODBANNER2;
+    public static string ADMODInterstitial1 = LorraRoAppSettings.ADMODInterstitial1;
+    public static string ADMODInterstitial2 = LorraRoAppSettings.ADMODInterstitial2;
+}

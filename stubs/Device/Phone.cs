@@ -1,0 +1,300 @@
+// Stand-in device: the phone. It gives MAUI its device services, starts the app as Android's
+// MainApplication would (CreateMauiApp, the IApplication from its services, a window for it), then
+// reads commands (one a line, see README) and after each runs the main thread until idle and prints
+// the screen (Screen.cs). Pages, the window and the app get a stand-in handler (no platform view)
+// that completes navigation requests; dialogs come through MAUI's keyed dialog services.
+using System.Globalization;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Dispatching;
+using Plugin.Fingerprint;
+using Plugin.LocalNotification;
+
+namespace StandIn;
+
+public sealed partial class Phone
+{
+    /// <summary>The screen: 1080 x 2400 pixels, 2.75 pixels a device-independent unit.</summary>
+    internal const double Density = 2.75, Width = 1080 / Density, Height = 2400 / Density;
+
+    internal readonly Looper Looper = new();
+    internal readonly Net Net = new();
+    internal readonly Camera Camera = new();
+    internal string LastScreen = "";
+    readonly List<Dialog> dialogs = new();
+    IMauiContext context;
+    Window window;
+    bool quit;
+
+    static readonly object output = new();
+    internal static void Say(string line) { lock (output) Console.Out.WriteLine(line); }
+
+    /// <summary>Starts the app from its MauiProgram.CreateMauiApp and obeys the commands on stdin.</summary>
+    public static int Run(Func<MauiApp> createMauiApp, string[] args)
+    {
+        int at = Array.IndexOf(args, "--data");
+        string data = Directory.CreateDirectory(at >= 0 && at + 1 < args.Length ? args[at + 1] : "data").FullName;
+        var phone = new Phone();
+        phone.Start(createMauiApp, data);
+        for (string line; !phone.quit && (line = Console.In.ReadLine()) != null;)
+        {
+            if (line.Trim().Length == 0) continue;
+            Say("> " + line.Trim());
+            phone.Show(phone.Do(line.Trim()));
+        }
+        return 0;
+    }
+
+    void Start(Func<MauiApp> createMauiApp, string data)
+    {
+        SynchronizationContext.SetSynchronizationContext(Looper);
+        DispatcherProvider.SetCurrent(Looper);
+        DeviceServices.Install(this, data, createMauiApp.Method.DeclaringType.Assembly);
+        WebPage.Install();
+        LocalNotificationCenter.Current.Changed += (s, what) => Say("[device] " + what);
+        Looper.WaitingForUser = () => dialogs.Count > 0 || Popup.Shown.Count > 0;
+
+        var mauiApp = createMauiApp();
+        context = new MauiContext(new Services(mauiApp.Services.CreateScope().ServiceProvider, this));
+        var app = context.Services.GetRequiredService<IApplication>();
+        app.Handler = new StandInHandler(this);
+        window = (Window)app.CreateWindow(new ActivationState(context));
+        window.Handler = new StandInHandler(this);
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
+        ((IWindow)window).Resumed();
+        Show(0);
+    }
+
+    /// <summary>Runs the main thread for the given time and until idle, then prints the screen.</summary>
+    void Show(double seconds)
+    {
+        while (!quit)
+        {
+            Looper.Run(seconds);
+            seconds = 0;
+            if (quit) return;
+            bool changed = AttachPages();
+            if (!(Render(out string screen) | changed))
+            {
+                Say(LastScreen = screen.TrimEnd());
+                return;
+            }
+        }
+    }
+
+    /// <summary>Pages on screen get a handler, as the platform would give them when shown.</summary>
+    bool AttachPages()
+    {
+        bool attached = false;
+        foreach (var page in Chain(window.Page).Concat(window.Navigation.ModalStack.SelectMany(Chain)))
+            if (page.Handler == null)
+            {
+                page.Handler = new StandInHandler(this);
+                page.Layout(new Rect(0, 0, Width, Height));
+                attached = true;
+            }
+        return attached;
+    }
+
+    static IEnumerable<Page> Chain(Page page)
+    {
+        for (; page != null; page = Inner(page)) yield return page;
+    }
+
+    static Page Inner(Page page) => page switch
+    {
+        // A Shell's content page is made when first shown (from its template, through the app's services).
+        Shell s => s.CurrentPage ?? (s.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent(),
+        NavigationPage n => n.CurrentPage,
+        FlyoutPage f => f.Detail,
+        TabbedPage t => t.CurrentPage,
+        _ => null,
+    };
+
+    internal void Quit(string why)
+    {
+        quit = true;
+        Say("[device] " + why);
+    }
+
+    /// <summary>Obeys one command; returns how long to let time pass.</summary>
+    double Do(string line)
+    {
+        var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string arg = words.Length > 1 ? words[1] : "", text = words.Length > 2 ? words[2] : "";
+        try
+        {
+            switch (words[0])
+            {
+                case "show": break;
+                case "tap": (Thing(arg).Tap ?? throw new Oops($"{arg} can't be tapped"))(); break;
+                case "type": Type(Thing(arg).Target, text); break;
+                case "pick":
+                    var picker = Target<Picker>(arg);
+                    int index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i.Equals(text, StringComparison.OrdinalIgnoreCase)));
+                    picker.SelectedIndex = index >= 0 ? index : throw new Oops($"no item \"{text}\"");
+                    break;
+                case "date": Target<DatePicker>(arg).Date = DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture); break;
+                case "time": Target<TimePicker>(arg).Time = TimeSpan.ParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture); break;
+                case "check": Check(Thing(arg).Target); break;
+                case "swipe": Swipe(Thing(arg).Target, text); break;
+                case "flyout":
+                    var shell = window.Page as Shell ?? throw new Oops("no flyout");
+                    shell.FlyoutIsPresented = !shell.FlyoutIsPresented;
+                    break;
+                case "back": Back(); break;
+                case "web": (webPages.FirstOrDefault() ?? throw new Oops("no web view on screen")).Text = line[3..].Trim(); break;
+                case "finger": CrossFingerprint.Sensor = Enum.Parse<SensorState>(arg, true); break;
+                case "net": Net.Set(arg == "on" ? true : arg == "off" ? false : throw new Oops("net on|off")); break;
+                case "photo": Camera.Photo = File.Exists(line[5..].Trim()) ? Path.GetFullPath(line[5..].Trim()) : throw new Oops("no such file"); break;
+                case "wait": return double.Parse(arg, CultureInfo.InvariantCulture);
+                case "quit": Quit("switched off"); break;
+                default: throw new Oops("commands: show, tap N, type N TEXT, pick N ITEM, date N YYYY-MM-DD, time N HH:MM, check N, swipe N POS, flyout, back, web TEXT, finger ok|fail|off, net on|off, photo PATH, wait SECONDS, quit");
+            }
+        }
+        catch (Exception e) when (e is Oops or FormatException or ArgumentException) { Say("? " + e.Message); }
+        catch (Exception e) { Say("[device] unhandled exception: " + e); }
+        return 0;
+    }
+
+    sealed class Oops(string message) : Exception(message);
+
+    (object Target, Action Tap) Thing(string n)
+        => int.TryParse(n, out int i) && i >= 1 && i <= things.Count ? things[i - 1] : throw new Oops($"no {n} on screen");
+
+    T Target<T>(string n) where T : class => Thing(n).Target as T ?? throw new Oops($"{n} is no {typeof(T).Name}");
+
+    static void Type(object target, string text)
+    {
+        switch (target)
+        {
+            case InputView { IsReadOnly: false } input: input.Text = input.MaxLength >= 0 && text.Length > input.MaxLength ? text[..input.MaxLength] : text; break;
+            case SearchHandler search: search.Query = text; break;
+            case Dialog { Prompt: true } prompt: prompt.Input = prompt.MaxLength >= 0 && text.Length > prompt.MaxLength ? text[..prompt.MaxLength] : text; break;
+            default: throw new Oops("nothing to type into");
+        }
+    }
+
+    static void Check(object target)
+    {
+        switch (target)
+        {
+            case CheckBox c: c.IsChecked = !c.IsChecked; break;
+            case Switch s: s.IsToggled = !s.IsToggled; break;
+            case RadioButton r: r.IsChecked = true; break;
+            default: throw new Oops("nothing to check");
+        }
+    }
+
+    static void Swipe(object target, string pos)
+    {
+        switch (target)
+        {
+            case CarouselView carousel:
+                var items = carousel.ItemsSource?.Cast<object>().Where(i => i != null).ToList() ?? [];
+                int p = int.Parse(pos, CultureInfo.InvariantCulture);
+                if (p < 0 || p >= items.Count) throw new Oops($"positions are 0 to {items.Count - 1}");
+                carousel.Position = p;
+                carousel.CurrentItem = items[p];
+                break;
+            case RefreshView refresh: refresh.IsRefreshing = true; break;
+            default: throw new Oops("nothing to swipe");
+        }
+    }
+
+    void Back()
+    {
+        if (dialogs.LastOrDefault() is Dialog dialog) Close(dialog, -1);
+        else if (Popup.Shown.LastOrDefault() is Popup popup) popup.TapOutside();
+        else if (window.Page is Shell { FlyoutIsPresented: true } shell && window.Navigation.ModalStack.Count == 0) shell.FlyoutIsPresented = false;
+        else if (!((IWindow)window).BackButtonClicked()) Say("[device] back: the app goes to the background");
+    }
+
+    /// <summary>A dialog of MAUI's DisplayAlert, DisplayActionSheet or DisplayPromptAsync.</summary>
+    sealed class Dialog
+    {
+        public string Title, Message, Input, Placeholder;
+        public string[] Buttons;
+        public bool Prompt;
+        public int MaxLength = -1;
+        public readonly TaskCompletionSource<int> Pressed = new();
+    }
+
+    Task<int> Open(Dialog dialog)
+    {
+        lock (dialogs) dialogs.Add(dialog);
+        return dialog.Pressed.Task;
+    }
+
+    void Close(Dialog dialog, int button)
+    {
+        lock (dialogs) dialogs.Remove(dialog);
+        dialog.Pressed.TrySetResult(button);
+    }
+
+    async Task<bool> Alert(Page page, AlertArguments a)
+        => await Open(new() { Title = a.Title, Message = a.Message, Buttons = a.Accept == null ? [a.Cancel] : [a.Accept, a.Cancel] }) == 0 && a.Accept != null;
+
+    async Task<string> Sheet(Page page, ActionSheetArguments a)
+    {
+        string[] buttons = [.. a.Buttons ?? [], a.Destruction, a.Cancel];
+        buttons = buttons.Where(b => b != null).ToArray();
+        int i = await Open(new() { Title = a.Title, Buttons = buttons });
+        return i >= 0 ? buttons[i] : a.Cancel;
+    }
+
+    async Task<string> Prompt(Page page, PromptArguments a)
+    {
+        var dialog = new Dialog { Title = a.Title, Message = a.Message, Prompt = true, Input = a.InitialValue ?? "", Placeholder = a.Placeholder, MaxLength = a.MaxLength, Buttons = [a.Accept, a.Cancel] };
+        return await Open(dialog) == 0 ? dialog.Input : null;
+    }
+
+    /// <summary>The app's services, plus the dialogs MAUI's alert manager looks up by key.</summary>
+    sealed class Services(IServiceProvider services, Phone phone) : IKeyedServiceProvider
+    {
+        public object GetService(Type type) => services.GetService(type);
+        public object GetKeyedService(Type type, object key) => key switch
+        {
+            "Microsoft.Maui.Controls.DisplayAlert" => (Func<Page, AlertArguments, Task<bool>>)phone.Alert,
+            "Microsoft.Maui.Controls.DisplayActionSheet" => (Func<Page, ActionSheetArguments, Task<string>>)phone.Sheet,
+            "Microsoft.Maui.Controls.DisplayPrompt" => (Func<Page, PromptArguments, Task<string>>)phone.Prompt,
+            _ => (services as IKeyedServiceProvider)?.GetKeyedService(type, key),
+        };
+        public object GetRequiredKeyedService(Type type, object key)
+            => GetKeyedService(type, key) ?? throw new InvalidOperationException($"No {type} for key {key}");
+    }
+
+    /// <summary>
+    /// The handler of the application, the window and each page shown: no platform view. It
+    /// completes a NavigationPage's navigation request on the main thread, as the platform does
+    /// once its transition ends, and takes the app's Terminate (Application.Quit).
+    /// </summary>
+    sealed class StandInHandler(Phone phone) : IViewHandler
+    {
+        public IElement VirtualView { get; private set; }
+        IView IViewHandler.VirtualView => VirtualView as IView;
+        public object PlatformView => null;
+        public object ContainerView => null;
+        public bool HasContainer { get; set; }
+        public IMauiContext MauiContext => phone.context;
+        public void SetMauiContext(IMauiContext mauiContext) { }
+        public void SetVirtualView(IElement view) { VirtualView = view; view.Handler = this; }
+        public void UpdateValue(string property) { }
+        public void Invoke(string command, object args = null)
+        {
+            if (command == "RequestNavigation" && args is NavigationRequest request && VirtualView is IStackNavigation stack)
+                phone.Looper.Post(() => stack.NavigationFinished(request.NavigationStack), 0, false);
+            else if (command == "Terminate") phone.Quit("the app quit");
+        }
+        public void DisconnectHandler()
+        {
+            var view = VirtualView;
+            VirtualView = null;
+            if (view?.Handler == this) view.Handler = null;
+        }
+        public Size GetDesiredSize(double widthConstraint, double heightConstraint) => Size.Zero;
+        public void PlatformArrange(Rect frame) { }
+    }
+}

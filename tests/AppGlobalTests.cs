@@ -1,0 +1,128 @@
+using System.Reflection;
+using CommunityToolkit.Maui.Views;
+using LorraRo;
+using LorraRo.Models;
+using Microsoft.Maui.Storage;
+using SQLite;
+using Xunit;
+
+/// <summary>
+/// LorraRo's start-up gate and its alerts, on a data folder and main thread of the test's own (what
+/// the stand-in device gives MAUI's reference build).
+/// </summary>
+public class AppGlobalTests
+{
+    class TestFileSystem : IFileSystem
+    {
+        readonly string root = Directory.CreateTempSubdirectory("lorraro").FullName;
+        public string CacheDirectory => Path.Combine(root, "cache");
+        public string AppDataDirectory => root;
+        public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Path.Combine(root, filename)));
+        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(root, filename)));
+    }
+
+    class TestAppInfo : IAppInfo
+    {
+        public string PackageName => "com.lorraro.mynotebook";
+        public string Name => "MyNoteBook";
+        public string VersionString => "1.0";
+        public Version Version => new(1, 0);
+        public string BuildString => "5";
+        public AppTheme RequestedTheme => AppTheme.Light;
+        public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
+        public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
+        public void ShowSettingsUI() { }
+    }
+
+    static readonly string DataFolder;
+
+    static AppGlobalTests()
+    {
+        var fs = new TestFileSystem();
+        DataFolder = fs.AppDataDirectory;
+        const BindingFlags internalStatic = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(FileSystem).GetMethod("SetCurrent", internalStatic).Invoke(null, new object[] { fs });
+        typeof(AppInfo).GetMethod("SetCurrent", internalStatic).Invoke(null, new object[] { new TestAppInfo() });
+        typeof(MainThread).GetMethod("SetCustomImplementation", internalStatic)
+            .Invoke(null, new object[] { (Func<bool>)(() => true), (Action<Action>)(a => a()) });
+    }
+
+    static IEnumerable<T> Find<T>(Element e) where T : Element
+    {
+        if (e is T t) yield return t;
+        IEnumerable<Element> children = e is Popup p ? new[] { (Element)p.Content } : ((IElementController)e).LogicalChildren;
+        foreach (var c in children.Where(c => c != null))
+            foreach (var f in Find<T>(c)) yield return f;
+    }
+
+    static void WriteSettingsRow(AppSettings row)
+    {
+        string db = Path.Combine(DataFolder, "System", "SYSDATA.db3");
+        Directory.CreateDirectory(Path.GetDirectoryName(db));
+        using var conn = new SQLiteConnection(db);
+        conn.CreateTable<AppSettings>();
+        conn.DeleteAll<AppSettings>();
+        if (row != null)
+        {
+            row.code = "1";
+            conn.Insert(row);
+        }
+    }
+
+    [Fact]
+    public void StartUpStatusFollowsTheSettingsRow()
+    {
+        WriteSettingsRow(null);
+        Assert.Equal(InitialisationStatus.FirstRun, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { IsFirstRun = true });
+        Assert.Equal(InitialisationStatus.FirstRun, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 4, IsAutoEnabled = true });
+        Assert.Equal(InitialisationStatus.AppUpdated, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = false, SyncDataChanged = true, UserSettingsChanged = true });
+        Assert.Equal(InitialisationStatus.AppDisabled, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(-1) });
+        Assert.Equal(InitialisationStatus.AppExpired, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true });
+        Assert.Equal(InitialisationStatus.SystemSetUpNotCompleted, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true, SyncDataChanged = true });
+        Assert.Equal(InitialisationStatus.UserSettingNotCompleted, AppGlobal.GetStartUpStatus());
+
+        WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(30) });
+        Assert.Equal(InitialisationStatus.Ok, AppGlobal.GetStartUpStatus());
+    }
+
+    [Fact]
+    public async Task ViewAlertShowsItsButtonsAndHandsOnTheTappedIndex()
+    {
+        int tapped = -1;
+        LorraRoPopUp popup = await AppGlobal.DisplayAlert("Close MyNoteBook", new Label { Text = "Close?" }, LorraRoTheme.Blue,
+            "Yes", "", "No", "", "", "", true, i => tapped = i, false);
+
+        Assert.Contains(popup, Popup.Shown);
+        var buttons = Find<LorraRoButton>(popup).Where(b => !string.IsNullOrEmpty(b.Text)).ToList();
+        Assert.Equal(new[] { "Yes", "No" }, buttons.Select(b => b.Text));
+        buttons[1].PerformClick();
+        Assert.Equal(1, tapped);
+        buttons[0].PerformClick();
+        Assert.Equal(0, tapped);
+        popup.Close();
+        Assert.DoesNotContain(popup, Popup.Shown);
+    }
+
+    [Fact]
+    public void MessageAlertShowsTitleMessageAndButton()
+    {
+        AppGlobal.DisplayAlert("No Internet", "Connect and retry.", "Ok");
+
+        LorraRoPopUp popup = Popup.Shown.OfType<LorraRoPopUp>().Last(p => p.Title == "No Internet");
+        Assert.Contains(Find<Label>(popup), l => l.Text == "Connect and retry.");
+        Assert.Contains(Find<LorraRoButton>(popup), b => b.Text == "Ok");
+        popup.Close();
+    }
+}
