@@ -84,7 +84,7 @@ namespace MyNoteBook
                             // Task alerts are switched on and setup is marked complete only after
                             // the migration step, since the calls are awaited in this order.
                             await MyGlobal.MyDatabase.SetTaskAlertStatus(true);
-                            await new AppDatabase().Update_UserSetUpCompletedStatus(true);
+                            await new AppDatabase().UserSetUpCompleted(true);
                             
                         });
 

@@ -1072,7 +1072,7 @@ namespace MyNoteBook
                     AppDatabase db = new AppDatabase();
                     ClientLorraRo client = new ClientLorraRo();
                     List<string> data = new List<string>();
-                    var date = await db.GetLastDATASyncedUpto();
+                    var date = await db.GetLastSyncedDay();
                     // With no stored watermark the window starts at 1 January 2001, so a first
                     // sync asks the server for every page changed since then.
                     DateTime syncfrom = new DateTime(2001, 1, 1, 0, 0, 0);
@@ -1380,8 +1380,8 @@ namespace MyNoteBook
                     IsSyncing = false;
                     // The watermark only advances after every upload and download succeeded; each
                     // failure path returns before this, so the same window is retried next time.
-                    await db.UpdateLastDataSyncedUpto(synctillnow);
-                    await db.UpdateLastDataSyncedOn(synctillnow);
+                    await db.Upd_appsetting_SU(synctillnow);
+                    await db.Upd_appsetting_SO(synctillnow);
                     MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         processing.IsAnimationPlaying = false;
@@ -1653,7 +1653,7 @@ namespace MyNoteBook
             };
             syncinfo.Clicked += async (s, e) =>
             {
-                var lastsync = await new AppDatabase().GetLastDATASyncedOn();
+                var lastsync = await new AppDatabase().GetLoggedInDateTime();
 
                 if (lastsync != null && lastsync.HasValue)
                 {
@@ -2157,7 +2157,7 @@ namespace MyNoteBook
             {
                 try
                 {
-                    var data = await new AppDatabase().GetLastDATASyncedOn();
+                    var data = await new AppDatabase().GetLoggedInDateTime();
                     MainThread.InvokeOnMainThreadAsync(async () =>
                     {
                         // A null value means no sync has ever completed. The stored time is UTC

@@ -214,7 +214,7 @@ public class Settings : LorraRoPage
 								    await db.SetAppPassword(TextEncryption.Encrypt(password1.Text, AppGlobal.GetPassword));
 							    }
 
-							    await db.Update_UserSetUpCompletedStatus(true);
+							    await db.UserSetUpCompleted(true);
 							    // Waits half a second after saving and before closing the popup
 							    // and replacing the main page.
 							    await Task.Delay(500);
@@ -282,7 +282,7 @@ public class Settings : LorraRoPage
 								await db.SetAppPassword(TextEncryption.Encrypt(password1.Text, AppGlobal.GetPassword));
 							}
 
-							await db.Update_UserSetUpCompletedStatus(true);
+							await db.UserSetUpCompleted(true);
 							await Task.Delay(500);
 							alert.ClosePopUp();
 							if (string.IsNullOrEmpty(await db.GetSecurityQuestion1()))
@@ -324,7 +324,7 @@ public class Settings : LorraRoPage
 				}
 
 				// The setup-completed flag is set after the new secret is written.
-				await db.Update_UserSetUpCompletedStatus(true);
+				await db.UserSetUpCompleted(true);
 				if(string.IsNullOrEmpty(await db.GetSecurityQuestion1()))
 				{
 					Application.Current.MainPage = new SecurityQuestions(false);

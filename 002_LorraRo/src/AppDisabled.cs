@@ -54,7 +54,7 @@ public class AppDisabled : LorraRoPage
 				// The result of CommunicateWithServer is not used; the enabled check reads the
 				// local database, so the server exchange has to finish first to bring it up to
 				// date.
-				if (await db.IsAppEnabled())
+				if (await db.CheckAndMigrateTablesAsync())
 				{
 					// Setting MainPage must happen on the UI thread because this code runs on a
 					// thread-pool task; if neither appshell nor page is given, the screen stays as
