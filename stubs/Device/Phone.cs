@@ -61,6 +61,7 @@ public sealed partial class Phone
         app.Handler = new StandInHandler(this);
         window = (Window)app.CreateWindow(new ActivationState(context));
         window.Handler = new StandInHandler(this);
+        ((IWindow)window).FrameChanged(new Rect(0, 0, Width, Height));
         ((IWindow)window).Created();
         ((IWindow)window).Activated();
         ((IWindow)window).Resumed();
@@ -136,8 +137,14 @@ public sealed partial class Phone
                     int index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i.Equals(text, StringComparison.OrdinalIgnoreCase)));
                     picker.SelectedIndex = index >= 0 ? index : throw new Oops($"no item \"{text}\"");
                     break;
-                case "date": Target<DatePicker>(arg).Date = DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture); break;
-                case "time": Target<TimePicker>(arg).Time = TimeSpan.ParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture); break;
+                case "date":
+                    var datePicker = Target<DatePicker>(arg);
+                    datePicker.Date = DateTime.TryParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : throw new Oops("date N YYYY-MM-DD");
+                    break;
+                case "time":
+                    var timePicker = Target<TimePicker>(arg);
+                    timePicker.Time = TimeSpan.TryParseExact(text, @"h\:mm", CultureInfo.InvariantCulture, out var time) ? time : throw new Oops("time N HH:MM");
+                    break;
                 case "check": Check(Thing(arg).Target); break;
                 case "swipe": Swipe(Thing(arg).Target, text); break;
                 case "flyout":
@@ -145,16 +152,16 @@ public sealed partial class Phone
                     shell.FlyoutIsPresented = !shell.FlyoutIsPresented;
                     break;
                 case "back": Back(); break;
-                case "web": (webPages.FirstOrDefault() ?? throw new Oops("no web view on screen")).Text = line[3..].Trim(); break;
-                case "finger": CrossFingerprint.Sensor = Enum.Parse<SensorState>(arg, true); break;
+                case "web": (webPages.FirstOrDefault() ?? throw new Oops("no web view on screen"))(line[3..].Trim()); break;
+                case "finger": CrossFingerprint.Sensor = Enum.TryParse(arg, true, out SensorState sensor) ? sensor : throw new Oops("finger ok|fail|off"); break;
                 case "net": Net.Set(arg == "on" ? true : arg == "off" ? false : throw new Oops("net on|off")); break;
                 case "photo": Camera.Photo = File.Exists(line[5..].Trim()) ? Path.GetFullPath(line[5..].Trim()) : throw new Oops("no such file"); break;
-                case "wait": return double.Parse(arg, CultureInfo.InvariantCulture);
+                case "wait": return double.TryParse(arg, CultureInfo.InvariantCulture, out double seconds) && seconds >= 0 ? seconds : throw new Oops("wait SECONDS");
                 case "quit": Quit("switched off"); break;
                 default: throw new Oops("commands: show, tap N, type N TEXT, pick N ITEM, date N YYYY-MM-DD, time N HH:MM, check N, swipe N POS, flyout, back, web TEXT, finger ok|fail|off, net on|off, photo PATH, wait SECONDS, quit");
             }
         }
-        catch (Exception e) when (e is Oops or FormatException or ArgumentException) { Say("? " + e.Message); }
+        catch (Oops e) { Say("? " + e.Message); }
         catch (Exception e) { Say("[device] unhandled exception: " + e); }
         return 0;
     }
@@ -194,8 +201,7 @@ public sealed partial class Phone
         {
             case CarouselView carousel:
                 var items = carousel.ItemsSource?.Cast<object>().Where(i => i != null).ToList() ?? [];
-                int p = int.Parse(pos, CultureInfo.InvariantCulture);
-                if (p < 0 || p >= items.Count) throw new Oops($"positions are 0 to {items.Count - 1}");
+                if (!int.TryParse(pos, out int p) || p < 0 || p >= items.Count) throw new Oops($"positions are 0 to {items.Count - 1}");
                 carousel.Position = p;
                 carousel.CurrentItem = items[p];
                 break;
@@ -239,8 +245,7 @@ public sealed partial class Phone
 
     async Task<string> Sheet(Page page, ActionSheetArguments a)
     {
-        string[] buttons = [.. a.Buttons ?? [], a.Destruction, a.Cancel];
-        buttons = buttons.Where(b => b != null).ToArray();
+        var buttons = (a.Buttons ?? []).Append(a.Destruction).Append(a.Cancel).Where(b => b != null).ToArray();
         int i = await Open(new() { Title = a.Title, Buttons = buttons });
         return i >= 0 ? buttons[i] : a.Cancel;
     }

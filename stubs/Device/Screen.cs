@@ -14,7 +14,7 @@ namespace StandIn;
 public sealed partial class Phone
 {
     readonly List<(object Target, Action Tap)> things = new();
-    readonly List<WebPage> webPages = new();
+    readonly List<Action<string>> webPages = new();
     static readonly ConditionalWeakTable<BindableObject, Dictionary<object, View>> realised = new();
     static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.NonPublic | BindingFlags.Instance);
     StringBuilder text = new();
@@ -29,7 +29,7 @@ public sealed partial class Phone
         text.Clear();
         attached = false;
         var modal = window.Navigation.ModalStack.LastOrDefault();
-        var page = Chain(modal ?? window.Page).Last();
+        var page = Chain(modal ?? window.Page).LastOrDefault() ?? new ContentPage { Title = "(no page)" };
         var shell = modal == null ? window.Page as Shell : null;
         var popup = Popup.Shown.LastOrDefault();
         Dialog dialog;
@@ -81,8 +81,8 @@ public sealed partial class Phone
         Action tap = !tapsTaken && e is View v && Taps(v).Any() ? () => Tap(v) : null;
         switch (e)
         {
-            case Label l: Leaf(e, l.FormattedText?.ToString() ?? l.Text, tap); return;
-            case Image i: Leaf(e, "image: " + Name(i.Source), tap); return;
+            case Label l: Leaf(e, (l.FormattedText?.ToString() ?? l.Text)?.Trim(), tap); return;
+            case Image i: Leaf(e, Name(i.Source) is { Length: > 0 } name ? "image: " + name : tap != null ? "image" : null, tap); return;
             case Button b: Thing(b, "button: " + b.Text, () => Press(b)); return;
             case ImageButton b: Thing(b, "image button: " + Name(b.Source), () => Press(b)); return;
             case InputView input:
@@ -98,9 +98,11 @@ public sealed partial class Phone
             case RadioButton r: Thing(r, $"radio: ({(r.IsChecked ? "x" : " ")}) {r.Content}", () => Check(r)); return;
             case WebView w:
                 if (w.Handler == null) { w.ToHandler(context); attached = true; }
-                var page = w.Handler?.PlatformView as WebPage;
-                if (usable && page != null) webPages.Add(page);
-                Line($"web: \"{page?.Text}\"" + (w.Source is UrlWebViewSource u ? " at " + u.Url : ""));
+                // The editor is the platform view's Text: the device's WebPage, or the app's own stand-in page.
+                var page = w.Handler?.PlatformView;
+                var editor = page?.GetType().GetProperty("Text", typeof(string));
+                if (usable && editor?.CanWrite == true) webPages.Add(text => editor.SetValue(page, text));
+                Line($"web: \"{editor?.GetValue(page)}\"" + (w.Source is UrlWebViewSource u ? " at " + u.Url : ""));
                 return;
             case CarouselView c:
                 var slides = Realise(c, c.ItemTemplate, c.ItemsSource);
@@ -182,7 +184,7 @@ public sealed partial class Phone
     {
         FileImageSource f => Path.GetFileName(f.File),
         UriImageSource u => u.Uri?.ToString(),
-        null => "(none)",
+        null => null,
         _ => "(picture)",
     };
 

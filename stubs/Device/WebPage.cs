@@ -1,8 +1,9 @@
-// Stand-in device: the web view's platform view, a page with one editable text (the editor).
-// MAUI's WebViewHandler, and so any handler derived from it (MyNoteBook's HybridWebViewHandler),
-// gets it from PlatformViewFactory. When a source loads, the page's onload calls the bridge (the
-// view's InvokeAction(string)) with "loaded"; the script `setcontents("…")` sets the text and
-// `getcontents();` sends it back through the bridge; the `web TEXT` command sets it as typing would.
+// Stand-in device: the web view's platform view, a page with one editable text (the editor), which
+// MAUI's WebViewHandler (and any handler derived from it) gets from PlatformViewFactory. When a
+// source loads, the page's onload calls the bridge (the view's InvokeAction(string)) with "loaded";
+// the script `setcontents("…")` sets the text and `getcontents();` sends it back through the bridge.
+// The screen shows Text and `web TEXT` sets it, as typing would; a handler with a stand-in page of
+// its own (MyNoteBook's) is read and typed into the same way, through its page's Text.
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.RegularExpressions;
@@ -10,7 +11,7 @@ using Microsoft.Maui.Handlers;
 
 namespace StandIn;
 
-public sealed class WebPage
+sealed class WebPage
 {
     readonly IWebView view;
     WebPage(IWebView view) => this.view = view;
@@ -30,8 +31,11 @@ public sealed class WebPage
 
     void Load()
     {
-        string url = (view.Source as UrlWebViewSource)?.Url ?? "about:blank";
+        string url = (view.Source as UrlWebViewSource)?.Url ?? "about:blank", html = (view.Source as HtmlWebViewSource)?.Html ?? "";
         if (view.Source == null || view.Navigating(WebNavigationEvent.NewPage, url)) return;
+        // The editor starts with what the page's body holds, scripts left out.
+        var body = Regex.Match(html, "<body[^>]*>(.*?)(</body>|$)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+        Text = Regex.Replace(body.Success ? body.Groups[1].Value : html, "<script.*?</script>|</?textarea[^>]*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase).Trim();
         view.Navigated(WebNavigationEvent.NewPage, url, WebNavigationResult.Success);
         Bridge("loaded");
     }
