@@ -302,7 +302,7 @@ public class InitialSetUp : LorraRoPage
             {
                 result = await AppGlobal.DownloadAndExtractSystemFiles("s1217e710322c38a744d5.pss", AppGlobal.GetAppInternalDataPath(AppPathType.Editor));
             }
-            if (setupinstructions.AdditionalFilesToDownload is not null)
+            if ((result == 1) && setupinstructions.AdditionalFilesToDownload is not null)
             {
                 // Stops at the first extra file that fails, and its code stays in result.
                 foreach (string file in setupinstructions.AdditionalFilesToDownload)

@@ -114,6 +114,19 @@ public sealed partial class Phone
         _ => null,
     };
 
+    /// <summary>
+    /// A try that begins behind the licence check: the named page of the app (made through its
+    /// services) takes the screen; what was on screen goes.
+    /// </summary>
+    void OpenPage(string name)
+    {
+        Type type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null && t.IsSubclassOf(typeof(Page)))
+            ?? throw new Oops($"no page {name}");
+        dialogs.Clear();
+        Popup.Shown.Clear();
+        window.Page = (Page)ActivatorUtilities.CreateInstance(context.Services, type);
+    }
+
     internal void Quit(string why)
     {
         quit = true;
@@ -158,6 +171,7 @@ public sealed partial class Phone
                 case "photo": Camera.Photo = File.Exists(line[5..].Trim()) ? Path.GetFullPath(line[5..].Trim()) : throw new Oops("no such file"); break;
                 case "wait": return double.TryParse(arg, CultureInfo.InvariantCulture, out double seconds) && seconds >= 0 ? seconds : throw new Oops("wait SECONDS");
                 case "quit": Quit("switched off"); break;
+                case "open": OpenPage(arg); break;
                 default: throw new Oops("commands: show, tap N, type N TEXT, pick N ITEM, date N YYYY-MM-DD, time N HH:MM, check N, swipe N POS, flyout, back, web TEXT, finger ok|fail|off, net on|off, photo PATH, wait SECONDS, quit");
             }
         }
