@@ -1,0 +1,81 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// The service server stand-in (stubs/Server) on a free loopback port, with a data folder of its
+/// own, for the tests of one collection.
+/// </summary>
+public sealed class ServiceServer : IDisposable
+{
+    public readonly string Url, DataFolder = Directory.CreateTempSubdirectory("server").FullName;
+    readonly Process process;
+
+    public ServiceServer()
+    {
+        var port = new TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port;
+        port.Stop();
+        process = Harness.Start("stubs/Server/bin/Debug/net10.0/Server.dll", $"--urls {Url} --data {DataFolder}", null);
+        using var http = new HttpClient();
+        for (int i = 0; i < 100; i++)
+        {
+            try { if (http.GetAsync(Url + "/server/ping").Result.IsSuccessStatusCode) return; }
+            catch (AggregateException) { }
+            Thread.Sleep(100);
+        }
+        throw new Exception("the service server did not start");
+    }
+
+    public void Dispose() { process.Kill(true); process.WaitForExit(); }
+}
+
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<ServiceServer> { }
+
+public static class Harness
+{
+    public static readonly string Root = FindRoot();
+
+    static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "MyNoteBook.sln"))) dir = dir.Parent;
+        return dir.FullName;
+    }
+
+    internal static Process Start(string dll, string args, string serverUrl)
+    {
+        var info = new ProcessStartInfo("dotnet", $"{Path.Combine(Root, dll)} {args}")
+        {
+            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+        };
+        if (serverUrl != null) info.Environment["LORRARO_SERVICE_URL"] = serverUrl;
+        var process = Process.Start(info);
+        process.ErrorDataReceived += (s, e) => { };
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    /// <summary>
+    /// Runs the stand-in phone (stubs/Device) on the data folder with the commands, one a line, then
+    /// quits it; returns all it printed.
+    /// </summary>
+    public static string Phone(string commands, string dataFolder = null, string serverUrl = null, int seconds = 180)
+    {
+        dataFolder ??= Directory.CreateTempSubdirectory("phone").FullName;
+        using var process = Start("stubs/Device/bin/Debug/net10.0/Device.dll", $"--data {dataFolder}", serverUrl);
+        var output = process.StandardOutput.ReadToEndAsync();
+        process.StandardInput.Write(commands.Trim() + "\nquit\n");
+        process.StandardInput.Close();
+        if (!process.WaitForExit(seconds * 1000)) { process.Kill(true); throw new TimeoutException(output.IsCompleted ? output.Result : "the phone hung"); }
+        return output.Result;
+    }
+
+    /// <summary>The screens printed after each command, the start's first and the quit last.</summary>
+    public static string[] Screens(string transcript) => transcript.Split("\n> ");
+}
