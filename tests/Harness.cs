@@ -20,7 +20,7 @@ public sealed class ServiceServer : IDisposable
         port.Start();
         Url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port;
         port.Stop();
-        process = Harness.Start("stubs/Server/bin/Debug/net10.0/Server.dll", $"--urls {Url} --data {DataFolder}", null);
+        process = Harness.Start("Server", $"--urls {Url} --data {DataFolder}", null);
         using var http = new HttpClient();
         for (int i = 0; i < 100; i++)
         {
@@ -48,9 +48,13 @@ public static class Harness
         return dir.FullName;
     }
 
-    internal static Process Start(string dll, string args, string serverUrl)
+    /// <summary>Starts a stand-in program (Device or Server) from where this build put it.</summary>
+    internal static Process Start(string program, string args, string serverUrl)
     {
-        var info = new ProcessStartInfo("dotnet", $"{Path.Combine(Root, dll)} {args}")
+        // Built beside the tests with --artifacts-path, else in the program's own bin folder.
+        string dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", program, "debug", program + ".dll"));
+        if (!File.Exists(dll)) dll = Path.Combine(Root, "stubs", program, "bin", "Debug", "net10.0", program + ".dll");
+        var info = new ProcessStartInfo("dotnet", $"{dll} {args}")
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
         };
@@ -68,7 +72,7 @@ public static class Harness
     public static string Phone(string commands, string dataFolder = null, string serverUrl = null, int seconds = 180)
     {
         dataFolder ??= Directory.CreateTempSubdirectory("phone").FullName;
-        using var process = Start("stubs/Device/bin/Debug/net10.0/Device.dll", $"--data {dataFolder}", serverUrl);
+        using var process = Start("Device", $"--data {dataFolder}", serverUrl);
         var output = process.StandardOutput.ReadToEndAsync();
         process.StandardInput.Write(commands.Trim() + "\nquit\n");
         process.StandardInput.Close();
