@@ -1,8 +1,6 @@
-using System.Reflection;
 using CommunityToolkit.Maui.Views;
 using LorraRo;
 using LorraRo.Models;
-using Microsoft.Maui.Storage;
 using SQLite;
 using Xunit;
 
@@ -12,40 +10,9 @@ using Xunit;
 /// </summary>
 public class AppGlobalTests
 {
-    class TestFileSystem : IFileSystem
-    {
-        readonly string root = Directory.CreateTempSubdirectory("lorraro").FullName;
-        public string CacheDirectory => Path.Combine(root, "cache");
-        public string AppDataDirectory => root;
-        public Task<Stream> OpenAppPackageFileAsync(string filename) => Task.FromResult<Stream>(File.OpenRead(Path.Combine(root, filename)));
-        public Task<bool> AppPackageFileExistsAsync(string filename) => Task.FromResult(File.Exists(Path.Combine(root, filename)));
-    }
-
-    class TestAppInfo : IAppInfo
-    {
-        public string PackageName => "com.lorraro.mynotebook";
-        public string Name => "MyNoteBook";
-        public string VersionString => "1.0";
-        public Version Version => new(1, 0);
-        public string BuildString => "5";
-        public AppTheme RequestedTheme => AppTheme.Light;
-        public AppPackagingModel PackagingModel => AppPackagingModel.Packaged;
-        public LayoutDirection RequestedLayoutDirection => LayoutDirection.LeftToRight;
-        public void ShowSettingsUI() { }
-    }
-
     static readonly string DataFolder;
 
-    static AppGlobalTests()
-    {
-        var fs = new TestFileSystem();
-        DataFolder = fs.AppDataDirectory;
-        const BindingFlags internalStatic = BindingFlags.NonPublic | BindingFlags.Static;
-        typeof(FileSystem).GetMethod("SetCurrent", internalStatic).Invoke(null, new object[] { fs });
-        typeof(AppInfo).GetMethod("SetCurrent", internalStatic).Invoke(null, new object[] { new TestAppInfo() });
-        typeof(MainThread).GetMethod("SetCustomImplementation", internalStatic)
-            .Invoke(null, new object[] { (Func<bool>)(() => true), (Action<Action>)(a => a()) });
-    }
+    static AppGlobalTests() => DataFolder = MauiServices.DataFolder;
 
     static IEnumerable<T> Find<T>(Element e) where T : Element
     {

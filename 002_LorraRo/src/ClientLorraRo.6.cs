@@ -155,16 +155,14 @@ namespace LorraRo
                     {
                         int p2 = CalmeRioerverFileName.LastIndexOf('/');
                         clientfilename = CalmeRioerverFileName.Substring(p2 + 1);
-                        if(clientDestinationPath.EndsWith("\\")==false)
-                            clientDestinationPath = clientDestinationPath + "\\";
-                        clientDestinationPath = clientDestinationPath + clientfilename;
+                        clientDestinationPath = Path.Combine(clientDestinationPath, clientfilename);
                     }
 
                     var handler = new HttpClientHandler();
                     handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
                     using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
-                        using var s = File.Open(clientDestinationPath, FileMode.Open, FileAccess.Write, FileShare.Read);
+                        using var s = File.Open(clientDestinationPath, FileMode.Create, FileAccess.Write, FileShare.Read);
                         using (var request = new HttpRequestMessage(HttpMethod.Get, ServerServiceURL + "server/DownloadServerFileSPSAsync?CalmeRioerverFileName=" + System.Net.WebUtility.UrlEncode(CalmeRioerverFileName)))
                         {
                             client.DefaultRequestHeaders.Accept.Clear();

@@ -306,7 +306,7 @@ app.MapGet("control/GetAppBackGround", (HttpContext c) => Pass(c) ? Results.Json
 Php("GetAppBackGroundImageServerFilenames.php", (_, _) => Backgrounds());
 app.MapGet("server/GetClientIPAddress", (HttpContext c) => Results.Json(Ip(c)));
 app.MapGet("server/ping", () => "1");
-app.MapPost("server/PostTestAsync", async (HttpContext c) => Results.Json(await JsonSerializer.DeserializeAsync<string>(c.Request.Body)));
+app.MapPost("server/PostTestAsync", async (HttpContext c) => { return Results.Json(await JsonSerializer.DeserializeAsync<string>(c.Request.Body)); });  // a block, not an expression: that binds as a RequestDelegate and drops the answer
 J("server/Communique", l => (string)C["communique"], false);
 app.MapGet("server/communique", (HttpContext c) => Results.Content("<html><head><meta charset='utf-8'><title>Communique</title></head><body><h1>Communique</h1>"
     + (Dc(c.Request.Query["code"]) is var country && country != "" ? $"<p>For readers in {WebUtility.HtmlEncode(country)}</p>" : "")
