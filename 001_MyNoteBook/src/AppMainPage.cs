@@ -820,6 +820,8 @@ namespace MyNoteBook
                     pagenumber++;
                 }
             }
+            // The rows show their numbers as made, so the list is shown anew with the stored ones.
+            RetrievePageItems();
         }
 
 
@@ -1103,6 +1105,15 @@ namespace MyNoteBook
         internal async Task OpenPage(string pageid)
         {
             await this.Navigation.PushAsync(MyGlobal.InitiallyPageReadOnly ? new PagePreview(pageid) : new PageEditor(pageid), true);
+        }
+
+        /// <summary>
+        /// Coming back to the list (from a page that was edited, renamed or deleted) shows it anew.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            RetrievePageItems();
         }
 
         private void RetrieveMoreNewsItems()

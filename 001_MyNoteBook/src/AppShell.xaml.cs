@@ -2008,7 +2008,7 @@ namespace MyNoteBook
                         try
                         {
                             FileStream localFileStream = File.OpenWrite(path);
-                            Stream stream = await photo.OpenReadAsync();
+                            Stream stream = File.OpenRead(photo.FullPath);
                             stream.CopyTo(localFileStream);
                             stream.Flush();
                             localFileStream.Flush();
@@ -2153,6 +2153,7 @@ namespace MyNoteBook
                 HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
+            sl.Children.Add(lastsyncnedon);
             Task.Run(async () =>
             {
                 try

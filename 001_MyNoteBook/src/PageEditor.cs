@@ -383,8 +383,8 @@ namespace MyNoteBook
                                 DateTime _target = new DateTime(targetdate.Date.Value.Year, targetdate.Date.Value.Month, targetdate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
                                 DateTime _final = new DateTime(finaldate.Date.Value.Year, finaldate.Date.Value.Month, finaldate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
                                 // A target time already in the past is refused and the popup stays
-                                // open.
-                                if ((_target - DateTime.Now).TotalSeconds < 0)
+                                // open; None (its dates disabled) clears even an overdue reminder.
+                                if (remtype.SelectedIndex > 0 && (_target - DateTime.Now).TotalSeconds < 0)
                                 {
                                     AppGlobal.DisplayAlert("Task Alert", "InValid target date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                     return;
@@ -499,6 +499,8 @@ namespace MyNoteBook
                         // task tracks the state after completion. It is set to None when the task
                         // ends, and the rescheduling step below uses it.
                         ReminderType task = (ReminderType)mypage.REMTYPE;
+                        // Completed by a next-date dialog once the user confirms the date.
+                        TaskCompletionSource picked = new TaskCompletionSource();
                         switch (task)
                         {
                             case ReminderType.OneTime:
@@ -572,9 +574,8 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate }
                                 };
-                                // This dialog is not awaited. The code after the switch runs at
-                                // once and schedules the notification from the computed date,
-                                // before the user confirms a date.
+                                // The code after the switch waits for this dialog, so the
+                                // notification is scheduled for the date the user confirms.
                                 AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
                                 {
                                     if (i == 0)
@@ -587,14 +588,12 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("Fortnightly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                             case ReminderType.Monthly:
-                                // Monthly adds the number of days in the target's current month.
-                                // For example, 15 Jan + 31 = 15 Feb, but 31 Jan 2023 + 31 = 3 Mar
-                                // 2023, so a date late in a month can move past the end of the
-                                // next month.
-                                mypage.TARGETDT = mypage.TARGETDT.AddDays(DateTime.DaysInMonth(mypage.TARGETDT.Year, mypage.TARGETDT.Month));
+                                // Monthly moves to the same day of the next month (31 Jan to 28 Feb).
+                                mypage.TARGETDT = mypage.TARGETDT.AddMonths(1);
                                 if (mypage.TARGETDT > mypage.FINALDT)
                                 {
                                     if (mypage.FINALDT > DateTime.Now.ToUniversalTime() && (mypage.TARGETDT - mypage.FINALDT).TotalDays <= 4)
@@ -637,12 +636,12 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("Monthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                             case ReminderType.BiMonthly:
-                                // BiMonthly adds the days of this month and the next month. For
-                                // example, 15 Jan 2023 + (31 + 28) = 15 Mar 2023.
-                                mypage.TARGETDT = mypage.TARGETDT.AddDays(DateTime.DaysInMonth(mypage.TARGETDT.Year, mypage.TARGETDT.Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(1).Year, mypage.TARGETDT.AddMonths(1).Month));
+                                // BiMonthly moves two months on, HalfYearly (below) six.
+                                mypage.TARGETDT = mypage.TARGETDT.AddMonths(2);
                                 if (mypage.TARGETDT > mypage.FINALDT)
                                 {
                                     if (mypage.FINALDT > DateTime.Now.ToUniversalTime() && (mypage.TARGETDT - mypage.FINALDT).TotalDays <= 4)
@@ -685,13 +684,11 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("BiMonthly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                             case ReminderType.HalfYearly:
-                                // HalfYearly adds the days of six months in a row, starting with
-                                // the target's month. For example, 15 Jan 2023 + 181 = 15 Jul
-                                // 2023.
-                                mypage.TARGETDT = mypage.TARGETDT.AddDays(DateTime.DaysInMonth(mypage.TARGETDT.Year, mypage.TARGETDT.Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(1).Year, mypage.TARGETDT.AddMonths(1).Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(2).Year, mypage.TARGETDT.AddMonths(2).Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(3).Year, mypage.TARGETDT.AddMonths(3).Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(4).Year, mypage.TARGETDT.AddMonths(4).Month) + DateTime.DaysInMonth(mypage.TARGETDT.AddMonths(5).Year, mypage.TARGETDT.AddMonths(5).Month));
+                                mypage.TARGETDT = mypage.TARGETDT.AddMonths(6);
                                 if (mypage.TARGETDT > mypage.FINALDT)
                                 {
                                     if (mypage.FINALDT > DateTime.Now.ToUniversalTime() && (mypage.TARGETDT - mypage.FINALDT).TotalDays <= 4)
@@ -734,6 +731,7 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("Half-Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                             case ReminderType.Weekly:
@@ -782,6 +780,7 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("Weekly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                             case ReminderType.Yearly:
@@ -830,11 +829,16 @@ namespace MyNoteBook
                                         mypage.TARGETDT = newdate.ToUniversalTime();
                                         AppGlobal.DisplayAlert("Yearly Task", "Your next date for this task is set on " + newdate.ToString("dddd, dd MMMM yyyy"), "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                     }
+                                    picked.TrySetResult();
                                 }, true);
                                 break;
                         }
-                        // This sync runs for every case that did not return early, including while
-                        // a next-date dialog is still open.
+                        // A recurring task (Weekly and up) goes on with the date picked in its
+                        // dialog; this sync runs for every case that did not return early.
+                        if (task > ReminderType.Daily)
+                        {
+                            await picked.Task;
+                        }
                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                         {
                             ((AppShell)Shell.Current).startsync();
@@ -904,8 +908,14 @@ namespace MyNoteBook
                     {
                         if (i == 0)
                         {
+                            NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
                             if (await MyGlobal.MyDatabase.DeleteNoteBookPage(_pageid))
                             {
+                                // A deleted reminder notifies no more.
+                                if (mypage?.REMTYPE > 0)
+                                {
+                                    LocalNotificationCenter.Current.Cancel(mypage.PageNO);
+                                }
                                 // The page leaves the navigation stack only after the database
                                 // reports that the delete succeeded.
                                 Navigation.RemovePage(this);

@@ -1232,7 +1232,7 @@ public partial class AppDatabase
 			if (record.Count() > 0)
 			{
 				string Rec = record.First();
-				string DecodedRec = System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(Rec));
+				string DecodedRec = System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(Rec ?? ""));
 
 				retval = DecodedRec;
 			}

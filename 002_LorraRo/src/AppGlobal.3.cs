@@ -1034,6 +1034,8 @@ public static partial class AppGlobal
                             {
 
                             }
+                            // The answer (this button) is reported back for the notice, as the message handlers report it.
+                            _ = c.UpdateMessageResponse(new List<string> { data[1], TextEncryption.Encrypt(AppGlobal.GetDeviceID(), AppGlobal.GetPassword), AppGlobal.GetProductID(), "1" });
 
                         };
 
@@ -1474,6 +1476,8 @@ public static partial class AppGlobal
                             {
 
                             }
+                            // The answer (this button) is reported back for the notice, as the message handlers report it.
+                            _ = c.UpdateMessageResponse(new List<string> { data[1], TextEncryption.Encrypt(AppGlobal.GetDeviceID(), AppGlobal.GetPassword), AppGlobal.GetProductID(), "2" });
 
                         };
 

@@ -220,9 +220,36 @@ public sealed partial class Phone
                 carousel.CurrentItem = items[p];
                 break;
             case RefreshView refresh: refresh.IsRefreshing = true; break;
-            default: throw new Oops("nothing to swipe");
+            default: Drag(target, pos); break;
         }
     }
+
+    /// <summary>
+    /// A list item dragged onto the item at position pos (from 0): the item's drag starts, the item
+    /// there gets the drag over it, then what lies at that position now (the list may have made room)
+    /// gets the drop, and the drag ends.
+    /// </summary>
+    static void Drag(object item, string pos)
+    {
+        var (host, views) = ((IEnumerable<KeyValuePair<BindableObject, Dictionary<object, View>>>)realised).FirstOrDefault(r => r.Key is ItemsView && r.Value.ContainsKey(item));
+        var drag = views?[item].GestureRecognizers.OfType<DragGestureRecognizer>().FirstOrDefault() ?? throw new Oops("nothing to swipe");
+        var list = (ItemsView)host;
+        View At()
+        {
+            var all = Realise(list, list.ItemTemplate, list.ItemsSource);
+            return int.TryParse(pos, out int p) && p >= 0 && p < all.Count ? all[p].View : throw new Oops($"positions are 0 to {all.Count - 1}");
+        }
+        At();
+        var start = (DragStartingEventArgs)Call(drag, "SendDragStarting", views[item], null, null);
+        if (start.Cancel) return;
+        foreach (var g in At().GestureRecognizers.OfType<DropGestureRecognizer>()) g.SendDragOver(new DragEventArgs(start.Data));
+        var drop = new DropEventArgs(start.Data.View);
+        var drops = At().GestureRecognizers.OfType<DropGestureRecognizer>().Select(g => (Task)Call(g, "SendDrop", drop)).ToArray();
+        Task.WhenAll(drops).ContinueWith(_ => Call(drag, "SendDropCompleted", new DropCompletedEventArgs()), TaskScheduler.FromCurrentSynchronizationContext());
+    }
+
+    static object Call(object target, string method, params object[] args)
+        => target.GetType().GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(target, args);
 
     void Back()
     {

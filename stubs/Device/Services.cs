@@ -168,10 +168,13 @@ sealed class Net : IConnectivity
     public NetworkAccess NetworkAccess => on ? NetworkAccess.Internet : NetworkAccess.None;
     public IEnumerable<ConnectionProfile> ConnectionProfiles => on ? [ConnectionProfile.WiFi] : [];
     public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
+    static readonly System.Net.IWebProxy network = HttpClient.DefaultProxy;
     public void Set(bool value)
     {
         if (on == value) return;
         on = value;
+        // Off, every request the app makes goes to a proxy nobody answers, as with no network.
+        HttpClient.DefaultProxy = on ? network : new System.Net.WebProxy("http://127.0.0.1:1");
         ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs(NetworkAccess, ConnectionProfiles));
     }
 }

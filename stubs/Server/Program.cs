@@ -156,8 +156,8 @@ J("User/UserLogin", l =>
     var (id, a) = acc.FirstOrDefault(p => p.Value["Email"] == email);
     if (a == null) return new[] { "-14" };
     if (a["Password"] != Hash(id, Dc(At(l, 1)))) return new[] { "-22" };
-    if (a["Verified"] != "1") return new[] { "-23", E(id) };
-    return new[] { "1", E(id), E(a["First"]), E(a["Middle"]), E(a["Last"]), a["Male"] };
+    // Not verified: "-23" with the same row (the callers read the id and the gender flag from it).
+    return new[] { a["Verified"] == "1" ? "1" : "-23", E(id), E(a["First"]), E(a["Middle"]), E(a["Last"]), a["Male"] };
 });
 J("user/ChangePassword", l =>
 {
@@ -263,13 +263,14 @@ app.MapGet("server/DeleteServerFileAsync", (HttpContext c) =>
     return Results.Json("1");
 });
 
-// Messages: the first one this device has not answered; slots 4, 6 and 8 of the reply are encrypted.
+// Messages: the first one this device has not answered; slot 4 (the image) is encrypted, slots 5-9 are button 1's type,
+// action and target (= button 2's type), button 2's action and target, as AppGlobal._1_Check reads them.
 J("server/GetMessage", l =>
 {
     var device = Dc(At(l, 1));
     foreach (var m in C["messages"].AsArray().Select(m => m.AsArray().Select(x => (string)x).ToList()))
         if (!answers.Any(r => r["Message"] == m[0] && r["Device"] == device))
-            return new List<string> { "1", m[0], m[1], m[2], E(m[3]), m[4], E(m[5]), m[6], E(m[7]), m[8] };
+            return new List<string> { "1", m[0], m[1], m[2], E(m[3]), m[4], m[5], m[6], m[7], m[8] };
     return new List<string> { "-14" };
 });
 J("server/UpdateMessageResponse", l =>
