@@ -55,11 +55,11 @@ public class NotebookTests(ServiceServer server)
         while (due.Day != 31 || due.AddMonths(1).Day == 31) due = due.AddDays(1);
         DateTime next = due.AddMonths(1), picked = next.AddDays(2);
         var s = Run("tap 3\nwait 1\ntap 6\nwait 1\ntap 3\ncheck 4\nback\ntap 3\n" + string.Format(NewPage, "Rent")
-            + $"wait 1\ntap 1\ntap 3\npick 2 Weekly\ndate 3 {D(DateTime.Today.AddDays(-1))}\ntap 6\nwait 1\ntap 2\n"
+            + $"wait 1\ntap 1\ntap 3\npick 2 Weekly\ndate 3 {D(DateTime.Today.AddDays(-1))}\nwait 1\ntap 6\nwait 1\ntap 2\n"
             + $"pick 2 Monthly\ndate 3 {D(due)}\ntime 4 09:00\ndate 5 {D(due.AddYears(1))}\ntap 6\n"
             + $"wait 1\ntap 1\ntap 4\ndate 2 {D(picked)}\nwait 1\ntap 3\nwait 1\ntap 2\nback\n"
             + "tap 3\nwait 1\ntap 1\ntap 5\nwait 1\ntap 2", out string folder);
-        Assert.Contains("InValid target date mentioned.", After(s, "pick 2 Weekly", 2));
+        Assert.Contains("InValid target date mentioned.", After(s, "pick 2 Weekly", 3));
         Assert.Contains($"[device] notification 1 \"MyNoteBook - Task Reminder\" scheduled for {D(due)}", After(s, "time 4 09:00", 2));
         Assert.Contains($"date: {D(next)}", After(s, $"date 2 {D(picked)}", -1));
         // The notification waits for the date the user picks.
@@ -80,19 +80,19 @@ public class NotebookTests(ServiceServer server)
         string soon = D(DateTime.Today.AddDays(2));
         var s = Run("tap 3\nwait 1\ntap 6\nwait 1\ntap 3\ncheck 4\ncheck 8\ncheck 9\nback\ntap 4\n" + string.Format(NewPage, "Gym")
             + "wait 1\ntap 1\ntap 4\nwait 1\ntap 2\n"
-            + $"tap 1\ntap 3\npick 2 Weekly\ndate 3 {soon}\ntime 4 09:00\ndate 5 {soon}\ntap 6\nwait 1\ntap 1\ntap 4\nwait 1\ntap 2\n"
-            + $"tap 1\ntap 3\npick 2 Daily\ndate 3 {soon}\ntap 6\nwait 1\ntap 1\ntap 3\npick 2 None\ntap 6\nback\n"
+            + $"tap 1\ntap 3\npick 2 Weekly\ndate 3 {soon}\ntime 4 09:00\ndate 5 {soon}\nwait 1\ntap 6\nwait 1\ntap 1\ntap 4\nwait 1\ntap 2\n"
+            + $"tap 1\ntap 3\npick 2 Daily\ndate 3 {soon}\nwait 1\ntap 6\nwait 1\ntap 1\ntap 3\npick 2 None\nwait 1\ntap 6\nback\n"
             + "tap 4\nback\ntap 2\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 2", out _);
         Assert.Contains("You have not assigned task in this page.", After(s, "type 2 Gym", 4));
-        string end = After(s, $"date 5 {soon}", 4);
+        string end = After(s, $"date 5 {soon}", 5);
         Assert.Contains("Your Weekly task is finally marked as completed.", end);
         Assert.Contains("[device] notification 1 cancelled", end);
-        Assert.Contains($"scheduled for {soon}", After(s, "pick 2 Daily", 2));
-        Assert.Contains("[device] notification 1 cancelled", After(s, "pick 2 None", 1));
-        Assert.Contains("[4] item: 1 | Gym", After(s, "pick 2 None", 2));
-        Assert.Contains("== Page ReadOnly Mode ==", After(s, "pick 2 None", 3));
-        Assert.Contains("Are you sure to close MyNoteBook?", After(s, "pick 2 None", 5));
-        Assert.Contains("[2] tap: image: closebook.png", After(s, "pick 2 None", 7));
+        Assert.Contains($"scheduled for {soon}", After(s, "pick 2 Daily", 3));
+        Assert.Contains("[device] notification 1 cancelled", After(s, "pick 2 None", 2));
+        Assert.Contains("[4] item: 1 | Gym", After(s, "pick 2 None", 3));
+        Assert.Contains("== Page ReadOnly Mode ==", After(s, "pick 2 None", 4));
+        Assert.Contains("Are you sure to close MyNoteBook?", After(s, "pick 2 None", 6));
+        Assert.Contains("[2] tap: image: closebook.png", After(s, "pick 2 None", 8));
         Assert.Contains("[device] the app quit", s[^1]);
     }
 }

@@ -57,7 +57,7 @@ public class ReadAboutNoticeTests
         string phone = Phone(), export = Path.GetFullPath("Shopping list.html");   // not Android: no Documents folder, the working one
         File.Delete(export);
         var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\nwait 3\ntap 3\nwait 2\ntap 2\nwait 1\ntap 2\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\n"
-            + "tap 2\nwait 1\ntap 2\nwait 1\ntap 1\nwait 2", phone, server.Url));
+            + "tap 2\nwait 1\ntap 2\nwait 1\ntap 1\nwait 2", phone, server.Url)); File.WriteAllText("/tmp/w5-dbg-j20.txt", string.Join("\n> ", s));
         Assert.Contains("== Page ReadOnly Mode ==\n[1] tap: image: edit.png\nPage ReadOnly Mode\nShopping list\nweb: \"<div style='margin:0px;padding :0px;'>Milk and bread</div>\"", s[4]);
         Assert.Contains($"\n[device] share \"Shopping list\": file {phone}/cache/Shopping list.html", s[7]);
         Assert.Equal("<h1>Shopping list</h1><hr/>Milk and bread", File.ReadAllText(Path.Combine(phone, "cache", "Shopping list.html")));
@@ -96,7 +96,7 @@ public class ReadAboutNoticeTests
         }
         int Clicks(string id) => File.Exists(log) ? JsonNode.Parse(File.ReadAllText(log)).AsObject().Count(d => (string)d.Value["Ad"] == id && (string)d.Value["Clicked"] != "") : 0;
         int ad1 = Clicks("AD1"), ad2 = Clicks("AD2");
-        var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\nwait 3\ntap 3\nwait 3\nnet off\ntap 2\nwait 1\nnet on\ntap 2\nwait 1\ntap 2\nwait 2", phone, server.Url));
+        var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\nwait 3\ntap 3\nwait 3\nnet off\ntap 2\nwait 1\nnet on\ntap 2\nwait 1\ntap 2\nwait 2", phone, server.Url)); File.WriteAllText("/tmp/w5-dbg-j36.txt", string.Join("\n> ", s) + File.ReadAllText(log));
         var ad = Regex.Match(s[4], @"\[2\] tap: image: (\S+) \| (.+) \| image: ad_provider.pss");
         Assert.True(ad.Success, s[4]);
         bool first = ad.Groups[2].Value == "Your notes, synced and safe.";

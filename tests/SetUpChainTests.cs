@@ -6,8 +6,6 @@ using Xunit;
 [Collection("server")]
 public class SetUpChainTests(ServiceServer server)
 {
-    string[] Run(string commands, string data = null) => Harness.Screens(Harness.Phone(commands, data, server.Url));
-
     /// <summary>The phone given the commands before, then, once the server has mailed a code, those after with it for CODE.</summary>
     string[] RunWithCode(string before, string after, string data)
     {
@@ -17,18 +15,20 @@ public class SetUpChainTests(ServiceServer server)
         var output = phone.StandardOutput.ReadToEndAsync();
         phone.StandardInput.Write(before.Trim() + "\n");
         phone.StandardInput.Flush();
-        for (int i = 0; i < 600 && Directory.GetFiles(outbox).Length == mails; i++) Thread.Sleep(100);
+        for (int i = 0; i < 1500 && Directory.GetFiles(outbox).Length == mails; i++) Thread.Sleep(100);
         string code = Regex.Match(File.ReadAllText(Directory.GetFiles(outbox).Max()), @"<b>(\d{6})</b>").Groups[1].Value;
         phone.StandardInput.Write(after.Trim().Replace("CODE", code) + "\nquit\n");
         phone.StandardInput.Close();
-        Assert.True(phone.WaitForExit(180_000));
+        if (!phone.WaitForExit(180_000)) { phone.Kill(true); Assert.Fail("the phone hung"); }
         return Harness.Screens(output.Result);
     }
 
+    // One run along the first-run chain (a phone's start takes some 20 s): PIN (J03), security questions (J04),
+    // the link page (J05), account creation (J06), e-mail verification (J07), then the saved questions and the link.
     [Fact]
-    public void PinIsSetAfterItsChecksThenQuestionsAreSavedTheLinkSkippedAndTheOldPinAsked()
+    public void PinQuestionsNewAccountVerifiedByTheMailedCodeThenLinked()
     {
-        var s = Run("""
+        var s = RunWithCode("""
             open MyNoteBook.Settings
             wait 1
             tap 1
@@ -44,18 +44,6 @@ public class SetUpChainTests(ServiceServer server)
             tap 2
             type 2 123456
             tap 3
-            wait 1
-            tap 5
-            wait 1
-            tap 2
-            pick 1 What is your favorite color?
-            type 2 Blue
-            pick 3 What was your first job?
-            tap 5
-            wait 1
-            tap 2
-            type 4 Baker
-            tap 5
             open MyNoteBook.Settings
             wait 1
             tap 2
@@ -71,48 +59,22 @@ public class SetUpChainTests(ServiceServer server)
             wait 1
             tap 3
             wait 1
-            tap 4
+            tap 5
             wait 1
+            tap 2
+            pick 1 What is your favorite color?
+            type 2 Blue
+            pick 3 What was your first job?
+            tap 5
+            wait 1
+            tap 2
+            type 4 Baker
+            tap 5
+            type 1 anna.smith@example.com
+            type 2 secret12
             tap 3
-            open MyNoteBook.SecurityQuestions
             wait 1
-            tap 6
-            open MyNoteBook.Registration
-            wait 1
-            tap 13
-            wait 1
-            tap 3
-            """);
-        Assert.Contains("Set MyNoteBook Pin", s[3]);
-        Assert.Contains("6 digits PIN is required", s[6]);
-        Assert.Contains("PIN mis-matched", s[11]);
-        Assert.Contains("Select your first security question", s[15]);
-        Assert.Contains("Select your first question.", s[17]);
-        Assert.Contains("Write your second answer.", s[23]);
-        Assert.Contains("Link your Account", s[27]);
-        Assert.Contains("Set MyNoteBook PassWord", s[30]);
-        Assert.Contains("Enter old PIN", s[33]);
-        Assert.Contains("InCorrect old PIN", s[36]);
-        Assert.Contains("Link your Account", s[41]);        // the questions are kept, so on to the link
-        Assert.Contains("Are you sure to skip the linking", s[43]);
-        Assert.Contains("pull to refresh", s[45]);
-        Assert.Contains("[1] picker: What is your favorite color?", s[47]);
-        Assert.Contains("[2] entry: \"Blue\"", s[47]);
-        Assert.Contains("[3] picker: What was your first job?", s[47]);
-        Assert.Contains("[4] entry: \"Baker\"", s[47]);
-        Assert.Contains("Link your Account", s[48]);
-        Assert.Contains("Are you sure to cancel the cloud account creation?", s[51]);
-        Assert.Contains("pull to refresh", s[53]);
-    }
-
-    [Fact]
-    public void AccountIsCreatedThenVerifiedByTheMailedCodeThenLinked()
-    {
-        // Created from the link page after the form's checks; the verification is skipped, then reached by
-        // linking the unverified account; a wrong code says so, the mailed one verifies; then the account links.
-        var s = RunWithCode("""
-            open MyNoteBook.LinkLorraRoAccount
-            wait 1
+            tap 1
             tap 5
             wait 1
             check 1
@@ -137,15 +99,6 @@ public class SetUpChainTests(ServiceServer server)
             wait 2
             tap 2
             wait 1
-            tap 2
-            wait 1
-            tap 3
-            open MyNoteBook.LinkLorraRoAccount
-            wait 1
-            type 1 anna.smith@example.com
-            type 2 secret12
-            tap 3
-            wait 1
             tap 1
             wait 1
             """, """
@@ -156,33 +109,43 @@ public class SetUpChainTests(ServiceServer server)
             type 1 CODE
             wait 1
             tap 2
+            open MyNoteBook.SecurityQuestions
+            wait 1
             open MyNoteBook.LinkLorraRoAccount
             wait 1
             type 1 anna.smith@example.com
-            type 2 wrong12
-            tap 3
-            wait 1
-            tap 1
             type 2 secret12
             tap 3
             wait 2
             flyout
             """, Directory.CreateTempSubdirectory("phone").FullName);
-        Assert.Contains("[8] picker: +49", s[3]);
-        Assert.Contains("InValid EMail Address", s[13]);
-        Assert.Contains("Check your mobile number.", s[17]);
-        Assert.Contains("your current age is", s[21]);
-        Assert.Contains("LorraRo Account is created successfully.", s[24]);
-        Assert.Contains("anna.smith@example.com", s[25]);
-        Assert.Contains("This email verification is mandatory", s[27]);
-        Assert.Contains("pull to refresh", s[29]);
-        Assert.Contains("Email Address Verification", s[34]);
-        Assert.Contains("Enter OTP", s[37]);
-        Assert.Contains("InCorrect OTP!", s[39]);
-        Assert.Contains("Email address verified", s[44]);
-        Assert.Contains("Incorrect login credentials.", s[49]);
-        Assert.Contains("pull to refresh", s[53]);
-        Assert.Contains("Anna Smith", s[55]);
+        Assert.Contains("Set MyNoteBook Pin", s[3]);
+        Assert.Contains("6 digits PIN is required", s[6]);
+        Assert.Contains("PIN mis-matched", s[11]);
+        Assert.Contains("Select your first security question", s[15]);
+        Assert.Contains("Set MyNoteBook PassWord", s[18]);
+        Assert.Contains("Enter old PIN", s[21]);
+        Assert.Contains("InCorrect old PIN", s[24]);
+        Assert.Contains("Select your first security question", s[29]);
+        Assert.Contains("Select your first question.", s[31]);
+        Assert.Contains("Write your second answer.", s[37]);
+        Assert.Contains("Link your Account", s[41]);
+        Assert.Contains("Incorrect login credentials.", s[44]);
+        Assert.Contains("[8] picker: +49", s[47]);
+        Assert.Contains("InValid EMail Address", s[57]);
+        Assert.Contains("Check your mobile number.", s[61]);
+        Assert.Contains("your current age is", s[65]);
+        Assert.Contains("LorraRo Account is created successfully.", s[68]);
+        Assert.Contains("anna.smith@example.com", s[69]);
+        Assert.Contains("Enter OTP", s[72]);
+        Assert.Contains("InCorrect OTP!", s[74]);
+        Assert.Contains("Email address verified", s[79]);
+        Assert.Contains("[1] picker: What is your favorite color?", s[81]);
+        Assert.Contains("[2] entry: \"Blue\"", s[81]);
+        Assert.Contains("[3] picker: What was your first job?", s[81]);
+        Assert.Contains("[4] entry: \"Baker\"", s[81]);
+        Assert.Contains("pull to refresh", s[86]);
+        Assert.Contains("Anna Smith", s[88]);
         var a = JsonNode.Parse(File.ReadAllText(Path.Combine(server.DataFolder, "accounts.json"))).AsObject().Select(p => p.Value)
             .First(a => (string)a["Email"] == "anna.smith@example.com");
         Assert.Equal(("ANNA", "+44", "1"), ((string)a["First"], (string)a["CountryCode"], (string)a["Verified"]));

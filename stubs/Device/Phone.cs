@@ -94,6 +94,9 @@ public sealed partial class Phone
             {
                 page.Handler = new StandInHandler(this);
                 page.Layout(new Rect(0, 0, Width, Height));
+                // A scroll the app asks for is done at once, as the platform would report it.
+                foreach (var sv in page.GetVisualTreeDescendants().OfType<ScrollView>())
+                    sv.ScrollToRequested += (s, e) => Looper.Post(() => ((IScrollView)s).ScrollFinished(), 0, false);
                 attached = true;
             }
         return attached;
