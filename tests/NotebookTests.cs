@@ -81,7 +81,7 @@ public class NotebookTests(ServiceServer server)
         var s = Run("tap 3\nwait 1\ntap 6\nwait 1\ntap 3\ncheck 4\ncheck 8\ncheck 9\nback\ntap 4\n" + string.Format(NewPage, "Gym")
             + "wait 1\ntap 1\ntap 4\nwait 1\ntap 2\n"
             + $"tap 1\ntap 3\npick 2 Weekly\ndate 3 {soon}\ntime 4 09:00\ndate 5 {soon}\nwait 1\ntap 6\nwait 1\ntap 1\ntap 4\nwait 1\ntap 2\n"
-            + $"tap 1\ntap 3\npick 2 Daily\ndate 3 {soon}\nwait 1\ntap 6\nwait 1\ntap 1\ntap 3\npick 2 None\nwait 1\ntap 6\nback\n"
+            + $"tap 1\ntap 3\npick 2 Daily\ndate 3 {soon}\nwait 1\ntap 6\nwait 1\ntap 1\ntap 3\npick 2 None\nwait 1\ntap 3\nback\n"
             + "tap 4\nback\ntap 2\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 2", out _);
         Assert.Contains("You have not assigned task in this page.", After(s, "type 2 Gym", 4));
         string end = After(s, $"date 5 {soon}", 5);

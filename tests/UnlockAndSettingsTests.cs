@@ -14,7 +14,13 @@ public class UnlockAndSettingsTests(ServiceServer server)
 
     static string Lines(string commands) => Regex.Replace(Fresh + commands, @"\s*;\s*", "\n");
 
-    string[] Run(string commands) => Harness.Screens(Harness.Phone(Lines(commands), null, server.Url));
+    /// <summary>The screens after each of the commands (those of Fresh left out), the quit last.</summary>
+    string[] Run(string commands)
+    {
+        var t = Harness.Phone(Lines(commands), null, server.Url);
+        File.WriteAllText("/tmp/w3-test-" + commands.Length + ".txt", t);
+        return Harness.Screens(t)[Fresh.Split(';').Length..];
+    }
 
     /// <summary>The screen of the n-th command cmd, or (next) of the command after it.</summary>
     static string At(string[] s, string cmd, int n = 1, int next = 0) => s[s.Select((x, i) => (x, i)).Where(p => p.x.StartsWith(cmd + "\n")).ElementAt(n - 1).i + next];
