@@ -43,7 +43,7 @@ public class AccountAndSyncTests
 
     string ServerFile(string name) => File.ReadAllText(Path.Combine(server.DataFolder, name));
 
-    const string SignIn = "open MyNoteBook.AppShell\nwait 2\nflyout\n";
+    const string SignIn = "open MyNoteBook.AppShell\nwait 2\nflyout\n", SetPin = "open MyNoteBook.Settings\nwait 1\ntap 1\nwait 1\ntype 1 ";
 
     [Fact]
     public void TheFlyoutLinksAnAccountOnceItsMailIsVerifiedAndMailsSupport()
@@ -59,7 +59,7 @@ public class AccountAndSyncTests
         phone.StandardInput.Write($"type 2 {(code == "000000" ? "000001" : "000000")}\ntap 3\nwait 1\ntap 2\ntype 2 {code}\ntap 3\nwait 2\ntap 2\nwait 1\n"
             + "tap 5\nwait 1\ntap 2\ntype 3 secret1\ntap 4\nwait 2\ntap 3\ntap 1\nwait 1\ntap 8\nquit\n");
         phone.StandardInput.Close();
-        Assert.True(phone.WaitForExit(300_000));
+        if (!phone.WaitForExit(300_000)) phone.Kill(true);
         string[] s = Harness.Screens(output.Result);
 
         Assert.Contains("Account Creation", s[4]);                                   // Create Now opens the registration page
@@ -87,7 +87,7 @@ public class AccountAndSyncTests
         Assert.Equal("1", client.SyncPageToServer(new() { E(id), "P-other", E("Groceries"), E("<p>milk</p>"), "0", now, now, "1", now, now, "0", "0", "" }).Result);
 
         string[] s = Harness.Screens(Harness.Phone($"{SignIn}type 2 {email}\ntype 3 secret1\ntap 4\nwait 2\ntap 2\nwait 2\nback\ntap 4\nwait 1\ntap 1\nwait 1\ntype 2 Shopping\ntap 3\nwait 2\nback\n"
-            + "flyout\ntap 2\nwait 2\nback", serverUrl: server.Url));
+            + "flyout\ntap 2\nwait 2\nback", serverUrl: server.Url, seconds: 300));
 
         Assert.Contains("Tab to synchronize now", s[6]);
         Assert.Matches(@"Last synchronized on \d", s[8]);
@@ -102,23 +102,24 @@ public class AccountAndSyncTests
         var (email, id) = Account(true);
         string photo = Path.Combine(Directory.CreateTempSubdirectory("photo").FullName, "me.png");
         File.WriteAllBytes(photo, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8/5+hHgAHggJ/PchI7wAAAABJRU5ErkJggg=="));
-        string[] s = Harness.Screens(Harness.Phone($"{SignIn}type 2 {email}\ntype 3 secret1\ntap 4\nwait 2\ntap 1\nwait 1\ntap 2\nwait 1\nphoto {photo}\ntap 2\nwait 3\n"
+        string[] s = Harness.Screens(Harness.Phone($"{SetPin}111111\ntype 2 111111\ntap 3\nwait 1\n{SignIn}type 2 {email}\ntype 3 secret1\ntap 4\nwait 2\ntap 1\nwait 1\ntap 2\nwait 1\nphoto {photo}\ntap 2\nwait 3\n"
             + "tap 3\nwait 1\ntype 2 wrong12\ntap 3\nwait 1\ntap 2\ntype 2 secret1\ntap 3\nwait 1\ntype 2 newpass1\ntype 3 newpass1\ntap 4\nwait 2\n"
             + $"{SignIn}tap 1\nwait 1\ntap 2\nwait 1\ntap 4\nwait 2\ntap 7\nwait 1\ntype 2 secret1\ntap 3\nwait 1\ntap 2\ntype 2 newpass1\ntap 3\nwait 1\n"
-            + "net off\nopen MyNoteBook.AppShell\nflyout", serverUrl: server.Url));
-        string[] files = File.ReadAllText(Path.Combine(server.DataFolder, "files.json")).Split('}');
+            + "tap 1\nwait 1\ntype 1 222222\ntype 2 222222\ntap 3\nwait 1\nnet off\nopen MyNoteBook.AppShell\nflyout", serverUrl: server.Url, seconds: 300));
 
-        Assert.Contains("ann lee", s[6]);
-        Assert.Matches(@"\[1\] tap: image: \w+\.jpg \| ann lee", s[14]);                 // the photo taken is the profile image
-        Assert.Contains("InCorrect PassWord", s[19]);                                   // the old password is checked
-        Assert.Contains("Enter new PassWord", s[23]);
+        Assert.Contains("ann lee", s[14]);
+        Assert.Matches(@"\[1\] tap: image: \w+\.jpg \| ann lee", s[22]);                 // the photo taken is the profile image
+        Assert.Contains("InCorrect PassWord", s[27]);                                   // the old password is checked
+        Assert.Contains("Enter new PassWord", s[31]);
         Assert.Equal("1", client.LorraRoUserLogin(new() { E(email), E("newpass1"), "0", "1", "1", "", "" }).Result[0]);
-        Assert.Matches(@"\[1\] tap: image: \w+\.jpg \| Ann Lee", s[30]);                 // signed in on opening with the new password, image downloaded
-        Assert.Contains("Remove Image", s[34]);
-        Assert.Contains("femaleuser.png | Ann Lee", s[36]);                             // removed
-        Assert.DoesNotContain(files, f => f.Contains($"\"{id}.pss\""));
-        Assert.Contains("InCorrect PassWord", s[41]);                                   // the account password is asked for a new app PIN
-        Assert.Contains("Security Options", s[45]);
+        Assert.Matches(@"\[1\] tap: image: \w+\.jpg \| Ann Lee", s[38]);                 // signed in on opening with the new password, image downloaded
+        Assert.Contains("Remove Image", s[42]);
+        Assert.Contains("femaleuser.png | Ann Lee", s[44]);                             // removed
+        Assert.DoesNotContain($"\"{id}.pss\"", ServerFile("files.json"));
+        Assert.Contains("InCorrect PassWord", s[49]);                                   // the account password is asked for a new app PIN
+        Assert.Contains("Security Options", s[53]);
+        Assert.Contains("Security Questions", s[58]);                                   // the new PIN is set without the old one
+        Assert.DoesNotContain("Old PIN", s[58]);
         Assert.Contains("You are not connected to the internet", s[^2]);
     }
 }

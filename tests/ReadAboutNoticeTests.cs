@@ -25,35 +25,31 @@ public class ReadAboutNoticeTests
         if (!File.Exists(key)) Assert.Equal(1, AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", key, true, true).Result);
     }
 
-    static string started;
-
     /// <summary>
-    /// A copy of a phone started once (its set-up stops at the licence), whose notebook holds the page
-    /// "Shopping list" ("Milk and bread") and opens pages read-only first, with the close button off.
+    /// A new phone whose notebook holds the page "Shopping list" ("Milk and bread") and opens pages
+    /// read-only first, with the close button off, and LorraRo's own ads on, as the licence reply would
+    /// have left them. Its key is the server's, as the set-up at its start downloads it.
     /// </summary>
-    string Phone()
+    static string Phone()
     {
-        if (started == null)
+        string dir = Directory.CreateTempSubdirectory("phone").FullName;
+        Directory.CreateDirectory(Path.Combine(dir, "files", "Data"));
+        using (var db = new SQLiteConnection(Path.Combine(dir, "files", "Data", "APPDATA.db3"), storeDateTimeAsTicks: true))
         {
-            string dir = Directory.CreateTempSubdirectory("phone").FullName;
-            Assert.Contains("SetUp failed!", Harness.Phone("show", dir, server.Url));
-            started = dir;
+            db.CreateTable<LocalSettings>();
+            db.CreateTable<NoteBookPage>();
+            db.Insert(new LocalSettings { Id = 1, closebutton = false });
+            var now = DateTime.UtcNow;
+            db.Insert(new NoteBookPage { Id = "p1", PageTitle = TextEncryption.Encrypt("Shopping list", AppGlobal.GetPassword), PageNO = 1,
+                PageContents = TextEncryption.Encrypt("Milk and bread", AppGlobal.GetPassword), CreatedTime = now, ModifiedTime = now, TARGETDT = now, FINALDT = now });
         }
-        string copy = Directory.CreateTempSubdirectory("phone").FullName;
-        foreach (var f in Directory.GetFiles(started, "*", SearchOption.AllDirectories))
+        Directory.CreateDirectory(Path.Combine(dir, "files", "System"));
+        using (var db = new SQLiteConnection(Path.Combine(dir, "files", "System", "SYSDATA.db3")))
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(copy, Path.GetRelativePath(started, f))));
-            File.Copy(f, Path.Combine(copy, Path.GetRelativePath(started, f)));
+            db.Execute("CREATE TABLE AppSettings (code varchar primary key not null, IsFirstRun integer, IsAutoEnabled integer, PlayEnabled integer)");
+            db.Execute("INSERT INTO AppSettings VALUES ('1', 1, 1, 1)");
         }
-        Directory.CreateDirectory(Path.Combine(copy, "files", "Data"));
-        using var db = new SQLiteConnection(Path.Combine(copy, "files", "Data", "APPDATA.db3"), storeDateTimeAsTicks: true);
-        db.CreateTable<LocalSettings>();
-        db.CreateTable<NoteBookPage>();
-        db.InsertOrReplace(new LocalSettings { Id = 1, closebutton = false });
-        var now = DateTime.UtcNow;
-        db.Insert(new NoteBookPage { Id = "p1", PageTitle = TextEncryption.Encrypt("Shopping list", AppGlobal.GetPassword), PageNO = 1,
-            PageContents = TextEncryption.Encrypt("Milk and bread", AppGlobal.GetPassword), CreatedTime = now, ModifiedTime = now, TARGETDT = now, FINALDT = now });
-        return copy;
+        return dir;
     }
 
     static IEnumerable<T> Find<T>(Element e) where T : Element
@@ -64,47 +60,44 @@ public class ReadAboutNoticeTests
             foreach (var f in Find<T>(c)) yield return f;
     }
 
+    // One phone run (each start and page settles for long on the stand-in device): the notebook's
+    // menu (refer, feedback, Communique), the read-only page and its ad, then About's detailed info.
     [Fact]
-    public void ReadOnlyPageIsReadSharedExportedAndEditedAndItsAdClicked()
+    public void ReferFeedbackCommuniqueReadOnlyPageAdAndAboutInfo()
     {
         string phone = Phone(), export = Path.GetFullPath("Shopping list.html"), log = Path.Combine(server.DataFolder, "adlog.json");
         File.Delete(export);   // not Android: no Documents folder, the export goes to the working folder
-        // Set as the licence reply would have left it: LorraRo's own ads are on.
-        using (var db = new SQLiteConnection(Path.Combine(phone, "files", "System", "SYSDATA.db3"))) db.Execute("UPDATE AppSettings SET PlayEnabled = 1");
         int Clicks(string id) => File.Exists(log) ? JsonNode.Parse(File.ReadAllText(log)).AsObject().Count(d => (string)d.Value["Ad"] == id && (string)d.Value["Clicked"] != "") : 0;
         int ad1 = Clicks("AD1"), ad2 = Clicks("AD2");
-        var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\nwait 3\ntap 3\nwait 3\ntap 2\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 3\nwait 1\n"
-            + "tap 2\nwait 1\ntap 2\nnet off\nwait 1\ntap 2\nwait 1\ntap 2\nwait 1\ntap 1\nwait 2", phone, server.Url));
-        var ad = Regex.Match(s[4], @"\n\[1\] tap: image: edit.png\nPage ReadOnly Mode\nShopping list\nweb: ""<div style='margin:0px;padding :0px;'>Milk and bread</div>""\n"
+        var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\ntap 4\nwait 1\ntap 4\nwait 1\ntap 4\nwait 1\ntap 7\nwait 1\ntap 4\nwait 1\ntap 3\nback\n"
+            + "tap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 2\n"
+            + "net off\nwait 1\ntap 2\nwait 1\ntap 2\nwait 1\ntap 1\nback\ntap 4\nwait 1\ntap 3\nwait 1\nopen LorraRo.AboutInfoPage\nwait 1", phone, server.Url));
+        // Refer, feedback, Communique.
+        Assert.Contains("\n[device] share \"My NoteBook\": https://www.lorraro.com/Products/MyNoteBook\n", s[4]);
+        Assert.Contains("Download App Now... \n https://www.lorraro.com/Products/MyNoteBook/App\n", s[4]);
+        Assert.Contains("\n[device] mail to feedback@lorraro.com subject \"MyNoteBook Ver:1.0- FeedBack (UnKnown)\"", s[8]);
+        Assert.Contains("Communique\nweb: \"\" at " + server.Url + "/server/communique?code=", s[12]);
+        // The read-only page, its ad and the ad's click.
+        var ad = Regex.Match(s[15], @"\n\[1\] tap: image: edit.png\nPage ReadOnly Mode\nShopping list\nweb: ""<div style='margin:0px;padding :0px;'>Milk and bread</div>""\n"
             + @"\[2\] tap: image: (\S+) \| (.+) \| image: ad_provider.pss\n");
-        Assert.True(ad.Success, s[4]);
+        Assert.True(ad.Success, s[15]);
         bool first = ad.Groups[2].Value == "Your notes, synced and safe.";
         Assert.Equal(server.Url + "/server/GetServerFileStreamAsync?filename=" + (first ? "ad_mynotebook.png" : "ad_lorraro.png"), ad.Groups[1].Value);
-        Assert.Contains("\n[device] browser opens " + (first ? "https://www.lorraro.com/mynotebook" : "https://www.lorraro.com") + "\n", s[5] + s[6]);
+        Assert.Contains("\n[device] browser opens " + (first ? "https://www.lorraro.com/mynotebook" : "https://www.lorraro.com") + "\n", s[16] + s[17]);
         Assert.Equal(first ? (ad1 + 1, ad2) : (ad1, ad2 + 1), (Clicks("AD1"), Clicks("AD2")));
-        Assert.Contains($"\n[device] share \"Shopping list\": file {phone}/cache/Shopping list.html", s[9] + s[10]);
+        // Shared as a file, exported, offline an ad tap says so, then edited.
+        Assert.Contains($"\n[device] share \"Shopping list\": file {phone}/cache/Shopping list.html", s[20] + s[21]);
         Assert.Equal("<h1>Shopping list</h1><hr/>Milk and bread", File.ReadAllText(Path.Combine(phone, "cache", "Shopping list.html")));
-        Assert.Contains("The page is successfully exported in your Document folder.\nPath : Shopping list.html", s[15] + s[16]);
+        Assert.Contains("The page is successfully exported in your Document folder.\n  Path : Shopping list.html", s[26] + s[27]);
         Assert.Equal("<h1>Shopping list</h1><hr/>Milk and bread", File.ReadAllText(export));
         File.Delete(export);
-        // Offline an ad tap says so.
-        Assert.Contains("  No Internet\n  [1] image: (picture)\n  Please connect to the internet and try again.", s[20] + s[21]);
-        Assert.Contains("== Shopping list ==\nShopping list\nweb: \"Milk and bread\"", s[^2]);
-    }
-
-    [Fact]
-    public void ReferFeedbackCommuniqueAndAboutInfoReachTheDeviceAndTheServer()
-    {
-        var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\nwait 3\ntap 4\nwait 1\ntap 4\nwait 1\ntap 4\nwait 1\ntap 7\nwait 1\ntap 4\nwait 1\ntap 3\nback\n"
-            + "net off\ntap 4\nwait 1\ntap 3\nwait 1\nopen LorraRo.AboutInfoPage\nwait 1", Phone(), server.Url));
-        Assert.Contains("\n[device] share \"My NoteBook\": https://www.lorraro.com/Products/MyNoteBook\n", s[5]);
-        Assert.Contains("Download App Now... \n https://www.lorraro.com/Products/MyNoteBook/App\n", s[5]);
-        Assert.Contains("\n[device] mail to feedback@lorraro.com subject \"MyNoteBook Ver:1.0- FeedBack (UnKnown)\"", s[9]);
-        Assert.Contains("Communique\nweb: \"\" at " + server.Url + "/server/communique?code=", s[13]);
+        Assert.Contains("  No Internet\n  [1] image: (picture)\n  Please connect to the internet and try again.", s[31] + s[32]);
+        Assert.Contains("== Shopping list ==\nShopping list\nweb: \"Milk and bread\"", s[35]);
         // Offline, the Communique says so.
-        Assert.Contains("--- No Internet ---\n  Please connect to internet", s[18]);
-        // The About page's detailed info: the app and the device.
-        Assert.Contains("App Information\nApp Name MyNoteBook\nInstalled Version 1.0\nCompany Name LorraRo\n", s[^2]);
+        Assert.Contains("--- No Internet ---\n  Please connect to internet", s[39] + s[40]);
+        // About's detailed info: the app and the device.
+        Assert.Contains("App Information\nApp Name MyNoteBook\nInstalled Version 1.0\n", s[^2]);
+        Assert.Contains("\nCompany Name LorraRo\n", s[^2]);
         Assert.Contains("Device Information\nDevice Name stand-in\nModel Name Stand-in phone\nManufacturer Stand-in\n", s[^2]);
     }
 
@@ -112,11 +105,14 @@ public class ReadAboutNoticeTests
     public async Task NoticeShowsWithItsButtonsAndTheAnswerIsReported()
     {
         // The check starts behind the licence: the start-up status is Ok.
-        typeof(AppGlobal).GetField("ini_status", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, InitialisationStatus.Ok);
+        var status = typeof(AppGlobal).GetField("ini_status", BindingFlags.NonPublic | BindingFlags.Static);
+        object was = status.GetValue(null);
+        status.SetValue(null, InitialisationStatus.Ok);
         AppGlobal.InitialiseLorraRo(new ContentPage(), new LorraRo.Platforms.GraphicsServices(), null, true);
         string answers = Path.Combine(server.DataFolder, "responses.json");
 
-        await AppGlobal._1_Check();
+        try { await AppGlobal._1_Check(); }
+        finally { status.SetValue(null, was); }
         var notice = Popup.Shown.OfType<LorraRoPopUp>().Last();
         Assert.Contains(Find<Label>(notice), l => l.Text.StartsWith("Welcome to MyNoteBook!"));
         var buttons = Find<LorraRoButton>(notice).Where(b => !string.IsNullOrEmpty(b.Text)).ToList();

@@ -24,6 +24,7 @@ static class DeviceServices
         Hook(typeof(DeviceInfo), "SetCurrent", new Info());
         Hook(typeof(DeviceDisplay), "SetCurrent", new Display());
         Hook(typeof(Connectivity), "SetCurrent", phone.Net);
+        DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new NamedSizes());
         var outside = new Outside();
         Hook(typeof(Browser), "SetDefault", outside);
         Hook(typeof(Launcher), "SetDefault", outside);
@@ -161,6 +162,16 @@ static class DeviceServices
     }
 }
 
+/// <summary>The phone's font sizes for the named sizes (Device.GetNamedSize).</summary>
+sealed class NamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10, NamedSize.Small or NamedSize.Caption => 12, NamedSize.Large => 22,
+        NamedSize.Title => 24, NamedSize.Header => 14, NamedSize.Medium or NamedSize.Subtitle or NamedSize.Body => 16, _ => 14,
+    };
+}
+
 /// <summary>The network: on or off (the `net` command).</summary>
 sealed class Net : IConnectivity
 {
@@ -168,7 +179,7 @@ sealed class Net : IConnectivity
     public NetworkAccess NetworkAccess => on ? NetworkAccess.Internet : NetworkAccess.None;
     public IEnumerable<ConnectionProfile> ConnectionProfiles => on ? [ConnectionProfile.WiFi] : [];
     public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged;
-    static readonly System.Net.IWebProxy network = HttpClient.DefaultProxy;
+    readonly System.Net.IWebProxy network = HttpClient.DefaultProxy;
     public void Set(bool value)
     {
         if (on == value) return;
