@@ -113,14 +113,6 @@ public class ClientTests
     }
 
     [Fact]
-    public async Task TheLicenceCallIsRefused()
-    {
-        var request = Enumerable.Repeat("", 16).ToList();
-        request[0] = E("device-7");
-        Assert.Equal("-1", (await client.AppComSecuredAsync(request))[0]);
-    }
-
-    [Fact]
     public async Task NewsProvidersCategoriesItemsSearchLinksLanguagesAndCountries()
     {
         string[] Column(DataTable t, string c) => t.Rows.Cast<DataRow>().Select(r => (string)r[c]).ToArray();
@@ -208,18 +200,5 @@ public class ClientTests
             Assert.Equal("-11", await client.DeleteServerFileAsync("n.txt"));
         }
         finally { Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url); }
-    }
-
-    [Fact]
-    public async Task TheSyncWatermarkRoundTripsThroughTheSettingsRow()
-    {
-        var db = new AppDatabase();
-        var conn = await db.OpenDataBaseAsync();
-        await conn.ExecuteAsync("DELETE FROM APPSETTINGS");
-        await conn.CloseAsync();
-        Assert.Null(await db.GetLastSyncedDay());   // a fresh row: the first sync starts from the beginning
-        DateTime now = new(2025, 6, 7, 8, 9, 10, DateTimeKind.Utc);
-        Assert.Equal(1, await db.Upd_appsetting_SU(now));
-        Assert.Equal(now.Ticks, (await db.GetLastSyncedDay()).Value.Ticks);
     }
 }

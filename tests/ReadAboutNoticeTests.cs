@@ -1,8 +1,8 @@
-using System.Reflection;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Maui.Views;
 using LorraRo;
+using LorraRo.Models;
 using MyNoteBook.Models;
 using SQLite;
 using Xunit;
@@ -46,8 +46,8 @@ public class ReadAboutNoticeTests
         Directory.CreateDirectory(Path.Combine(dir, "files", "System"));
         using (var db = new SQLiteConnection(Path.Combine(dir, "files", "System", "SYSDATA.db3")))
         {
-            db.Execute("CREATE TABLE AppSettings (code varchar primary key not null, IsFirstRun integer, IsAutoEnabled integer, PlayEnabled integer)");
-            db.Execute("INSERT INTO AppSettings VALUES ('1', 1, 1, 1)");
+            db.CreateTable<AppSettings>();
+            db.Insert(new AppSettings { code = "1", IsFirstRun = true, IsAutoEnabled = true, PlayEnabled = true });
         }
         return dir;
     }
@@ -104,15 +104,18 @@ public class ReadAboutNoticeTests
     [Fact]
     public async Task NoticeShowsWithItsButtonsAndTheAnswerIsReported()
     {
-        // The check starts behind the licence: the start-up status is Ok.
-        var status = typeof(AppGlobal).GetField("ini_status", BindingFlags.NonPublic | BindingFlags.Static);
-        object was = status.GetValue(null);
-        status.SetValue(null, InitialisationStatus.Ok);
+        // The check starts behind the licence: the settings row of a live licence gives the start-up status Ok.
+        using (var db = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.System, "SYSDATA.db3")))
+        {
+            db.CreateTable<AppSettings>();
+            db.DeleteAll<AppSettings>();
+            db.Insert(new AppSettings { code = "1", InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(30) });
+        }
+        Assert.Equal(InitialisationStatus.Ok, AppGlobal.GetStartUpStatus());
         AppGlobal.InitialiseLorraRo(new ContentPage(), new LorraRo.Platforms.GraphicsServices(), null, true);
         string answers = Path.Combine(server.DataFolder, "responses.json");
 
-        try { await AppGlobal._1_Check(); }
-        finally { status.SetValue(null, was); }
+        await AppGlobal._1_Check();
         var notice = Popup.Shown.OfType<LorraRoPopUp>().Last();
         Assert.Contains(Find<Label>(notice), l => l.Text.StartsWith("Welcome to MyNoteBook!"));
         var buttons = Find<LorraRoButton>(notice).Where(b => !string.IsNullOrEmpty(b.Text)).ToList();

@@ -11,6 +11,7 @@ public class UnlockAndSettingsTests(ServiceServer server)
     const string Pin = "open MyNoteBook.Settings; wait 1; tap 1; type 1 123456; type 2 123456; wait 1; tap 3; ";
     const string Fresh = Pin + "wait 1; pick 1 What is your favorite color?; type 2 Blue; pick 3 What is your favorite hobby?; type 4 Chess; tap 5; ";
     const string Login = "open MyNoteBook.Login; wait 1; ";   // the wait: Login pre-selects the PIN after 500 ms
+    const string NotebookList = "pull to refresh (swipe)\nimage: producticon.png";   // the notebook list, empty on these phones: its own image
 
     static string Lines(string commands) => Regex.Replace(commands, @"\s*;\s*", "\n");
 
@@ -63,13 +64,13 @@ public class UnlockAndSettingsTests(ServiceServer server)
             + "open MyNoteBook.Login; wait 1", Pin);
         Assert.Contains("Not Enabled", Next(s, "swipe 1 0"));
         Assert.Contains("InCorrect PIN", Next(s, "type 2 111111"));
-        Assert.Contains("menuvertical2.png", Next(s, "type 2 123456"));                  // the notebook list
+        Assert.Contains(NotebookList, Next(s, "type 2 123456"));                         // the notebook list
         Assert.Contains("You have not set your security questions", Next(s, "tap 6"));
         Assert.Contains("Enter PIN to enable biometric", At(s, "check 3"));
         Assert.Contains("InCorrect PIN", Next(s, "type 2 000000"));
         Assert.Contains("carousel 1 of 4", Next(s, "open MyNoteBook.Login"));          // enabled: the fingerprint is offered first
         Assert.Contains("Access Denied", Next(s, "finger fail"));
-        Assert.Contains("menuvertical2.png", Next(s, "finger ok"));
+        Assert.Contains(NotebookList, Next(s, "finger ok"));
         Assert.Contains("carousel 2 of 4", s[^2]);                                       // unticked: the PIN first again
     }
 
@@ -98,7 +99,7 @@ public class UnlockAndSettingsTests(ServiceServer server)
         Assert.Contains("InCorrect PIN", Next(s, "type 2 123123"));
         Assert.Contains("picker: What is your favorite color?", Next(s, "type 2 112233", 3));   // the saved questions, to edit
         Assert.Contains("InCorrect PIN", Next(s, "type 2 654321", 3));                 // the old PIN no longer unlocks
-        Assert.Contains("menuvertical2.png", s[^2]);
+        Assert.Contains(NotebookList, s[^2]);
     }
 
     [Fact]
@@ -117,7 +118,7 @@ public class UnlockAndSettingsTests(ServiceServer server)
         Assert.Contains("Account Linked", Next(s, "type 2 Chess"));
         Assert.Contains("Incorrect login details", Next(s, "type 3 secret1"));               // not the linked account
         Assert.Contains("Error Code : -22", Next(s, "type 3 wrong1"));
-        Assert.Contains("menuvertical2.png", Next(s, "type 3 secret1", 2));                  // unlocked with the account
+        Assert.Contains(NotebookList, Next(s, "type 3 secret1", 2));                         // unlocked with the account
         Assert.Contains("| Rita Lee", At(s, "flyout"));                                      // signed in with the stored account
         Assert.Contains("Set Pin", s[^2]);                                                   // the PIN is set anew
     }

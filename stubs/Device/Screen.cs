@@ -98,11 +98,10 @@ public sealed partial class Phone
             case RadioButton r: Thing(r, $"radio: ({(r.IsChecked ? "x" : " ")}) {r.Content}", () => Check(r)); return;
             case WebView w:
                 if (w.Handler == null) { w.ToHandler(context); attached = true; }
-                // The editor is the platform view's Text: the device's WebPage, or the app's own stand-in page.
-                var page = w.Handler?.PlatformView;
-                var editor = page?.GetType().GetProperty("Text", typeof(string));
-                if (usable && editor?.CanWrite == true) webPages.Add(text => editor.SetValue(page, text));
-                Line($"web: \"{editor?.GetValue(page)}\"" + (w.Source is UrlWebViewSource u ? " at " + u.Url : ""));
+                // The editor is the platform view's Text: the device's WebPage.
+                var page = w.Handler?.PlatformView as WebPage;
+                if (usable && page != null) webPages.Add(text => page.Text = text);
+                Line($"web: \"{page?.Text}\"" + (w.Source is UrlWebViewSource u ? " at " + u.Url : ""));
                 return;
             case CarouselView c:
                 var slides = Realise(c, c.ItemTemplate, c.ItemsSource);

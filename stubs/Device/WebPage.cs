@@ -2,8 +2,7 @@
 // MAUI's WebViewHandler (and any handler derived from it) gets from PlatformViewFactory. When a
 // source loads, the page's onload calls the bridge (the view's InvokeAction(string)) with "loaded";
 // the script `setcontents("…")` sets the text and `getcontents();` sends it back through the bridge.
-// The screen shows Text and `web TEXT` sets it, as typing would; a handler with a stand-in page of
-// its own (MyNoteBook's) is read and typed into the same way, through its page's Text.
+// The screen shows Text and `web TEXT` sets it, as typing would.
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.RegularExpressions;

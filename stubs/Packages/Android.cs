@@ -1,7 +1,8 @@
-// Stand-in for the Android, Java and AndroidX platform members LorraRo and MyNoteBook call (no
-// Android workload here). Bitmap decoding, scaling and compressing are handed on to SkiaSharp;
-// files are files; Settings.Secure.AndroidId is this stand-in device's id, made once and kept in the
-// app's data folder; the location manager knows no last location.
+// Stand-in for the Android and Java platform members LorraRo and MyNoteBook call (no Android
+// workload here). Bitmap decoding, scaling and compressing are handed on to SkiaSharp; files are
+// files; Settings.Secure.AndroidId is this stand-in device's id, made once and kept in the app's
+// data folder; the location manager knows no last location; a platform colour carries nothing, as
+// nothing is drawn with it.
 using SkiaSharp;
 
 namespace Android.App
@@ -76,14 +77,7 @@ namespace Android.Provider
 
 namespace Android.Graphics
 {
-    public struct Color
-    {
-        public Color(byte r, byte g, byte b, byte a) { R = r; G = g; B = b; A = a; }
-        public byte R { get; }
-        public byte G { get; }
-        public byte B { get; }
-        public byte A { get; }
-    }
+    public struct Color { }
 
     public class Bitmap : IDisposable
     {
@@ -157,8 +151,7 @@ namespace Java.Interop
     [AttributeUsage(AttributeTargets.Method)]
     public class ExportAttribute : Attribute
     {
-        public ExportAttribute(string name) { Name = name; }
-        public string Name { get; }
+        public ExportAttribute(string name) { }
     }
 }
 
@@ -180,11 +173,7 @@ namespace Microsoft.Maui.Platform
 {
     public static class AndroidColorExtensions
     {
-        public static Android.Graphics.Color ToPlatform(this Microsoft.Maui.Graphics.Color color)
-        {
-            color.ToRgba(out byte r, out byte g, out byte b, out byte a);
-            return new Android.Graphics.Color(r, g, b, a);
-        }
+        public static Android.Graphics.Color ToPlatform(this Microsoft.Maui.Graphics.Color color) => new();
 
         /// <summary>The platform view of a handler is not a native widget here: nothing is drawn.</summary>
         public static void SetBackgroundColor(this object platformView, Android.Graphics.Color color) { }

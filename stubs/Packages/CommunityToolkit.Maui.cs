@@ -2,27 +2,11 @@
 // popup extensions, UseMauiCommunityToolkit and the colour helpers that LorraRo and MyNoteBook call.
 // A shown popup stays in Popup.Shown (where the stand-in device reads what is on screen) until it
 // is closed; ShowPopupAsync ends with the result handed to Close.
-using CommunityToolkit.Maui.Core;
-
 namespace CommunityToolkit.Maui
 {
     public static class AppBuilderExtensions
     {
         public static MauiAppBuilder UseMauiCommunityToolkit(this MauiAppBuilder builder) => builder;
-    }
-}
-
-namespace CommunityToolkit.Maui.Core
-{
-    public class PopupClosedEventArgs : EventArgs
-    {
-        public PopupClosedEventArgs(object result, bool wasDismissedByTappingOutsideOfPopup)
-        {
-            Result = result;
-            WasDismissedByTappingOutsideOfPopup = wasDismissedByTappingOutsideOfPopup;
-        }
-        public object Result { get; }
-        public bool WasDismissedByTappingOutsideOfPopup { get; }
     }
 }
 
@@ -43,9 +27,6 @@ namespace CommunityToolkit.Maui.Views
         /// <summary>The popups on screen, the newest last.</summary>
         public static List<Popup> Shown { get; } = new();
 
-        /// <summary>Raised when a popup is shown or closed.</summary>
-        public static event EventHandler ShownChanged;
-
         readonly TaskCompletionSource<object> closing = new();
         View content;
 
@@ -58,7 +39,7 @@ namespace CommunityToolkit.Maui.Views
         public Size Size { get; set; }
         public bool CanBeDismissedByTappingOutsideOfPopup { get; set; } = true;
 
-        public event EventHandler<PopupClosedEventArgs> Closed;
+        public event EventHandler Closed;
 
         internal Task<object> Result => closing.Task;
 
@@ -66,23 +47,19 @@ namespace CommunityToolkit.Maui.Views
         {
             Parent = page;
             Shown.Add(this);
-            ShownChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        public void Close(object result = null) => Finish(result, false);
+        public void Close(object result = null)
+        {
+            if (!Shown.Remove(this)) return;
+            Closed?.Invoke(this, EventArgs.Empty);
+            closing.TrySetResult(result);
+        }
 
         /// <summary>What a tap outside the popup does: closes it only when it allows that.</summary>
         public void TapOutside()
         {
-            if (CanBeDismissedByTappingOutsideOfPopup) Finish(null, true);
-        }
-
-        void Finish(object result, bool byTappingOutside)
-        {
-            if (!Shown.Remove(this)) return;
-            ShownChanged?.Invoke(this, EventArgs.Empty);
-            Closed?.Invoke(this, new PopupClosedEventArgs(result, byTappingOutside));
-            closing.TrySetResult(result);
+            if (CanBeDismissedByTappingOutsideOfPopup) Close();
         }
     }
 
@@ -90,10 +67,9 @@ namespace CommunityToolkit.Maui.Views
     {
         public static void ShowPopup(this Page page, Popup popup) => popup.Open(page);
 
-        public static Task<object> ShowPopupAsync(this Page page, Popup popup, CancellationToken token = default)
+        public static Task<object> ShowPopupAsync(this Page page, Popup popup)
         {
             popup.Open(page);
-            if (token.CanBeCanceled) token.Register(() => popup.Close());
             return popup.Result;
         }
     }

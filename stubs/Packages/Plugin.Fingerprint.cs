@@ -34,9 +34,7 @@ namespace Plugin.Fingerprint.Abstractions
 
     public class AuthenticationRequestConfiguration
     {
-        public AuthenticationRequestConfiguration(string title, string reason) { Title = title; Reason = reason; }
-        public string Title { get; }
-        public string Reason { get; }
+        public AuthenticationRequestConfiguration(string title, string reason) { }
     }
 
     public class FingerprintAuthenticationResult

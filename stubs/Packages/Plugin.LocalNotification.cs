@@ -1,6 +1,6 @@
 // Stand-in for Plugin.LocalNotification (no registry serves it here): the members MyNoteBook calls.
-// A shown request is kept as scheduled until it is cancelled or cleared; Pending lists them and
-// Changed tells the stand-in device.
+// Showing, cancelling and clearing notifications are told to the stand-in device through Changed,
+// which prints them.
 using Plugin.LocalNotification.AndroidOption;
 
 namespace Plugin.LocalNotification
@@ -18,47 +18,28 @@ namespace Plugin.LocalNotification
     public interface INotificationService
     {
         Task<bool> Show(NotificationRequest request);
-        bool Cancel(params int[] notificationIdList);
-        bool ClearAll();
-        IReadOnlyList<NotificationRequest> Pending { get; }
+        void Cancel(params int[] notificationIdList);
+        void ClearAll();
         event EventHandler<string> Changed;
     }
 
     class NotificationService : INotificationService
     {
-        readonly List<NotificationRequest> pending = new();
         public event EventHandler<string> Changed;
-
-        public IReadOnlyList<NotificationRequest> Pending { get { lock (pending) return pending.ToList(); } }
 
         public Task<bool> Show(NotificationRequest request)
         {
-            lock (pending)
-            {
-                pending.RemoveAll(r => r.NotificationId == request.NotificationId);
-                pending.Add(request);
-            }
             Changed?.Invoke(this, $"notification {request.NotificationId} \"{request.Title}\" scheduled for {request.Schedule?.NotifyTime:yyyy-MM-dd HH:mm}");
             return Task.FromResult(true);
         }
 
-        public bool Cancel(params int[] notificationIdList)
-        {
-            int removed;
-            lock (pending) removed = pending.RemoveAll(r => notificationIdList.Contains(r.NotificationId));
-            Changed?.Invoke(this, $"notification {string.Join(",", notificationIdList)} cancelled");
-            return removed > 0;
-        }
+        public void Cancel(params int[] notificationIdList)
+            => Changed?.Invoke(this, $"notification {string.Join(",", notificationIdList)} cancelled");
 
-        public bool ClearAll()
-        {
-            lock (pending) pending.Clear();
-            Changed?.Invoke(this, "notifications cleared");
-            return true;
-        }
+        public void ClearAll() => Changed?.Invoke(this, "notifications cleared");
     }
 
-    public enum NotificationCategoryType { None, Reminder }
+    public enum NotificationCategoryType { Reminder }
 
     public class NotificationRequestSchedule
     {
@@ -81,8 +62,7 @@ namespace Plugin.LocalNotification.AndroidOption
 {
     public class AndroidIcon
     {
-        public AndroidIcon(string resourceName) { ResourceName = resourceName; }
-        public string ResourceName { get; }
+        public AndroidIcon(string resourceName) { }
     }
 
     public class AndroidOptions

@@ -1,11 +1,10 @@
 // Stand-in for the LorraRo service server https://services.lorraro.<tld>/ (also named https://appserver.example/ in
 // the code, answered under /ext/appserver.example/ as at the root), and for the public IP-address and IP-location
 // services the program calls (ipinfo.io, checkip.amazonaws.com, api.ipify.org, icanhazip.com, wtfismyip.com,
-// ip-api.com, ipwhois.app, extreme-ip-lookup.com, ipapi.co, api.ipgeolocationapi.com, iplocate.io, ArcGIS, ...),
-// answered for this machine under /ext/HOST/PATH.
+// freegeoip.app, ipwhois.app, api.ipgeolocation.io, ArcGIS, extreme-ip-lookup.com), answered under /ext/HOST/PATH.
 //   dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080 --data DIR
 // State (key, accounts, codes, pages, files, outbox, message answers, ad log) lives in DIR; the served content
-// (location, messages, ads, news, rates, store URLs, package names) comes from content/*.json.
+// (locations by address, messages, ads, news, rates, store URLs, package names) comes from content/*.json.
 using System.Globalization;
 using System.IO.Compression;
 using System.Net;
@@ -133,7 +132,6 @@ void Php(string script, Func<Map, string, object> f) => app.MapPost(script, asyn
 
 // Licence / instance: always refused.
 app.MapPost("control/AppComSecured", () => Results.Json(new[] { "-1" }));
-app.MapPost("AppComuniqueSecured.php", () => Results.Json(new { status = "UNAUTHORISED_ACCESS", data = (object)null }));
 
 // Accounts.
 J("user/NewRegistration", l =>
@@ -346,44 +344,38 @@ app.MapGet("TWIA/LOOKUP", (HttpContext c) => !Pass(c) ? Results.Unauthorized()
         new XElement("locationAddress", (string)r["Location"]), new XElement("crimeArea", (string)r["Narrative"]),
         new XElement("disposition", (string)r["Disposition"]), new XElement("status", (string)r["Status"])).ToString(), "application/xml"));
 
-// Public IP and IP-location services, for this machine at the location in content.
-var Loc = C["location"];
-string L(string k) => (string)Loc[k];
-double N(string k) => (double)Loc[k];
+// Public IP and IP-location services the program calls: the caller's address, and the location content keeps for
+// an address; an address it keeps none for gets the service's own failure reply, other hosts and paths 404.
 app.Map("ext/{host}/{**rest}", (HttpContext c, string host, string rest) =>
 {
-    rest ??= "";
+    rest = (rest ?? "").Trim('/');
     var ip = rest.Split('/').Append(c.Request.Query["ip"].ToString()).FirstOrDefault(s => s.Contains('.') && IPAddress.TryParse(s, out _)) ?? Ip(c);
-    switch (host.ToLowerInvariant())
+    var loc = C["locations"][ip];
+    string L(string k) => (string)loc?[k] ?? "";
+    double N(string k) => (double?)loc?[k] ?? 0;
+    switch ((host.ToLowerInvariant(), rest))
     {
-        case "checkip.amazonaws.com" or "icanhazip.com" or "wtfismyip.com": return Results.Text(ip + "\n");
-        case "api.ipify.org": return Results.Text(ip);
-        case "ipinfo.io" when rest.Trim('/') == "ip": return Results.Text(ip + "\n");
-        case "ipinfo.io": return Results.Json(new Map { ["ip"] = ip, ["city"] = L("city"), ["region"] = L("region"), ["country"] = L("countryCode"),
-            ["loc"] = $"{N("lat")},{N("lon")}", ["postal"] = L("zip"), ["timezone"] = L("timezone") });
-        case "ip-api.com":   // xml/<ip> and line/<ip>?fields=<bits>; the fields in ip-api's order, default as ip-api's
-            var bits = int.TryParse(c.Request.Query["fields"], out var b) ? b : 25599;
-            var sel = new (int bit, string name, string value)[] { (16384, "status", "success"), (1048576, "continent", L("continent")),
-                (2097152, "continentCode", L("continentCode")), (1, "country", L("country")), (2, "countryCode", L("countryCode")),
-                (4, "region", L("regionCode")), (8, "regionName", L("region")), (16, "city", L("city")), (32, "zip", L("zip")),
-                (64, "lat", $"{N("lat")}"), (128, "lon", $"{N("lon")}"), (256, "timezone", L("timezone")), (512, "isp", L("isp")),
-                (65536, "mobile", "false"), (131072, "proxy", "false"), (16777216, "hosting", "false"), (8192, "query", ip) }.Where(x => (x.bit & bits) != 0);
-            return rest.StartsWith("xml", StringComparison.OrdinalIgnoreCase)
-                ? Results.Content("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" + new XElement("query", sel.Select(x => new XElement(x.name, x.value))), "application/xml")
-                : Results.Text(string.Join("\n", sel.Select(x => x.value)) + "\n");
-        case "ipapi.co": return Results.Json(new Obj { ["ip"] = ip, ["city"] = L("city"), ["region"] = L("region"), ["region_code"] = L("regionCode"),
-            ["country"] = L("countryCode"), ["country_code"] = L("countryCode"), ["country_name"] = L("country"), ["continent_code"] = L("continentCode"),
-            ["postal"] = L("zip"), ["latitude"] = N("lat"), ["longitude"] = N("lon"), ["timezone"] = L("timezone") });
-        case "api.ipgeolocationapi.com": return Results.Json(new Obj { ["name"] = L("country"), ["alpha2"] = L("countryCode"), ["continent"] = L("continent"),
-            ["region"] = L("continent"), ["postal_code"] = true, ["geo"] = new Obj { ["latitude"] = N("lat"), ["longitude"] = N("lon") } });
-        default:   // ipwhois.app, extreme-ip-lookup.com, iplocate.io, ArcGIS and the other JSON lookups: every field their readers take
-            var u = new Obj { ["status"] = "success", ["success"] = true, ["type"] = "IPv4" };
-            foreach (var (keys, value) in new (string, object)[] { ("ip query", ip), ("country country_name", L("country")),
-                ("country_code country_code2 countryCode", L("countryCode")), ("region region_name regionName state_prov subdivision", L("region")),
-                ("city", L("city")), ("postal postal_code zip zip_code zipcode", L("zip")), ("lat latitude", N("lat")), ("lon longitude", N("lon")),
-                ("timezone time_zone", L("timezone")), ("continent", L("continent")), ("continent_code", L("continentCode")) })
-                foreach (var k in keys.Split(' ')) u[k] = value;
-            return Results.Json(u);
+        case ("checkip.amazonaws.com" or "icanhazip.com", ""): case ("ipinfo.io", "ip"): case ("wtfismyip.com", "text"): return Results.Text(ip + "\n");
+        case ("api.ipify.org", ""): return Results.Text(ip);
+        case ("freegeoip.app", _) when rest.StartsWith("json"):   // an address it does not know: the fields empty
+            return Results.Json(new Obj { ["ip"] = ip, ["country_name"] = L("country"), ["region_name"] = L("region"), ["city"] = L("city"),
+                ["zip_code"] = L("zip"), ["latitude"] = N("lat"), ["longitude"] = N("lon") });
+        case ("ipwhois.app", _) when rest.StartsWith("json"):
+            return Results.Json(loc == null ? new Obj { ["ip"] = ip, ["success"] = false, ["message"] = "invalid IP address" }
+                : new Obj { ["ip"] = ip, ["success"] = true, ["country"] = L("country"), ["region"] = L("region"), ["city"] = L("city"),
+                    ["postal"] = L("zip"), ["latitude"] = N("lat"), ["longitude"] = N("lon") });
+        case ("api.ipgeolocation.io", "ipgeo"):
+            return loc == null ? Results.Json(new Obj { ["message"] = $"Provided IP address '{ip}' doesn't exist in our database." }, statusCode: 404)
+                : Results.Json(new Obj { ["ip"] = ip, ["country_name"] = L("country"), ["country_code2"] = L("countryCode"), ["state_prov"] = L("region"),
+                    ["city"] = L("city"), ["zipcode"] = L("zip"), ["latitude"] = $"{N("lat")}", ["longitude"] = $"{N("lon")}" });
+        case ("geocode.arcgis.com", "arcgis/rest/services/World/GeocodeServer"):
+            return Results.Json(loc == null ? new Obj { ["error"] = new Obj { ["code"] = 400, ["message"] = "Unable to complete operation.", ["details"] = new string[0] } }
+                : new Obj { ["country"] = L("country"), ["region"] = L("region"), ["city"] = L("city"), ["zip_code"] = L("zip"), ["lat"] = N("lat"), ["lon"] = N("lon") });
+        case ("extreme-ip-lookup.com", _) when rest.StartsWith("json"):
+            return Results.Json(loc == null ? new Obj { ["query"] = ip, ["status"] = "fail", ["message"] = "invalid query" }
+                : new Obj { ["query"] = ip, ["status"] = "success", ["country"] = L("country"), ["region"] = L("region"), ["city"] = L("city"),
+                    ["zip_code"] = L("zip"), ["lat"] = N("lat"), ["lon"] = N("lon") });
+        default: return Results.NotFound();
     }
 });
 
