@@ -16,10 +16,7 @@ public class AccountAndSyncTests
     public AccountAndSyncTests(ServiceServer server)
     {
         this.server = server;
-        _ = MauiServices.DataFolder;
-        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url);
-        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss")))
-            Assert.Equal(1, AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss"), true, true).Result);
+        server.Serve();
         client = new ClientLorraRo();
     }
 

@@ -14,7 +14,7 @@ public class AppGlobalTests
 
     static AppGlobalTests() => DataFolder = MauiServices.DataFolder;
 
-    static IEnumerable<T> Find<T>(Element e) where T : Element
+    internal static IEnumerable<T> Find<T>(Element e) where T : Element
     {
         if (e is T t) yield return t;
         IEnumerable<Element> children = e is Popup p ? new[] { (Element)p.Content } : ((IElementController)e).LogicalChildren;
@@ -22,7 +22,7 @@ public class AppGlobalTests
             foreach (var f in Find<T>(c)) yield return f;
     }
 
-    static void WriteSettingsRow(AppSettings row)
+    internal static void WriteSettingsRow(AppSettings row)
     {
         string db = Path.Combine(DataFolder, "System", "SYSDATA.db3");
         Directory.CreateDirectory(Path.GetDirectoryName(db));

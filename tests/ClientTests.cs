@@ -10,17 +10,13 @@ using Xunit;
 [Collection("server")]
 public class ClientTests
 {
-    const string KeyPackage = "797e4416329059b2a.pss";   // the key file InitialSetUp downloads as img.pss
     readonly ServiceServer server;
     readonly ClientLorraRo client;
 
     public ClientTests(ServiceServer server)
     {
         this.server = server;
-        _ = MauiServices.DataFolder;
-        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url);
-        if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss")))
-            Assert.Equal(1, AppGlobal.DownloadSystemFile(KeyPackage, AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss"), true, true).Result);
+        server.Serve();
         client = new ClientLorraRo();
     }
 
@@ -47,7 +43,7 @@ public class ClientTests
     public async Task SetUpPackagesDownloadAndTheKeyFileReadsAsTheKey()
     {
         string keyFile = AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss");
-        Assert.Equal(1, await AppGlobal.DownloadSystemFile(KeyPackage, keyFile, true, true));
+        Assert.Equal(1, await AppGlobal.DownloadSystemFile(ServiceServer.KeyPackage, keyFile, true, true));
         string text = "";
         Assert.True(new TextSecurity().GetTextFromSecuredFile(keyFile, ref text));
         Assert.NotEmpty(text);
@@ -165,7 +161,7 @@ public class ClientTests
         Assert.Equal("1", await client.DeleteServerFileAsync("report.txt"));
         Assert.Equal("-18", await client.DeleteServerFileAsync("report.txt"));
         Assert.Equal("-18", (await client.GetServerFileDetailsAsync("report.txt"))[0]);
-        Assert.Equal("-1", await client.DeleteServerFileAsync(KeyPackage));   // system files stay
+        Assert.Equal("-1", await client.DeleteServerFileAsync(ServiceServer.KeyPackage));   // system files stay
 
         string user = D(await Register("photo@mail.example"));
         Assert.Empty(await client.GetProfileImageAsync(user));

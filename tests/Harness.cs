@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
+using LorraRo;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -29,6 +30,17 @@ public sealed class ServiceServer : IDisposable
             Thread.Sleep(100);
         }
         throw new Exception("the service server did not start");
+    }
+
+    public const string KeyPackage = "797e4416329059b2a.pss";   // the key file InitialSetUp downloads as img.pss
+
+    /// <summary>Points the in-process app at this server, with the key file its set-up downloads.</summary>
+    public void Serve()
+    {
+        _ = MauiServices.DataFolder;
+        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", Url);
+        string key = AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss");
+        if (!File.Exists(key)) Assert.Equal(1, AppGlobal.DownloadSystemFile(KeyPackage, key, true, true).Result);
     }
 
     public void Dispose() { process.Kill(true); process.WaitForExit(); }

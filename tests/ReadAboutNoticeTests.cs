@@ -19,10 +19,7 @@ public class ReadAboutNoticeTests
     public ReadAboutNoticeTests(ServiceServer server)
     {
         this.server = server;
-        _ = MauiServices.DataFolder;
-        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url);
-        string key = AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss");
-        if (!File.Exists(key)) Assert.Equal(1, AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", key, true, true).Result);
+        server.Serve();
     }
 
     /// <summary>
@@ -50,14 +47,6 @@ public class ReadAboutNoticeTests
             db.Insert(new AppSettings { code = "1", IsFirstRun = true, IsAutoEnabled = true, PlayEnabled = true });
         }
         return dir;
-    }
-
-    static IEnumerable<T> Find<T>(Element e) where T : Element
-    {
-        if (e is T t) yield return t;
-        IEnumerable<Element> children = e is Popup p ? new[] { (Element)p.Content } : ((IElementController)e).LogicalChildren;
-        foreach (var c in children.Where(c => c != null))
-            foreach (var f in Find<T>(c)) yield return f;
     }
 
     // One phone run (each start and page settles for long on the stand-in device): the notebook's
@@ -105,20 +94,15 @@ public class ReadAboutNoticeTests
     public async Task NoticeShowsWithItsButtonsAndTheAnswerIsReported()
     {
         // The check starts behind the licence: the settings row of a live licence gives the start-up status Ok.
-        using (var db = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.System, "SYSDATA.db3")))
-        {
-            db.CreateTable<AppSettings>();
-            db.DeleteAll<AppSettings>();
-            db.Insert(new AppSettings { code = "1", InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(30) });
-        }
+        AppGlobalTests.WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(30) });
         Assert.Equal(InitialisationStatus.Ok, AppGlobal.GetStartUpStatus());
         AppGlobal.InitialiseLorraRo(new ContentPage(), new LorraRo.Platforms.GraphicsServices(), null, true);
         string answers = Path.Combine(server.DataFolder, "responses.json");
 
         await AppGlobal._1_Check();
         var notice = Popup.Shown.OfType<LorraRoPopUp>().Last();
-        Assert.Contains(Find<Label>(notice), l => l.Text.StartsWith("Welcome to MyNoteBook!"));
-        var buttons = Find<LorraRoButton>(notice).Where(b => !string.IsNullOrEmpty(b.Text)).ToList();
+        Assert.Contains(AppGlobalTests.Find<Label>(notice), l => l.Text.StartsWith("Welcome to MyNoteBook!"));
+        var buttons = AppGlobalTests.Find<LorraRoButton>(notice).Where(b => !string.IsNullOrEmpty(b.Text)).ToList();
         Assert.Equal(new[] { "Ok", "Visit" }, buttons.Select(b => b.Text));
         buttons[1].PerformClick();
         // M1 answered from this device with button 2.

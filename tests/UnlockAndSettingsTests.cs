@@ -38,10 +38,7 @@ public class UnlockAndSettingsTests(ServiceServer server)
     /// <summary>A verified account on the server, made as the Registration and EmailVerification pages make one.</summary>
     void Account(string email, string password)
     {
-        _ = MauiServices.DataFolder;
-        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url);
-        string key = AppGlobal.GetAppInternalDataPath(AppPathType.System, "img.pss");
-        if (!File.Exists(key)) Assert.Equal(1, AppGlobal.DownloadSystemFile("797e4416329059b2a.pss", key, true, true).Result);
+        server.Serve();
         string E(string text) => TextEncryption.Encrypt(text, AppGlobal.GetPassword);
         var client = new ClientLorraRo();
         string id = client.CreateAccount([E("Rita"), "", E("Lee"), E(password), "0", E(email), "", E("FRANKFURT"), E("HESSE"), E("GERMANY"), "",
