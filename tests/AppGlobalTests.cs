@@ -62,6 +62,8 @@ public class AppGlobalTests
 
         WriteSettingsRow(new AppSettings { InitialVersion = 5, IsAutoEnabled = true, ExpiryDate = DateTime.UtcNow.AddDays(30) });
         Assert.Equal(InitialisationStatus.Ok, AppGlobal.GetStartUpStatus());
+        // Past its first run, the update check compares build 5 with the none recorded.
+        Assert.True(new AppDatabase().IsAppUpdated().Result);
     }
 
     [Fact]
@@ -91,5 +93,23 @@ public class AppGlobalTests
         Assert.Contains(Find<Label>(popup), l => l.Text == "Connect and retry.");
         Assert.Contains(Find<LorraRoButton>(popup), b => b.Text == "Ok");
         popup.Close();
+    }
+
+    [Fact]
+    public void ButtonImageSidesAndBottomTabsLaidOut()
+    {
+        var button = new LorraRoButton { Text = "Go", ButtonOrientationWithImage = LorraRoButtonOrientation.RightImage };
+        Image image = Find<Image>(button).Single();
+        Label text = Find<Label>(button).Single();
+        Assert.Equal((1, 0), (Grid.GetColumn(image), Grid.GetColumn(text)));
+        button.ButtonOrientationWithImage = LorraRoButtonOrientation.BottomImage;
+        Assert.Equal((1, 0), (Grid.GetRow(image), Grid.GetRow(text)));
+
+        // A bar of three tabs given its size lays them out once.
+        var bar = new BottomTabs();
+        foreach (string tab in new[] { "A", "B", "C" }) bar.AddTab(tab);
+        ((IView)bar).Measure(360, 60);
+        ((IView)bar).Arrange(new Rect(0, 0, 360, 60));
+        Assert.Equal(new[] { "A", "B", "C", "" }, Find<LorraRoButton>(bar).Select(b => b.Text));   // and the "more" button
     }
 }

@@ -156,6 +156,9 @@ public class ClientTests
         Assert.Equal("quarterly figures", File.ReadAllText(Path.Combine(into, "report.txt")));
         Assert.Equal(17, await client.DownloadServerFileAsSPSHelper("report.txt", Path.Combine(into, "copy.txt"), true, CancellationToken.None, null));
         Assert.Equal("quarterly figures", File.ReadAllText(Path.Combine(into, "copy.txt")));
+        Assert.Equal(17, await client.DownloadFromUrlAsync(client.GetActiveServiceURL + "FilesOnServer/report.txt", Path.Combine(into, "url.txt"), true, CancellationToken.None, null));
+        var cancel = new CancellationTokenSource();   // cancelled after the first 4 bytes
+        Assert.Equal(-34, await client.DownloadFileFromCalmeRioerverAsync("report.txt", "report.txt", Path.Combine(into, "part.txt"), true, cancel.Token, 4, (done, total) => cancel.Cancel()));
         Assert.Equal("quarterly figures", System.Text.Encoding.UTF8.GetString(await client.GetImageFromServerAsync("report.txt")));
 
         Assert.Equal("1", await client.DeleteServerFileAsync("report.txt"));
@@ -168,6 +171,25 @@ public class ClientTests
         Assert.Equal(L("1", user + ".pss"), (await client.UploadFileToCalmeRioerverAsync(Local("me.jpg", "jpeg bytes"), LorraRo_ServerFileCategory.ProfileImage, user, CancellationToken.None)).Take(2).ToList());
         Assert.Equal("jpeg bytes", System.Text.Encoding.UTF8.GetString(await client.GetProfileImageAsync(user)));
         Assert.Equal("-14", (await client.UploadFileToCalmeRioerverAsync(Local("me.jpg", "x"), LorraRo_ServerFileCategory.ProfileImage, "nobody", CancellationToken.None))[0]);
+
+        var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        free.Start();
+        string other = $"http://127.0.0.1:{((System.Net.IPEndPoint)free.LocalEndpoint).Port}/";   // a host not the service server's
+        free.Stop();
+        using var listener = new System.Net.HttpListener { Prefixes = { other } };
+        listener.Start();
+        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", null);
+        var download = client.DownloadFromUrlAsync(other + "notes.txt", into, true, CancellationToken.None, null);
+        try
+        {
+            var call = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.Null(call.Request.Headers["PASSCODE"]);
+            call.Response.OutputStream.Write("notes"u8);
+            call.Response.Close();
+        }
+        finally { server.Serve(); }
+        Assert.Equal(5, await download);
+        Assert.Equal("notes", File.ReadAllText(Path.Combine(into, "notes.txt")));
     }
 
     [Fact]

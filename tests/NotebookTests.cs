@@ -47,6 +47,29 @@ public class NotebookTests(ServiceServer server)
         Assert.Contains("== Groceries ==\nGroceries\nweb: \"Milk and bread\"", s[^2]);
     }
 
+    // Quotes and a backslash come back into the editor as saved; on a new page, Save with the reminder type None
+    // (its dates disabled, from the page's making) closes the dialog.
+    [Fact]
+    public void QuotesAndBackslashesComeBackAndNoneIsSavedOnANewPage()
+    {
+        var s = Run("tap 3\n" + string.Format(NewPage, "Quotes") + "web Say \"hi\" to C:\\new\nwait 1\ntap 1\ntap 1\nwait 1\ntap 2\nback\n"
+            + "tap 3\nwait 1\ntap 1\ntap 3\nwait 1\ntap 3\nwait 1", out _);
+        Assert.Contains("web: \"Say \"hi\" to C:\\new\"", After(s, "back", 2));
+        Assert.DoesNotContain("--- popup ---", s[^2]);
+    }
+
+    // In-process, on the list page left unmade (its constructor starts the app): a page dropped after the last
+    // row (the list's count) goes last.
+    [Fact]
+    public void PageDroppedAfterTheLastRowGoesLast()
+    {
+        _ = MauiServices.DataFolder;
+        var list = (MyNoteBook.AppMainPage)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(MyNoteBook.AppMainPage));
+        list.notebookItems = new(new[] { "A", "B", "C" }.Select(id => new MyNoteBook.NoteBookPageViewData { Id = id }));
+        list.MoveItem(3, "A");
+        Assert.Equal("B C A", string.Join(" ", list.notebookItems.Select(p => p.Id)));
+    }
+
     [Fact]
     public void RemindersAreScheduledMovedOnAndCancelledWithTheirPage()
     {

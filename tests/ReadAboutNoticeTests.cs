@@ -60,7 +60,7 @@ public class ReadAboutNoticeTests
         int ad1 = Clicks("AD1"), ad2 = Clicks("AD2");
         var s = Harness.Screens(Harness.Phone("open MyNoteBook.AppShell\ntap 4\nwait 1\ntap 4\nwait 1\ntap 4\nwait 1\ntap 7\nwait 1\ntap 4\nwait 1\ntap 3\nback\n"
             + "tap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 2\n"
-            + "net off\nwait 1\ntap 2\nwait 1\ntap 2\nwait 1\ntap 1\nback\ntap 4\nwait 1\ntap 3\nwait 1\nopen LorraRo.AboutInfoPage\nwait 1", phone, server.Url));
+            + "net off\nwait 1\ntap 2\nwait 1\ntap 2\nwait 1\ntap 1\nback\ntap 4\nwait 1\ntap 3\nwait 1\nopen LorraRo.AboutLorraRoPage\nopen LorraRo.AboutInfoPage\nwait 1", phone, server.Url));
         // Refer, feedback, Communique.
         Assert.Contains("\n[device] share \"My NoteBook\": https://www.lorraro.com/Products/MyNoteBook\n", s[4]);
         Assert.Contains("Download App Now... \n https://www.lorraro.com/Products/MyNoteBook/App\n", s[4]);
@@ -82,12 +82,76 @@ public class ReadAboutNoticeTests
         File.Delete(export);
         Assert.Contains("  No Internet\n  [1] image: (picture)\n  Please connect to the internet and try again.", s[31] + s[32]);
         Assert.Contains("== Shopping list ==\nShopping list\nweb: \"Milk and bread\"", s[35]);
-        // Offline, the Communique says so.
+        // Offline, the Communique says so over the notebook: its page does not stay.
         Assert.Contains("--- No Internet ---\n  Please connect to internet", s[39] + s[40]);
-        // About's detailed info: the app and the device.
+        Assert.Contains("\nMyNoteBook\npull to refresh (swipe)\n", s[40]);
+        // About LorraRo ends with its terms link; About's detailed info: the app and the device.
+        Assert.Contains("\n[7] tap: image: mail.png | support@lorraro.com\n[8] Terms, License & Disclaimer", s[^4]);
         Assert.Contains("App Information\nApp Name MyNoteBook\nInstalled Version 1.0\n", s[^2]);
         Assert.Contains("\nCompany Name LorraRo\n", s[^2]);
         Assert.Contains("Device Information\nDevice Name stand-in\nModel Name Stand-in phone\nManufacturer Stand-in\n", s[^2]);
+    }
+
+    // The ad card's answers, in-process, where its display step (no animation manager here) fails and reports
+    // "0": a reply read on a comma-decimal device while the loading picture downloads, then a server code.
+    [Fact]
+    public async Task AdHandsOnWhatItsReplyCameTo()
+    {
+        File.Delete(AppGlobal.GetAppInternalDataPath(AppPathType.System, "1aa7e45ca216321c0.gif"));
+        var ad = new LorraRoAdvertisement();
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new("fr-FR");
+        try { Assert.Equal("0", await ad.RetrieveAndDisplayAd(new() { "1", "", "", "", "", "", "", "", "", "", "", "AD2", "", "", "4.2" })); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        await Task.Delay(1000);
+        Assert.False(ad.GetControl().IsVisible);   // no late loading view shows the card again
+        Assert.Equal("-14", await ad.RetrieveAndDisplayAd(new() { "-14" }));
+    }
+
+    // A page's busy sign shown and at once stopped (as the Communique does for a quick load), then a page
+    // left for another: nothing keeps it.
+    [Fact]
+    public async Task BusySignStoppedStaysHiddenAndAPageLeftIsLetGo()
+    {
+        var page = new LorraRoPage();
+        page.DefaultTitleBar();
+        page.ShowProcessing();
+        page.StopProcessing();
+        await Task.Delay(1500);
+        Assert.False(AppGlobalTests.Find<Image>((Element)Shell.GetTitleView(page)).Single().IsVisible);
+        void Life(Page p, string step) => typeof(Page).GetMethod(step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, Type.EmptyTypes).Invoke(p, null);
+        WeakReference Left() { var p = new LorraRoPage(); Life(p, "OnAppearing"); Life(p, "OnDisappearing"); return new(p); }
+        var left = Left();
+        Life(new LorraRoPage(), "OnAppearing");
+        GC.Collect(); GC.WaitForPendingFinalizers(); GC.Collect();
+        Assert.False(left.IsAlive);
+    }
+
+    // A page whose title has accents and a slash is shared and exported as a file (the slash made '_')
+    // that keeps its words.
+    [Fact]
+    public void PageWithAccentsAndASlashInItsTitleIsSharedAndExported()
+    {
+        string phone = Phone(), file = "Crème_brûlée.html", export = Path.GetFullPath(file), html = "<h1>Crème/brûlée</h1><hr/>Crème brûlée";
+        using (var db = new SQLiteConnection(Path.Combine(phone, "files", "Data", "APPDATA.db3"), storeDateTimeAsTicks: true))
+            db.Execute("UPDATE NoteBookPage SET PageTitle = ?, PageContents = ?", TextEncryption.Encrypt("Crème/brûlée", AppGlobal.GetPassword), TextEncryption.Encrypt("Crème brûlée", AppGlobal.GetPassword));
+        File.Delete(export);
+        string s = Harness.Phone("open MyNoteBook.AppShell\nwait 1\ntap 3\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1\ntap 3\nwait 1\ntap 3\nwait 1\ntap 2\nwait 1", phone, server.Url);
+        Assert.Contains($"\n[device] share \"Crème/brûlée\": file {phone}/cache/{file}", s);
+        Assert.Equal(html, File.ReadAllText(Path.Combine(phone, "cache", file)));
+        Assert.Equal(html, File.ReadAllText(export));
+        File.Delete(export);
+    }
+
+    // A Communique link opened outside leaves no progress bar.
+    [Fact]
+    public void CommuniqueLinkOpenedOutsideLeavesNoProgress()
+    {
+        var page = new Communique();
+        var web = (IWebViewController)AppGlobalTests.Find<WebView>(page).Single();
+        web.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, null, server.Url, WebNavigationResult.Success));
+        web.SendNavigating(new WebNavigatingEventArgs(WebNavigationEvent.NewPage, null, "https://www.lorraro.com/news"));
+        Assert.False(AppGlobalTests.Find<ProgressBar>(page).Single().IsVisible);
     }
 
     [Fact]
@@ -110,6 +174,32 @@ public class ReadAboutNoticeTests
             .Contains("\"Message\":\"M1\",\"Device\":\"" + AppGlobal.GetDeviceID() + "\",\"Product\":\"\",\"Button\":\"2\"");
         for (int i = 0; i < 50 && !Answered(); i++) await Task.Delay(100);
         Assert.True(Answered());
+        while (Popup.Shown.Count > 0) Popup.Shown.Last().Close();
+
+        // A notice whose first button has no command type and whose slot 7 is that button's web
+        // address (so no second button) still shows, from a server that answers only it.
+        var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        port.Start();
+        string url = $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        using var stand = new System.Net.HttpListener { Prefixes = { url } };
+        stand.Start();
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                var x = await stand.GetContextAsync();
+                x.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("""["1","M2","0","Read the news.","","","2","https://www.lorraro.com","",""]"""));
+                x.Response.Close();
+            }
+        });
+        Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", url);
+        try { await AppGlobal._1_Check(); }
+        finally { Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url); }
+        notice = Popup.Shown.OfType<LorraRoPopUp>().LastOrDefault();
+        Assert.NotNull(notice);
+        Assert.Contains(AppGlobalTests.Find<Label>(notice), l => l.Text == "Read the news.");
+        Assert.DoesNotContain(AppGlobalTests.Find<LorraRoButton>(notice), b => !string.IsNullOrEmpty(b.Text));
         while (Popup.Shown.Count > 0) Popup.Shown.Last().Close();
     }
 }

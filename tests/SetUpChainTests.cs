@@ -150,4 +150,15 @@ public class SetUpChainTests(ServiceServer server)
             .First(a => (string)a["Email"] == "anna.smith@example.com");
         Assert.Equal(("ANNA", "+44", "1"), ((string)a["First"], (string)a["CountryCode"], (string)a["Verified"]));
     }
+
+    // A PIN field (numeric, with its key icon) holding 0, focused and left without typing (in-process).
+    [Fact]
+    public void PinFieldKeepsItsZeroOverAFocus()
+    {
+        _ = MauiServices.DataFolder;
+        var pin = new LorraRo.LorraRoEntry { ImageSource = "key2.png", KeyboardType = Keyboard.Numeric, Text = "0" };
+        ((IView)pin.entry).IsFocused = true;
+        ((IView)pin.entry).IsFocused = false;
+        Assert.Equal("0", pin.Text);
+    }
 }

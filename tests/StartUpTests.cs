@@ -77,7 +77,7 @@ public class StartUpTests(ServiceServer server)
     {
         long day = TimeSpan.TicksPerDay, now = DateTime.UtcNow.Ticks;
         // The update's set-up fails at the licence too; its Close ends the app.
-        var runs = new[] { (Prepared("InitialVersion=0"), "tap 1\nwait 1\ntap 3"), (Prepared("ExpiryDate=?", now - day), "show"), (Prepared("ExpiryDate=?", now + 30 * day), "show") }
+        var runs = new[] { (Prepared("InitialVersion=0"), "tap 1\nwait 1\ntap 3"), (Prepared("ExpiryDate=?", now - day), "show"), (Prepared("ExpiryDate=?", now + 30 * day), "show\nopen LorraRo.InitialSetUp\nwait 3") }
             .Select(r => Task.Run(() => Harness.Screens(Harness.Phone(r.Item2, r.Item1, server.Url)))).ToArray();
         var screens = await Task.WhenAll(runs);
         Assert.Contains("producticon.png", screens[0][0]);
@@ -86,6 +86,8 @@ public class StartUpTests(ServiceServer server)
         Assert.Contains("[device] the app quit", screens[0][^1]);
         Assert.Contains("This Application version is expired.", screens[1][0]);
         Assert.Contains("Password/Pin Login", screens[2][0]);
+        // A set-up page made with no instructions still reaches its start message.
+        Assert.Contains("\nStarting ...\n", screens[2][^2]);
     }
 
     [Fact]
@@ -116,6 +118,25 @@ public class StartUpTests(ServiceServer server)
         Assert.Equal(1, Sql<int>(folder, "Data/APPDATA.db3", "SELECT taskalert FROM LocalSettings"));
         Assert.Equal(city, Sql<string>(folder, Settings, "SELECT AppPassword FROM PageSettings"));
         Assert.Equal(1, Sql<int>(folder, Settings, "SELECT UserSettingsChanged FROM APPSETTINGS"));
+    }
+
+    [Fact]
+    public async Task MigrationGoesOnPastARowItCannotCopyAndKeepsTheOldNotebook()
+    {
+        _ = MauiServices.DataFolder;
+        string old = LorraRo.AppGlobal.GetAppInternalDataPath(LorraRo.AppPathType.DefaultRoot, "notebook.db3");
+        File.Delete(LorraRo.AppGlobal.GetAppInternalDataPath(LorraRo.AppPathType.Data, "APPDATA.db3"));
+        using (var c = new SQLiteConnection(old))
+        {
+            long t = new DateTime(2022, 3, 1).Ticks;
+            c.Execute("CREATE TABLE PAGES (Id varchar PRIMARY KEY, Title varchar, Body varchar, CreatedOn bigint, ModifiedOn bigint, IsDeleted integer)");
+            c.Execute("CREATE TABLE REMINDERS (Id varchar PRIMARY KEY, Title varchar, Contents varchar, CreatedOn bigint, ModifiedOn bigint, TargetTime bigint, FinishTime bigint, remtype integer, IsDeleted integer)");
+            c.Execute("INSERT INTO PAGES VALUES ('a', 'Page', '', ?, ?, 0)", t, t);
+            c.Execute("INSERT INTO REMINDERS VALUES ('a', 'Same id', '', ?, ?, ?, ?, 1, 0), ('b', 'Call', '', ?, ?, ?, ?, 1, 0)", t, t, t, t, t, t, t, t);
+        }
+        Assert.Equal(0, await new MyNoteBook.DATABASE().MigrateTables());
+        Assert.Equal("Call", (await new MyNoteBook.DATABASE().GetNoteBookPage("b"))?.PageTitle);   // the reminder after the failed one
+        File.Delete(old);
     }
 
     [Fact]

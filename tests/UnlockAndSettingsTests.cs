@@ -100,6 +100,18 @@ public class UnlockAndSettingsTests(ServiceServer server)
     }
 
     [Fact]
+    public async Task DeleteAllPagesStampsEachPageWithTheTimeItWasDeleted()
+    {
+        _ = MauiServices.DataFolder;
+        var db = new MyNoteBook.DATABASE();
+        string id = await db.CreateNewPage("Alpha");
+        DateTime before = DateTime.UtcNow.AddSeconds(-1);
+        Assert.True(await db.DeleteAllPages());
+        Assert.InRange((await db.GetNoteBookPage(id)).ModifiedTime, before, DateTime.UtcNow.AddSeconds(1));
+        Assert.Null(await db.GetModifiedPagesList(DateTime.UtcNow.AddMinutes(1)));   // nothing is newer than the sync window
+    }
+
+    [Fact]
     public void ForgottenPinIsRecoveredWithTheMailedCodeAndAnswersThenTheAccountUnlocksAndSetsANewPin()
     {
         Account("rita.w3@mail.example", "secret1");

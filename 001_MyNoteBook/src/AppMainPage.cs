@@ -1313,7 +1313,8 @@ namespace MyNoteBook
                     return;
                 }
 
-                if (index <= this.notebookItems.Count())
+                // The page is out of the list here, so a drop after the last row is the count plus one.
+                if (index <= this.notebookItems.Count() + 1)
                 {
                     // When moving down, removing the page has shifted every later row up by one,
                     // so the target index is reduced by one to stay aligned.

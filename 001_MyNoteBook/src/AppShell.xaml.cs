@@ -159,7 +159,7 @@ namespace MyNoteBook
                 return DisplayLoading();
             });
             // Startup work runs off the UI thread. Every change to FlyoutContentTemplate or to
-            // controls below is marshalled to the main thread, except the offline branch.
+            // controls below is marshalled to the main thread.
             Task.Run(async () =>
             {
                 if (await MyGlobal.MyDatabase.IsAutoClearAlertEnabled())
@@ -172,9 +172,12 @@ namespace MyNoteBook
                 // attempted.
                 if (!AppGlobal.IsInternetAvailable)
                 {
-                    FlyoutContentTemplate = new DataTemplate(() =>
+                    MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        return InternetNotAvailable();
+                        FlyoutContentTemplate = new DataTemplate(() =>
+                        {
+                            return InternetNotAvailable();
+                        });
                     });
                     return;
                 }
@@ -365,10 +368,9 @@ namespace MyNoteBook
                             data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
-                                System.IO.Stream stream = new MemoryStream(data);
                                 MainThread.InvokeOnMainThreadAsync(() =>
                                 {
-                                    appImage.Source = ImageSource.FromStream(() => stream);
+                                    appImage.Source = ImageSource.FromStream(() => new MemoryStream(data));
                                 });
                             }
                         }
@@ -693,10 +695,9 @@ namespace MyNoteBook
                             data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
-                                System.IO.Stream stream = new MemoryStream(data);
                                 MainThread.InvokeOnMainThreadAsync(() =>
                                 {
-                                    appImage.Source = ImageSource.FromStream(() => stream);
+                                    appImage.Source = ImageSource.FromStream(() => new MemoryStream(data));
                                 });
                             }
                         }
@@ -1061,8 +1062,7 @@ namespace MyNoteBook
                 try
                 {
                     // IsSyncing is the guard that SyncPage checks to refuse a second sync while
-                    // one is running, so every exit path must clear it. The catch block below does
-                    // not clear it.
+                    // one is running, so every exit path, the catch block below included, clears it.
                     IsSyncing = true;
                     processing.showprocessing(AppGlobal.GetAppIconPath("synchronize.png"), true);
                     // The sync window end is captured before any server call, so pages edited
@@ -1259,7 +1259,7 @@ namespace MyNoteBook
                             await db.GetUserID()
                         };
                         // A "-11" reply triggers one retry on the next service server. A null
-                        // reply leaves result unchanged from the previous iteration.
+                        // reply fails the sync with code 0.
                         List<string> res = await client.GetPageforSync(data);
                         if (res != null && res[0] == "-11")
                         {
@@ -1336,6 +1336,10 @@ namespace MyNoteBook
                                 // the user.
                                 result = res[0];
                             }
+                        }
+                        else
+                        {
+                            result = "0";
                         }
                         if (result != "1")
                         {
@@ -1437,6 +1441,22 @@ namespace MyNoteBook
                 catch (Exception ex)
                 {
                     AppGlobal.DisplayAlert("Error", ex.ToString(), "Ok", "", AppPathType.Icons, LorraRoTheme.Orange);
+                    IsSyncing = false;
+                    MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        processing.IsAnimationPlaying = false;
+                        FlyoutContentTemplate = new DataTemplate(() =>
+                        {
+                            if (accountsettingOn)
+                            {
+                                return LoggedOptions();
+                            }
+                            else
+                            {
+                                return SyncPage();
+                            }
+                        });
+                    });
                 }
             });
             return all;
@@ -1641,7 +1661,10 @@ namespace MyNoteBook
                 AppGlobal.DisplayAlert("Synchronisation", sl, LorraRo.LorraRoTheme.Orange,
                     "Ok", "ok.png", "Cancel", "cancel.png", "", "", true, async (res) =>
                     {
-                        await MyGlobal.MyDatabase.SetAutoSyncOption(cb.IsChecked);
+                        if (res == 0)
+                        {
+                            await MyGlobal.MyDatabase.SetAutoSyncOption(cb.IsChecked);
+                        }
                     }, true);
             };
             var syncinfo = new LorraRoButton

@@ -73,7 +73,14 @@ internal class DATABASE
                         npage.REMTYPE = 0; // no alert
                         npage.PageContents = page.Body;
                         //-------------------------------                       
-                        await mycon.InsertAsync(npage, typeof(Models.NoteBookPage));
+                        try
+                        {
+                            await mycon.InsertAsync(npage, typeof(Models.NoteBookPage));
+                        }
+                        catch (Exception)
+                        {
+                            errors++;
+                        }
                     }
                     // Example: three old pages leave pageno at 4, so 3 pages are recorded as
                     // migrated.
@@ -88,8 +95,8 @@ internal class DATABASE
                         // only change pageid with reminderid, same features image etc, no code changes required in other code
                         Models.NoteBookPage npage = new Models.NoteBookPage();
                         // Each reminder's Id is reused as the page Id. An old reminder Id equal to
-                        // an old page Id would make this insert throw, which ends the loop and
-                        // counts one error.
+                        // an old page Id would make this insert throw, which counts one error and
+                        // leaves that row in the old database, which is then kept.
                         npage.Id = page.Id;
                         npage.PageNO = pageno++;
                         npage.CreatedTime = ((page.CreatedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.CreatedOn;
@@ -102,7 +109,14 @@ internal class DATABASE
                         npage.FINALDT = ((page.FinishTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.FinishTime;
                         npage.TARGETDT = ((page.TargetTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.TargetTime;
                         //-------------------------------                       
-                        await mycon.InsertAsync(npage, typeof(Models.NoteBookPage));
+                        try
+                        {
+                            await mycon.InsertAsync(npage, typeof(Models.NoteBookPage));
+                        }
+                        catch (Exception)
+                        {
+                            errors++;
+                        }
                     }
                     // Example: after 3 pages and 2 reminders pageno is 6, so (6 - 3) - 1 = 2
                     // reminders are recorded as migrated.
@@ -110,8 +124,9 @@ internal class DATABASE
                 }
                 catch (Exception)
                 {
-                    // A failure in either loop stops the copy. Rows already inserted stay in the
-                    // new database, and the method still goes on to migrate the password.
+                    // A failure in either loop outside an insert stops the copy. Rows already
+                    // inserted stay in the new database, and the method still goes on to migrate
+                    // the password.
                     errors++;
                 }
                 finally
@@ -924,7 +939,8 @@ internal class DATABASE
             }
             
             SQLiteCommand cmd = new SQLiteCommand(mycon);
-            cmd.CommandText = "update NoteBookPage set PageContents=null, PageTitle=null, IsDeleted = 1, ModifiedTime = ' " + AppGlobal.GetServerDateFormat(DateTime.Now.ToUniversalTime(), true) + "' ";
+            cmd.CommandText = "update NoteBookPage set PageContents=null, PageTitle=null, IsDeleted = 1, ModifiedTime = ?";
+            cmd.Bind(DateTime.Now.ToUniversalTime());
             // Returns false when the table is empty, because no rows are changed.
             if (cmd.ExecuteNonQuery() > 0)
             {

@@ -56,13 +56,11 @@ namespace MyNoteBook
 
                             if (imageAsBytes != null)
                             {
-                                Stream ms = new MemoryStream(imageAsBytes);
-
                                 // Image sources must be set on the UI thread. This call is not
                                 // awaited, so the background task ends without waiting for it.
                                 MainThread.InvokeOnMainThreadAsync(() =>
                                 {
-                                    appImage.Source = ImageSource.FromStream(() => ms);
+                                    appImage.Source = ImageSource.FromStream(() => new MemoryStream(imageAsBytes));
                                 });
                             }
                         }

@@ -51,15 +51,12 @@ namespace MyNoteBook
 
                             if (imageData != null)
                             {
-                                // The stream is created once and the FromStream factory returns
-                                // that same instance every time it is called.
-                                var m = new MemoryStream(imageData);
-
+                                // The FromStream factory makes a new stream each time it is called.
                                 // Image.Source must be set on the UI thread, while this code runs
                                 // on a pool thread.
                                 _ = MainThread.InvokeOnMainThreadAsync(() =>
                                 {
-                                    appImage.Source = ImageSource.FromStream(() => m);
+                                    appImage.Source = ImageSource.FromStream(() => new MemoryStream(imageData));
                                 });
                             }
                         }
@@ -196,7 +193,7 @@ namespace MyNoteBook
                     else if (result[0] == "-23") //email not verified
                     {
                         var d = new AppDatabase();
-                        await d.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text, AppGlobal.GetPassword));
+                        await d.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
                         await d.SaveUserID(result[1]);
                         if (result[5] == "1")
                             await d.UpdateGender_IsMale(true);

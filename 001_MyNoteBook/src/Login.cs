@@ -52,7 +52,7 @@ namespace MyNoteBook
                                 var request = new AuthenticationRequestConfiguration("UnLock MyNoteBook",
                                    "");
                             fingerprintcancel = new CancellationTokenSource(TimeSpan.FromSeconds(10));
-                            var result = await fingerprint.AuthenticateAsync(request, default(CancellationToken));
+                            var result = await fingerprint.AuthenticateAsync(request, fingerprintcancel.Token);
                             if (result.Authenticated)
                             {
                                 Application.Current.MainPage = new AppShell();

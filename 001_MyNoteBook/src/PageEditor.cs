@@ -103,10 +103,6 @@ namespace MyNoteBook
                         // Line breaks are removed because the content is put into a JavaScript
                         // string literal below, and a raw newline would end that literal early.
                         page.PageContents = page.PageContents.Replace(Environment.NewLine, "").Replace("\r\n", "").Replace("\n", "");
-                        // Double quotes become single quotes because the content is wrapped in
-                        // double quotes in the setcontents call. Attribute values stay valid HTML
-                        // with single quotes.
-                        page.PageContents = page.PageContents.Replace("\"", "'");
                         HtmlAgilityPack.HtmlDocument doc = new HtmlAgilityPack.HtmlDocument();
                         doc.LoadHtml(page.PageContents);
                         // SelectNodes returns null, not an empty list, when no anchor with an href
@@ -128,8 +124,9 @@ namespace MyNoteBook
 
                         page.PageContents = doc.DocumentNode.OuterHtml;
                         // The cleaned HTML goes into the editor through setcontents. This depends
-                        // on the quote and newline replacements above.
-                        await webView.EvaluateJavaScriptAsync(new EvaluateJavaScriptAsyncRequest("setcontents(\"" + page.PageContents + "\");"));
+                        // on the newline replacements above; backslashes and double quotes are
+                        // escaped for the double-quoted literal.
+                        await webView.EvaluateJavaScriptAsync(new EvaluateJavaScriptAsyncRequest("setcontents(\"" + page.PageContents.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\");"));
                     }
                 }
                 else
@@ -399,8 +396,8 @@ namespace MyNoteBook
                                 else
                                 {
                                     // The final date is checked against now only when it is not
-                                    // earlier than the target.
-                                    if ((_final - DateTime.Now).TotalSeconds < 0)
+                                    // earlier than the target, and not for None.
+                                    if (remtype.SelectedIndex > 0 && (_final - DateTime.Now).TotalSeconds < 0)
                                     {
                                         AppGlobal.DisplayAlert("Task Alert", "InValid final date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                         return;

@@ -153,9 +153,10 @@ namespace MyNoteBook
                         data += "<hr/>";
                         data += ConvertHTML(TextEncryption.Decrypt(page.PageContents, AppGlobal.GetPassword));
                         string path = AppGlobal.GetAppInternalDataPath(AppPathType.Cache);
-                        path = Path.Combine(path, TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword) + ".html");
+                        // Characters a file name cannot hold become '_', so the file stays in the cache folder.
+                        path = Path.Combine(path, string.Join("_", TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword).Split(Path.GetInvalidFileNameChars())) + ".html");
 
-                        var myBytes = Encoding.ASCII.GetBytes(data);
+                        var myBytes = Encoding.UTF8.GetBytes(data);
                         using (var mySourceStream = new FileStream(path,
                         FileMode.Create, FileAccess.Write, FileShare.Read))
                         {
@@ -194,8 +195,8 @@ namespace MyNoteBook
 #if ANDROID
                     path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments).AbsolutePath;
 #endif
-                                path = Path.Combine(path, TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword) + ".html");
-                                var myBytes = Encoding.ASCII.GetBytes(data);
+                                path = Path.Combine(path, string.Join("_", TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword).Split(Path.GetInvalidFileNameChars())) + ".html");
+                                var myBytes = Encoding.UTF8.GetBytes(data);
                                 using (var mySourceStream = new FileStream(path,
                                 FileMode.Create, FileAccess.Write, FileShare.None))
                                 {

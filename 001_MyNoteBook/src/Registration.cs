@@ -43,8 +43,7 @@ namespace MyNoteBook
                             imagebytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (imagebytes != null)
                             {
-                                Stream stream = new MemoryStream(imagebytes);
-                                MainThread.InvokeOnMainThreadAsync(() => { appImage.Source = ImageSource.FromStream(() => { return stream; }); });
+                                MainThread.InvokeOnMainThreadAsync(() => { appImage.Source = ImageSource.FromStream(() => { return new MemoryStream(imagebytes); }); });
                             }
                         }
                     });
@@ -209,6 +208,8 @@ namespace MyNoteBook
                             await sc.ScrollToAsync(0, 0, true);
                             if (!AppGlobal.IsInternetAvailable)
                             {
+                                heading.Text = "LorraRo Account";
+                                heading.BackgroundColor = Colors.Transparent;
                                 AppGlobal.DisplayAlert("No Internet", "Please check your internet connectivity.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                 return;
                             }
@@ -238,7 +239,11 @@ namespace MyNoteBook
                                     {
                                         if (await client.ChangeToNextAvailableServiceServer())
                                         {
-                                            returnlist = await client.CreateAccount(pars);
+                                            var retrylist = await client.CreateAccount(pars);
+                                            if (retrylist != null && retrylist.Count > 0)
+                                            {
+                                                returnlist = retrylist;
+                                            }
                                         }
                                     }
                                     if (returnlist[0] == "1")

@@ -33,14 +33,13 @@ public class Settings : LorraRoPage
 					image = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
 					if (image != null)
 					{
-						// The stream is created once and handed back by the FromStream factory, so
-						// the image source always reads this one MemoryStream.
-						Stream stream = new MemoryStream(image);
+						// The FromStream factory makes a new MemoryStream over the bytes on each
+						// call, so a reload reads the logo from its start.
 						// Image.Source must be set on the main thread because this code runs
 						// inside Task.Run.
 						MainThread.InvokeOnMainThreadAsync(() =>
 						{
-							appImage.Source = ImageSource.FromStream(() => stream);
+							appImage.Source = ImageSource.FromStream(() => new MemoryStream(image));
 						});
 
 					}

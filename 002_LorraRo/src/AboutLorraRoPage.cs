@@ -237,7 +237,7 @@ namespace LorraRo
             linkStackLayout.Children.Add(btnLorraRoApp);
 
             // This order sets the on-screen sequence: description, heading, link row, spacer,
-            // support button, spacer, then the advert when enabled.
+            // support button, spacer, terms link, then the advert when enabled.
             pageStackLayout.Children.Add(AboutBannerLabel);
             pageStackLayout.Children.Add(new Label() { HorizontalTextAlignment = TextAlignment.Center, Text = "Stay connected with us ....", FontSize = 18 });
             pageStackLayout.Children.Add(linkStackLayout);
@@ -262,9 +262,10 @@ namespace LorraRo
                 await Browser.OpenAsync(AppGlobal.GetActiveWebSiteURL + "/Privacy", BrowserLaunchMode.External);
             };
             TermsLink.GestureRecognizers.Add(termsTapGesture);
+            pageStackLayout.Children.Add(TermsLink);
 
             // The advert control is placed on the page and asked for content only when adverts are
-            // enabled. Otherwise the page ends at the support button.
+            // enabled. Otherwise the page ends at the terms link.
             if (AppGlobal.LorraRoADEnabled)
             {
                 StackLayout advertStackLayout = new StackLayout

@@ -213,7 +213,7 @@ namespace LorraRo
         {
             // Unlike a tap, this skips the one-second guard and the animation, and passes null as
             // the tap parameter.
-            Clicked(this, new TappedEventArgs(null));
+            Clicked?.Invoke(this, new TappedEventArgs(null));
         }
 
 
@@ -582,10 +582,10 @@ namespace LorraRo
                         label.HorizontalOptions = LayoutOptions.CenterAndExpand;
                         label.VerticalOptions = LayoutOptions.CenterAndExpand;
                         label.FontSize = 18;
-                        g.Add(img, 0, 0);
+                        g.Add(img, 1, 0);
                         img.HorizontalOptions = LayoutOptions.StartAndExpand;
                         img.VerticalOptions = LayoutOptions.CenterAndExpand;
-                        g.Add(label, 1, 0);
+                        g.Add(label, 0, 0);
                     }
                     else if (Orientation == LorraRoButtonOrientation.BottomImage)
                     {
@@ -596,10 +596,10 @@ namespace LorraRo
                         label.HorizontalOptions = LayoutOptions.CenterAndExpand;
                         label.VerticalOptions = LayoutOptions.StartAndExpand;
                         label.FontSize = 12;
-                        g.Add(img, 0, 0);
+                        g.Add(img, 0, 1);
                         img.HorizontalOptions = LayoutOptions.CenterAndExpand;
                         img.VerticalOptions = LayoutOptions.StartAndExpand;
-                        g.Add(label, 0, 1);
+                        g.Add(label, 0, 0);
 
                     }
                 }

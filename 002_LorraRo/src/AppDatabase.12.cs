@@ -14,9 +14,10 @@ namespace LorraRo
         /// </summary>
         public async Task<int> GetDb_SubaccountsCreatedTodayAsync()
         {
+            SQLiteAsyncConnection conn = null;
             try
             {
-                var conn = await OpenDataBaseAsync();
+                conn = await OpenDataBaseAsync();
                 if (conn != null)
                 {
                     // Only the first row of APPSETTINGS is read; any further rows are ignored.
@@ -30,13 +31,16 @@ namespace LorraRo
                             return result[0].DSSA;
                         }
                     }
-                    await conn.CloseAsync();
                 }
                 return 0;
             }
             catch (Exception)
             {
                 return 0;
+            }
+            finally
+            {
+                if (conn != null) await conn.CloseAsync();
             }
         }
 

@@ -142,9 +142,9 @@ namespace LorraRo
                     // Throws FormatException when BuildString is not an integer, which the catch
                     // turns into false.
                     int installedBuildString = Convert.ToInt32(AppInfo.Current.BuildString);
-                    // Any existing row short-circuits to IsFirstRun, so the build comparison below
-                    // only runs on an empty table.
-                    if (nb.Count() > 0) return nb[0].IsFirstRun;
+                    // A settings row still on its first run counts as updated; otherwise the builds
+                    // are compared below.
+                    if (nb.Count() > 0 && nb[0].IsFirstRun) return true;
 
                     int buildString = await GetInstalledVersion();
                     // Differing builds, e.g. installed 42 against recorded 41, count as updated.

@@ -230,7 +230,8 @@ namespace LorraRo
             catch
             {
                 // Every failure, including a failure to create or seed the table, is reported only
-                // as null, and the exception is discarded.
+                // as null, and the exception is discarded; a connection already made is closed.
+                if (SQLData != null) await SQLData.CloseAsync();
                 return null;
             }
 

@@ -79,7 +79,7 @@ public partial class AppDatabase
                         info[0].ZipCode = string.IsNullOrEmpty(Location.postal) ? info[0].ZipCode : TextEncryption.Encrypt(Location.postal!, AppGlobal.GetPassword);
 
 
-                        if (await cnn.UpdateAsync(info[0], typeof(AppSettings)) == 0)
+                        if (await cnn.UpdateAsync(info[0], typeof(AppSettings)) == 1)
                         {
                             intRsponse = 1;
                         }

@@ -551,131 +551,131 @@ public static partial class AppGlobal
                         //get buttons           
                         LorraRoButton retryButton = new LorraRoButton(false, 50);
                         // The button text is the enum name of the numeric command type in data[5],
-                        // or empty when no type is given.
-                        retryButton.Text = !string.IsNullOrEmpty(data[5]) ? ((LorraRo_BroadCastMessageCommandType)Convert.ToInt32(data[5])).ToString() : "";
+                        // or empty when no type is given (type1 then stays None, 0).
+                        retryButton.Text = int.TryParse(data[5], out int type1) ? ((LorraRo_BroadCastMessageCommandType)type1).ToString() : "";
                         retryButton.Margin = new Thickness(5);
                         // The icon chain below maps each command type to one icon file. Feedback,
                         // RateUs and SupportUs share feedback.png, and a type not listed here
                         // leaves the button without an icon.
                         retryButton.ButtonTheme = LorraRoTheme.Orange;
                         //set buttons images
-                        if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Browse)
+                        if (type1 == (int)LorraRo_BroadCastMessageCommandType.Browse)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("browse.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Buy)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Buy)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("buy.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Cancel)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Cancel)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("cancel.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Close)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Close)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("close.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Connect)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Connect)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("connect.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Email)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Email)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("email2.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Install)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Install)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("install.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Launch)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Launch)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("Launch.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Ok)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Ok)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("ok.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Open)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Open)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("open.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Reply)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Reply)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("reply.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Sale)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Sale)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("sale.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Save)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Save)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("save.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Send)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Send)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("send.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Share)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Share)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("share.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Shop)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Shop)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shop.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Show)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Show)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("show.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Update)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Update)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("update.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Visit)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Visit)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("visit.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Subscribe)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Subscribe)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("subscribe.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Like)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Like)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("like.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Follow)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Follow)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("followus.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Page)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Page)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("page.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shortlogo.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Feedback)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Feedback)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.RateUs)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.RateUs)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.SupportUs)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.SupportUs)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Play)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Play)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("playbutton.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Download)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Download)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("down.png"));
                         }
-                        else if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.Upload)
+                        else if (type1 == (int)LorraRo_BroadCastMessageCommandType.Upload)
                         {
                             retryButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("up.png"));
                         }
@@ -693,7 +693,7 @@ public static partial class AppGlobal
                                     // A media player (the rotating star clip) exists only for the
                                     // LorraRo command type. Every later pm step is skipped when
                                     // pm is null.
-                                    if (Convert.ToInt32(data[5]) == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
+                                    if (type1 == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
                                     {
                                         pm = new LorraRoMediaClipPlayer(LorraRoMediaClipPlayerSource.LocalFile, 0, AppGlobal.GetAppIconPath("starrotate.mp4"));
                                     }
@@ -743,7 +743,7 @@ public static partial class AppGlobal
                                                             await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
                                                             int val = 0;
-                                                            val = Convert.ToInt32(data[5]);
+                                                            val = type1;
                                                             try
                                                             {
                                                                 // Every branch of this conditional resolves to
@@ -772,7 +772,7 @@ public static partial class AppGlobal
                                                     await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
                                                     int val = 0;
-                                                    val = Convert.ToInt32(data[5]);
+                                                    val = type1;
                                                     try
                                                     {
                                                         bool log = await StoreReview.Default.OpenStoreListingAsync(data[7], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
@@ -853,9 +853,9 @@ public static partial class AppGlobal
                                                             pm.SetMedia(AppGlobal.GetAppIconPath("loading.png"));
                                                         }
 
-                                                        // This path records request_market, whereas the
-                                                        // confirmed path above records request_uri.
-                                                        await AppGlobal.WriteServerComState(WriteWebComState.request_market);
+                                                        // Like the confirmed path above, this one records
+                                                        // request_uri.
+                                                        await AppGlobal.WriteServerComState(WriteWebComState.request_uri);
                                                         try
                                                         {
                                                             await Microsoft.Maui.ApplicationModel.Launcher.TryOpenAsync(new Uri(data[7]));
@@ -952,7 +952,7 @@ public static partial class AppGlobal
                                                 try
                                                 {
                                                     int val2 = 0;
-                                                    val2 = Convert.ToInt32(data[5]);
+                                                    val2 = type1;
                                                     await StoreReview.Default.OpenStoreListingAsync(data[7], StoreListingAction.Browse);
                                                 }
                                                 catch (Exception eeww)
@@ -1041,128 +1041,129 @@ public static partial class AppGlobal
 
                         LorraRoButton cancel = new LorraRoButton(false, 50);
                         // The second button takes its command type from data[7], the same field
-                        // the first button uses as its target.
-                        cancel.Text = !string.IsNullOrEmpty(data[7]) ? ((LorraRo_BroadCastMessageCommandType)Convert.ToInt32(data[7])).ToString() : "";
+                        // the first button uses as its target; a target (a web address or package
+                        // id) gives no type, so the second button stays empty and is not shown.
+                        cancel.Text = int.TryParse(data[7], out int type2) ? ((LorraRo_BroadCastMessageCommandType)type2).ToString() : "";
                         cancel.Margin = new Thickness(5);
                         cancel.ButtonTheme = LorraRoTheme.Orange;
                         //set buttons images
-                        if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Browse)
+                        if (type2 == (int)LorraRo_BroadCastMessageCommandType.Browse)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("browse.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Buy)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Buy)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("buy.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Cancel)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Cancel)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("cancel.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Close)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Close)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("close.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Connect)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Connect)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("connect.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Email)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Email)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("email2.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Install)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Install)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("install.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Launch)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Launch)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("Launch.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Ok)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Ok)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("ok.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Open)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Open)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("open.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Reply)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Reply)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("reply.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Sale)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Sale)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("sale.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Save)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Save)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("save.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Send)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Send)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("send.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Share)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Share)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("share.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Shop)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Shop)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shop.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Show)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Show)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("show.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Update)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Update)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("update.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Visit)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Visit)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("visit.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Subscribe)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Subscribe)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("subscribe.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Like)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Like)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("like.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Follow)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Follow)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("followus.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Page)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Page)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("page.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shortlogo.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Feedback)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Feedback)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.RateUs)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.RateUs)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.SupportUs)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.SupportUs)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("feedback.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Play)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Play)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("playbutton.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Download)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Download)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("down.png"));
                         }
-                        else if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.Upload)
+                        else if (type2 == (int)LorraRo_BroadCastMessageCommandType.Upload)
                         {
                             cancel.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("up.png"));
                         }
@@ -1178,7 +1179,7 @@ public static partial class AppGlobal
                                     // The second button follows the same rules as the first, but
                                     // reads its command type from data[7], its action from data[8]
                                     // and its target from data[9].
-                                    if (Convert.ToInt32(data[7]) == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
+                                    if (type2 == (int)LorraRo_BroadCastMessageCommandType.LorraRo)
                                     {
                                         pm = new LorraRoMediaClipPlayer(LorraRoMediaClipPlayerSource.LocalFile, 0, AppGlobal.GetAppIconPath("starrotate.mp4"));
                                     }
@@ -1213,7 +1214,7 @@ public static partial class AppGlobal
 
                                                             await AppGlobal.WriteServerComState(WriteWebComState.request_market);
                                                             int val = 0;
-                                                            val = Convert.ToInt32(data[7]);
+                                                            val = type2;
                                                             try
                                                             {
                                                                 bool log = await StoreReview.Default.OpenStoreListingAsync(data[9], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
@@ -1247,7 +1248,7 @@ public static partial class AppGlobal
                                                     await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
                                                     int val = 0;
-                                                    val = Convert.ToInt32(data[7]);
+                                                    val = type2;
                                                     try
                                                     {
                                                         bool log = await StoreReview.Default.OpenStoreListingAsync(data[9], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);

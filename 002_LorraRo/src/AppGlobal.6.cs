@@ -176,7 +176,8 @@ public static partial class AppGlobal
                 img.Margin = 0;
                 string messagefilepath = AppInfo.PackageName + @"/Messages/goodnewsimg.pkz";
                 // With a cached image file present, the server copy is fetched only when the
-                // file's last access time is older than the server date in serverfiledetails[1].
+                // file's last access time is older than the server date in serverfiledetails[1];
+                // otherwise the cached copy (kept as it came, encrypted) is shown.
                 if (File.Exists(Path.Combine(FileSystem.AppDataDirectory, messagefilepath)) == true)
                 {
                     List<string> serverfiledetails = await d.GetServerFileDetails(client.id, "goodnewsimg", "171");
@@ -236,6 +237,17 @@ public static partial class AppGlobal
                                         File.SetLastAccessTime(Path.Combine(FileSystem.AppDataDirectory, messagefilepath), DateTime.Now);
                                     }
                                 }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        using (var stream = File.OpenRead(Path.Combine(FileSystem.AppDataDirectory, messagefilepath)))
+                        {
+                            var cached = stream.Decrypt(GetPassword);
+                            if (cached != null)
+                            {
+                                img.Source = ImageSource.FromStream(() => new MemoryStream(cached));
                             }
                         }
                     }
@@ -365,9 +377,10 @@ public static partial class AppGlobal
                 var gn = new TapGestureRecognizer();
                 gn.Tapped += async (s, e) =>
                 {
-                    // The store page opens only after the StorageWrite permission is granted;
+                    // The store page opens only after the StorageWrite permission is granted
+                    // (Android 13 and later have none to grant, so there it is taken as granted);
                     // otherwise the tap does nothing and logs nothing.
-                    PermissionStatus status = await Permissions.RequestAsync<Permissions.StorageWrite>();
+                    PermissionStatus status = OperatingSystem.IsAndroidVersionAtLeast(33) ? PermissionStatus.Granted : await Permissions.RequestAsync<Permissions.StorageWrite>();
                     if (status != PermissionStatus.Granted)
                     {
                         return;
@@ -398,8 +411,11 @@ public static partial class AppGlobal
 
                 f.Add(sl, 0, 0);
                 f.Add(message, 0, 1);
-                f.Add(later, 0, 2);
-                f.Add(now, 0, 2);
+                // The two buttons sit side by side in the last row.
+                var bl = new StackLayout { Orientation = StackOrientation.Horizontal };
+                bl.Children.Add(later);
+                bl.Children.Add(now);
+                f.Add(bl, 0, 2);
 
                 updatemessagealert.Content = f;
                 Application.Current.MainPage.ShowPopup(updatemessagealert);

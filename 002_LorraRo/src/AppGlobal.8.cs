@@ -154,10 +154,10 @@ namespace LorraRo
                 return null;
             else
             {
-                // The capture stream is opened once and returned by the factory on every call, so
-                // the image source can only read it fully one time.
-                Stream stream = await (await Screenshot.Default.CaptureAsync()).OpenReadAsync();
-                return ImageSource.FromStream(() => stream);
+                // The capture is kept and a fresh stream is opened on it each time the image
+                // source reads it.
+                IScreenshotResult screenshot = await Screenshot.Default.CaptureAsync();
+                return ImageSource.FromStream(token => screenshot.OpenReadAsync());
             }
         }
 

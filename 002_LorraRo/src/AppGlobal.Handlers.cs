@@ -222,9 +222,11 @@ namespace LorraRo;
         				                                return;
         			                        }
         		                }
-        		                // The Pictures folder is read through the Android API after the
-        		                // platform check, whatever that check found.
+        		                // The Pictures folder is read through the Android API, on Android
+        		                // only; elsewhere _filename stays empty and nothing is saved.
+#if ANDROID
         		                _filename = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
+#endif
 
         		                if (!string.IsNullOrEmpty(_filename) && serverfiledetails != null)
         		                {
@@ -232,11 +234,11 @@ namespace LorraRo;
         			                        // server. It is combined under Pictures and then
         			                        // checked so it cannot resolve outside that folder.
         			                        string _target = Path.Combine(_filename, serverfiledetails[0]);
-        			                        if (IsInsideFolder(_filename, _target))
+        			                        // A picture of that name already there (saved before)
+        			                        // is kept; File.Copy would throw on it and end the method
+        			                        // before the response is reported.
+        			                        if (IsInsideFolder(_filename, _target) && !System.IO.File.Exists(_target))
         			                        {
-        				                                // File.Copy without the overwrite flag throws if a
-        				                                // file with that name already exists, which ends the
-        				                                // method before the response is reported.
         				                                System.IO.File.Copy(messagefilepath, _target);
         			                        }
         		                }
@@ -333,12 +335,14 @@ namespace LorraRo;
         				                                return;
         			                        }
         		                }
+#if ANDROID
         		                _filename = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
+#endif
 
         		                if (!string.IsNullOrEmpty(_filename) && serverfiledetails != null)
         		                {
         			                        string _target = Path.Combine(_filename, serverfiledetails[0]);
-        			                        if (IsInsideFolder(_filename, _target))
+        			                        if (IsInsideFolder(_filename, _target) && !System.IO.File.Exists(_target))
         			                        {
         				                                System.IO.File.Copy(messagefilepath, _target);
         			                        }

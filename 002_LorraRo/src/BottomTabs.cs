@@ -29,6 +29,8 @@ public class BottomTabs : ContentView
         HorizontalOptions = LayoutOptions.Fill,
     };
     bool isMoreSubmenuShown = false;
+    // Set while showTabs rebuilds sl, whose own changes raise sl.MeasureInvalidated again.
+    bool layingOut = false;
     Popup? p = null;
     public BottomTabs()
     {
@@ -72,7 +74,7 @@ public class BottomTabs : ContentView
         // SizeChanged and MeasureInvalidated handlers lay the tabs out again once sizes are known.
         showTabs();
         this.Loaded += (s, e) => { showTabs(); } ;
-        sl.MeasureInvalidated += (s, e) => { showTabs(); };
+        sl.MeasureInvalidated += (s, e) => { if (!layingOut) showTabs(); };
     }
 
    
@@ -211,6 +213,7 @@ public class BottomTabs : ContentView
         {
             if (MainThread.IsMainThread)
             {
+                layingOut = true;
                 sl.Children.Clear();
                 morebutton.IsVisible = false;
                 // The "more" column is collapsed to 1 unit rather than removed, so column index 1
@@ -266,6 +269,7 @@ public class BottomTabs : ContentView
         {
             AppGlobal.DisplayAlert("", ex.ToString());
         }
+        finally { layingOut = false; }
 
       }
 

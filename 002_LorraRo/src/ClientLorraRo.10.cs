@@ -32,7 +32,7 @@ public partial class ClientLorraRo
             {
                 var handler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
                 var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                 var property = $"{ServerServiceURL}" + $"server/GetProfileImageStreamAsync?filename={userid}";
@@ -69,7 +69,7 @@ public partial class ClientLorraRo
         {
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
             };
               using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
               {
@@ -117,7 +117,7 @@ public partial class ClientLorraRo
             {
                 var handler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
                 using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
                 {
@@ -164,7 +164,7 @@ public partial class ClientLorraRo
             {
                 var handler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
                 using (var httpClient = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler())))
                 {
@@ -207,7 +207,7 @@ public partial class ClientLorraRo
     {
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
             };
             var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             IList<NewsItem> items;

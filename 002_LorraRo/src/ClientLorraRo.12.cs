@@ -22,7 +22,7 @@ namespace LorraRo
 
                 HttpClientHandler httpClientHandler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
                 using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
@@ -72,7 +72,7 @@ namespace LorraRo
             {
                 HttpClientHandler httpClientHandler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
 
                 using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
@@ -116,7 +116,7 @@ namespace LorraRo
             {
                 HttpClientHandler httpClientHandler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
 
                 using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
@@ -166,7 +166,7 @@ namespace LorraRo
             {
                 HttpClientHandler httpClientHandler = new HttpClientHandler()
                 {
-                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                    ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; }
                 };
 
                 using (HttpClient client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(httpClientHandler)) : new HttpClient(Platform.CreateRestHttpsHandler()))

@@ -27,7 +27,7 @@ namespace LorraRo
                 using (var handler = new HttpClientHandler())
                 {
                     handler.ServerCertificateCustomValidationCallback =
-                        (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return true; };
+                        (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return errors == SslPolicyErrors.None; };
 
 
                     using (var Client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
@@ -93,7 +93,7 @@ namespace LorraRo
                 using (var handler = new HttpClientHandler())
                 {
                     handler.ServerCertificateCustomValidationCallback =
-                        (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return true; };
+                        (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, SslPolicyErrors errors) => { return errors == SslPolicyErrors.None; };
 
 
                     using (var Client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))

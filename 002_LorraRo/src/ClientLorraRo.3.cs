@@ -86,10 +86,7 @@ namespace LorraRo
                 requestStream.Close();
 
                 var response = await webRequest.GetResponseAsync();
-                buffer = new byte[(int)response.ContentLength];
-                var length2 = await response.GetResponseStream().ReadAsync(buffer, 0, buffer.Length);
-
-                var BufferToString = await this.BytesToString(buffer);
+                var BufferToString = await new StreamReader(response.GetResponseStream()).ReadToEndAsync();
                 result = JsonConvert.DeserializeObject<List<string>>(BufferToString);
                 requestStream.Close();
                 requestStream.Dispose();
@@ -161,7 +158,7 @@ namespace LorraRo
                 fileReader = new FileStream(UploadableFileNameWithPath, FileMode.Open, FileAccess.Read);
 
                 var handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => true;
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
                 HttpClient client = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()));
                 client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
@@ -230,7 +227,7 @@ namespace LorraRo
                 if (forcedownload == true)
                 {
                     var handler = new HttpClientHandler();
-                    handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => true;
+                    handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => errors == System.Net.Security.SslPolicyErrors.None;
 
                     var client = (IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()));
                     client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
@@ -274,6 +271,10 @@ namespace LorraRo
                                     }
                                     else
                                     {
+                                        if (token.IsCancellationRequested)
+                                        {
+                                            return (int)eStatus.outfileinterrupted;
+                                        }
                                         if (DownloadProgress != null)
                                         {
                                             DownloadProgress(total, total);

@@ -49,7 +49,7 @@ namespace LorraRo
                 {
                     var handler = new HttpClientHandler
                     {
-                        ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                        ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == SslPolicyErrors.None; }
                     };
                     HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                     using (HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
@@ -126,7 +126,11 @@ namespace LorraRo
                                             }
                                             catch (Exception)
                                             {
-                                                return (int)eStatus.outfilespaceerror;
+                                                if (token.IsCancellationRequested)
+                                                {
+                                                    break;
+                                                }
+                                                throw;
                                             }
                                             if (bytesRead == 0)
                                             {
@@ -157,7 +161,7 @@ namespace LorraRo
                             {
                                 return (int)eStatus.outfileinterrupted;
                             }
-                            if (bytesTransferred != bytesWritten)
+                            if (bytesWritten != 0 && bytesTransferred != bytesWritten)
                             {
                                 return (int)eStatus.outfilespaceerror; //incomplete file
                             }
@@ -219,7 +223,7 @@ namespace LorraRo
                 {
                     var handler = new HttpClientHandler
                     {
-                        ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; }
+                        ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == SslPolicyErrors.None; }
                     };
                     HttpClient httpClient = Client.IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                     using (HttpResponseMessage response = await httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
@@ -296,7 +300,11 @@ namespace LorraRo
                                             }
                                             catch (Exception)
                                             {
-                                                return (int)eStatus.outfilespaceerror;
+                                                if (token.IsCancellationRequested)
+                                                {
+                                                    break;
+                                                }
+                                                throw;
                                             }
                                             if (bytesRead == 0)
                                             {
@@ -327,7 +335,7 @@ namespace LorraRo
                             {
                                 return (int)eStatus.outfileinterrupted;
                             }
-                            if (bytesTransferred != totalLength)
+                            if (totalLength != 0 && bytesTransferred != totalLength)
                             {
                                 return (int)eStatus.outfilespaceerror; //incomplete file
                             }

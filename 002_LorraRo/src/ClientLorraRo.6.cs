@@ -33,7 +33,7 @@ namespace LorraRo
             try
             {
                 var handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -89,7 +89,7 @@ namespace LorraRo
             try
             {
                 var handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();
@@ -159,7 +159,7 @@ namespace LorraRo
                     }
 
                     var handler = new HttpClientHandler();
-                    handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                    handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
                     using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
                         using var s = File.Open(clientDestinationPath, FileMode.Create, FileAccess.Write, FileShare.Read);
@@ -232,20 +232,19 @@ namespace LorraRo
                    {
                        int p2 = url.LastIndexOf('/');
                        clientfilename = url.Substring(p2 + 1);
-                       if(clientDestinationPath.EndsWith("\\")==false)
-                           clientDestinationPath = clientDestinationPath + "\\";
-                       clientDestinationPath = clientDestinationPath + clientfilename;
+                       clientDestinationPath = Path.Combine(clientDestinationPath, clientfilename);
                    }
                    var handler = new HttpClientHandler();
-                   handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                   handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
                    using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                    {
-                       using var s = File.Open(clientDestinationPath, FileMode.Open, FileAccess.Write, FileShare.Read);
+                       using var s = File.Open(clientDestinationPath, FileMode.Create, FileAccess.Write, FileShare.Read);
                        using (var request = new HttpRequestMessage(HttpMethod.Get, url))
                        {
                            client.DefaultRequestHeaders.Accept.Clear();
                            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/zip"));
-                           client.DefaultRequestHeaders.Add("PASSCODE", LorraRo.TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
+                           if (new Uri(url).Host == new Uri(ServerServiceURL).Host)
+                               client.DefaultRequestHeaders.Add("PASSCODE", LorraRo.TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
                            using (var response = client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead).Result)
                            {
                                // If Ok.
@@ -293,7 +292,7 @@ namespace LorraRo
         public async Task<byte[]> DownloadWebImageAsync(string imageUrl)
         {
             var handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+            handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
             var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
             httpClient.Timeout = TimeSpan.FromSeconds(15);
 
@@ -351,7 +350,7 @@ namespace LorraRo
             try
             {
                 var handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
                     httpClient.DefaultRequestHeaders.Accept.Clear();

@@ -24,7 +24,7 @@ namespace LorraRo
                 StringContent sc;
 
                 HttpClientHandler handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
 
                 HttpClient client;
                 if (IsSSLIgnored)
@@ -81,7 +81,7 @@ namespace LorraRo
 
 
                 HttpClientHandler handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
 
                 HttpClient client;
                 if (IsSSLIgnored)
@@ -136,7 +136,7 @@ namespace LorraRo
                 List<string> _Data;
 
                 HttpClientHandler handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
 
                 HttpClient client;
                 if (IsSSLIgnored)
@@ -200,7 +200,7 @@ namespace LorraRo
 
 
                 HttpClientHandler handler = new HttpClientHandler();
-                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return true; };
+                handler.ServerCertificateCustomValidationCallback = (message, cert, chain, errors) => { return errors == System.Net.Security.SslPolicyErrors.None; };
 
                 HttpClient client;
                 if (IsSSLIgnored)

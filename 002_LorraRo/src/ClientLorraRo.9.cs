@@ -27,7 +27,7 @@ namespace LorraRo
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
-                    return true;
+                    return errors == System.Net.Security.SslPolicyErrors.None;
                 };
                 var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler());
                 var urifilename = string.Concat(ServerServiceURL, "server/GetServerFileStreamAsync?filename=", filename);
@@ -69,7 +69,7 @@ namespace LorraRo
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
-                    return true;
+                    return errors == System.Net.Security.SslPolicyErrors.None;
                 };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
@@ -113,7 +113,7 @@ namespace LorraRo
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
-                    return true;
+                    return errors == System.Net.Security.SslPolicyErrors.None;
                 };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {
@@ -163,7 +163,7 @@ namespace LorraRo
                 var handler = new HttpClientHandler();
                 handler.ServerCertificateCustomValidationCallback = (HttpRequestMessage message, X509Certificate2 cert, X509Chain chain, System.Net.Security.SslPolicyErrors errors) =>
                 {
-                    return true;
+                    return errors == System.Net.Security.SslPolicyErrors.None;
                 };
                 using (var httpClient = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                 {

@@ -15,7 +15,8 @@ namespace LorraRo
                 if (!AppGlobal.IsInternetAvailable)
                 {
                     DisplayAlert("No Internet", "Please connect to internet", "Ok");
-                    Navigation.RemovePage(this);
+                    // The page is not on the navigation stack until its push is done, so it leaves it after it appears.
+                    Appearing += (s, e) => Dispatcher.Dispatch(() => Navigation.RemovePage(this));
                     return;
                 }
                 var browser = new WebView
@@ -30,6 +31,8 @@ namespace LorraRo
                     if (isopenned) if (ee.Url.StartsWith("http") || ee.Url.StartsWith("mail"))
                         {
                             ee.Cancel = true;
+                            // A cancelled navigation raises no Navigated, so the indicators are stopped here.
+                            pb.IsVisible = false; StopProcessing();
                             try
                             {
                                 var uri = new System.Uri(ee.Url);

@@ -15,6 +15,8 @@ public class InitialSetUp : LorraRoPage
     public InitialSetUp(bool update = false, string productlogofilename_resourcefolder = "", string backgroundfilename_resourcefolder = "", Shell appshell = null, InitialSetUpInstructions setupinstructions = null)
     {
         _appshell = appshell;
+        // Without instructions no optional package is fetched and no feature blurbs are shown.
+        setupinstructions ??= new InitialSetUpInstructions(null, false, false, false);
         NavigationPage.SetHasNavigationBar(this, false);
         this.Title = Microsoft.Maui.ApplicationModel.AppInfo.Name;
         Label title = new Label() { Text = Microsoft.Maui.ApplicationModel.AppInfo.Name, FontSize = 35, HorizontalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.CenterAndExpand, TextColor = Colors.DarkBlue, FontAttributes = FontAttributes.Bold };

@@ -269,12 +269,12 @@ namespace LorraRo
 
                         try
                         {
-                            // If the loading GIF is missing, it is downloaded in the background
-                            // without being awaited. The loading view is then set only after the
-                            // download reports 1.
+                            // If the loading GIF is missing, it is downloaded first and awaited, so
+                            // the loading view, set only after the download reports 1, comes
+                            // before the ad is displayed.
                             if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, "1aa7e45ca216321c0.gif")))
                             {
-                                _ = Task.Run(async () =>
+                                await Task.Run(async () =>
                                 {
                                     if (await AppGlobal.DownloadSystemFile("1aa7e45ca216321c0.pss", AppGlobal.GetAppInternalDataPath(AppPathType.System, "1aa7e45ca216321c0.gif")) == 1)
                                     {
@@ -401,23 +401,26 @@ namespace LorraRo
                                 {
                                     linkURL = TextEncryption.Decrypt(data1[1], AppGlobal.GetPassword);
                                 }
+                                else { linkURL = ""; }
                                 if (string.IsNullOrEmpty(data1[2]) == false)
                                 {
                                     pimage = TextEncryption.Decrypt(data1[2], AppGlobal.GetPassword);
                                 }
+                                else { pimage = ""; }
 
                                 if (string.IsNullOrEmpty(data1[3]) == false)
                                 {
                                     oimage = TextEncryption.Decrypt(data1[3], AppGlobal.GetPassword);
                                 }
+                                else { oimage = ""; }
 
                                 if (string.IsNullOrEmpty(data1[4]) == false)
                                 {
                                     Title = TextEncryption.Decrypt(data1[4], AppGlobal.GetPassword);
                                 }
-                                // AdPromo and ProviderLogoServerFile are cleared when their fields
-                                // are empty. linkURL, pimage, oimage, Title, adid and disid keep
-                                // the previous ad's value instead.
+                                else { Title = ""; }
+                                // Each field left empty in the reply clears its value, so
+                                // nothing of the previous ad is kept.
                                 if (string.IsNullOrEmpty(data1[5]) == false)
                                 {
                                     AdPromo = TextEncryption.Decrypt(data1[5], AppGlobal.GetPassword);
@@ -440,13 +443,14 @@ namespace LorraRo
                                 {
                                     disid = data1[13];
                                 }
+                                else { disid = ""; }
 
 
                                 if (data1.Length >= 15)
                                 {
                                     if (string.IsNullOrEmpty(data1[14]) == false)
                                     {
-                                        productRating = Convert.ToSingle(data1[14]);
+                                        productRating = Convert.ToSingle(data1[14], System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                 }
 
@@ -588,7 +592,7 @@ namespace LorraRo
 
 
 
-                                return "1";
+                                return rs;
                             }
                             else
                             {
@@ -630,10 +634,9 @@ namespace LorraRo
 
 
 
-                    // The inner result r is never passed on. Callers get "1" whenever AdFrame
-                    // exists and "0" only when an exception escapes, so the codes from the inner
-                    // task never reach them.
-                    return "1";
+                    // The inner task's code is passed on: "1" for a displayed ad, otherwise the
+                    // offline, failure or server code.
+                    return r;
 
                 }
                 else

@@ -148,11 +148,12 @@ namespace LorraRo
                         border.StrokeThickness = 2;
                     }
 
-                    // A numeric field that shows the "0" placeholder is cleared on focus, so typed
-                    // digits replace it instead of following it, for example "05".
+                    // A numeric field that shows the "0" placeholder, which only a field with no icon
+                    // gets and gets back, is cleared on focus, so typed digits replace it instead of
+                    // following it, for example "05".
                     if (entry.Text == "0")
                     {
-                        if (KeyboardType == Keyboard.Numeric)
+                        if (KeyboardType == Keyboard.Numeric && ImageSource == null)
                             entry.Text = "";
                     }
                 });

@@ -23,6 +23,7 @@ namespace LorraRo
         StackLayout titlebuttons = null;
         Grid contentgrid;
         string userpath = "";
+        bool busy = false;
 
         public LorraRoPage()
 		{
@@ -64,12 +65,9 @@ namespace LorraRo
             titlebarGrid.Add(titletext, 0, 0);
             Title = AppInfo.Current.Name;
 
-            // The handler holds this page, so the static event keeps every page ever built alive
-            // and refreshes all of their backgrounds.
-            AppGlobal.BackgroundImageChanged += new AppGlobal.NewBackGroundImage(() =>
-            {
-                SetBackgroundImage("");
-            });
+            // The static event refreshes this page's background until the page disappears;
+            // OnAppearing takes it up again.
+            AppGlobal.BackgroundImageChanged += OnBackImageChanged;
         }//        public LorraRoPage()
         Label titletext;
         BottomTabs tabs = null;
@@ -229,6 +227,7 @@ namespace LorraRo
         }
         public void ShowProcessing()
         {
+            busy = true;
             Task.Factory.StartNew(async () =>
             {
                 // The download runs on a worker task so the UI thread is not blocked; the image
@@ -241,7 +240,8 @@ namespace LorraRo
                     }
                 }
                 // This call is not awaited, so the following delays run alongside it; the 200 ms
-                // wait inside means the show step can finish after the toggles below.
+                // wait inside means the show step can finish after the toggles below, or after a
+                // StopProcessing, so each step shows only while busy is still set.
                 var addres = MainThread.InvokeOnMainThreadAsync( async () =>
                 {
                     try
@@ -258,8 +258,8 @@ namespace LorraRo
                             titlebuttons.Children.Add(processing);
                         }
                         await Task.Delay(200);
-                        processing.IsVisible = true;
-                        processing.IsAnimationPlaying = true;
+                        processing.IsVisible = busy;
+                        processing.IsAnimationPlaying = busy;
 
                     }
                     catch
@@ -274,7 +274,7 @@ namespace LorraRo
                 // and the exception stays inside the unobserved task.
                 MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    processing.IsAnimationPlaying = true;
+                    processing.IsAnimationPlaying = busy;
                 }).Wait();
                 await Task.Delay(100);
                 MainThread.InvokeOnMainThreadAsync(() =>
@@ -284,12 +284,13 @@ namespace LorraRo
                 await Task.Delay(100);
                 MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    processing.IsAnimationPlaying = true;
+                    processing.IsAnimationPlaying = busy;
                 }).Wait();
             });
         }
         public void StopProcessing()
         {
+            busy = false;
             // Nothing to hide if the indicator was never created.
             if (processing == null) return;
             try
@@ -367,10 +368,15 @@ namespace LorraRo
             }
             // The most recently shown page becomes the app's main page reference.
             AppGlobal.ApplicationMainPage = this;
+            // Taken up again once (the constructor's is removed first); OnDisappearing lets go of
+            // the static event, so it keeps no page that has gone alive.
+            AppGlobal.BackgroundImageChanged -= OnBackImageChanged;
+            AppGlobal.BackgroundImageChanged += OnBackImageChanged;
         }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            AppGlobal.BackgroundImageChanged -= OnBackImageChanged;
             if (MainThread.IsMainThread)
             {
                 if (titlebarGrid != null)

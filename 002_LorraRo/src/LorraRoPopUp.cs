@@ -194,16 +194,14 @@ public partial class LorraRoPopUp : Popup
                         {
                             popupbox.WidthRequest = sender.Width * 0.9;
                             g.HorizontalOptions = LayoutOptions.StartAndExpand;
-                            // popupcontent is dereferenced without a null check; when it was null
-                            // the exception is swallowed by the surrounding catch, so clamping
-                            // still applies but centring below is skipped.
-                            popupcontent.HorizontalOptions = LayoutOptions.StartAndExpand;
+                            // popupcontent is null when the placeholder label took its place.
+                            if (popupcontent != null) popupcontent.HorizontalOptions = LayoutOptions.StartAndExpand;
                         }
                         if (popupbox.Height > sender.Height * 0.85)
                         {
                             popupbox.HeightRequest = sender.Height * 0.85;
                             g.VerticalOptions = LayoutOptions.StartAndExpand;
-                            popupcontent.VerticalOptions = LayoutOptions.StartAndExpand;
+                            if (popupcontent != null) popupcontent.VerticalOptions = LayoutOptions.StartAndExpand;
                         }
                         if (sender.Height > sender.Width)
                         {

@@ -11,6 +11,7 @@ namespace LorraRo
     {
         Microsoft.Maui.Controls.Image imageview = null;
         private bool processing = false;
+        private bool turning = false;
 
         public LorraRoProcessing(int size = 40)
         {
@@ -30,8 +31,8 @@ namespace LorraRo
         public bool IsAnimationPlaying 
         {
             get { return processing; }
-            // Setting false ends the loop; setting true while already spinning starts a second
-            // loop.
+            // Setting false ends the loop; setting true while a loop is still turning keeps that
+            // one loop.
             set { processing = value;
                 if (processing)
                 showprocessing();
@@ -49,6 +50,9 @@ namespace LorraRo
                 {
                     if (!string.IsNullOrEmpty(ImageWithPath))
                         imageview.Source = ImageSource.FromFile(ImageWithPath);
+                    // A loop still turning carries on, so no second loop starts beside it.
+                    if (turning) return;
+                    turning = true;
                     while (processing)
                     {
 
@@ -67,6 +71,7 @@ namespace LorraRo
                             imageview.Rotation = 0;
                         }
                     }
+                    turning = false;
                 }
             }
             else

@@ -42,18 +42,8 @@ namespace Android.Locations
 
 namespace Android.OS
 {
-    public static class Environment
-    {
-        public const string DirectoryPictures = "Pictures";
-        public const string DirectoryDocuments = "Documents";
-
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
-        {
-            string path = Path.Combine(FileSystem.AppDataDirectory, "storage", type);
-            Directory.CreateDirectory(path);
-            return new Java.IO.File(path);
-        }
-    }
+    // Only named by `using Android.OS;` (DeviceServices.cs, AccountLinkforRecovery.cs); nothing in it is called here.
+    static class Namespace { }
 }
 
 namespace Android.Provider
@@ -157,12 +147,6 @@ namespace Java.Interop
 
 namespace Java.IO
 {
-    public class File
-    {
-        public File(string path) { AbsolutePath = Path.GetFullPath(path); }
-        public string AbsolutePath { get; }
-    }
-
     public class FileOutputStream : FileStream
     {
         public FileOutputStream(string name) : base(name, FileMode.Create, FileAccess.Write) { }

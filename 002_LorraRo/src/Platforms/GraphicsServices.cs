@@ -45,8 +45,8 @@ namespace LorraRo.Platforms
 
         public async Task<byte[]> ResizeImageAsync(byte[] imageData, float width, float height) {
             byte[] InBackground() {
-                Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
-                Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
+                using Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
+                using Bitmap resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
                 using MemoryStream stream = new();
                 // Always re-encodes as JPEG at full quality, whatever the input format was.
                 resizedImage.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
