@@ -362,24 +362,6 @@ namespace LorraRo
 
 
 
-        /// <summary>
-        /// Any conversion error gives an empty string rather than an exception.
-        /// </summary>
-        private async Task<string> BytesToString(byte[] bytes)
-        {
-            try
-            {
-
-                string response;
-
-                response = System.Convert.ToBase64String(bytes);
-
-                return response;
-            }
-            catch { }
-
-            return String.Empty;
-        }
 
 
         /// <summary>
