@@ -31,9 +31,9 @@ namespace MyNoteBook
         private CollectionView notebookpagelist;
         private bool isRefreshing;
 
-        public AppMainPage(IGraphicsServices g, IDeviceServices d) : base()
+        public AppMainPage(IGraphicsServices graphicsServices, IDeviceServices deviceServices) : base()
         {
-            AppGlobal.InitialiseLorraRo(this, g, d);
+            AppGlobal.InitialiseLorraRo(this, graphicsServices, deviceServices);
 
             MyGlobal.MyAppMainPage = this;
 
@@ -43,7 +43,7 @@ namespace MyNoteBook
 
             // Pull-to-refresh rebuilds the list; RetrievePageItems clears IsRefreshing itself when
             // it finishes.
-            refreshView.Command = new Command(async objj =>
+            refreshView.Command = new Command(async _ =>
             {
                 RetrievePageItems();
             });
@@ -119,7 +119,7 @@ namespace MyNoteBook
                 
             };
 
-            LorraRoButton fSearch = new LorraRoButton(true, 40)
+            LorraRoButton searchButton = new LorraRoButton(true, 40)
             {
                 BackGroundColour = Colors.Transparent,
                 ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("searchright.png"))
@@ -127,7 +127,7 @@ namespace MyNoteBook
 
             // The short delay lets the button's press feedback play before the title bar is
             // swapped for the search box.
-            fSearch.Clicked = fSearch.Clicked + (async (s, e) =>
+            searchButton.Clicked = searchButton.Clicked + (async (s, e) =>
              {
                  await Task.Delay(200);
                  Shell.SetTitleView(this, null);
@@ -135,7 +135,7 @@ namespace MyNoteBook
              });
             
 
-            this.AddTitlebarIconButton(fSearch);
+            this.AddTitlebarIconButton(searchButton);
 
 
 
@@ -149,34 +149,34 @@ namespace MyNoteBook
             {
                 await Task.Delay(200);
 
-                var l = new Microsoft.Maui.Controls.Label { Padding = 10, FontSize = 18, 
+                var closingMessage = new Microsoft.Maui.Controls.Label { Padding = 10, FontSize = 18, 
                     Text = "Are you sure to close MyNoteBook?"
                 };
 
                 // Option 0 is Yes. The page list is cleared while the closing text animates, then
                 // the app closes.
-                AppGlobal.DisplayAlert("Close MyNoteBook", l, LorraRoTheme.Gray,
+                AppGlobal.DisplayAlert("Close MyNoteBook", closingMessage, LorraRoTheme.Gray,
                        "Yes", "closebook.png",
                        "No", "cancel.png", "", "",
-                       true, async (e1) =>
+                       true, async (choice) =>
                        {
-                           if (e1 == 0)
+                           if (choice == 0)
                            {
                                await MainThread.InvokeOnMainThreadAsync(async () =>
                                {
-                                   l.TextColor = Colors.Red;
-                                   l.HorizontalTextAlignment = TextAlignment.Center;
-                                   l.FontAttributes = FontAttributes.Bold;
-                                   l.Text = "Closing";
+                                   closingMessage.TextColor = Colors.Red;
+                                   closingMessage.HorizontalTextAlignment = TextAlignment.Center;
+                                   closingMessage.FontAttributes = FontAttributes.Bold;
+                                   closingMessage.Text = "Closing";
                                    await Task.Delay(100);
-                                   l.Text = "( Closing )";
+                                   closingMessage.Text = "( Closing )";
                                    await Task.Delay(100);
                                    this.notebookItems.Clear();
-                                   l.Text = "(( Closing ))";
+                                   closingMessage.Text = "(( Closing ))";
                                    await Task.Delay(100);
-                                   l.Text = "((( Closing )))";
+                                   closingMessage.Text = "((( Closing )))";
                                    await Task.Delay(100);
-                                   l.Text = "(((( Closed ))))";
+                                   closingMessage.Text = "(((( Closed ))))";
                                });
                                await Task.Delay(100);
                                AppGlobal.CloseApp();
@@ -213,18 +213,18 @@ namespace MyNoteBook
                 {
                     await Task.Delay(500);
 
-                    LorraRoEntry value = new LorraRoEntry(false, 50)
+                    LorraRoEntry titleEntry = new LorraRoEntry(false, 50)
                     {
                         Text = "",
                         WidthRequest = 300,
                         MaxLength = 50
                     };
 
-                    Microsoft.Maui.Controls.Label l = new Microsoft.Maui.Controls.Label { Text = "Enter page title.", FontSize= 18};
+                    Microsoft.Maui.Controls.Label titlePrompt = new Microsoft.Maui.Controls.Label { Text = "Enter page title.", FontSize= 18};
 
                     var stackLayout = new StackLayout();
-                    stackLayout.Children.Add(l);
-                    stackLayout.Children.Add(value);
+                    stackLayout.Children.Add(titlePrompt);
+                    stackLayout.Children.Add(titleEntry);
 
                     LorraRoPopUp alert = null;
 
@@ -233,27 +233,27 @@ namespace MyNoteBook
                     alert = await AppGlobal.DisplayAlert("New Page", stackLayout, LorraRoTheme.Gray,
                         "Create", "add2.png",
                         "Cancel", "cancel.png", "", "",
-                        true, async (e1) =>
+                        true, async (choice) =>
                         {
-                            if (e1 == 0)
+                            if (choice == 0)
                             {
                                 // An empty title keeps the popup open and returns focus to the
                                 // entry so the user can type one.
-                                if (!string.IsNullOrEmpty(value.Text))
+                                if (!string.IsNullOrEmpty(titleEntry.Text))
                                 {
-                                    l.HorizontalOptions = LayoutOptions.FillAndExpand;
-                                    l.HorizontalTextAlignment = TextAlignment.Center;
-                                    value.IsVisible = false;
-                                    l.Text = "Creating page ...";
+                                    titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
+                                    titlePrompt.HorizontalTextAlignment = TextAlignment.Center;
+                                    titleEntry.IsVisible = false;
+                                    titlePrompt.Text = "Creating page ...";
                                     await Task.Delay(250);
 
-                                    var pageid = await MyGlobal.MyDatabase.CreateNewPage(TextEncryption.Encrypt(value.Text, AppGlobal.GetPassword));
+                                    var pageid = await MyGlobal.MyDatabase.CreateNewPage(TextEncryption.Encrypt(titleEntry.Text, AppGlobal.GetPassword));
 
                                     // An empty page id means the database did not create the page.
                                     if (!string.IsNullOrEmpty(pageid))
                                     {
-                                        l.TextColor = Colors.Green;
-                                        l.Text = "PAGE CREATED";
+                                        titlePrompt.TextColor = Colors.Green;
+                                        titlePrompt.Text = "PAGE CREATED";
                                         // The editor is opened before the list is rebuilt, so the
                                         // new page appears when the user returns.
                                         await this.Navigation.PushAsync(new PageEditor(pageid), true);
@@ -265,15 +265,15 @@ namespace MyNoteBook
                                         {
                                             if (await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                             {
-                                                ((AppShell)Shell.Current).startsync();
+                                                ((AppShell)Shell.Current).StartSync();
                                             }
                                         }
 
                                     }
                                     else
                                     {
-                                        l.TextColor = Colors.Red;
-                                        l.Text = "Error! Unable to create page.";
+                                        titlePrompt.TextColor = Colors.Red;
+                                        titlePrompt.Text = "Error! Unable to create page.";
                                     }
 
                                     await Task.Delay(250);
@@ -281,18 +281,18 @@ namespace MyNoteBook
                                 }
                                 else
                                 {
-                                    l.TextColor = Colors.Red;
-                                    l.Text = "Please enter Page Title";
-                                    value.Focus();
+                                    titlePrompt.TextColor = Colors.Red;
+                                    titlePrompt.Text = "Please enter Page Title";
+                                    titleEntry.Focus();
                                 }
                             }
-                            else if (e1 == 1)
+                            else if (choice == 1)
                             {
-                                l.TextColor = Colors.Red;
-                                l.HorizontalOptions = LayoutOptions.FillAndExpand;
-                                l.HorizontalTextAlignment = TextAlignment.Center;
-                                value.IsVisible = false;
-                                l.Text = "PAGE CREATION PROCESS ABORTED";
+                                titlePrompt.TextColor = Colors.Red;
+                                titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
+                                titlePrompt.HorizontalTextAlignment = TextAlignment.Center;
+                                titleEntry.IsVisible = false;
+                                titlePrompt.Text = "PAGE CREATION PROCESS ABORTED";
                                 await Task.Delay(500);
                                 alert.ClosePopUp();
                             }
@@ -308,7 +308,7 @@ namespace MyNoteBook
                     {
                         if (await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                         {
-                            ((AppShell)Shell.Current).startsync();
+                            ((AppShell)Shell.Current).StartSync();
                         }
                     }
                 }
@@ -322,13 +322,11 @@ namespace MyNoteBook
                     // A stored PIN takes priority: the PIN flow is offered when one exists, the
                     // password flow only when there is no PIN, and nothing opens when neither is
                     // set.
-                    string pin = "";
-                    string pass = "";
                     AppDatabase db = new AppDatabase();
 
-                    pin = await db.GetAppPIN();
+                    string pin = await db.GetAppPIN();
 
-                    pass = await db.GetAppPassword();
+                    string pass = await db.GetAppPassword();
 
                     if (!string.IsNullOrEmpty(pin))
                     {
@@ -368,7 +366,7 @@ namespace MyNoteBook
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
 
-                        LorraRoButton login = new LorraRoButton(false, 50)
+                        LorraRoButton nextButton = new LorraRoButton(false, 50)
                         {
                             Margin = 20,
                             Text = "Next",
@@ -392,7 +390,7 @@ namespace MyNoteBook
                         stackLayout.Children.Add(password);
                         stackLayout.Children.Add(enterpass2);
                         stackLayout.Children.Add(password2);
-                        stackLayout.Children.Add(login);
+                        stackLayout.Children.Add(nextButton);
 
                         LorraRoPopUp alert = null;
 
@@ -400,10 +398,10 @@ namespace MyNoteBook
                         // "Next", the typed value must match the decrypted stored PIN. Then the
                         // caption becomes "Set PIN" and the second entry appears, so later clicks
                         // skip the check and validate the new PIN instead.
-                        login.Clicked = login.Clicked + (async (s, e1) =>
+                        nextButton.Clicked = nextButton.Clicked + (async (s, e1) =>
                          {
 
-                             if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
+                             if (string.IsNullOrEmpty(password.Text) && nextButton.Text == "Next")
                              {
                                  AppGlobal.DisplayAlert("PIN Required", new Microsoft.Maui.Controls.Label
                                  {
@@ -420,13 +418,13 @@ namespace MyNoteBook
                              {
                                  // Once the caption is no longer "Next" the old PIN check is
                                  // bypassed, because the same entry now holds the new PIN.
-                                 if (password.Text == TextEncryption.Decrypt(pin, AppGlobal.GetPassword) || login.Text != "Next")
+                                 if (password.Text == TextEncryption.Decrypt(pin, AppGlobal.GetPassword) || nextButton.Text != "Next")
                                  {
-                                         if (login.Text == "Set PIN")
+                                         if (nextButton.Text == "Set PIN")
                                          {
                                              if (string.IsNullOrEmpty(password.Text))
                                              {
-                                                if (login.Text == "Set PIN")
+                                                if (nextButton.Text == "Set PIN")
                                                 {
                                                     AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                                 }
@@ -439,7 +437,7 @@ namespace MyNoteBook
                                              }
                                              else if (password.Text.Length < 6)
                                              {
-                                            if (login.Text == "Set PIN")
+                                            if (nextButton.Text == "Set PIN")
                                             {
                                                 AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
@@ -452,7 +450,7 @@ namespace MyNoteBook
                                              }
                                              else if (password.Text != password2.Text)
                                              {
-                                            if (login.Text == "Set PIN")
+                                            if (nextButton.Text == "Set PIN")
                                             {
                                                 AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
@@ -481,10 +479,10 @@ namespace MyNoteBook
                                          {
                                              enterpass1.Text = "Enter new PIN";
                                              password.Text = "";
-                                             login.Text = "Set PIN";
+                                             nextButton.Text = "Set PIN";
                                              enterpass2.IsVisible = true;
                                              password2.IsVisible = true;
-                                             login.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png"));
+                                             nextButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png"));
                                          }
                                  }
                                  else
@@ -549,7 +547,7 @@ namespace MyNoteBook
                             HorizontalOptions = LayoutOptions.CenterAndExpand
                         };
 
-                        LorraRoButton login = new LorraRoButton(false, 50)
+                        LorraRoButton nextButton = new LorraRoButton(false, 50)
                         {
                             Margin = 20,
                             Text = "Next",
@@ -573,17 +571,17 @@ namespace MyNoteBook
                         stackLayout.Children.Add(password);
                         stackLayout.Children.Add(enterpass2);
                         stackLayout.Children.Add(password2);
-                        stackLayout.Children.Add(login);
+                        stackLayout.Children.Add(nextButton);
 
                         LorraRoPopUp alert = null;
 
                         // Same two-step flow as the PIN dialog, keyed on the caption "Set
                         // PassWord". Inside it the "Set PIN" checks never match, so password
                         // wording is always used.
-                        login.Clicked = login.Clicked + (async (s, e1) =>
+                        nextButton.Clicked = nextButton.Clicked + (async (s, e1) =>
                         {
 
-                            if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
+                            if (string.IsNullOrEmpty(password.Text) && nextButton.Text == "Next")
                             {
                                 AppGlobal.DisplayAlert("PassWord Required", new Microsoft.Maui.Controls.Label
                                 {
@@ -598,13 +596,13 @@ namespace MyNoteBook
                             }
                             else
                             {
-                                if (password.Text == TextEncryption.Decrypt(pass, AppGlobal.GetPassword) || login.Text != "Next")
+                                if (password.Text == TextEncryption.Decrypt(pass, AppGlobal.GetPassword) || nextButton.Text != "Next")
                                 {
-                                    if (login.Text == "Set PassWord")
+                                    if (nextButton.Text == "Set PassWord")
                                     {
                                         if (string.IsNullOrEmpty(password.Text))
                                         {
-                                            if (login.Text == "Set PIN")
+                                            if (nextButton.Text == "Set PIN")
                                             {
                                                 AppGlobal.DisplayAlert("MyNoteBook PIN", "Please enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
@@ -617,7 +615,7 @@ namespace MyNoteBook
                                         }
                                         else if (password.Text.Length < 6)
                                         {
-                                            if (login.Text == "Set PIN")
+                                            if (nextButton.Text == "Set PIN")
                                             {
                                                 AppGlobal.DisplayAlert("MyNoteBook PIN", "6 digits PIN is required", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
@@ -630,7 +628,7 @@ namespace MyNoteBook
                                         }
                                         else if (password.Text != password2.Text)
                                         {
-                                            if (login.Text == "Set PIN")
+                                            if (nextButton.Text == "Set PIN")
                                             {
                                                 AppGlobal.DisplayAlert("PIN mis-matched", "Please re-enter your PIN", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Black);
                                             }
@@ -658,10 +656,10 @@ namespace MyNoteBook
                                     {
                                         enterpass1.Text = "Enter new PassWord";
                                         password.Text = "";
-                                        login.Text = "Set PassWord";
+                                        nextButton.Text = "Set PassWord";
                                         enterpass2.IsVisible = true;
                                         password2.IsVisible = true;
-                                        login.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png"));
+                                        nextButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("securitylock.png"));
                                     }
                                 }
                                 else
@@ -768,8 +766,7 @@ namespace MyNoteBook
                 }
                 else if (e.TabIndex == 7)
                 {
-                    string body = "";
-                    body = "MyNoteBook is a personalised electronic notebook application to record personal information on smart mobile devices for quick access with high level of data security." +
+                    string body = "MyNoteBook is a personalised electronic notebook application to record personal information on smart mobile devices for quick access with high level of data security." +
                         " Like normal physical notebooks, the users can add any number of pages as per requirements." +
                         " Every page will have Page Titles and user can browse the page titles to open the required page to read and edit the same.\r\n\r\n\r\nUse this app to ... \r\n" +
                         "\r\n1.\tNote personal information & manage all your tasks." +
@@ -847,9 +844,7 @@ namespace MyNoteBook
 
             this.notebookItems.Clear();
 
-            AppDatabase db = new AppDatabase();
             var allpages = await MyGlobal.MyDatabase.GetNoteBookPageList(false);
-            List<NoteBookPageViewData> filterlistcheck = new List<NoteBookPageViewData>();
 
             int displaypageno = 0;
 
@@ -888,13 +883,12 @@ namespace MyNoteBook
 
                          if (p.REMTYPE != 0)
                          {
-                             double hours = 0;
                              // Hours between the reminder's target and now plus three days;
                              // negative means the target falls within the next three days or
                              // earlier. Example: a target 24 hours from now gives 24 - 72 = -48,
                              // so it lands in the near band; a target 80 hours ago gives -80 - 72
                              // = -152.
-                             hours = (p.TARGETDT.ToLocalTime() - DateTime.Now.AddDays(3)).TotalHours;
+                             double hours = (p.TARGETDT.ToLocalTime() - DateTime.Now.AddDays(3)).TotalHours;
 
                              if (hours < 0)
                              {
@@ -1280,7 +1274,7 @@ namespace MyNoteBook
                 int newpagenumber = 0;
                 int newindex = 0;
                 int oldindex = 0;
-                NoteBookPageViewData op = null;
+                NoteBookPageViewData movedPage = null;
                 bool found = false;
 
                 for (int f = 0; f < this.notebookItems.Count(); f++)
@@ -1297,7 +1291,7 @@ namespace MyNoteBook
 
                         oldpagenumber = this.notebookItems[f].PageNO;
 
-                        op = this.notebookItems[f];
+                        movedPage = this.notebookItems[f];
  
                         this.notebookItems.RemoveAt(f);
 
@@ -1363,8 +1357,8 @@ namespace MyNoteBook
                         }
                     }
 
-                    op.PageNO = newpagenumber;
-                    this.notebookItems.Insert(index, op);
+                    movedPage.PageNO = newpagenumber;
+                    this.notebookItems.Insert(index, movedPage);
 
                     // Assigns consecutive numbers from the earlier of the two positions onward.
                     // Rows after the move that are reminders also receive numbers here;

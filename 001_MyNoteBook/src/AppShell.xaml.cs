@@ -10,7 +10,7 @@ namespace MyNoteBook
 {
     public partial class AppShell : Shell
     {
-        bool accountsettingOn = false;
+        bool isAccountOptionsShown = false;
         bool IsSyncing = false;
         public AppShell()
         {
@@ -35,7 +35,7 @@ namespace MyNoteBook
                     WidthRequest = 100,
                     HeightRequest = 100,
                 };
-                var image = new Border
+                var profileImageBorder = new Border
                 {
                     BackgroundColor = Colors.Transparent,
                     Opacity = 1,
@@ -49,8 +49,8 @@ namespace MyNoteBook
                     HeightRequest = 100,
                     Content = profileimage
                 };
-                sl.Children.Add(image);
-                username = new Label
+                sl.Children.Add(profileImageBorder);
+                userNameLabel = new Label
                 {
                     Text = "LorraRo Account",
                     VerticalTextAlignment = Microsoft.Maui.TextAlignment.Center,
@@ -61,9 +61,9 @@ namespace MyNoteBook
                     VerticalOptions = LayoutOptions.CenterAndExpand,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
-                sl.Children.Add(username);
-                var flyoutimage_Tapped = new TapGestureRecognizer();
-                flyoutimage_Tapped.Tapped += async (s, e) =>
+                sl.Children.Add(userNameLabel);
+                var headerTap = new TapGestureRecognizer();
+                headerTap.Tapped += async (s, e) =>
                 {
                     await sl.ScaleTo(1.1, 250);
 			        await sl.FadeTo(0.5, 250);
@@ -74,17 +74,17 @@ namespace MyNoteBook
                             FlyoutContentTemplate = new DataTemplate(() =>
                             {
                                 // Each tap on the header while logged in toggles the flyout
-                                // between the account options and the sync page. accountsettingOn
+                                // between the account options and the sync page. isAccountOptionsShown
                                 // records which one is showing, and the sync views read it to
                                 // decide where to return.
-                                if (accountsettingOn)
+                                if (isAccountOptionsShown)
                                 {
-                                    accountsettingOn = false;
+                                    isAccountOptionsShown = false;
                                     return SyncPage();
                                 }
                                 else
                                 {
-                                    accountsettingOn = true;
+                                    isAccountOptionsShown = true;
                                     return LoggedOptions();
                                 }
                             });
@@ -93,7 +93,7 @@ namespace MyNoteBook
                     await sl.ScaleTo(1, 250);
 			        await sl.FadeTo(1, 100);
                 };
-                sl.GestureRecognizers.Add(flyoutimage_Tapped);
+                sl.GestureRecognizers.Add(headerTap);
                 return sl;
             });
             FlyoutFooterTemplate = new DataTemplate(() =>
@@ -106,8 +106,8 @@ namespace MyNoteBook
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HeightRequest = 50
                 };
-                var position = new TapGestureRecognizer();
-                position.Tapped += async (s, e) =>
+                var supportEmailTap = new TapGestureRecognizer();
+                supportEmailTap.Tapped += async (s, e) =>
                 {
                     try
                     {
@@ -138,8 +138,8 @@ namespace MyNoteBook
                     await sl.ScaleTo(1.2, 500);
                     sl.Scale = 1;
                 };
-                sl.GestureRecognizers.Add(position);
-                var lbl = new Label
+                sl.GestureRecognizers.Add(supportEmailTap);
+                var supportEmailLabel = new Label
                 {
                     TextColor = Colors.Orange,
                     Text = AppGlobal.GetEmailAddress(LorraRoEmailTypes.support),
@@ -151,7 +151,7 @@ namespace MyNoteBook
                     FontFamily = "ARIAL",
                     FontSize = 18
                 };
-                sl.Children.Add(lbl);
+                sl.Children.Add(supportEmailLabel);
                 return sl;
             });
             FlyoutContentTemplate = new DataTemplate(() =>
@@ -181,9 +181,9 @@ namespace MyNoteBook
                     });
                     return;
                 }
-                AppDatabase ad = new AppDatabase();
-                string pass = await ad.GetUserLorraRoPassword();
-                var email = await ad.GetUserEmailAddress();
+                AppDatabase db = new AppDatabase();
+                string pass = await db.GetUserLorraRoPassword();
+                var email = await db.GetUserEmailAddress();
                 ClientLorraRo client = new ClientLorraRo();
                 if (!string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(pass))
                 {
@@ -220,28 +220,28 @@ namespace MyNoteBook
                         //result[2]-Firstname
                         //result[3]-Middlename
                         //result[4]-Familyname
-                        string profileimage = TextEncryption.Decrypt(result[1], AppGlobal.GetPassword);
-                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, profileimage + ".jpg");
+                        string imagename = TextEncryption.Decrypt(result[1], AppGlobal.GetPassword);
+                        string path = AppGlobal.GetAppInternalDataPath(AppPathType.System, imagename + ".jpg");
                         string temppath = AppGlobal.GetAppInternalDataPath(AppPathType.TEMP, AppGlobal.GetUniqueID() + ".jpg");
                         // The image is first downloaded into a uniquely named temp file. It is
                         // shown from there and then copied to the profile path in the background.
-                        await AppGlobal.DownloadSystemFile(profileimage+".pss", temppath, true,true);
+                        await AppGlobal.DownloadSystemFile(imagename+".pss", temppath, true,true);
                         MainThread.InvokeOnMainThreadAsync(async () =>
                         {
                             try
                             {
-                                username.Text = AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[2], AppGlobal.GetPassword));
+                                userNameLabel.Text = AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[2], AppGlobal.GetPassword));
                                 if (!string.IsNullOrEmpty(result[3]))
                                 {
-                                    username.Text += " " + AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[3], AppGlobal.GetPassword));
+                                    userNameLabel.Text += " " + AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[3], AppGlobal.GetPassword));
                                 }
                                 if (!string.IsNullOrEmpty(result[4]))
                                 {
-                                    username.Text += " " + AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[4], AppGlobal.GetPassword));
+                                    userNameLabel.Text += " " + AppGlobal.GetFirstCharUpperCaseWords(TextEncryption.Decrypt(result[4], AppGlobal.GetPassword));
                                 }
                                 if (System.IO.File.Exists(temppath))
                                 {
-                                    this.profileimage.Source = ImageSource.FromFile(temppath);
+                                    profileimage.Source = ImageSource.FromFile(temppath);
                                     Task.Run(async () =>
                                     {
                                         byte[] bytes = File.ReadAllBytes(temppath);
@@ -254,11 +254,11 @@ namespace MyNoteBook
                                 {
                                     if (result[5] == "1")
                                     {
-                                        this.profileimage.Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("maleuser.png"));
+                                        profileimage.Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("maleuser.png"));
                                     }
                                     else
                                     {
-                                        this.profileimage.Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("femaleuser.png"));
+                                        profileimage.Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("femaleuser.png"));
 
                                     }
                                 }
@@ -266,7 +266,7 @@ namespace MyNoteBook
                                 {
                                     if (await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                     {
-                                        ((AppShell)Shell.Current).startsync();
+                                        ((AppShell)Shell.Current).StartSync();
                                     }
                                 }
                                 FlyoutContentTemplate = new DataTemplate(() =>
@@ -319,7 +319,7 @@ namespace MyNoteBook
         /// Re-invokes itself on the main thread when called from a background thread, because
         /// FlyoutContentTemplate must be set from the UI thread.
         /// </summary>
-        public void startsync()
+        public void StartSync()
         {
             if (MainThread.IsMainThread)
             {
@@ -333,16 +333,16 @@ namespace MyNoteBook
             }
             else
             {
-                MainThread.InvokeOnMainThreadAsync(() => { startsync(); });
+                MainThread.InvokeOnMainThreadAsync(() => { StartSync(); });
             }
         }
-        Label username;
+        Label userNameLabel;
         Image profileimage;
         /// <summary>
         /// Builds the sign-in view. When an email is passed in, it is shown read-only and the
         /// heading changes to sign in, because an account is already linked.
         /// </summary>
-        View LinkAccount(string emailadress = "")
+        View LinkAccount(string emailAddress = "")
         {
             StackLayout sl = new StackLayout();
             try
@@ -364,8 +364,7 @@ namespace MyNoteBook
                         }
                         if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            byte[] data = null;
-                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
+                            byte[] data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
                                 MainThread.InvokeOnMainThreadAsync(() =>
@@ -402,9 +401,9 @@ namespace MyNoteBook
                     WidthRequest = 250,
                 };
                 sl.Children.Add(email);
-                if (!string.IsNullOrEmpty(emailadress))
+                if (!string.IsNullOrEmpty(emailAddress))
                 {
-                    email.Text = emailadress;
+                    email.Text = emailAddress;
                     email.entry.IsReadOnly = true;
                     lbl.Text = "Sign into your account";
                 }
@@ -564,14 +563,14 @@ namespace MyNoteBook
                         {
                             try
                             {
-                                username.Text = TextEncryption.Decrypt(result[2], AppGlobal.GetPassword);
+                                userNameLabel.Text = TextEncryption.Decrypt(result[2], AppGlobal.GetPassword);
                                 if (!string.IsNullOrEmpty(result[3]))
                                 {
-                                    username.Text += " " + TextEncryption.Decrypt(result[3], AppGlobal.GetPassword);
+                                    userNameLabel.Text += " " + TextEncryption.Decrypt(result[3], AppGlobal.GetPassword);
                                 }
                                 if (!string.IsNullOrEmpty(result[4]))
                                 {
-                                    username.Text += " " + TextEncryption.Decrypt(result[4], AppGlobal.GetPassword);
+                                    userNameLabel.Text += " " + TextEncryption.Decrypt(result[4], AppGlobal.GetPassword);
                                 }
                                 if (File.Exists(temppath))
                                 {
@@ -658,18 +657,17 @@ namespace MyNoteBook
             {
 
             }
-            ScrollView all = new ScrollView
+            return new ScrollView
             {
                 BackgroundColor = Colors.AliceBlue,
                 Content = sl
             };
-            return all;
         }
         /// <summary>
         /// Builds the OTP verification view. userid is the encrypted id the server returned. When
-        /// useremailadress is empty, the user types the address instead.
+        /// userEmailAddress is empty, the user types the address instead.
         /// </summary>
-        View EmailVerification(string userid = "",string useremailadress="")
+        View EmailVerification(string userid = "",string userEmailAddress="")
         {
             StackLayout sl = new StackLayout();
             try
@@ -691,8 +689,7 @@ namespace MyNoteBook
                         }
                         if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            byte[] data = null;
-                            data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
+                            byte[] data = System.IO.File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
                             if (data != null)
                             {
                                 MainThread.InvokeOnMainThreadAsync(() =>
@@ -745,9 +742,9 @@ namespace MyNoteBook
                     Margin = new Thickness(0, 10, 0, 0),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
-                if(!string.IsNullOrEmpty(useremailadress))
+                if(!string.IsNullOrEmpty(userEmailAddress))
                 {
-                lblexistingemail.Text = useremailadress;
+                lblexistingemail.Text = userEmailAddress;
                     sl.Children.Add(lblexistingemail);
                 }
                 else
@@ -863,10 +860,9 @@ namespace MyNoteBook
 
                 async void sendotp_Click(object s, TappedEventArgs e)
                 {
-                    string id = "";
                     string emailaddress = "";
                     ClientLorraRo client = new ClientLorraRo();
-                    if (string.IsNullOrEmpty(useremailadress))
+                    if (string.IsNullOrEmpty(userEmailAddress))
                     {
                         if (string.IsNullOrEmpty(email.Text))
                         {
@@ -877,17 +873,16 @@ namespace MyNoteBook
                     }
                     else
                     {
-                        emailaddress = useremailadress;
+                        emailaddress = userEmailAddress;
                     }
                     // Without a user id neither OTP call can be made, so the tap does nothing.
                     if (string.IsNullOrEmpty(userid))
                     {
                         return;
                     }
-                    id = userid;
                     List<string> data = new List<string>
                     {
-                        id,
+                        userid,
                         "1",
                         TextEncryption.Encrypt(emailaddress, AppGlobal.GetPassword)
                     };
@@ -921,10 +916,9 @@ namespace MyNoteBook
 
                 async void verifyotp_Click(object s, TappedEventArgs e)
                 {
-                    string id = "";
                     string emailaddress = "";
                     ClientLorraRo client = new ClientLorraRo();
-                    if (string.IsNullOrEmpty(useremailadress))
+                    if (string.IsNullOrEmpty(userEmailAddress))
                     {
                         if (string.IsNullOrEmpty(email.Text))
                         {
@@ -935,13 +929,12 @@ namespace MyNoteBook
                     }
                     else
                     {
-                        emailaddress = useremailadress;
+                        emailaddress = userEmailAddress;
                     }
                     if (string.IsNullOrEmpty(userid))
                     {
                         return;
                     }
-                    id = userid;
                     if (string.IsNullOrEmpty(otp.Text))
                     {
                         AppGlobal.DisplayAlert("Error!", "Enter OTP for verification", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Gray);
@@ -949,7 +942,7 @@ namespace MyNoteBook
                     }
                     List<string> data = new List<string>
                     {
-                        id,
+                        userid,
                         "1",
                         TextEncryption.Encrypt(emailaddress, AppGlobal.GetPassword),
                         TextEncryption.Encrypt(otp.Text, AppGlobal.GetPassword)
@@ -971,7 +964,7 @@ namespace MyNoteBook
                             {
                                 // After verification the sign-in view opens again with the address
                                 // locked, so the user can log in.
-                                return LinkAccount(useremailadress);
+                                return LinkAccount(userEmailAddress);
                             });
                         });
                     }
@@ -987,11 +980,10 @@ namespace MyNoteBook
 
             }
 
-            ScrollView clc = new ScrollView
+            return new ScrollView
             {
                 Content = sl
             };
-            return clc;
         }
         View InternetNotAvailable()
         {
@@ -1068,17 +1060,17 @@ namespace MyNoteBook
                     // The sync window end is captured before any server call, so pages edited
                     // while this sync runs fall after it and are picked up by the next sync
                     // instead of being skipped.
-                    DateTime synctillnow = DateTime.Now.ToUniversalTime();
+                    DateTime syncUpTo = DateTime.Now.ToUniversalTime();
                     AppDatabase db = new AppDatabase();
                     ClientLorraRo client = new ClientLorraRo();
                     List<string> data = new List<string>();
-                    var date = await db.GetLastSyncedDay();
+                    var lastSyncedUpTo = await db.GetLastSyncedDay();
                     // With no stored watermark the window starts at 1 January 2001, so a first
                     // sync asks the server for every page changed since then.
                     DateTime syncfrom = new DateTime(2001, 1, 1, 0, 0, 0);
-                    if (date != null && date.HasValue)
+                    if (lastSyncedUpTo != null && lastSyncedUpTo.HasValue)
                     {
-                        syncfrom = date.Value;
+                        syncfrom = lastSyncedUpTo.Value;
                     }
                     data.Add(await db.GetUserID());
                     data.Add(AppGlobal.GetServerDateFormat(syncfrom));
@@ -1110,10 +1102,10 @@ namespace MyNoteBook
                         }
                         else
                         {
-                            bool isid = false;
+                            bool foundLocally = false;
                             for (int i = 1; i < serverpagelist.Count(); i++)
                             {
-                                isid = false;
+                                foundLocally = false;
                                 // Each server page is matched against the local changes. The newer
                                 // side wins: for example, a local time of 10:05 against a server
                                 // time of 10:00 uploads the page, and the reverse downloads it.
@@ -1123,7 +1115,7 @@ namespace MyNoteBook
                                 {
                                     if (localmodifiedlist[j].Id == serverpagelist.ElementAt(i).Key)
                                     {
-                                        isid = true;
+                                        foundLocally = true;
                                         if (localmodifiedlist[j].ModifiedTime > Convert.ToDateTime(serverpagelist[serverpagelist.ElementAt(i).Key]))
                                         {
                                             synctoserver.Add(serverpagelist.ElementAt(i).Key);
@@ -1144,7 +1136,7 @@ namespace MyNoteBook
                                     }
                                 }
                                 // A server page with no local change in the window is downloaded.
-                                if (!isid)
+                                if (!foundLocally)
                                 {
                                     syncfromserver.Add(serverpagelist.ElementAt(i).Key);
                                 }
@@ -1182,7 +1174,7 @@ namespace MyNoteBook
                             processing.IsAnimationPlaying = false;
                             FlyoutContentTemplate = new DataTemplate(() =>
                             {
-                                if (accountsettingOn)
+                                if (isAccountOptionsShown)
                                 {
                                     return LoggedOptions();
                                 }
@@ -1239,7 +1231,7 @@ namespace MyNoteBook
                             processing.IsAnimationPlaying = false;
                             FlyoutContentTemplate = new DataTemplate(() =>
                             {
-                                if (accountsettingOn)
+                                if (isAccountOptionsShown)
                                 {
                                     return LoggedOptions();
                                 }
@@ -1369,7 +1361,7 @@ namespace MyNoteBook
                         {
                             FlyoutContentTemplate = new DataTemplate(() =>
                             {
-                                if (accountsettingOn)
+                                if (isAccountOptionsShown)
                                 {
                                     return LoggedOptions();
                                 }
@@ -1384,8 +1376,8 @@ namespace MyNoteBook
                     IsSyncing = false;
                     // The watermark only advances after every upload and download succeeded; each
                     // failure path returns before this, so the same window is retried next time.
-                    await db.Upd_appsetting_SU(synctillnow);
-                    await db.Upd_appsetting_SO(synctillnow);
+                    await db.Upd_appsetting_SU(syncUpTo);
+                    await db.Upd_appsetting_SO(syncUpTo);
                     MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         processing.IsAnimationPlaying = false;
@@ -1409,7 +1401,7 @@ namespace MyNoteBook
                     {
                         FlyoutContentTemplate = new DataTemplate(() =>
                         {
-                            if (accountsettingOn)
+                            if (isAccountOptionsShown)
                             {
                                 return LoggedOptions();
                             }
@@ -1427,7 +1419,7 @@ namespace MyNoteBook
                         processing.IsAnimationPlaying = false;
                         FlyoutContentTemplate = new DataTemplate(() =>
                         {
-                            if (accountsettingOn)
+                            if (isAccountOptionsShown)
                             {
                                 return LoggedOptions();
                             }
@@ -1447,7 +1439,7 @@ namespace MyNoteBook
                         processing.IsAnimationPlaying = false;
                         FlyoutContentTemplate = new DataTemplate(() =>
                         {
-                            if (accountsettingOn)
+                            if (isAccountOptionsShown)
                             {
                                 return LoggedOptions();
                             }
@@ -1533,17 +1525,17 @@ namespace MyNoteBook
                 };
                 layout.Children.Add(enterpass2);
                 layout.Children.Add(password2);
-                LorraRoButton login = new LorraRoButton
+                LorraRoButton nextButton = new LorraRoButton
                 {
                     Margin = 20,
                     Text = "Next",
                     ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
-                layout.Children.Add(login);
-                login.Clicked += async (ss, ee) =>
+                layout.Children.Add(nextButton);
+                nextButton.Clicked += async (ss, ee) =>
                 {
-                    if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
+                    if (string.IsNullOrEmpty(password.Text) && nextButton.Text == "Next")
                     {
                         AppGlobal.DisplayAlert("PassWord Required", new Label
                         {
@@ -1559,9 +1551,9 @@ namespace MyNoteBook
                         // The first press checks the old password against the stored one. After
                         // the label changes, the check is bypassed and the same entry is reused
                         // for the new password.
-                        if (currentpassword == TextEncryption.Decrypt(existingpassword, AppGlobal.GetPassword) || login.Text != "Next")
+                        if (currentpassword == TextEncryption.Decrypt(existingpassword, AppGlobal.GetPassword) || nextButton.Text != "Next")
                         {
-                            if (login.Text == "Set PassWord")
+                            if (nextButton.Text == "Set PassWord")
                             {
                                 if (string.IsNullOrEmpty(password.Text))
                                 {
@@ -1605,10 +1597,10 @@ namespace MyNoteBook
                             {
                                 enterpass1.Text = "Enter new PassWord";
                                 password.Text = "";
-                                login.Text = "Set PassWord";
+                                nextButton.Text = "Set PassWord";
                                 enterpass2.IsVisible = true;
                                 password2.IsVisible = true;
-                                login.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shortlogo.png"));
+                                nextButton.ImageSource = ImageSource.FromFile(AppGlobal.GetAppIconPath("shortlogo.png"));
                             }
                         }
                         else
@@ -1743,17 +1735,17 @@ namespace MyNoteBook
                 };
                 layout.Children.Add(enterpass);
                 layout.Children.Add(password);
-                LorraRoButton login = new LorraRoButton
+                LorraRoButton nextButton = new LorraRoButton
                 {
                     Margin = 20,
                     Text = "Next",
                     ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "forward.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
-                layout.Children.Add(login);
-                login.Clicked += async (ss, ee) =>
+                layout.Children.Add(nextButton);
+                nextButton.Clicked += async (ss, ee) =>
                 {
-                    if (string.IsNullOrEmpty(password.Text) && login.Text == "Next")
+                    if (string.IsNullOrEmpty(password.Text) && nextButton.Text == "Next")
                     {
                         AppGlobal.DisplayAlert("PassWord Required", new Label
                         {
@@ -1768,7 +1760,7 @@ namespace MyNoteBook
                         string existingpassword = await db.GetUserLorraRoPassword();
                         // Once the account password matches, the app PIN and password are both
                         // cleared before Settings opens, so a new one can be set.
-                        if (currentpassword == TextEncryption.Decrypt(existingpassword, AppGlobal.GetPassword) || login.Text != "Next")
+                        if (currentpassword == TextEncryption.Decrypt(existingpassword, AppGlobal.GetPassword) || nextButton.Text != "Next")
                         {
                             alert.ClosePopUp();
                             await db.SetAppPIN("");
@@ -1807,10 +1799,10 @@ namespace MyNoteBook
                 {
                     return LinkAccount(TextEncryption.Decrypt(email, AppGlobal.GetPassword));
                 });
-                username.Text = "LorraRo Account";
+                userNameLabel.Text = "LorraRo Account";
                 profileimage.Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("shortlogo.png"));
                 MyGlobal.IsLorraRoAccountLogged = false;
-                accountsettingOn = false;
+                isAccountOptionsShown = false;
             };
             sl.Children.Add(new Label
             {
@@ -1876,11 +1868,10 @@ namespace MyNoteBook
                 Margin = new Thickness(10, 0, 0, 0),
             });
             sl.Children.Add(logoff);
-            ScrollView all = new ScrollView
+            return new ScrollView
             {
                 Content = sl
             };
-            return all;
 
             async void changeprofileimage_Clicked(object s, TappedEventArgs e)
             {
@@ -2118,7 +2109,7 @@ namespace MyNoteBook
             {
                 Margin = 10,
             };
-            Image userpic = new Image
+            Image syncIcon = new Image
             {
                 Source = ImageSource.FromFile(AppGlobal.GetAppIconPath("synchronize.png")),
                 HeightRequest = 100
@@ -2130,7 +2121,7 @@ namespace MyNoteBook
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center
             };
-            var f = new Border
+            var syncTile = new Border
             {
                 Padding = 10,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -2140,7 +2131,7 @@ namespace MyNoteBook
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     Children =
                     {
-                        userpic,
+                        syncIcon,
                         lbl
                     }
                 }
@@ -2148,7 +2139,7 @@ namespace MyNoteBook
             TapGestureRecognizer syncnow = new TapGestureRecognizer();
             syncnow.Tapped += async (s, e) =>
             {
-                await f.ScaleTo(0.9, 250);
+                await syncTile.ScaleTo(0.9, 250);
                 if (MyGlobal.IsLorraRoAccountLogged)
                 {
                     if (IsSyncing)
@@ -2166,17 +2157,17 @@ namespace MyNoteBook
                         });
                     }
                 }
-                await f.ScaleTo(1, 250);
+                await syncTile.ScaleTo(1, 250);
             };
-            f.GestureRecognizers.Add(syncnow);
-            sl.Children.Add(f);
-            Label lastsyncnedon = new Label
+            syncTile.GestureRecognizers.Add(syncnow);
+            sl.Children.Add(syncTile);
+            Label lastSyncedOnLabel = new Label
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 HorizontalTextAlignment = Microsoft.Maui.TextAlignment.Center,
                 VerticalOptions = LayoutOptions.StartAndExpand
             };
-            sl.Children.Add(lastsyncnedon);
+            sl.Children.Add(lastSyncedOnLabel);
             Task.Run(async () =>
             {
                 try
@@ -2188,11 +2179,11 @@ namespace MyNoteBook
                         // and is shown here without conversion to local time.
                         if (data != null)
                         {
-                            lastsyncnedon.Text = "Last synchronized on " + data.Value.ToString();
+                            lastSyncedOnLabel.Text = "Last synchronized on " + data.Value.ToString();
                         }
                         else
                         {
-                            lastsyncnedon.Text = "Tab to synchronize now";
+                            lastSyncedOnLabel.Text = "Tab to synchronize now";
                         }
                     });
                 }

@@ -23,12 +23,12 @@ namespace MyNoteBook
         HybridWebView webView;
         string _pageid = "";
         /// <summary>
-        /// PageId is the key passed to every database call on this page. The page is loaded only
+        /// pageId is the key passed to every database call on this page. The page is loaded only
         /// when the web view reports 'loaded', not in this constructor.
         /// </summary>
-        public PageEditor(string PageId = "")
+        public PageEditor(string pageId = "")
         {
-            _pageid = PageId;
+            _pageid = pageId;
             // ResizeContent sizes the editor from window.innerHeight minus diff, then resets the
             // textarea to 100%. onload posts 'loaded' to C#, and that message starts loading the
             // page. getcontents posts the whole editor HTML back through the same bridge, so
@@ -97,9 +97,9 @@ namespace MyNoteBook
                             base.TitleText = TextEncryption.Decrypt(page.PageTitle, AppGlobal.GetPassword);
                             base.Title = base.TitleText;
                         });
-                        // ConvertHTML turns stored plain text into HTML line breaks. Text that
+                        // ConvertToHtml turns stored plain text into HTML line breaks. Text that
                         // already holds a '<' is passed through unchanged.
-                        page.PageContents = ConvertHTML(TextEncryption.Decrypt(page.PageContents, AppGlobal.GetPassword));
+                        page.PageContents = ConvertToHtml(TextEncryption.Decrypt(page.PageContents, AppGlobal.GetPassword));
                         // Line breaks are removed because the content is put into a JavaScript
                         // string literal below, and a raw newline would end that literal early.
                         page.PageContents = page.PageContents.Replace(Environment.NewLine, "").Replace("\r\n", "").Replace("\n", "");
@@ -145,7 +145,7 @@ namespace MyNoteBook
                     // Sync runs after every non-'loaded' message, whether or not a save happened.
                     if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                     {
-                        ((AppShell)Shell.Current).startsync();
+                        ((AppShell)Shell.Current).StartSync();
                     }
                 }
 
@@ -183,47 +183,47 @@ namespace MyNoteBook
                     // A short pause before the popup opens, as the title and delete tabs also do.
                     await Task.Delay(500);
                     // The entry allows at most 50 characters.
-                    LorraRoEntry title = new LorraRoEntry(false, 50) { Text = base.TitleText, WidthRequest = 300, MaxLength = 50 };
-                    Label lbl = new Label() { Text = "Change page title.", FontSize = 18, };
+                    LorraRoEntry titleEntry = new LorraRoEntry(false, 50) { Text = base.TitleText, WidthRequest = 300, MaxLength = 50 };
+                    Label titlePrompt = new Label() { Text = "Change page titleEntry.", FontSize = 18, };
                     // The callback closes the popup through this variable. It is set only after
                     // DisplayAlert returns, so the callback depends on being invoked after that
                     // assignment.
                     LorraRoPopUp? alert = null;
-                    var response = await AppGlobal.DisplayAlert("Change Page Title", new StackLayout() { Children = { lbl, title } },
-                        LorraRoTheme.Black, "Change", "title.png", "Cancel", "cancel.png", "", "", true, async (i) =>
+                    alert = await AppGlobal.DisplayAlert("Change Page Title", new StackLayout() { Children = { titlePrompt, titleEntry } },
+                        LorraRoTheme.Black, "Change", "titleEntry.png", "Cancel", "cancel.png", "", "", true, async (choice) =>
                         {
                             // Button 0 is Change and button 1 is Cancel, in the order they are
                             // passed to DisplayAlert.
-                            if (i == 0)
+                            if (choice == 0)
                             {
                                 // An empty title is refused and the popup stays open with focus on
                                 // the entry, so the user can correct it.
-                                if (!string.IsNullOrEmpty(title.Text))
+                                if (!string.IsNullOrEmpty(titleEntry.Text))
                                 {
-                                    lbl.HorizontalOptions = LayoutOptions.FillAndExpand;
-                                    lbl.HorizontalTextAlignment = TextAlignment.Center;
-                                    title.IsVisible = false;
-                                    lbl.Text = "Changing title ...";
+                                    titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
+                                    titlePrompt.HorizontalTextAlignment = TextAlignment.Center;
+                                    titleEntry.IsVisible = false;
+                                    titlePrompt.Text = "Changing titleEntry ...";
                                     // The delay gives the "Changing title ..." text time to show
                                     // before the database call.
                                     await Task.Delay(250);
                                     // The title is stored encrypted, but the page title shown on
                                     // screen is kept as plain text.
-                                    if (await MyGlobal.MyDatabase.ChangeNoteBookPageTitle(_pageid, TextEncryption.Encrypt(title.Text, AppGlobal.GetPassword)))
+                                    if (await MyGlobal.MyDatabase.ChangeNoteBookPageTitle(_pageid, TextEncryption.Encrypt(titleEntry.Text, AppGlobal.GetPassword)))
                                     {
-                                        lbl.TextColor = Colors.Green;
-                                        lbl.Text = "Page Title Changed";
-                                        base.Title = title.Text;
-                                        base.TitleText = title.Text;
+                                        titlePrompt.TextColor = Colors.Green;
+                                        titlePrompt.Text = "Page Title Changed";
+                                        base.Title = titleEntry.Text;
+                                        base.TitleText = titleEntry.Text;
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                     }
                                     else
                                     {
-                                        lbl.TextColor = Colors.Red;
-                                        lbl.Text = "Error! Unable to change page title.";
+                                        titlePrompt.TextColor = Colors.Red;
+                                        titlePrompt.Text = "Error! Unable to change page titleEntry.";
                                     }
                                     // The delay keeps the result message visible for a moment
                                     // before the popup closes.
@@ -232,23 +232,22 @@ namespace MyNoteBook
                                 }
                                 else
                                 {
-                                    lbl.TextColor = Colors.Red;
-                                    lbl.Text = "Please title cannot be empty.";
-                                    title.Focus();
+                                    titlePrompt.TextColor = Colors.Red;
+                                    titlePrompt.Text = "Please titleEntry cannot be empty.";
+                                    titleEntry.Focus();
                                 }
                             }
-                            else if (i == 1)
+                            else if (choice == 1)
                             {
-                                lbl.TextColor = Colors.Red;
-                                lbl.HorizontalOptions = LayoutOptions.FillAndExpand;
-                                lbl.HorizontalTextAlignment = TextAlignment.Center;
-                                title.IsVisible = false;
-                                lbl.Text = "PROCESS ABORTED";
+                                titlePrompt.TextColor = Colors.Red;
+                                titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
+                                titlePrompt.HorizontalTextAlignment = TextAlignment.Center;
+                                titleEntry.IsVisible = false;
+                                titlePrompt.Text = "PROCESS ABORTED";
                                 await Task.Delay(500);
                                 alert.ClosePopUp();
                             }
                         }, false);
-                    alert = response;
                 }
                 else if (e.TabIndex == 2)
                 {
@@ -261,32 +260,32 @@ namespace MyNoteBook
                         Padding = 10,
 
                     };
-                    Label selectrem = new Label()
+                    Label reminderTypeLabel = new Label()
                     {
                         FontSize = 18,
                         Text = "Reminder Type:",
                         HorizontalOptions = LayoutOptions.StartAndExpand
                     };
-                    Picker remtype = new Picker()
+                    Picker reminderTypePicker = new Picker()
                     {
                         FontSize = 18,
                         HorizontalOptions = LayoutOptions.FillAndExpand
                     };
-                    remtype.Items.Clear();
+                    reminderTypePicker.Items.Clear();
                     // Items are the ReminderType names in declaration order. SelectedIndex is
                     // stored as REMTYPE and cast back to ReminderType, so the enum values must
                     // match their positions, with 0 meaning no reminder.
                     foreach (string name in typeof(ReminderType).GetEnumNames())
                     {
-                        remtype.Items.Add(name);
+                        reminderTypePicker.Items.Add(name);
                     }
-                    Label target = new Label()
+                    Label targetLabel = new Label()
                     {
                         FontSize = 18,
                         Text = "Target Date & Time",
                         HorizontalOptions = LayoutOptions.StartAndExpand
                     };
-                    Label final = new Label()
+                    Label finalLabel = new Label()
                     {
                         FontSize = 18,
                         Text = "Final Date",
@@ -312,15 +311,15 @@ namespace MyNoteBook
                     };
                     // Index 0 disables every date field, and index 1 disables only the final date.
                     // All other types use target, time and final date.
-                    remtype.SelectedIndexChanged += async (sender, arc) =>
+                    reminderTypePicker.SelectedIndexChanged += async (sender, args) =>
                     {
-                        if (remtype.SelectedIndex == 0)
+                        if (reminderTypePicker.SelectedIndex == 0)
                         {
                             targetdate.IsEnabled = false;
                             finaldate.IsEnabled = false;
                             targettime.IsEnabled = false;
                         }
-                        else if (remtype.SelectedIndex == 1)
+                        else if (reminderTypePicker.SelectedIndex == 1)
                         {
                             finaldate.IsEnabled = false;
                             targetdate.IsEnabled = true;
@@ -336,8 +335,8 @@ namespace MyNoteBook
                     NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
                     // Setting SelectedIndex raises SelectedIndexChanged, which applies the
                     // enabling rules above.
-                    remtype.SelectedIndex = mypage.REMTYPE;
-                    if (remtype.SelectedIndex > 0)
+                    reminderTypePicker.SelectedIndex = mypage.REMTYPE;
+                    if (reminderTypePicker.SelectedIndex > 0)
                     {
                         isAlarmAlreadyPresent = true;
                     }
@@ -361,27 +360,27 @@ namespace MyNoteBook
                             finaldate.Date = new DateTime(finalDT.Value.ToLocalTime().Year, finalDT.Value.ToLocalTime().Month, finalDT.Value.ToLocalTime().Day);
                         }
                     }
-                    sl.Children.Add(selectrem);
-                    sl.Children.Add(remtype);
-                    sl.Children.Add(target);
+                    sl.Children.Add(reminderTypeLabel);
+                    sl.Children.Add(reminderTypePicker);
+                    sl.Children.Add(targetLabel);
                     sl.Children.Add(targetdate);
                     sl.Children.Add(targettime);
-                    sl.Children.Add(final);
+                    sl.Children.Add(finalLabel);
                     sl.Children.Add(finaldate);
                     LorraRoPopUp? alert = null;
-                    var response = await AppGlobal.DisplayAlert("Set Reminder", sl,
+                    alert = await AppGlobal.DisplayAlert("Set Reminder", sl,
                         LorraRoTheme.Black, "Save", "alarm.png", "Cancel", "close.png", "", "", true,
-                        async (i) =>
+                        async (choice) =>
                         {
-                            if (i == 0)
+                            if (choice == 0)
                             {
                                 // The final moment uses the target's time of day, because there is
                                 // no separate final time picker.
-                                DateTime _target = new DateTime(targetdate.Date.Value.Year, targetdate.Date.Value.Month, targetdate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
-                                DateTime _final = new DateTime(finaldate.Date.Value.Year, finaldate.Date.Value.Month, finaldate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
+                                DateTime targetTime = new DateTime(targetdate.Date.Value.Year, targetdate.Date.Value.Month, targetdate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
+                                DateTime finalTime = new DateTime(finaldate.Date.Value.Year, finaldate.Date.Value.Month, finaldate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
                                 // A target time already in the past is refused and the popup stays
                                 // open; None (its dates disabled) clears even an overdue reminder.
-                                if (remtype.SelectedIndex > 0 && (_target - DateTime.Now).TotalSeconds < 0)
+                                if (reminderTypePicker.SelectedIndex > 0 && (targetTime - DateTime.Now).TotalSeconds < 0)
                                 {
                                     AppGlobal.DisplayAlert("Task Alert", "InValid target date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                     return;
@@ -389,15 +388,15 @@ namespace MyNoteBook
                                 // A final date earlier than the target is moved to the target. For
                                 // example, a target of 10 June 09:00 with a final date of 5 June
                                 // gives a final of 10 June 09:00.
-                                if (_target > _final)
+                                if (targetTime > finalTime)
                                 {
-                                    _final = _target;
+                                    finalTime = targetTime;
                                 }
                                 else
                                 {
                                     // The final date is checked against now only when it is not
                                     // earlier than the target, and not for None.
-                                    if (remtype.SelectedIndex > 0 && (_final - DateTime.Now).TotalSeconds < 0)
+                                    if (reminderTypePicker.SelectedIndex > 0 && (finalTime - DateTime.Now).TotalSeconds < 0)
                                     {
                                         AppGlobal.DisplayAlert("Task Alert", "InValid final date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                         return;
@@ -405,11 +404,11 @@ namespace MyNoteBook
                                 }
                                 // Both times are stored in UTC. The notification steps below run
                                 // only if the database write succeeds.
-                                if (await MyGlobal.MyDatabase.SetReminder(_pageid, remtype.SelectedIndex, _target.ToUniversalTime(), _final.ToUniversalTime()))
+                                if (await MyGlobal.MyDatabase.SetReminder(_pageid, reminderTypePicker.SelectedIndex, targetTime.ToUniversalTime(), finalTime.ToUniversalTime()))
                                 {
                                     if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                     {
-                                        ((AppShell)Shell.Current).startsync();
+                                        ((AppShell)Shell.Current).StartSync();
                                     }
                                     // On Android the post-notifications permission is requested if
                                     // it is not granted. If it is still refused, the method
@@ -437,10 +436,10 @@ namespace MyNoteBook
                                     // A notification is scheduled only for a type other than None
                                     // and only while task alerts are enabled. Choosing None just
                                     // cancels the existing notification.
-                                    if (remtype.SelectedIndex > 0 && await MyGlobal.MyDatabase.IsTaskAlertEnabled())
+                                    if (reminderTypePicker.SelectedIndex > 0 && await MyGlobal.MyDatabase.IsTaskAlertEnabled())
                                     {
-                                        // NotifyTime works out to _target: now plus the seconds
-                                        // left until _target.
+                                        // NotifyTime works out to targetTime: now plus the seconds
+                                        // left until targetTime.
                                         var request = new NotificationRequest
                                         {
                                             NotificationId = mypage.PageNO,
@@ -450,7 +449,7 @@ namespace MyNoteBook
                                             CategoryType = NotificationCategoryType.Reminder,
                                             Schedule = new NotificationRequestSchedule
                                             {
-                                                NotifyTime = DateTime.Now.AddSeconds((_target - DateTime.Now).TotalSeconds)
+                                                NotifyTime = DateTime.Now.AddSeconds((targetTime - DateTime.Now).TotalSeconds)
                                             },
                                             Android = new AndroidOptions
                                             {
@@ -477,13 +476,9 @@ namespace MyNoteBook
                                 }
                             }
                         }, false);
-                    alert = response;
                 }
                 else if (e.TabIndex == 3)
                 {
-                    string str = "<html><head>sdfkashf sdf</head><body>sdfasdf</body></html>";
-                    System.Text.RegularExpressions.Regex rx = new System.Text.RegularExpressions.Regex("<[^>]*>");
-                    str = rx.Replace(str, "");
                     try
                     {
                         NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
@@ -550,7 +545,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("Fortnightly Task", "Your fortnightly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -573,9 +568,9 @@ namespace MyNoteBook
                                 };
                                 // The code after the switch waits for this dialog, so the
                                 // notification is scheduled for the date the user confirms.
-                                AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         // The picked day is combined with the original time of
                                         // day, so the reminder hour stays the same.
@@ -604,7 +599,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("Monthly Task", "Your monthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -623,9 +618,9 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate1 }
                                 };
-                                AppGlobal.DisplayAlert("Monthly Task", sl1, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Monthly Task", sl1, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         DateTime newdate = new DateTime(targetdate1.Date.Value.Year, targetdate1.Date.Value.Month, targetdate1.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -652,7 +647,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("BiMonthly Task", "Your BiMonthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -671,9 +666,9 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate2 }
                                 };
-                                AppGlobal.DisplayAlert("BiMonthly Task", sl2, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("BiMonthly Task", sl2, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         DateTime newdate = new DateTime(targetdate2.Date.Value.Year, targetdate2.Date.Value.Month, targetdate2.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -699,7 +694,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("Half-Yearly Task", "Your Half-Yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -718,9 +713,9 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate3 }
                                 };
-                                AppGlobal.DisplayAlert("Half-Yearly Task", sl3, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Half-Yearly Task", sl3, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         DateTime newdate = new DateTime(targetdate3.Date.Value.Year, targetdate3.Date.Value.Month, targetdate3.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -748,7 +743,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("Weekly Task", "Your Weekly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -767,9 +762,9 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate4 }
                                 };
-                                AppGlobal.DisplayAlert("Weekly Task", sl4, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Weekly Task", sl4, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         DateTime newdate = new DateTime(targetdate4.Date.Value.Year, targetdate4.Date.Value.Month, targetdate4.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -797,7 +792,7 @@ namespace MyNoteBook
                                         AppGlobal.DisplayAlert("Yearly Task", "Your yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                         {
-                                            ((AppShell)Shell.Current).startsync();
+                                            ((AppShell)Shell.Current).StartSync();
                                         }
                                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                         return;
@@ -816,9 +811,9 @@ namespace MyNoteBook
                                     Padding = 10,
                                     Children = { new Label() { FontSize = 18, Text = "Set your next date for this task " }, targetdate5 }
                                 };
-                                AppGlobal.DisplayAlert("Yearly Task", sl5, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (i) =>
+                                AppGlobal.DisplayAlert("Yearly Task", sl5, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (i == 0)
+                                    if (choice == 0)
                                     {
                                         DateTime newdate = new DateTime(targetdate5.Date.Value.Year, targetdate5.Date.Value.Month, targetdate5.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -838,7 +833,7 @@ namespace MyNoteBook
                         }
                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                         {
-                            ((AppShell)Shell.Current).startsync();
+                            ((AppShell)Shell.Current).StartSync();
                         }
 
                         if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -901,9 +896,9 @@ namespace MyNoteBook
                         Margin = 5,
                         Text = "Are you sure to delete page - " + base.Title,
                         FontSize = 18
-                    }, LorraRoTheme.Black, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (i) =>
+                    }, LorraRoTheme.Black, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (choice) =>
                     {
-                        if (i == 0)
+                        if (choice == 0)
                         {
                             NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
                             if (await MyGlobal.MyDatabase.DeleteNoteBookPage(_pageid))
@@ -918,7 +913,7 @@ namespace MyNoteBook
                                 Navigation.RemovePage(this);
                                 if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
                                 {
-                                    ((AppShell)Shell.Current).startsync();
+                                    ((AppShell)Shell.Current).StartSync();
                                 }
                             }
                         }
@@ -930,7 +925,7 @@ namespace MyNoteBook
         /// Turns plain text into HTML. Any '&lt;' marks the text as HTML already, and it is
         /// returned unchanged.
         /// </summary>
-        string ConvertHTML(string text)
+        string ConvertToHtml(string text)
         {
             if (text.IndexOf("<") != -1)
             {
