@@ -4,7 +4,7 @@ using SQLite;
 namespace LorraRo.Models
 {
 	/// <summary>
-	/// The single page-settings row (ID 1) that AppDatabase.2.cs reads and writes; it sits in
+	/// The single page-settings row (ID 1) that AppDatabase.PageSettings.cs reads and writes; it sits in
 	/// SYSDATA.db3 beside the APPSETTINGS row.
 	/// </summary>
 	public class PageSettings

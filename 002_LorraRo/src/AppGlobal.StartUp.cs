@@ -9,7 +9,7 @@ public static partial class AppGlobal
 {
     /// <summary>
     /// This is async void, so callers cannot await it. It shows the message alert with one button
-    /// (AppGlobal.7.cs).
+    /// (AppGlobal.Alerts.cs).
     /// </summary>
     public static async void DisplayAlert(string Title, string message, string buttonText = "Ok", string SystemIconFileName = "", AppPathType IconPathType = AppPathType.Icons, LorraRoTheme theme = LorraRoTheme.Blue )
     {

@@ -6,7 +6,7 @@ namespace LorraRo {
     /// Converts between plain strings and SecureString by copying the characters through unmanaged
     /// memory that is zeroed before it is freed.
     /// </summary>
-    internal static class SecureSringExtension {
+    internal static class SecureStringExtension {
         public static string GetString(this SecureString source) {
             int passwordLength = source.Length;
             string password = string.Empty;
