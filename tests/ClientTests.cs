@@ -142,7 +142,7 @@ public class ClientTests
     public async Task ServerFilesUploadDownloadListDeleteAndProfileImage()
     {
         string file = Local("report.txt", "quarterly figures");
-        Assert.Equal(L("1", "report.txt", "17"), await client.UploadFileToCalmeRioerverAsync(file, LorraRo_ServerFileCategory.UserFiles, "u1", CancellationToken.None));
+        Assert.Equal(L("1", "report.txt", "17"), await client.UploadFileToServiceServerAsync(file, LorraRo_ServerFileCategory.UserFiles, "u1", CancellationToken.None));
         Assert.Equal("-1", (await client.UploadFile(4096, file, LorraRo_ServerFileCategory.UserFiles, "u2", null, CancellationToken.None))[0]);   // another owner's name
 
         Assert.Equal(L("report.txt", "UserFiles", "17", "u1"), (await client.GetServerFileDetailsAsync("report.txt")).Take(4).ToList());
@@ -152,13 +152,13 @@ public class ClientTests
 
         string into = Path.Combine(MauiServices.DataFolder, "downloads");
         Directory.CreateDirectory(into);
-        Assert.Equal(1, await client.DownloadFileFromCalmeRioerverAsync("report.txt", into, CancellationToken.None, 4096, null, true));
+        Assert.Equal(1, await client.DownloadFileFromServiceServerAsync("report.txt", into, CancellationToken.None, 4096, null, true));
         Assert.Equal("quarterly figures", File.ReadAllText(Path.Combine(into, "report.txt")));
         Assert.Equal(17, await client.DownloadServerFileAsSPSHelper("report.txt", Path.Combine(into, "copy.txt"), true, CancellationToken.None, null));
         Assert.Equal("quarterly figures", File.ReadAllText(Path.Combine(into, "copy.txt")));
         Assert.Equal(17, await client.DownloadFromUrlAsync(client.GetActiveServiceURL + "FilesOnServer/report.txt", Path.Combine(into, "url.txt"), true, CancellationToken.None, null));
         var cancel = new CancellationTokenSource();   // cancelled after the first 4 bytes
-        Assert.Equal(-34, await client.DownloadFileFromCalmeRioerverAsync("report.txt", "report.txt", Path.Combine(into, "part.txt"), true, cancel.Token, 4, (done, total) => cancel.Cancel()));
+        Assert.Equal(-34, await client.DownloadFileFromServiceServerAsync("report.txt", "report.txt", Path.Combine(into, "part.txt"), true, cancel.Token, 4, (done, total) => cancel.Cancel()));
         Assert.Equal("quarterly figures", System.Text.Encoding.UTF8.GetString(await client.GetImageFromServerAsync("report.txt")));
 
         Assert.Equal("1", await client.DeleteServerFileAsync("report.txt"));
@@ -168,9 +168,9 @@ public class ClientTests
 
         string user = D(await Register("photo@mail.example"));
         Assert.Empty(await client.GetProfileImageAsync(user));
-        Assert.Equal(L("1", user + ".pss"), (await client.UploadFileToCalmeRioerverAsync(Local("me.jpg", "jpeg bytes"), LorraRo_ServerFileCategory.ProfileImage, user, CancellationToken.None)).Take(2).ToList());
+        Assert.Equal(L("1", user + ".pss"), (await client.UploadFileToServiceServerAsync(Local("me.jpg", "jpeg bytes"), LorraRo_ServerFileCategory.ProfileImage, user, CancellationToken.None)).Take(2).ToList());
         Assert.Equal("jpeg bytes", System.Text.Encoding.UTF8.GetString(await client.GetProfileImageAsync(user)));
-        Assert.Equal("-14", (await client.UploadFileToCalmeRioerverAsync(Local("me.jpg", "x"), LorraRo_ServerFileCategory.ProfileImage, "nobody", CancellationToken.None))[0]);
+        Assert.Equal("-14", (await client.UploadFileToServiceServerAsync(Local("me.jpg", "x"), LorraRo_ServerFileCategory.ProfileImage, "nobody", CancellationToken.None))[0]);
 
         var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         free.Start();
@@ -214,7 +214,7 @@ public class ClientTests
             Assert.False(await client.IsAlive(2));
             Assert.Equal("-11", await client.GetExchangeRateAsync("USD", "EUR"));
             Assert.Equal("-11", (await client.LorraRoUserLogin(L(E("ann@mail.example"), E("x"), "0", "1", "1", "", "")))[0]);
-            Assert.Equal("-11", (await client.UploadFileToCalmeRioerverAsync(Local("n.txt", "n"), LorraRo_ServerFileCategory.UserFiles, "u1", CancellationToken.None))[0]);
+            Assert.Equal("-11", (await client.UploadFileToServiceServerAsync(Local("n.txt", "n"), LorraRo_ServerFileCategory.UserFiles, "u1", CancellationToken.None))[0]);
             Assert.Equal("-11", await client.DeleteServerFileAsync("n.txt"));
         }
         finally { Environment.SetEnvironmentVariable("LORRARO_SERVICE_URL", server.Url); }

@@ -305,7 +305,7 @@ namespace MyNoteBook
 														}
 														else
 														{
-															await db.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+															await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
 															await db.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
 															await db.SaveUserID(result[1]);
 
@@ -418,7 +418,7 @@ namespace MyNoteBook
 														if (matched && firstquestionAnswered)
 														{
 
-															await db.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+															await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
 															await db.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
 															await db.SaveUserID(result[1]);
 

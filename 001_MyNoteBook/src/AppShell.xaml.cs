@@ -540,7 +540,7 @@ namespace MyNoteBook
                             });
                         });
                         AppDatabase db = new AppDatabase();
-                        await db.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+                        await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
                         await db.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
                         await db.SaveUserID(result[1]);
                         // result[5] is "1" for male. Any other value, including empty, stores
@@ -608,7 +608,7 @@ namespace MyNoteBook
                     {
                         AppDatabase db = new AppDatabase();
                         // In this branch the email is stored without lowercasing.
-                        await db.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text, AppGlobal.GetPassword));
+                        await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text, AppGlobal.GetPassword));
                         await db.SaveUserID(result[1]);
                         if (result[5] == "1")
                         {
@@ -1376,8 +1376,8 @@ namespace MyNoteBook
                     IsSyncing = false;
                     // The watermark only advances after every upload and download succeeded; each
                     // failure path returns before this, so the same window is retried next time.
-                    await db.Upd_appsetting_SU(syncUpTo);
-                    await db.Upd_appsetting_SO(syncUpTo);
+                    await db.UpdateLastSyncedDay(syncUpTo);
+                    await db.UpdateLastSyncedOn(syncUpTo);
                     MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         processing.IsAnimationPlaying = false;
@@ -1668,7 +1668,7 @@ namespace MyNoteBook
             };
             syncinfo.Clicked += async (s, e) =>
             {
-                var lastsync = await new AppDatabase().GetLoggedInDateTime();
+                var lastsync = await new AppDatabase().GetLastSyncedOn();
 
                 if (lastsync != null && lastsync.HasValue)
                 {
@@ -2172,7 +2172,7 @@ namespace MyNoteBook
             {
                 try
                 {
-                    var data = await new AppDatabase().GetLoggedInDateTime();
+                    var data = await new AppDatabase().GetLastSyncedOn();
                     MainThread.InvokeOnMainThreadAsync(async () =>
                     {
                         // A null value means no sync has ever completed. The stored time is UTC

@@ -177,7 +177,7 @@ namespace MyNoteBook
                     if (result[0] == "1") //login success
                     {
                         var d = new AppDatabase();
-                        await d.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+                        await d.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
                         await d.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
                         await d.SaveUserID(result[1]);
                         if (result[5] == "1")
@@ -193,7 +193,7 @@ namespace MyNoteBook
                     else if (result[0] == "-23") //email not verified
                     {
                         var d = new AppDatabase();
-                        await d.SaveUserEmailAdress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+                        await d.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
                         await d.SaveUserID(result[1]);
                         if (result[5] == "1")
                             await d.UpdateGender_IsMale(true);

@@ -251,7 +251,7 @@ namespace MyNoteBook
                                         var em = email.Text;
                                         AppGlobal.DisplayAlert("Account Creation", "LorraRo Account is created successfully.", "Ok", "ok.png", AppPathType.Icons, LorraRoTheme.Red);
                                         AppDatabase db = new AppDatabase();
-                                        await db.SaveUserEmailAdress(TextEncryption.Encrypt(em, AppGlobal.GetPassword));
+                                        await db.SaveUserEmailAddress(TextEncryption.Encrypt(em, AppGlobal.GetPassword));
                                         await db.SaveUserID(returnlist[1]);
                                         Application.Current.MainPage = new EmailVerification(returnlist[1], em);
                                     }

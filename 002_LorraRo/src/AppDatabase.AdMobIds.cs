@@ -13,7 +13,7 @@ namespace LorraRo
         /// Reads the flag from the first APPSETTINGS row. Returns false when the table is empty or
         /// when opening or querying throws, so callers cannot tell "off" from "unreadable".
         /// </summary>
-        public async Task<bool> AppSetting()
+        public async Task<bool> IsFingerPrintEnabledSettingAsync()
         {
             bool _status;
             SQLiteAsyncConnection database = null;
@@ -50,7 +50,7 @@ namespace LorraRo
         /// Returns the stored ADMID from the first row, or an empty string when there are no rows
         /// or reading throws. A stored null comes back as null, not as an empty string.
         /// </summary>
-        public async Task<string> AppSettingsADMID()
+        public async Task<string> GetAdMobIdSettingAsync()
         {
             string _price;
             SQLiteAsyncConnection database = null;
@@ -80,9 +80,9 @@ namespace LorraRo
         }
 
         /// <summary>
-        /// Same pattern as AppSettingsADMID, returning AddressBlockOne.
+        /// Same pattern as GetAdMobIdSettingAsync, returning AddressBlockOne.
         /// </summary>
-        public async Task<string> AppSettingsADB1()
+        public async Task<string> GetAdMobBanner1IdSettingAsync()
         {
             string _price;
             SQLiteAsyncConnection database = null;
@@ -112,9 +112,9 @@ namespace LorraRo
         }
 
         /// <summary>
-        /// Same pattern as AppSettingsADMID, returning AddressBlockTwo.
+        /// Same pattern as GetAdMobIdSettingAsync, returning AddressBlockTwo.
         /// </summary>
-        public async Task<string> AppSettingsADB2()
+        public async Task<string> GetAdMobBanner2IdSettingAsync()
         {
             string _price;
             SQLiteAsyncConnection database = null;
@@ -144,9 +144,9 @@ namespace LorraRo
         }
 
         /// <summary>
-        /// Same pattern as AppSettingsADMID, returning AdImageOne.
+        /// Same pattern as GetAdMobIdSettingAsync, returning AdImageOne.
         /// </summary>
-        public async Task<string> AppSettingsADI1()
+        public async Task<string> GetAdMobInterstitial1IdSettingAsync()
         {
             string _price;
             SQLiteAsyncConnection database = null;

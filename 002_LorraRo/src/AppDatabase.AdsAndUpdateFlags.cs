@@ -40,7 +40,7 @@ namespace LorraRo
         /// Reports the IsMuted flag of the first settings row, but unlike its siblings an empty
         /// table or an exception yields true, while a null connection falls through to false.
         /// </summary>
-        public async Task<bool> IsDeltaEmpty()
+        public async Task<bool> IsMaleSettingAsync()
         {
             SQLiteAsyncConnection? conn = null;
             try
@@ -69,7 +69,7 @@ namespace LorraRo
         /// Returns the INVA flag of the first settings row, false when there is no row or the read
         /// throws.
         /// </summary>
-        public async Task<bool> IsInsertResource()
+        public async Task<bool> IsNewVersionAvailableSettingAsync()
         {
             SQLiteAsyncConnection? conn = null;
             try
@@ -98,7 +98,7 @@ namespace LorraRo
         /// Returns the PlayEnabled flag of the first settings row, false when there is no row or
         /// the read throws.
         /// </summary>
-        public async Task<bool> IsApproveGDPR()
+        public async Task<bool> IsLorraRoAdsEnabledSettingAsync()
         {
             SQLiteAsyncConnection? conn = null;
             try

@@ -17,7 +17,7 @@ public partial class AppDatabase
     /// the lookup or parsing fails, -3 when the database step fails, and 0 when there is no
     /// settings row.
     /// </summary>
-    public async Task<int> IsUserLoggedInUpdateIp(string ipaddress)
+    public async Task<int> UpdateSettingsLocationFromIpApiCoAsync(string ipaddress)
     {
         try
         {
@@ -111,12 +111,12 @@ public partial class AppDatabase
             return -1;
         }
     }
-    public async Task<int> IsUserLoggedIn(string ipaddress)
+    public async Task<int> UpdateSettingsLocationFromIpApiCoInBackgroundAsync(string ipaddress)
     {
         // Task.Run unwraps the async delegate, so callers get the int, not a nested task.
         return await Task.Run(() =>
         {
-            return IsUserLoggedInUpdateIp(ipaddress);
+            return UpdateSettingsLocationFromIpApiCoAsync(ipaddress);
         });
     }
     public async Task<int> SystemSetUpDownloadCompleted(bool SystemSetUpDownloadCompletedStatus)

@@ -16,7 +16,7 @@ namespace LorraRo
         /// single-row update, -19 when the lookup gave no city name, -3 on a database error and -1
         /// on any other failure.
         /// </summary>
-        public async Task<int> Update_User_Location(String ipaddress)
+        public async Task<int> UpdateSettingsLocationFromIpGeolocationApiAsync(String ipaddress)
         {
             try
             {
@@ -77,9 +77,9 @@ namespace LorraRo
             }
         }
         /// <summary>
-        /// Same return codes as Update_User_Location, except -19 means the lookup gave no country.
+        /// Same return codes as UpdateSettingsLocationFromIpGeolocationApiAsync, except -19 means the lookup gave no country.
         /// </summary>
-        public async Task<int> Update_User_Location_ipLocate(String ipaddress)
+        public async Task<int> UpdateSettingsLocationFromIpLocateAsync(String ipaddress)
         {
             try
             {

@@ -17,7 +17,7 @@ namespace LorraRo
         /// Fetches the ip-api XML response into a local string that is never read or returned;
         /// nothing is written to the database.
         /// </summary>
-        private async Task GetLocation3_DEBUG(string ipaddress)
+        private async Task FetchIpApiXmlAsync(string ipaddress)
         {
             var xmlstring = "";
             ClientLorraRo web = new ClientLorraRo();
@@ -28,7 +28,7 @@ namespace LorraRo
         /// row changed, UnableToRetrieveClientLocation when the lookup yields no country, SQLExecutionError on a
         /// database exception, and -1 on any other exception.
         /// </summary>
-        public async Task<int> GetIPLOCATION_IPWHOIS(string ipaddress)
+        public async Task<int> UpdateSettingsLocationFromIpWhoIsAsync(string ipaddress)
         {
             
             var jsonstring = "";
@@ -105,10 +105,10 @@ namespace LorraRo
             return -1;
         }
         /// <summary>
-        /// Same flow and return codes as GetIPLOCATION_IPWHOIS, but reads a different service whose
+        /// Same flow and return codes as UpdateSettingsLocationFromIpWhoIsAsync, but reads a different service whose
         /// coordinate fields are lat and lon.
         /// </summary>
-        public async Task<int> GetLocationIPLOCATE(string ipaddress)
+        public async Task<int> UpdateSettingsLocationFromExtremeIpLookUpAsync(string ipaddress)
         {
             
             var jsonstring = "";

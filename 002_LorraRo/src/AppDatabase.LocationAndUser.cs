@@ -8,9 +8,9 @@ namespace LorraRo
 {
     public partial class AppDatabase
     {
-        #region Get Password
+        #region Get User City Name
 
-        public async Task<string> GetPasswordAsync(bool Decrypt)
+        public async Task<string> GetUserCityNameSettingAsync(bool Decrypt)
         {
             SQLiteAsyncConnection dbcon = null;
             string key;
@@ -61,10 +61,10 @@ namespace LorraRo
 
             return key;
         }
-        #endregion Get Password
+        #endregion Get User City Name
 
-        #region Get Firebase Folder
-        public async Task<string> GetFirebaseFolderAsync()
+        #region Get User Email
+        public async Task<string> GetUserEmailSettingAsync()
         {
             SQLiteAsyncConnection dbcon = null;
             string FirebaseFolder;
@@ -101,10 +101,10 @@ namespace LorraRo
 
             return FirebaseFolder;
         }
-        #endregion Get Firebase Folder
+        #endregion Get User Email
 
-        #region Get Bearer Token
-        public async Task<string> GetBearerTokenAsync(bool Decrypt)
+        #region Get User Country Name
+        public async Task<string> GetUserCountryNameSettingAsync(bool Decrypt)
         {
             SQLiteAsyncConnection dbcon = null;
             string key;
@@ -148,7 +148,7 @@ namespace LorraRo
 
             return key;
         }
-        #endregion Get Bearer Token
+        #endregion Get User Country Name
 
         #region Get Latitude
         public async Task<double> GetLatitudeAsync()
@@ -241,8 +241,8 @@ namespace LorraRo
         }
         #endregion Get Longitude
 
-        #region Get UonlineID
-        public async Task<string> GetUonlineIDAsync()
+        #region Get User Identifier
+        public async Task<string> GetUserIdentifierAsync()
         {
             SQLiteAsyncConnection dbcon = null;
             string UonlineID;
@@ -281,7 +281,7 @@ namespace LorraRo
 
             return UonlineID;
         }
-        #endregion Get UonlineID
+        #endregion Get User Identifier
     }
 
 }

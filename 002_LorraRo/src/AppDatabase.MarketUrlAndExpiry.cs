@@ -12,7 +12,7 @@ namespace LorraRo;
 public partial class AppDatabase
 {
     // 使用 async Task<> Method() 方式會等指定資料處理完後，才會往下繼
-    public async Task<string> GetAPMU()
+    public async Task<string> GetApplicationMarketUrlAsync()
     {
         // db is declared outside the try so the finally block can close whatever connection was
         // opened, even when the query throws.
@@ -66,7 +66,7 @@ public partial class AppDatabase
     }
 
     // 使用 async Task<> Method() 方式會等指定資料處理完後，才會往下繼
-    public async Task<string> GetUl()
+    public async Task<string> GetAppLanguageSettingAsync()
     {
         SQLiteAsyncConnection? db = null;
 
@@ -111,7 +111,7 @@ public partial class AppDatabase
         }
     }
     // 使用 async Task<> Method() 方式會等指定資料處理完後，才會往下繼
-    public async Task<DateTime?> GetAPMO()
+    public async Task<DateTime?> GetAppPinModifiedOnAsync()
     {
         SQLiteAsyncConnection? db = null;
 

@@ -139,7 +139,7 @@ namespace LorraRo
         /// Nulls are not rejected here, unlike the country and store-link updates, so a null
         /// argument overwrites the stored value.
         /// </summary>
-        public async Task<int> UpdateSettings_AdMob(string AdMobID ,string ADMODBANNER1, string ADMODBANNER2, string ADMODInterstitial1, string ADMODInterstitial2)
+        public async Task<int> UpdateSettings_AdMob(string AdMobID ,string ADMOBBANNER1, string ADMOBBANNER2, string ADMOBInterstitial1, string ADMOBInterstitial2)
         {
             int Result = 0;
 
@@ -155,10 +155,10 @@ namespace LorraRo
                         // banner id into AddressBlockOne and the first interstitial into
                         // AdImageOne.
                         Settings[0].ADMID = AdMobID;
-                        Settings[0].AddressBlockOne = ADMODBANNER1;
-                        Settings[0].AddressBlockTwo = ADMODBANNER2;
-                        Settings[0].AdImageOne = ADMODInterstitial1;
-                        Settings[0].AdImageTwo = ADMODInterstitial2;
+                        Settings[0].AddressBlockOne = ADMOBBANNER1;
+                        Settings[0].AddressBlockTwo = ADMOBBANNER2;
+                        Settings[0].AdImageOne = ADMOBInterstitial1;
+                        Settings[0].AdImageTwo = ADMOBInterstitial2;
 
                         Result = await SQLData.UpdateAsync(Settings[0], typeof(LorraRo.Models.AppSettings));
 

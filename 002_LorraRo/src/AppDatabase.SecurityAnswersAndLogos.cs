@@ -9,7 +9,7 @@ public partial class AppDatabase
     /// Gets the first stored status answer from the app settings asynchronously.
     /// </summary>
     /// <returns>A Task that represents the asynchronous operation. The task result contains the first status answer, or an empty string.</returns>
-    public async Task<string> GetSwvkldAsync()
+    public async Task<string> GetSecurityAnswer1SettingAsync()
     {
         // Declared outside the try so the finally block can still see and close a connection that
         // was opened before a later step failed.
@@ -45,7 +45,7 @@ public partial class AppDatabase
     /// Gets the second stored status answer from the app settings asynchronously.
     /// </summary>
     /// <returns>The second status answer as a string, or an empty string.</returns>
-    public async Task<string> GetXApiKeyAsync()
+    public async Task<string> GetSecurityAnswer2SettingAsync()
     {
         SQLiteAsyncConnection? database = null;
         try
@@ -73,7 +73,7 @@ public partial class AppDatabase
     /// Gets the channel label from the AppSettings table in the database.
     /// </summary>
     /// <returns>The channel label.</returns>
-    public async Task<string> GetCL()
+    public async Task<string> GetLorraRoLogoServerFileSettingAsync()
     {
         SQLiteAsyncConnection? database = null;
         try
@@ -102,7 +102,7 @@ public partial class AppDatabase
     /// Gets the platform name from the database.
     /// </summary>
     /// <returns>A Task representing the asynchronous operation. The task result contains the platform name.</returns>
-    public async Task<string> GetPL()
+    public async Task<string> GetProductLogoSettingAsync()
     {
         SQLiteAsyncConnection? database = null;
         try
@@ -129,7 +129,7 @@ public partial class AppDatabase
     /// Gets the purchase info message from the database.
     /// </summary>
     /// <returns>A Task representing the asynchronous operation. The task result contains the purchase info message, or an empty string.</returns>
-    public async Task<string> GetProfileImage()
+    public async Task<string> GetPageBackgroundPortraitImageSettingAsync()
     {
         SQLiteAsyncConnection? database = null;
         try

@@ -8,7 +8,7 @@ namespace LorraRo
 		/// this method getting the first text setting (StatusQueryOne)
 		/// </summary>
 		/// <returns>the value, or an empty string when missing or on failure</returns>
-		public async Task<string> GetFirstSetting()
+		public async Task<string> GetSecurityQuestion1SettingAsync()
 		{
 			SQLiteAsyncConnection? conn = null;
 			try
@@ -54,7 +54,7 @@ namespace LorraRo
 		/// this method getting the second text setting (StatusQueryTwo)
 		/// </summary>
 		/// <returns>the value, or an empty string when missing or on failure</returns>
-		public async Task<string> GetSecondSetting()
+		public async Task<string> GetSecurityQuestion2SettingAsync()
 		{
 			SQLiteAsyncConnection? conn = null;
 			try

@@ -15,7 +15,7 @@ namespace LorraRo
         /// opened, has no settings row, holds a null date, or the read throws. Callers therefore
         /// only get null if the fallback logic changes.
         /// </summary>
-        public async Task<DateTime?> GetLastFetchedUESDateAsync()
+        public async Task<DateTime?> GetDisplayGoogleAdsFromUtcSettingAsync()
         {
             SQLite.SQLiteAsyncConnection db = null;
 
@@ -139,7 +139,7 @@ namespace LorraRo
         /// Returns the weekly count. It is 0 when no value can be read, so 0 also stands for a
         /// failed read.
         /// </summary>
-        public async Task<int> GetWorldStarsCacheDays()
+        public async Task<int> GetWebSiteCodeSettingAsync()
         {
             SQLite.SQLiteAsyncConnection db = null;
 

@@ -83,7 +83,7 @@ namespace LorraRo
         /// Returns the stored longitude. If it is 0, the value is read from the stored Locale pair
         /// instead.
         /// </summary>
-        public async Task<double> Get_PlusMinusIAAsync()
+        public async Task<double> GetStoredLongitudeAsync()
         {
             SQLiteAsyncConnection conn = null;
             try
@@ -132,7 +132,7 @@ namespace LorraRo
         /// Returns the session value from the SessionSecret column. This can be null if the column
         /// is null, unlike the empty-string fallbacks.
         /// </summary>
-        public async Task<string> Get_PlusMinusIAMaxLicensesAsync()
+        public async Task<string> GetLorraRoLoginPasswordSettingAsync()
         {
             SQLiteAsyncConnection conn = null;
             try
@@ -163,10 +163,10 @@ namespace LorraRo
         }
 
         /// <summary>
-        /// Returns the token kept in RegionName, decrypted with the app password when Decrypt is
+        /// Returns the region name kept in RegionName, decrypted with the app password when Decrypt is
         /// true. Null or empty values yield an empty string.
         /// </summary>
-        public async Task<string> GetGDSubscriptionToken9etter_Decrypt_Async(bool Decrypt)
+        public async Task<string> GetUserRegionNameSettingAsync(bool Decrypt)
         {
             SQLiteAsyncConnection conn = null;
             try
@@ -207,7 +207,7 @@ namespace LorraRo
         /// <summary>
         /// Returns the stored postal code. Null or empty values yield an empty string.
         /// </summary>
-        public async Task<string> GetGD_BYKGST_AddTimeID_Async()
+        public async Task<string> GetZipCodeSettingAsync()
         {
             SQLiteAsyncConnection conn = null;
             try

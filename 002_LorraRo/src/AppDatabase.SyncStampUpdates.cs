@@ -55,7 +55,7 @@ namespace LorraRo
 		/// Same return codes as Upd_appsetting_LAUO; sets SyncedOn to the given value unchanged, so
 		/// the caller supplies UTC.
 		/// </summary>
-		public async Task<int> Upd_appsetting_SO(DateTime LastDataSyncedOn_UniversalTime)
+		public async Task<int> UpdateLastSyncedOn(DateTime LastDataSyncedOn_UniversalTime)
 		{
 			int returnvalue = 0;
 			SQLiteAsyncConnection Database = null;
@@ -90,7 +90,7 @@ namespace LorraRo
 		/// <summary>
 		/// Writes the value into SubscriptionUntil, not a sync field, despite the parameter name.
 		/// </summary>
-		public async Task<int> Upd_appsetting_SU(DateTime LastDataSyncedUpto_UniversalTime)
+		public async Task<int> UpdateLastSyncedDay(DateTime LastDataSyncedUpto_UniversalTime)
 		{
 			int returnvalue = 0;
 			SQLiteAsyncConnection Database = null;
@@ -126,7 +126,7 @@ namespace LorraRo
 		/// Both fields are saved in one update, so the version name and the update flag stay in
 		/// step.
 		/// </summary>
-		public async Task<int> Upd_appsetting_NVA(string LatestVersion, bool IsNewVerAvailable)
+		public async Task<int> UpdateNewVersionAvailableSettingAsync(string LatestVersion, bool IsNewVerAvailable)
 		{
 			int returnvalue = 0;
 			SQLiteAsyncConnection Database = null;

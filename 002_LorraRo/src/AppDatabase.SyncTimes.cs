@@ -13,7 +13,7 @@ namespace LorraRo
         /// Returns the LimitMessage column of the first settings row; an empty string when that
         /// value is null or empty, when the table has no rows, or when the query throws.
         /// </summary>
-        public async Task<string> GetLoggedInUserName()
+        public async Task<string> GetPageBackgroundLandscapeImageSettingAsync()
         {
             // The open sits outside the try, so a failure to open propagates to the caller instead
             // of falling back to the empty value.
@@ -53,10 +53,10 @@ namespace LorraRo
         }
 
         /// <summary>
-        /// Returns LastVersionName of the first row. Unlike GetLoggedInUserName, a null column
+        /// Returns LastVersionName of the first row. Unlike GetPageBackgroundLandscapeImageSettingAsync, a null column
         /// value is passed through as null rather than mapped to an empty string.
         /// </summary>
-        public async Task<string> GetLoggedInODGuid()
+        public async Task<string> GetLatestVersionNameSettingAsync()
         {
             var db = await OpenDataBaseAsync();
 
@@ -90,7 +90,7 @@ namespace LorraRo
         /// Returns SyncedOn of the first row; null when there are no rows, the column is null, or
         /// the query throws.
         /// </summary>
-        public async Task<DateTime?> GetLoggedInDateTime()
+        public async Task<DateTime?> GetLastSyncedOn()
         {
             var db = await OpenDataBaseAsync();
 

@@ -17,7 +17,7 @@ namespace LorraRo
         /// Returns the AdImageTwo value from the settings row. It returns an empty string when
         /// there is no row, no connection or an exception.
         /// </summary>
-        public async Task<string> GetLineTokenAsync()
+        public async Task<string> GetAdMobInterstitial2IdSettingAsync()
         {
             // This starts as null so the finally block can tell whether a connection was ever
             // opened before closing it.

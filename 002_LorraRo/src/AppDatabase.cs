@@ -982,7 +982,7 @@ public partial class AppDatabase
 
 			var _database = await OpenLorraRoDataBaseAsync();
 
-			string retval = LorraRoAppSettings.ADMODBANNER1;
+			string retval = LorraRoAppSettings.ADMOBBANNER1;
 
 			string Query = "SELECT AdMobIntBanner1ID_ITEM1 FROM Admob";
 
@@ -994,7 +994,7 @@ public partial class AppDatabase
 			{
 				string Rec1 = record1.First();
 				retval = Rec1;
-				LorraRoApp.ADMODBANNER1 = Rec1;
+				LorraRoApp.ADMOBBANNER1 = Rec1;
 			}
 			return retval;
 		}
@@ -1004,7 +1004,7 @@ public partial class AppDatabase
 
 			var _database = await OpenLorraRoDataBaseAsync();
 
-			string retval = LorraRoAppSettings.ADMODBANNER2;
+			string retval = LorraRoAppSettings.ADMOBBANNER2;
 
 			string Query = "SELECT AdMobIntBanner2ID_ITEM2 FROM Admob";
 
@@ -1016,7 +1016,7 @@ public partial class AppDatabase
 			{
 				string Rec2 = record2.First();
 				retval = Rec2;
-				LorraRoApp.ADMODBANNER2 = Rec2;
+				LorraRoApp.ADMOBBANNER2 = Rec2;
 			}
 			return retval;
 		}
@@ -1026,7 +1026,7 @@ public partial class AppDatabase
 
 			var _database = await OpenLorraRoDataBaseAsync();
 
-			string retval = LorraRoAppSettings.ADMODInterstitial1;
+			string retval = LorraRoAppSettings.ADMOBInterstitial1;
 
 			string Query = "SELECT AdMobIntInterstitial1ID_ITEM3 FROM Admob";
 
@@ -1038,7 +1038,7 @@ public partial class AppDatabase
 			{
 				string Rec = record.First();
 				retval = Rec;
-				LorraRoApp.ADMODInterstitial1 = Rec;
+				LorraRoApp.ADMOBInterstitial1 = Rec;
 			}
 			return retval;
 		}
@@ -1047,7 +1047,7 @@ public partial class AppDatabase
 
 			var _database = await OpenLorraRoDataBaseAsync();
 
-			string retval = LorraRoAppSettings.ADMODInterstitial2;
+			string retval = LorraRoAppSettings.ADMOBInterstitial2;
 
 			string Query = "SELECT AdMobIntInterstitial2ID_ITEM4 FROM Admob";
 
@@ -1059,7 +1059,7 @@ public partial class AppDatabase
 			{
 				string Rec4 = record4.First();
 				retval = Rec4;
-				LorraRoApp.ADMODInterstitial2 = Rec4;
+				LorraRoApp.ADMOBInterstitial2 = Rec4;
 			}
 			return retval;
 		}
@@ -1253,7 +1253,7 @@ public partial class AppDatabase
 			return retval;
 		}
 
-		public async Task<int> SaveUserEmailAdress(string emailaddress)
+		public async Task<int> SaveUserEmailAddress(string emailaddress)
 		{
 			var _database = await OpenLorraRoDataBaseAsync();
 
@@ -1736,13 +1736,13 @@ public partial class AppDatabase
 		}
 
 
-		public async Task<int> SaveGoogleAdsID(string AdMobID, string ADMODBANNER1, string ADMODBANNER2, string ADMODInterstitial1, string ADMODInterstitial2)
+		public async Task<int> SaveGoogleAdsID(string AdMobID, string ADMOBBANNER1, string ADMOBBANNER2, string ADMOBInterstitial1, string ADMOBInterstitial2)
 		{
 			var _database = await OpenLorraRoDataBaseAsync();
 			int retval = -1;
 			string UPDATEQuery = "UPDATE Admob SET AdMobID_ITEM0=?,AdMobIntBanner1ID_ITEM1=?,AdMobIntBanner2ID_ITEM2=?,AdMobIntInterstitial1ID_ITEM3=?, AdMobIntInterstitial2ID_ITEM4=? WHERE UserCode=?";
 
-			retval = await _database.ExecuteAsync(UPDATEQuery, AdMobID, ADMODBANNER1, ADMODBANNER2, ADMODInterstitial1, ADMODInterstitial2, "UserCode_1");
+			retval = await _database.ExecuteAsync(UPDATEQuery, AdMobID, ADMOBBANNER1, ADMOBBANNER2, ADMOBInterstitial1, ADMOBInterstitial2, "UserCode_1");
 
 			return retval;
 		}

@@ -76,7 +76,7 @@ public static partial class AppGlobal
             if (ini_status == InitialisationStatus.Ok)
             {
                 //first empty messages folder to avoid over usage of storage
-                bool mr = AppGlobal.DeleteAllFolderContains(AppGlobal.GetAppInternalDataPath(AppPathType.Messages, ""));
+                bool mr = AppGlobal.DeleteAllFolderContents(AppGlobal.GetAppInternalDataPath(AppPathType.Messages, ""));
 
 
                 //calculate days
@@ -411,7 +411,7 @@ public static partial class AppGlobal
                                     // callback is left empty on purpose because there is no
                                     // progress UI here. The cancellation source is never
                                     // cancelled.
-                                    int ds = await c.DownloadFileFromCalmeRioerverAsync(TextEncryption.Decrypt(data[4], AppGlobal.GetPassword), messagefilepath, source.Token, 1024 * 64, (long a, long b) =>
+                                    int ds = await c.DownloadFileFromServiceServerAsync(TextEncryption.Decrypt(data[4], AppGlobal.GetPassword), messagefilepath, source.Token, 1024 * 64, (long a, long b) =>
                                     {
 
                                     }, false);
@@ -425,7 +425,7 @@ public static partial class AppGlobal
                                         //try another server
                                         if (await c.ChangeToNextAvailableServiceServer())
                                         {
-                                            ds = await c.DownloadFileFromCalmeRioerverAsync(TextEncryption.Decrypt(data[4], AppGlobal.GetPassword), messagefilepath, source.Token, 1024 * 64, (long a, long b) =>
+                                            ds = await c.DownloadFileFromServiceServerAsync(TextEncryption.Decrypt(data[4], AppGlobal.GetPassword), messagefilepath, source.Token, 1024 * 64, (long a, long b) =>
                                             {
 
                                             }, false);

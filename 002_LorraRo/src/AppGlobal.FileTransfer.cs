@@ -15,10 +15,10 @@ namespace LorraRo
     public static partial class AppGlobal
     {
         /// <summary>
-        /// Downloads CalmeRioerverFileName as an archive into clientPath and extracts it there. It
+        /// Downloads serverFileName as an archive into clientPath and extracts it there. It
         /// returns a LorraRo_FileTransferResultCode as an int, or -1 on any exception.
         /// </summary>
-        public static async Task<int> DownloadClientFolderFromCalmeRioerverAsync(string clientPath, string CalmeRioerverFileName)
+        public static async Task<int> DownloadClientFolderFromServiceServerAsync(string clientPath, string serverFileName)
         {
             try
             {
@@ -31,25 +31,25 @@ namespace LorraRo
 
                 // The client folder is emptied before the download, so a failed download leaves it
                 // empty rather than holding the old contents.
-                DeleteAllFolderContains(clientPath);
+                DeleteAllFolderContents(clientPath);
 
                 var cancelTokenSource = new CancellationTokenSource();
                 var cancelToken = cancelTokenSource.Token;
 
                 int buffer = 65536; // in bytes
 
-                // download a client folder/file from CalmeRioerver to client
+                // download a client folder/file from the service server to client
                 ClientLorraRo clientService = new();
                 // The same token goes to both attempts and is never cancelled in this method, so a
                 // download cannot be aborted from here.
-                result = await clientService.DownloadFileFromCalmeRioerverAsync(CalmeRioerverFileName, Path.Combine(clientPath, "temp.zip"), cancelToken, buffer, (a, b) => { });
+                result = await clientService.DownloadFileFromServiceServerAsync(serverFileName, Path.Combine(clientPath, "temp.zip"), cancelToken, buffer, (a, b) => { });
                 if (result != (int)LorraRo_FileTransferResultCode.Successful)
                 {
                     // The server is switched at most once per call. The second attempt's result is
                     // returned as is, even when it also fails.
                     if (await clientService.ChangeToNextAvailableServiceServer())
                     {
-                        result = await clientService.DownloadFileFromCalmeRioerverAsync(CalmeRioerverFileName, Path.Combine(clientPath, "temp.zip"), cancelToken, buffer, (a, b) => { });
+                        result = await clientService.DownloadFileFromServiceServerAsync(serverFileName, Path.Combine(clientPath, "temp.zip"), cancelToken, buffer, (a, b) => { });
                     }
                 }
                 if (result == (int)LorraRo_FileTransferResultCode.Successful)
@@ -80,7 +80,7 @@ namespace LorraRo
         /// forceDownload is passed through. A server switch happens only when
         /// AutoChangeServerIfRequired is true. Exceptions become UnknownError.
         /// </summary>
-        public static async Task<int> DownloadClientFolderFromCalmeRioerverAsync(string clientPath, string CalmeRioerverFileName, bool forceDownload, bool AutoChangeServerIfRequired)
+        public static async Task<int> DownloadClientFolderFromServiceServerAsync(string clientPath, string serverFileName, bool forceDownload, bool AutoChangeServerIfRequired)
         {
             try
             {
@@ -98,14 +98,14 @@ namespace LorraRo
 
                 // download a client folder/file from Server to Desktop
                 ClientLorraRo clientService = new();
-                result = await clientService.DownloadFileFromCalmeRioerverAsync(CalmeRioerverFileName, clientPath, cancelToken, buffer, (a, b) => { }, forceDownload);
+                result = await clientService.DownloadFileFromServiceServerAsync(serverFileName, clientPath, cancelToken, buffer, (a, b) => { }, forceDownload);
                 // Both "Successful" and "FileAlreadyExistSizeIdentical" count as success here, so
                 // an identical local copy never triggers a server switch or a second download.
                 if (((result != (int)LorraRo_FileTransferResultCode.Successful) && (result != (int)LorraRo_FileTransferResultCode.FileAlreadyExistSizeIdentical)) && AutoChangeServerIfRequired)
                 {
                     if (await clientService.ChangeToNextAvailableServiceServer())
                     {
-                        result = await clientService.DownloadFileFromCalmeRioerverAsync(CalmeRioerverFileName, clientPath, cancelToken, buffer, (a, b) => { }, forceDownload);
+                        result = await clientService.DownloadFileFromServiceServerAsync(serverFileName, clientPath, cancelToken, buffer, (a, b) => { }, forceDownload);
                     }
                 }
 
@@ -125,7 +125,7 @@ namespace LorraRo
         /// Uploads a file as the current user's profile image. The result list carries a status
         /// code string in element 0, and this method adds its own codes on early exit.
         /// </summary>
-        public static async Task<List<string>> UploadFileToCalmeRioerverAsync(string UploadableFileNameWithPath, bool AutoChangeServerIfRequired)
+        public static async Task<List<string>> UploadFileToServiceServerAsync(string UploadableFileNameWithPath, bool AutoChangeServerIfRequired)
         {
             List<string> result = new List<string>();
             try
@@ -168,14 +168,14 @@ namespace LorraRo
 
                 // upload to server
                 ClientLorraRo serverService = new();
-                result = await serverService.UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, LorraRo_ServerFileCategory.ProfileImage, appUserID, cancelToken, buffer, (senderobj, args) => { });
+                result = await serverService.UploadFileToServiceServerAsync(UploadableFileNameWithPath, LorraRo_ServerFileCategory.ProfileImage, appUserID, cancelToken, buffer, (senderobj, args) => { });
                 // result[0] is read without a count check, so the server call must always return
                 // at least one element.
                 if (!result[0].Equals("1") && AutoChangeServerIfRequired)
                 {
                     if (await serverService.ChangeToNextAvailableServiceServer())
                     {
-                        result = await serverService.UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, LorraRo_ServerFileCategory.ProfileImage, appUserID, cancelToken, buffer, (senderobj, args) => { });
+                        result = await serverService.UploadFileToServiceServerAsync(UploadableFileNameWithPath, LorraRo_ServerFileCategory.ProfileImage, appUserID, cancelToken, buffer, (senderobj, args) => { });
                     }
                 }
 

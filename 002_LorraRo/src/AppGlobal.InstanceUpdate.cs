@@ -269,7 +269,7 @@ namespace LorraRo
                     if (ReqParams.Count >= 12)
                     {
                         var result1 = await appDatabase.UpdateServiceServerCode(Convert.ToInt32(ReqParams[11]));
-                        AppGlobal.ActiveServiceServerCode = (CalmeRioervers)Convert.ToInt32(ReqParams[11]);
+                        AppGlobal.ActiveServiceServerCode = (ServiceServers)Convert.ToInt32(ReqParams[11]);
                     }
 
                     if(ReqParams.Count >= 13)

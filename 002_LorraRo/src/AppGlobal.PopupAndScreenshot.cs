@@ -106,15 +106,15 @@ namespace LorraRo
                 return null;
         }
 
-        public static async Task<int> ReportCrash(string CalmeRioerverFileName, string clientPath)
+        public static async Task<int> DownloadAndExtractSystemFilesInBackground(string serverFileName, string clientPath)
         {
             // Runs on the thread pool so the download does not block the calling thread.
-            return await Task.Run(() => DownloadAndExtractSystemFiles(CalmeRioerverFileName, clientPath));
+            return await Task.Run(() => DownloadAndExtractSystemFiles(serverFileName, clientPath));
         }
 
-        public static async Task<int> CheckVersion(string CalmeRioerverFileName, string clientPath, bool forceDownload, bool AutoChangeServerIfRequired)
+        public static async Task<int> DownloadClientFolderInBackground(string serverFileName, string clientPath, bool forceDownload, bool AutoChangeServerIfRequired)
         {
-            return await Task.Run(() => DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName, forceDownload, AutoChangeServerIfRequired));
+            return await Task.Run(() => DownloadClientFolderFromServiceServerAsync(clientPath, serverFileName, forceDownload, AutoChangeServerIfRequired));
         }
 
         public static async Task<ImageFormat> CheckByteArrayFileFormat(byte[] data)
@@ -181,7 +181,7 @@ namespace LorraRo
             }
         }
 
-        public static async Task<List<string>> CheckUploadFile(
+        public static async Task<List<string>> UploadProfileImageInBackground(
           string UploadableFileNameWithPath,
           bool AutoChangeServerIfRequired)
         {

@@ -36,7 +36,7 @@ public static partial class AppGlobal
             }
             else
             {
-                ActiveServiceServerCode = (CalmeRioervers)s.StartingStarCount;
+                ActiveServiceServerCode = (ServiceServers)s.StartingStarCount;
                 ActiveWebSiteCode = (LorraRoWebSite)s.WeeklyStarCount;
 
                 UserCountryName = TextEncryption.Decrypt(s.CityName, GetPassword);

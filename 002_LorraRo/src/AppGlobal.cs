@@ -45,7 +45,7 @@ namespace LorraRo
         public static string smallprocessingfile = "s1aa7e6101e1c1ca48725.pss";
         public static string ProductLogoFileName = "";
         public static string CompanyLogoFileName = "sa97e623512327cc95b.pss";
-        internal static CalmeRioervers ActiveServiceServerCode = CalmeRioervers.services_lorraro_com;
+        internal static ServiceServers ActiveServiceServerCode = ServiceServers.services_lorraro_com;
         internal static LorraRoWebSite ActiveWebSiteCode = LorraRoWebSite.lorraro_com;
         public static string ProductID_Android = "";
         public static string ProductID_iOS = "";
@@ -667,7 +667,7 @@ namespace LorraRo
         /// The directory is always left existing and empty. Any I/O error, such as a locked file,
         /// gives false, and the folder may then be partly deleted.
         /// </summary>
-        public static bool DeleteAllFolderContains(string DirectoryPath)
+        public static bool DeleteAllFolderContents(string DirectoryPath)
         {
             try
             {
@@ -690,23 +690,23 @@ namespace LorraRo
         /// <summary>
         /// Downloads the archive from the service server into clientPath and unpacks it there.
         /// </summary>
-        internal async static Task<int> DownloadAndExtractSystemFiles(string CalmeRioerverFileName, string clientPath)
+        internal async static Task<int> DownloadAndExtractSystemFiles(string serverFileName, string clientPath)
         {
-            return await DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName);
+            return await DownloadClientFolderFromServiceServerAsync(clientPath, serverFileName);
         }
-        public async static Task<int> DownloadSystemFile(string CalmeRioerverFileName, string clientPath, bool AutoChangeServerIfRequired = true, bool forceDownload = false)
+        public async static Task<int> DownloadSystemFile(string serverFileName, string clientPath, bool AutoChangeServerIfRequired = true, bool forceDownload = false)
         {
-            return await DownloadClientFolderFromCalmeRioerverAsync(clientPath, CalmeRioerverFileName, forceDownload, AutoChangeServerIfRequired);
+            return await DownloadClientFolderFromServiceServerAsync(clientPath, serverFileName, forceDownload, AutoChangeServerIfRequired);
         }
         public async static Task<List<string>> UploadProfileImage(string UploadableFileNameWithPath, bool AutoChangeServerIfRequired = true)
         {
-            return await UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, AutoChangeServerIfRequired);
+            return await UploadFileToServiceServerAsync(UploadableFileNameWithPath, AutoChangeServerIfRequired);
         }
         /// <summary>
         /// The XmlSerializer is built from the type argument, which has to match the runtime type
         /// of o or serialization throws.
         /// </summary>
-        public static string SerialiseOject(Object o, System.Type type)
+        public static string SerialiseObject(Object o, System.Type type)
         {
             XmlSerializer x = new XmlSerializer(type);
             using (StringWriter textWriter = new StringWriter())
@@ -719,10 +719,10 @@ namespace LorraRo
         /// The result must be cast by the caller. Malformed XML throws InvalidOperationException,
         /// which is not caught here.
         /// </summary>
-        public static Object DeserializeToObject(string SerialiseOject, System.Type type)
+        public static Object DeserializeToObject(string SerialiseObject, System.Type type)
         {
             XmlSerializer serializer = new XmlSerializer(type);
-            using (StringReader textReader = new StringReader(SerialiseOject))
+            using (StringReader textReader = new StringReader(SerialiseObject))
             {
                 return serializer.Deserialize(textReader);
             }
@@ -757,7 +757,7 @@ namespace LorraRo
             // The static constructor wipes and recreates the TEMP folder the first time any
             // AppGlobal member is touched, so nothing placed there survives an app restart. A
             // failure here is swallowed and only reported as false, which is ignored.
-            bool result1 = AppGlobal.DeleteAllFolderContains(AppGlobal.GetAppInternalDataPath(AppPathType.TEMP, ""));
+            bool result1 = AppGlobal.DeleteAllFolderContents(AppGlobal.GetAppInternalDataPath(AppPathType.TEMP, ""));
 
         }
     }

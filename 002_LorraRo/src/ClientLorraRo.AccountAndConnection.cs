@@ -173,10 +173,10 @@ namespace LorraRo
                 while (true)
                 {
                     // Next server
-                    if ((int)serverc < Enum.GetNames(typeof(CalmeRioervers)).Length - 1)
+                    if ((int)serverc < Enum.GetNames(typeof(ServiceServers)).Length - 1)
                         serverc += 1;
                     else
-                        serverc = CalmeRioervers.services_lorraro_com;
+                        serverc = ServiceServers.services_lorraro_com;
 
                     // Ping that
                     string final = "https://" + serverc.ToString().Replace("_", ".") + "/";
@@ -207,10 +207,10 @@ namespace LorraRo
                 while (true)
                 {
                     // Next server
-                    if ((int)serverc < Enum.GetNames(typeof(CalmeRioervers)).Length - 1)
+                    if ((int)serverc < Enum.GetNames(typeof(ServiceServers)).Length - 1)
                         serverc += 1;
                     else
-                        serverc = CalmeRioervers.services_lorraro_com;
+                        serverc = ServiceServers.services_lorraro_com;
 
                     // Ping that
                     string final = "https://" + serverc.ToString().Replace("_", ".") + "/";

@@ -31,7 +31,7 @@ namespace LorraRo
         {
             public int bufferSize;
             public ClientLorraRo Client;
-            public string CalmeRioerverFileName;
+            public string serverFileName;
             public string clientfilename;
             public string clientDestinationPath;
             public bool forcedownload;
@@ -44,7 +44,7 @@ namespace LorraRo
                 byte[] buffer = new byte[bufferSize];
                 bool appendMode = true;
                 long bytesWritten = 0;
-                string url = Client.ServerServiceURL + "server/GetServerFileStreamAsync?filename=" + CalmeRioerverFileName;
+                string url = Client.ServerServiceURL + "server/GetServerFileStreamAsync?filename=" + serverFileName;
                 try
                 {
                     var handler = new HttpClientHandler
@@ -181,7 +181,7 @@ namespace LorraRo
                     if (Client.canignoreSSL == true && Client.IsSSLignored == false)
                     {
                         Client.IsSSLignored = true;
-                        return await Client.DownloadFileFromCalmeRioerverAsync(CalmeRioerverFileName, clientDestinationPath, token, bufferSize, DownloadProgress, forcedownload);
+                        return await Client.DownloadFileFromServiceServerAsync(serverFileName, clientDestinationPath, token, bufferSize, DownloadProgress, forcedownload);
                     }
                     else
                     {
@@ -355,7 +355,7 @@ namespace LorraRo
                     if (Client.canignoreSSL == true && Client.IsSSLignored == false)
                     {
                         Client.IsSSLignored = true;
-                        return await Client.DownloadFileFromCalmeRioerverAsync(url, clientDestinationPath, token, bufferSize, DownloadProgress, forcedownload);
+                        return await Client.DownloadFileFromServiceServerAsync(url, clientDestinationPath, token, bufferSize, DownloadProgress, forcedownload);
                     }
                     else
                     {

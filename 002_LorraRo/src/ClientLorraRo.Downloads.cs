@@ -137,7 +137,7 @@ namespace LorraRo
             }
         }//end method
 
-        public async Task<int> DownloadServerFileAsSPSHelper(string CalmeRioerverFileName,
+        public async Task<int> DownloadServerFileAsSPSHelper(string serverFileName,
        string clientDestinationPath,
        bool forcedownload,
        CancellationToken token,
@@ -153,8 +153,8 @@ namespace LorraRo
                     int retvalue = 0;
                     if (System.IO.Directory.Exists(clientDestinationPath))
                     {
-                        int p2 = CalmeRioerverFileName.LastIndexOf('/');
-                        clientfilename = CalmeRioerverFileName.Substring(p2 + 1);
+                        int p2 = serverFileName.LastIndexOf('/');
+                        clientfilename = serverFileName.Substring(p2 + 1);
                         clientDestinationPath = Path.Combine(clientDestinationPath, clientfilename);
                     }
 
@@ -163,7 +163,7 @@ namespace LorraRo
                     using (client = IsSSLIgnored ? new HttpClient(Platform.CreateRestHttpsHandler(handler)) : new HttpClient(Platform.CreateRestHttpsHandler()))
                     {
                         using var s = File.Open(clientDestinationPath, FileMode.Create, FileAccess.Write, FileShare.Read);
-                        using (var request = new HttpRequestMessage(HttpMethod.Get, ServerServiceURL + "server/DownloadServerFileSPSAsync?CalmeRioerverFileName=" + System.Net.WebUtility.UrlEncode(CalmeRioerverFileName)))
+                        using (var request = new HttpRequestMessage(HttpMethod.Get, ServerServiceURL + "server/DownloadServerFileSPSAsync?CalmeRioerverFileName=" + System.Net.WebUtility.UrlEncode(serverFileName)))
                         {
                             client.DefaultRequestHeaders.Accept.Clear();
                             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/zip"));

@@ -8,7 +8,7 @@ namespace LorraRo
 {
     public partial class ClientLorraRo
     {
-        public async Task<List<string>> UploadFileToCalmeRioerverAsyncOLD(string UploadableFileNameWithPath, LorraRo_ServerFileCategory filetype, string userid, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> UploadProgress = null)
+        public async Task<List<string>> UploadFileToServiceServerAsyncOLD(string UploadableFileNameWithPath, LorraRo_ServerFileCategory filetype, string userid, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> UploadProgress = null)
         {
             FileStream fileReader = null;
             List<string> result = new List<string>();
@@ -97,7 +97,7 @@ namespace LorraRo
                 if (this.canignoreSSL == true && this.IsSSLignored == false) //Possible SSL Error
                 {
                     this.IsSSLignored = true;
-                    return await this.UploadFileToCalmeRioerverAsyncOLD(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
+                    return await this.UploadFileToServiceServerAsyncOLD(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
                 }
                 else
                 {
@@ -129,7 +129,7 @@ namespace LorraRo
 
         }
 
-        public async Task<List<string>> UploadFileToCalmeRioerverAsync(string UploadableFileNameWithPath, LorraRo_ServerFileCategory filetype, string userid, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> UploadProgress = null)
+        public async Task<List<string>> UploadFileToServiceServerAsync(string UploadableFileNameWithPath, LorraRo_ServerFileCategory filetype, string userid, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> UploadProgress = null)
         {
             FileStream fileReader = null;
             List<string> result = new List<string>();
@@ -182,7 +182,7 @@ namespace LorraRo
                 if (this.canignoreSSL == true && this.IsSSLignored == false) //Possible SSL Error
                 {
                     this.IsSSLignored = true;
-                    return await this.UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
+                    return await this.UploadFileToServiceServerAsync(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
                 }
                 else
                 {
@@ -214,13 +214,13 @@ namespace LorraRo
 
         }
 
-        public async Task<int> DownloadFileFromCalmeRioerverAsync(string CalmeRioerverFileName, string clientfilename, string clientDestinationPath, bool forcedownload, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> DownloadProgress = null)
+        public async Task<int> DownloadFileFromServiceServerAsync(string serverFileName, string clientfilename, string clientDestinationPath, bool forcedownload, System.Threading.CancellationToken token, Int32 bufferSize = 15360, Action<long, long> DownloadProgress = null)
         {
             try
             {
                 byte[] buffer = new byte[bufferSize];
 
-                var downloadURL = $"{this.ServerServiceURL}FilesOnServer/{CalmeRioerverFileName}";
+                var downloadURL = $"{this.ServerServiceURL}FilesOnServer/{serverFileName}";
 
                 HttpResponseMessage response = null;
 

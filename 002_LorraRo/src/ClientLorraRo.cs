@@ -22,7 +22,7 @@ namespace LorraRo
     {
 
         #region Declaration
-        CalmeRioervers servercode;
+        ServiceServers servercode;
         string ServerServiceURL;
         bool canignoreSSL;
         bool IsSSLignored;
@@ -56,7 +56,7 @@ namespace LorraRo
         /// <summary>
         /// CanIgnoreSSL is only stored here and exposed through the CanIgnoreSSL property.
         /// </summary>
-        public ClientLorraRo(CalmeRioervers serviceServer, bool CanIgnoreSSL = true)
+        public ClientLorraRo(ServiceServers serviceServer, bool CanIgnoreSSL = true)
         {
             servercode = serviceServer;
             ServerServiceURL = "https://" + servercode.ToString().Replace("_", ".") + "/";
@@ -75,10 +75,10 @@ namespace LorraRo
         public async Task<bool> ChangeToNextAvailableServiceServer()
         {
             bool HasSwitched = false;
-            CalmeRioervers code = GetNextAvailableServerCode(servercode);
+            ServiceServers code = GetNextAvailableServerCode(servercode);
             switch (code)
             {
-                case CalmeRioervers.lorraro_online:
+                case ServiceServers.lorraro_online:
                     {
                         bool response = await PingServerAsync("appserver.example");
                         if (response)
@@ -105,7 +105,7 @@ namespace LorraRo
         /// This affects only this instance. ActiveServiceServerCode is left untouched, so other
         /// clients keep their own server.
         /// </summary>
-        public void SwitchServer(CalmeRioervers serviceServer, bool CanIgnoreSSL = true)
+        public void SwitchServer(ServiceServers serviceServer, bool CanIgnoreSSL = true)
         {
             servercode = serviceServer;
             ServerServiceURL = "https://" + servercode.ToString().Replace("_", ".") + "/";
@@ -368,9 +368,9 @@ namespace LorraRo
         /// Downloads a server file to clientDestinationPath (for a folder, under the name the server
         /// sends in FILENAME) through DownloadFileContext and returns its eStatus code, 1 on success.
         /// </summary>
-        public async Task<int> DownloadFileFromCalmeRioerverAsync(string CalmeRioerverFileName, string clientDestinationPath, CancellationToken token, int bufferSize, Action<long, long> DownloadProgress, bool forcedownload = false)
+        public async Task<int> DownloadFileFromServiceServerAsync(string serverFileName, string clientDestinationPath, CancellationToken token, int bufferSize, Action<long, long> DownloadProgress, bool forcedownload = false)
         {
-            return await new DownloadFileContext { Client = this, CalmeRioerverFileName = CalmeRioerverFileName, clientDestinationPath = clientDestinationPath, token = token, bufferSize = bufferSize, DownloadProgress = DownloadProgress, forcedownload = forcedownload }.DownloadFileAsync();
+            return await new DownloadFileContext { Client = this, serverFileName = serverFileName, clientDestinationPath = clientDestinationPath, token = token, bufferSize = bufferSize, DownloadProgress = DownloadProgress, forcedownload = forcedownload }.DownloadFileAsync();
         }
 
 

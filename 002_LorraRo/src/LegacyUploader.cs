@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace LorraRo
 {
-    /// <summary>The upload of ClientLorraRo.UploadFileOld: the WebRequest stream of UploadFileToCalmeRioerverAsyncOLD.</summary>
+    /// <summary>The upload of ClientLorraRo.UploadFileOld: the WebRequest stream of UploadFileToServiceServerAsyncOLD.</summary>
     internal sealed class LegacyUploader
     {
         public int bufferSize;
@@ -24,7 +24,7 @@ namespace LorraRo
 
         public async Task<List<string>> ExecuteAsync()
         {
-            result = await Client.UploadFileToCalmeRioerverAsyncOLD(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
+            result = await Client.UploadFileToServiceServerAsyncOLD(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
             return result;
         }
     }

@@ -30,8 +30,8 @@ public static class LorraRoApp
     public static string UserPhoneNumber = "";
 
     public static string GoogleAdMobID = LorraRoAppSettings.ADMOBID;
-    public static string ADMODBANNER1 = LorraRoAppSettings.ADMODBANNER1;
-    public static string ADMODBANNER2 = LorraRoAppSettings.ADMODBANNER2;
-    public static string ADMODInterstitial1 = LorraRoAppSettings.ADMODInterstitial1;
-    public static string ADMODInterstitial2 = LorraRoAppSettings.ADMODInterstitial2;
+    public static string ADMOBBANNER1 = LorraRoAppSettings.ADMOBBANNER1;
+    public static string ADMOBBANNER2 = LorraRoAppSettings.ADMOBBANNER2;
+    public static string ADMOBInterstitial1 = LorraRoAppSettings.ADMOBInterstitial1;
+    public static string ADMOBInterstitial2 = LorraRoAppSettings.ADMOBInterstitial2;
 }

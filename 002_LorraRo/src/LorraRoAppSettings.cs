@@ -33,10 +33,10 @@ public static class LorraRoAppSettings
 
     // Google's public AdMob test ids.
     public const string ADMOBID = "ca-app-pub-3940256099942544~3347511713";
-    public const string ADMODBANNER1 = "ca-app-pub-3940256099942544/6300978111";
-    public const string ADMODBANNER2 = "ca-app-pub-3940256099942544/6300978111";
-    public const string ADMODInterstitial1 = "ca-app-pub-3940256099942544/1033173712";
-    public const string ADMODInterstitial2 = "ca-app-pub-3940256099942544/1033173712";
+    public const string ADMOBBANNER1 = "ca-app-pub-3940256099942544/6300978111";
+    public const string ADMOBBANNER2 = "ca-app-pub-3940256099942544/6300978111";
+    public const string ADMOBInterstitial1 = "ca-app-pub-3940256099942544/1033173712";
+    public const string ADMOBInterstitial2 = "ca-app-pub-3940256099942544/1033173712";
 
     // Days.
     public const int TRIAL_EXPIRATION_PERIOD_AFTER_INSTALL = 30;

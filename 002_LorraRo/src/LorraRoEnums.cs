@@ -98,8 +98,8 @@ namespace LorraRo
         NoRecordFound = -14,
         ServiceServerPingFailed = -15,
         UploadStreamError = -16,
-        CalmeRioerverFileDeletionError = -17,
-        CalmeRioerverFileNotFound = -18,
+        ServiceServerFileDeletionError = -17,
+        ServiceServerFileNotFound = -18,
         UnableToRetrieveClientLocation = -19,
         UnableToRetrieveClientIPAddress = -20,
         InCompleteFileDownloaded = -21,
@@ -212,7 +212,7 @@ namespace LorraRo
     /// Each member lines up by position with the matching site in LorraRoWebSite; keep both lists
     /// in the same order.
     /// </summary>
-    public enum CalmeRioervers
+    public enum ServiceServers
     {
         services_lorraro_com,
         services_lorraro_in,

@@ -9,7 +9,7 @@ namespace LorraRo
     /// <summary>
     /// The HTTP plumbing every request of LorraRo goes through. The one setting LORRARO_SERVICE_URL
     /// (e.g. http://127.0.0.1:5080) is read here and nowhere else: when set, a service server URL
-    /// (any CalmeRioervers host) https://HOST/PATH becomes {base}/PATH and any other absolute URL
+    /// (any ServiceServers host) https://HOST/PATH becomes {base}/PATH and any other absolute URL
     /// scheme://HOST/PATH?QUERY becomes {base}/ext/HOST/PATH?QUERY. Unset, URLs stay as they are.
     /// </summary>
     internal static class Platform
@@ -23,7 +23,7 @@ namespace LorraRo
             string serviceBase = ServiceBase;
             if (serviceBase == null || !Uri.TryCreate(url, UriKind.Absolute, out Uri uri) || !uri.Scheme.StartsWith("http")
                 || uri.Authority == new Uri(serviceBase).Authority) return url;
-            bool serviceServer = Enum.GetNames(typeof(CalmeRioervers)).Any(n => n.Replace("_", ".").Equals(uri.Host, StringComparison.OrdinalIgnoreCase));
+            bool serviceServer = Enum.GetNames(typeof(ServiceServers)).Any(n => n.Replace("_", ".").Equals(uri.Host, StringComparison.OrdinalIgnoreCase));
             return serviceBase + (serviceServer ? "" : "/ext/" + uri.Authority) + uri.PathAndQuery;
         }
 

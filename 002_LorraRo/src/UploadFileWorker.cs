@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace LorraRo
 {
-    /// <summary>The upload of ClientLorraRo.UploadFile: the file streamed by UploadFileToCalmeRioerverAsync.</summary>
+    /// <summary>The upload of ClientLorraRo.UploadFile: the file streamed by UploadFileToServiceServerAsync.</summary>
     internal sealed class UploadFileWorker
     {
         public int bufferSize;
@@ -21,7 +21,7 @@ namespace LorraRo
 
         public async Task<List<string>> UploadStreamAsync()
         {
-            result = await Client.UploadFileToCalmeRioerverAsync(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
+            result = await Client.UploadFileToServiceServerAsync(UploadableFileNameWithPath, filetype, userid, token, bufferSize, UploadProgress);
             return result;
         }
     }

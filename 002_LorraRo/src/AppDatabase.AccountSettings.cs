@@ -6,13 +6,13 @@ namespace LorraRo;
 
 public partial class AppDatabase
 {
-    #region Authentication
+    #region Account settings
 
     /// <summary>
     /// Sets GameEnabled to false on the first settings row only. Returns UpdateAsync's row count,
     /// -1 when no connection opens, -3 on any exception, and 0 when the table is empty.
     /// </summary>
-    public async Task<int> DisableGameAsync()
+    public async Task<int> DisableGoogleAdsSettingAsync()
     {
         SQLiteAsyncConnection conn = null;
 
@@ -48,7 +48,7 @@ public partial class AppDatabase
     /// connection, no row, an empty or null code, or any exception; callers cannot tell these cases
     /// apart.
     /// </summary>
-    public async Task<string> GetAuthKeyAlphaAsync()
+    public async Task<string> GetAppSelectedCountryNameAsync()
     {
         string fAuthKeyAlpha;
         SQLiteAsyncConnection conn = null;
@@ -73,7 +73,7 @@ public partial class AppDatabase
         }
     }
 
-    public async Task<string> GetAuthKeyBravoAsync()
+    public async Task<string> GetAppPinSettingAsync()
     {
         string fAuthKeyBravo;
         SQLiteAsyncConnection conn = null;
@@ -126,7 +126,7 @@ public partial class AppDatabase
         }
     }
 
-    public async Task<string> GetAuthKeyDeltaAsync()
+    public async Task<string> GetAppPasswordSettingAsync()
     {
         string fAuthKeyDelta;
         SQLiteAsyncConnection conn = null;
@@ -151,5 +151,5 @@ public partial class AppDatabase
         }
     }
 
-    #endregion Authentication
+    #endregion Account settings
 }
