@@ -47,8 +47,7 @@ namespace MyNoteBook
 
 						if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
 						{
-							Byte[] binaryData = null;
-							binaryData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
+							Byte[] binaryData = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
 							if (binaryData != null)
 							{
 								Stream stream = new MemoryStream(binaryData);
@@ -495,12 +494,12 @@ namespace MyNoteBook
 
 
 
-				var editButton = new LorraRoButton(false, 50);
-				editButton.Margin = 20;
-				editButton.Text = "Close";
-				editButton.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "close.png");
-				editButton.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.CenterAndExpand;
-				editButton.Clicked += async (s, e) => {
+				var closeButton = new LorraRoButton(false, 50);
+				closeButton.Margin = 20;
+				closeButton.Text = "Close";
+				closeButton.ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "close.png");
+				closeButton.HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.CenterAndExpand;
+				closeButton.Clicked += async (s, e) => {
 
 					await Task.Delay(500);
 					AppGlobal.CloseApp();
@@ -510,7 +509,7 @@ namespace MyNoteBook
 				slp1.Orientation = StackOrientation.Horizontal;
 				slp1.HorizontalOptions = LayoutOptions.CenterAndExpand;
 				slp1.Children.Add(login);
-				slp1.Children.Add(editButton);
+				slp1.Children.Add(closeButton);
 
 	
 				mainLayout.Children.Add(slp1);

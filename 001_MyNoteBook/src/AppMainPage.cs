@@ -160,7 +160,7 @@ namespace MyNoteBook
                        "No", "cancel.png", "", "",
                        true, async (choice) =>
                        {
-                           if (choice == 0)
+                           if (choice == (int)PopupResponseType.Yes)
                            {
                                await MainThread.InvokeOnMainThreadAsync(async () =>
                                {
@@ -235,7 +235,7 @@ namespace MyNoteBook
                         "Cancel", "cancel.png", "", "",
                         true, async (choice) =>
                         {
-                            if (choice == 0)
+                            if (choice == (int)PopupResponseType.Yes)
                             {
                                 // An empty title keeps the popup open and returns focus to the
                                 // entry so the user can type one.
@@ -286,7 +286,7 @@ namespace MyNoteBook
                                     titleEntry.Focus();
                                 }
                             }
-                            else if (choice == 1)
+                            else if (choice == (int)PopupResponseType.No)
                             {
                                 titlePrompt.TextColor = Colors.Red;
                                 titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -810,7 +810,7 @@ namespace MyNoteBook
             int pagenumber = 1;
             foreach (NoteBookPageViewData data in this.notebookItems)
             {
-                if (data.REMTYPE == 0)
+                if (data.REMTYPE == (int)ReminderType.None)
                 {
                     data.PageNO = pagenumber;
                     await MyGlobal.MyDatabase.SetNoteBookPageNo(data.Id, data.PageNO);
@@ -872,7 +872,7 @@ namespace MyNoteBook
                          };
 
 
-                         if (p.REMTYPE == 0)
+                         if (p.REMTYPE == (int)ReminderType.None)
                          {
                              // Display numbers count pages only, starting at 1, and ignore the
                              // stored PageNO; reminders never take a number.
@@ -881,7 +881,7 @@ namespace MyNoteBook
                          }
 
 
-                         if (p.REMTYPE != 0)
+                         if (p.REMTYPE != (int)ReminderType.None)
                          {
                              // Hours between the reminder's target and now plus three days;
                              // negative means the target falls within the next three days or
@@ -905,7 +905,7 @@ namespace MyNoteBook
 
                                      while (newindex >= 0)
                                      {
-                                         if (this.notebookItems[newindex].REMTYPE != 0 && !this.notebookItems[newindex].isfutureReminder)
+                                         if (this.notebookItems[newindex].REMTYPE != (int)ReminderType.None && !this.notebookItems[newindex].isfutureReminder)
                                          {
                                              if ((this.notebookItems[newindex].TARGETDT - pg.TARGETDT).TotalSeconds < 0)
                                              {
@@ -941,7 +941,7 @@ namespace MyNoteBook
 
                                      while (newindex >= 0)
                                      {
-                                         if (this.notebookItems[newindex].REMTYPE != 0 && !this.notebookItems[newindex].isfutureReminder)
+                                         if (this.notebookItems[newindex].REMTYPE != (int)ReminderType.None && !this.notebookItems[newindex].isfutureReminder)
                                          {
                                              if ((this.notebookItems[newindex].TARGETDT - pg.TARGETDT).TotalSeconds < 0)
                                              {
@@ -971,7 +971,7 @@ namespace MyNoteBook
 
                                      while (newindex >= 0)
                                      {
-                                         if (this.notebookItems[newindex].REMTYPE != 0 && !this.notebookItems[newindex].isfutureReminder)
+                                         if (this.notebookItems[newindex].REMTYPE != (int)ReminderType.None && !this.notebookItems[newindex].isfutureReminder)
                                          {
                                              if ((this.notebookItems[newindex].TARGETDT - pg.TARGETDT).TotalSeconds < 0)
                                              {
@@ -1037,7 +1037,7 @@ namespace MyNoteBook
 
                              while (newindex >= 0)
                              {
-                                 if (this.notebookItems[newindex].REMTYPE == 0 || !this.notebookItems[newindex].isfutureReminder)
+                                 if (this.notebookItems[newindex].REMTYPE == (int)ReminderType.None || !this.notebookItems[newindex].isfutureReminder)
                                  {
                                      break;
                                  }
@@ -1201,7 +1201,7 @@ namespace MyNoteBook
                 {
                     if (index >= 0 && index < this.notebookItems.Count())
                     {
-                        if (this.notebookItems[index].REMTYPE > 0)
+                        if (this.notebookItems[index].REMTYPE > (int)ReminderType.None)
                         {
                             return;
                         }
@@ -1280,7 +1280,7 @@ namespace MyNoteBook
                 for (int f = 0; f < this.notebookItems.Count(); f++)
                 {
                     // Only pages can be moved; a reminder with a matching id is not picked up.
-                    if (this.notebookItems[f].REMTYPE == 0 && this.notebookItems[f].Id == pageid)
+                    if (this.notebookItems[f].REMTYPE == (int)ReminderType.None && this.notebookItems[f].Id == pageid)
                     {
                         found = true;
 
@@ -1339,7 +1339,7 @@ namespace MyNoteBook
                             // just above it, or 1 when the row above is a reminder.
                             if (this.notebookItems[index].emptydragitem && index - 1 >= 0)
                             {
-                                if (this.notebookItems[index - 1].REMTYPE == 0)
+                                if (this.notebookItems[index - 1].REMTYPE == (int)ReminderType.None)
                                 {
                                     newpagenumber = this.notebookItems[index - 1].PageNO;
                                 }

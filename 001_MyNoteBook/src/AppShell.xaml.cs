@@ -823,7 +823,7 @@ namespace MyNoteBook
                         FontSize = 18
                     }, LorraRoTheme.Gray, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
                     {
-                        if (res == 1)
+                        if (res == (int)PopupResponseType.No)
                         {
                             MainThread.InvokeOnMainThreadAsync(() =>
                             {
@@ -845,7 +845,7 @@ namespace MyNoteBook
                         FontSize = 18
                     }, LorraRoTheme.Gray, "Continue Verification", "", "Skip", "", "", "", true, (res) =>
                     {
-                        if (res == 1)
+                        if (res == (int)PopupResponseType.No)
                         {
                             MainThread.InvokeOnMainThreadAsync(() =>
                             {
@@ -1653,7 +1653,7 @@ namespace MyNoteBook
                 AppGlobal.DisplayAlert("Synchronisation", sl, LorraRo.LorraRoTheme.Orange,
                     "Ok", "ok.png", "Cancel", "cancel.png", "", "", true, async (res) =>
                     {
-                        if (res == 0)
+                        if (res == (int)PopupResponseType.Yes)
                         {
                             await MyGlobal.MyDatabase.SetAutoSyncOption(cb.IsChecked);
                         }

@@ -66,11 +66,11 @@ internal class DATABASE
                         npage.ModifiedTime = ((page.ModifiedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.ModifiedOn;
                         // Old rows store the deleted flag as an integer. Only the value 1 counts
                         // as deleted, and every other value becomes not deleted.
-                        npage.IsDeleted = ((page.IsDeleted == 1) ? true : false);
+                        npage.IsDeleted = page.IsDeleted == 1;
                         npage.PageTitle = page.Title;                       
                         // Plain pages migrate with REMTYPE 0. The title queries below use that
                         // value to tell normal pages from reminder pages.
-                        npage.REMTYPE = 0; // no alert
+                        npage.REMTYPE = (int)Models.ReminderType.None; // no alert
                         npage.PageContents = page.Body;
                         //-------------------------------                       
                         try
@@ -89,7 +89,7 @@ internal class DATABASE
                     // Reminders become ordinary NoteBookPage rows. They are told apart from pages
                     // only by REMTYPE, TARGETDT and FINALDT.
                     List<Models.REMINDERS> reminderlist = await oldbd.GetAllReminders();
-                    foreach (Models.REMINDERS page in reminderlist)
+                    foreach (Models.REMINDERS reminder in reminderlist)
                     {
                         // user do not need reminderid - use pageid which will help advanced - app code remains same 
                         // only change pageid with reminderid, same features image etc, no code changes required in other code
@@ -97,17 +97,17 @@ internal class DATABASE
                         // Each reminder's Id is reused as the page Id. An old reminder Id equal to
                         // an old page Id would make this insert throw, which counts one error and
                         // leaves that row in the old database, which is then kept.
-                        npage.Id = page.Id;
+                        npage.Id = reminder.Id;
                         npage.PageNO = pageno++;
-                        npage.CreatedTime = ((page.CreatedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.CreatedOn;
-                        npage.ModifiedTime = ((page.ModifiedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.ModifiedOn;
-                        npage.IsDeleted = ((page.IsDeleted == 1) ? true : false);
-                        npage.PageTitle = page.Title;                       
-                        npage.REMTYPE = page.remtype; 
-                        npage.PageContents = page.Contents;
+                        npage.CreatedTime = ((reminder.CreatedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : reminder.CreatedOn;
+                        npage.ModifiedTime = ((reminder.ModifiedOn - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : reminder.ModifiedOn;
+                        npage.IsDeleted = reminder.IsDeleted == 1;
+                        npage.PageTitle = reminder.Title;                       
+                        npage.REMTYPE = reminder.remtype; 
+                        npage.PageContents = reminder.Contents;
                         //-------------------------------                        
-                        npage.FINALDT = ((page.FinishTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.FinishTime;
-                        npage.TARGETDT = ((page.TargetTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : page.TargetTime;
+                        npage.FINALDT = ((reminder.FinishTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : reminder.FinishTime;
+                        npage.TARGETDT = ((reminder.TargetTime - new DateTime(2016, 1, 1)).TotalHours < 0) ? DateTime.Now.ToUniversalTime() : reminder.TargetTime;
                         //-------------------------------                       
                         try
                         {
@@ -249,8 +249,7 @@ internal class DATABASE
         // flags. Unlike the async version, it does not create the folders first.
         try
         {
-            SQLiteConnection mycon = null;
-            mycon = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
+            SQLiteConnection mycon = new SQLiteConnection(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3"), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
             if (mycon == null)
             {
                 return null;
@@ -426,8 +425,7 @@ internal class DATABASE
             }
 
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT TARGETDT FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT TARGETDT FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -468,8 +466,7 @@ internal class DATABASE
             }
 
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT FINALDT FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT FINALDT FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -554,8 +551,7 @@ internal class DATABASE
             }
 
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where IsDeleted is null or IsDeleted = 0 order by CreatedTime desc limit 1 ");
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where IsDeleted is null or IsDeleted = 0 order by CreatedTime desc limit 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -595,8 +591,7 @@ internal class DATABASE
             }
 
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where (IsDeleted is null or IsDeleted = 0) and REMTYPE = 0 order by PageNO limit 1 ");
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where (IsDeleted is null or IsDeleted = 0) and REMTYPE = 0 order by PageNO limit 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -636,8 +631,7 @@ internal class DATABASE
             }
 
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where (IsDeleted is null or IsDeleted = 0) and REMTYPE = 0 order by PageNO desc limit 1 ");
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT PageTitle FROM NoteBookPage where (IsDeleted is null or IsDeleted = 0) and REMTYPE = 0 order by PageNO desc limit 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -678,8 +672,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -730,8 +723,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -782,8 +774,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -833,8 +824,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -885,8 +875,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", pageid);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -996,7 +985,7 @@ internal class DATABASE
             }
             else
             {
-                pageno = (Int32?)pageno + 1;
+                pageno = pageno + 1;
             }
 
             Models.NoteBookPage page = new Models.NoteBookPage();
@@ -1006,7 +995,7 @@ internal class DATABASE
             page.ModifiedTime = DateTime.Now.ToUniversalTime();
             page.IsDeleted = false;
             page.PageTitle = Title;
-            page.REMTYPE = 0;
+            page.REMTYPE = (int)Models.ReminderType.None;
             page.PageTheme = 0;
             page.BACKIMAGE = "";
             // New pages get both reminder dates set to now and REMTYPE 0, so they start as plain
@@ -1091,8 +1080,7 @@ internal class DATABASE
             }
 
             // if same page id exists, update local page
-            List<Models.NoteBookPage> mylist = null;
-            mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", page.Id);
+            List<Models.NoteBookPage> mylist = await mycon.QueryAsync<Models.NoteBookPage>("SELECT * FROM NoteBookPage where Id = ? ", page.Id);
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1119,7 +1107,7 @@ internal class DATABASE
                                 }
                                 else
                                 {
-                                    pageno = (Int32?)pageno + 1;
+                                    pageno = pageno + 1;
                                 }
                                 page.PageNO = (Int32)pageno;
                                 // Moving the page refreshes ModifiedTime, so the new number is
@@ -1156,7 +1144,7 @@ internal class DATABASE
                     }
                     else
                     {
-                        pageno = (Int32?)pageno + 1;
+                        pageno = pageno + 1;
                     }
                     page.PageNO = (Int32)pageno;
                     page.ModifiedTime = DateTime.Now.ToUniversalTime();                   
@@ -1198,8 +1186,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1237,8 +1224,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
             // sqlite-net returns an empty list rather than null, so the Count check is the branch
             // that normally creates the first settings row.
             if (mylist != null)
@@ -1309,8 +1295,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1348,8 +1333,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1414,8 +1398,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1453,8 +1436,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1519,8 +1501,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1558,8 +1539,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1626,8 +1606,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1 ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)
@@ -1665,8 +1644,7 @@ internal class DATABASE
                 return false;
             }
 
-            List<Models.LocalSettings> mylist = null;
-            mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
+            List<Models.LocalSettings> mylist = await mycon.QueryAsync<Models.LocalSettings>("SELECT * FROM LocalSettings where Id = 1  ");
             if (mylist != null)
             {
                 if (mylist.Count >= 1)

@@ -26,10 +26,10 @@ namespace MyNoteBook
                 {
                     g.Add(new Label
                     {
-                        Text = data.REMTYPE == 0 ? data.PageNO.ToString() : data.targetdateformat,
-                        FontSize = data.REMTYPE == 0 ? 20 : 14,
+                        Text = data.REMTYPE == (int)Models.ReminderType.None ? data.PageNO.ToString() : data.targetdateformat,
+                        FontSize = data.REMTYPE == (int)Models.ReminderType.None ? 20 : 14,
                         FontAttributes = FontAttributes.Bold,
-                        TextColor = data.REMTYPE == 0 ? Colors.Blue : data.isfutureReminder ? Colors.Green : Colors.Red,
+                        TextColor = data.REMTYPE == (int)Models.ReminderType.None ? Colors.Blue : data.isfutureReminder ? Colors.Green : Colors.Red,
                         HorizontalTextAlignment = TextAlignment.Center,
                         VerticalOptions = LayoutOptions.Center
                     }, 0, 0);
@@ -38,7 +38,7 @@ namespace MyNoteBook
                     tap.Tapped += async (s, e) => await MyGlobal.MyAppMainPage.OpenPage(data.Id);
                     g.GestureRecognizers.Add(tap);
                 }
-                if (data.REMTYPE == 0)
+                if (data.REMTYPE == (int)Models.ReminderType.None)
                 {
                     AppMainPage list = MyGlobal.MyAppMainPage;
                     if (!data.emptydragitem)

@@ -51,8 +51,7 @@ namespace MyNoteBook
                         
                         if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName)))
                         {
-                            byte[] imageAsBytes = null;
-                            imageAsBytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
+                            byte[] imageAsBytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.CompanyLogoFileName));
 
                             if (imageAsBytes != null)
                             {
@@ -147,7 +146,7 @@ namespace MyNoteBook
                             // Only result 1 leaves the page. Any other result just closes the
                             // dialog and keeps the user here. Leaving this way does not set
                             // IsLorraRoAccountLogged, unlike a successful verification.
-                            if (b == 1)
+                            if (b == (int)PopupResponseType.No)
                             {
                                 // Replacing MainPage drops this page and everything under it, so
                                 // Back cannot return here.
@@ -213,7 +212,7 @@ namespace MyNoteBook
                         FontSize = 18
                     }, LorraRoTheme.Red, "Continue Verification", "", "Skip", "", "", "", true, (b) =>
                     {
-                        if (b == 1)
+                        if (b == (int)PopupResponseType.No)
                         {
                             Application.Current.MainPage = new AppShell();
                         }

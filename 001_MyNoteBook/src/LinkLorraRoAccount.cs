@@ -233,7 +233,7 @@ namespace MyNoteBook
                         FontSize = 18
                     }, LorraRoTheme.Blue, "Link Account", "", "Skip", "", "", "", true, (b) =>
                     {
-                        if (b == 1)
+                        if (b == (int)PopupResponseType.No)
                         {
                             Application.Current.MainPage = new AppShell();
                         }

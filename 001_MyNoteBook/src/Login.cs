@@ -36,9 +36,9 @@ namespace MyNoteBook
                 Text = "◄ Fingerprint Login ►",
                 clicked = async () =>
                 {
-                    var f = await db.GetFingerPrintAvailabilityStatus();
+                    var fingerprintEnabled = await db.GetFingerPrintAvailabilityStatus();
 
-                    if (!f)
+                    if (!fingerprintEnabled)
                     {
                         AppGlobal.DisplayAlert("Not Enabled", "Biometric authentication option is not enabled. To use this feature, please check in your app settings and enable the same.",
                                "Close", "close.png", AppPathType.Icons, LorraRoTheme.Blue);
@@ -293,8 +293,7 @@ namespace MyNoteBook
                                     }
                                     if ((File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                                     {
-                                        byte[] binaryimage = null;
-                                        binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
+                                        byte[] binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
 
                                         if (binaryimage != null)
                                         {
@@ -466,8 +465,8 @@ namespace MyNoteBook
                          LorraRoTheme.Blue, "Ok", "ok.png",
                          "Link Now", "shortlogo.png", "", "", true, async (results) =>
                          {
-                             if (results == 0) { loginoptions.Position = 2; }
-                             else if (results == 1)
+                             if (results == (int)PopupResponseType.Yes) { loginoptions.Position = 2; }
+                             else if (results == (int)PopupResponseType.No)
                              {
                                 Application.Current.MainPage = new AccountLinkforRecovery();
                              }
@@ -512,8 +511,7 @@ namespace MyNoteBook
                       }
                       if ((File.Exists(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName))))
                       {
-                          byte[] binaryimage = null;
-                          binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
+                          byte[] binaryimage = File.ReadAllBytes(GetAppInternalDataPath(AppPathType.System, CompanyLogoFileName));
 
                           if (binaryimage != null)
                           {
@@ -578,7 +576,7 @@ namespace MyNoteBook
                     };
 
 
-                    var productname = new Label
+                    var optionLabel = new Label
                     {
                         Text = ((LoginOptions)item).Text,
                         FontSize=20,
@@ -595,8 +593,8 @@ namespace MyNoteBook
                         HorizontalOptions=LayoutOptions.CenterAndExpand,
                         Aspect=Aspect.AspectFit,
                     };
-                    var tainted= new TapGestureRecognizer();
-                    tainted.Tapped += (s, e) => {
+                    var tap= new TapGestureRecognizer();
+                    tap.Tapped += (s, e) => {
                         MainThread.InvokeOnMainThreadAsync(async () =>
                         {
                             await picture.ScaleTo(0.9, 250);
@@ -604,9 +602,9 @@ namespace MyNoteBook
                             await picture.ScaleTo(1, 250);
                         });
                     };
-                    picture.GestureRecognizers.Add(tainted);
+                    picture.GestureRecognizers.Add(tap);
                    
-                    g.Add(productname, 0, 0);
+                    g.Add(optionLabel, 0, 0);
                     g.Add(picture, 0, 1);
                   
 

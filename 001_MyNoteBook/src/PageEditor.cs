@@ -194,7 +194,7 @@ namespace MyNoteBook
                         {
                             // Button 0 is Change and button 1 is Cancel, in the order they are
                             // passed to DisplayAlert.
-                            if (choice == 0)
+                            if (choice == (int)PopupResponseType.Yes)
                             {
                                 // An empty title is refused and the popup stays open with focus on
                                 // the entry, so the user can correct it.
@@ -237,7 +237,7 @@ namespace MyNoteBook
                                     titleEntry.Focus();
                                 }
                             }
-                            else if (choice == 1)
+                            else if (choice == (int)PopupResponseType.No)
                             {
                                 titlePrompt.TextColor = Colors.Red;
                                 titlePrompt.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -313,13 +313,13 @@ namespace MyNoteBook
                     // All other types use target, time and final date.
                     reminderTypePicker.SelectedIndexChanged += async (sender, args) =>
                     {
-                        if (reminderTypePicker.SelectedIndex == 0)
+                        if (reminderTypePicker.SelectedIndex == (int)ReminderType.None)
                         {
                             targetdate.IsEnabled = false;
                             finaldate.IsEnabled = false;
                             targettime.IsEnabled = false;
                         }
-                        else if (reminderTypePicker.SelectedIndex == 1)
+                        else if (reminderTypePicker.SelectedIndex == (int)ReminderType.OneTime)
                         {
                             finaldate.IsEnabled = false;
                             targetdate.IsEnabled = true;
@@ -336,7 +336,7 @@ namespace MyNoteBook
                     // Setting SelectedIndex raises SelectedIndexChanged, which applies the
                     // enabling rules above.
                     reminderTypePicker.SelectedIndex = mypage.REMTYPE;
-                    if (reminderTypePicker.SelectedIndex > 0)
+                    if (reminderTypePicker.SelectedIndex > (int)ReminderType.None)
                     {
                         isAlarmAlreadyPresent = true;
                     }
@@ -372,7 +372,7 @@ namespace MyNoteBook
                         LorraRoTheme.Black, "Save", "alarm.png", "Cancel", "close.png", "", "", true,
                         async (choice) =>
                         {
-                            if (choice == 0)
+                            if (choice == (int)PopupResponseType.Yes)
                             {
                                 // The final moment uses the target's time of day, because there is
                                 // no separate final time picker.
@@ -380,7 +380,7 @@ namespace MyNoteBook
                                 DateTime finalTime = new DateTime(finaldate.Date.Value.Year, finaldate.Date.Value.Month, finaldate.Date.Value.Day, targettime.Time.Value.Hours, targettime.Time.Value.Minutes, targettime.Time.Value.Seconds);
                                 // A target time already in the past is refused and the popup stays
                                 // open; None (its dates disabled) clears even an overdue reminder.
-                                if (reminderTypePicker.SelectedIndex > 0 && (targetTime - DateTime.Now).TotalSeconds < 0)
+                                if (reminderTypePicker.SelectedIndex > (int)ReminderType.None && (targetTime - DateTime.Now).TotalSeconds < 0)
                                 {
                                     AppGlobal.DisplayAlert("Task Alert", "InValid target date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                     return;
@@ -396,7 +396,7 @@ namespace MyNoteBook
                                 {
                                     // The final date is checked against now only when it is not
                                     // earlier than the target, and not for None.
-                                    if (reminderTypePicker.SelectedIndex > 0 && (finalTime - DateTime.Now).TotalSeconds < 0)
+                                    if (reminderTypePicker.SelectedIndex > (int)ReminderType.None && (finalTime - DateTime.Now).TotalSeconds < 0)
                                     {
                                         AppGlobal.DisplayAlert("Task Alert", "InValid final date mentioned.", "Ok", "", AppPathType.Icons, LorraRoTheme.Red);
                                         return;
@@ -436,7 +436,7 @@ namespace MyNoteBook
                                     // A notification is scheduled only for a type other than None
                                     // and only while task alerts are enabled. Choosing None just
                                     // cancels the existing notification.
-                                    if (reminderTypePicker.SelectedIndex > 0 && await MyGlobal.MyDatabase.IsTaskAlertEnabled())
+                                    if (reminderTypePicker.SelectedIndex > (int)ReminderType.None && await MyGlobal.MyDatabase.IsTaskAlertEnabled())
                                     {
                                         // NotifyTime works out to targetTime: now plus the seconds
                                         // left until targetTime.
@@ -483,7 +483,7 @@ namespace MyNoteBook
                     {
                         NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
                         // REMTYPE 0 marks a plain page with no task.
-                        if (mypage.REMTYPE == 0)
+                        if (mypage.REMTYPE == (int)ReminderType.None)
                         {
                             AppGlobal.DisplayAlert("Normal Page", "You have not assigned task in this page.", "Ok", "", AppPathType.Icons, LorraRoTheme.Black);
                             return;
@@ -497,7 +497,7 @@ namespace MyNoteBook
                         {
                             case ReminderType.OneTime:
                                 // A one-time task ends by storing type 0 with its dates unchanged.
-                                await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                 task = ReminderType.None;
                                 AppGlobal.DisplayAlert("OneTime Task", "Your one time task is marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                 break;
@@ -508,7 +508,7 @@ namespace MyNoteBook
                                 mypage.TARGETDT = mypage.TARGETDT.AddDays(1);
                                 if (mypage.TARGETDT > mypage.FINALDT)
                                 {
-                                    await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                    await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                     task = ReminderType.None;
                                     AppGlobal.DisplayAlert("Daily Task", "Your daily task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                 }
@@ -540,7 +540,7 @@ namespace MyNoteBook
                                         // syncs, cancels the notification and returns early, so
                                         // the common scheduling steps after the switch are
                                         // skipped.
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("Fortnightly Task", "Your fortnightly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -570,7 +570,7 @@ namespace MyNoteBook
                                 // notification is scheduled for the date the user confirms.
                                 AppGlobal.DisplayAlert("Fortnightly Task", sl, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         // The picked day is combined with the original time of
                                         // day, so the reminder hour stays the same.
@@ -594,7 +594,7 @@ namespace MyNoteBook
                                     }
                                     else
                                     {
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("Monthly Task", "Your monthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -620,7 +620,7 @@ namespace MyNoteBook
                                 };
                                 AppGlobal.DisplayAlert("Monthly Task", sl1, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         DateTime newdate = new DateTime(targetdate1.Date.Value.Year, targetdate1.Date.Value.Month, targetdate1.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -642,7 +642,7 @@ namespace MyNoteBook
                                     }
                                     else
                                     {
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("BiMonthly Task", "Your BiMonthly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -668,7 +668,7 @@ namespace MyNoteBook
                                 };
                                 AppGlobal.DisplayAlert("BiMonthly Task", sl2, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         DateTime newdate = new DateTime(targetdate2.Date.Value.Year, targetdate2.Date.Value.Month, targetdate2.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -689,7 +689,7 @@ namespace MyNoteBook
                                     }
                                     else
                                     {
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("Half-Yearly Task", "Your Half-Yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -715,7 +715,7 @@ namespace MyNoteBook
                                 };
                                 AppGlobal.DisplayAlert("Half-Yearly Task", sl3, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         DateTime newdate = new DateTime(targetdate3.Date.Value.Year, targetdate3.Date.Value.Month, targetdate3.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -738,7 +738,7 @@ namespace MyNoteBook
                                     }
                                     else
                                     {
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("Weekly Task", "Your Weekly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -764,7 +764,7 @@ namespace MyNoteBook
                                 };
                                 AppGlobal.DisplayAlert("Weekly Task", sl4, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         DateTime newdate = new DateTime(targetdate4.Date.Value.Year, targetdate4.Date.Value.Month, targetdate4.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -787,7 +787,7 @@ namespace MyNoteBook
                                     }
                                     else
                                     {
-                                        await MyGlobal.MyDatabase.SetReminder(_pageid, 0, mypage.TARGETDT, mypage.FINALDT);
+                                        await MyGlobal.MyDatabase.SetReminder(_pageid, (int)ReminderType.None, mypage.TARGETDT, mypage.FINALDT);
                                         task = ReminderType.None;
                                         AppGlobal.DisplayAlert("Yearly Task", "Your yearly task is finally marked as completed.", "OK", "ok.png", AppPathType.Icons, LorraRoTheme.Black);
                                         if (MyGlobal.IsLorraRoAccountLogged && await MyGlobal.MyDatabase.IsAutoSyncEnabled())
@@ -813,7 +813,7 @@ namespace MyNoteBook
                                 };
                                 AppGlobal.DisplayAlert("Yearly Task", sl5, LorraRoTheme.Black, "Ok", "ok.png", "", "", "", "", false, async (choice) =>
                                 {
-                                    if (choice == 0)
+                                    if (choice == (int)PopupResponseType.Yes)
                                     {
                                         DateTime newdate = new DateTime(targetdate5.Date.Value.Year, targetdate5.Date.Value.Month, targetdate5.Date.Value.Day,
                                             mypage.TARGETDT.ToLocalTime().Hour, mypage.TARGETDT.ToLocalTime().Minute, mypage.TARGETDT.ToLocalTime().Second);
@@ -853,7 +853,7 @@ namespace MyNoteBook
                         LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                         // task is None after a one-time or final completion, so those paths end
                         // with no notification.
-                        if (task > 0)
+                        if (task > ReminderType.None)
                         {
                             // A next date already in the past gets no notification.
                             if ((mypage.TARGETDT.ToLocalTime() - DateTime.Now).TotalSeconds > 0)
@@ -898,13 +898,13 @@ namespace MyNoteBook
                         FontSize = 18
                     }, LorraRoTheme.Black, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (choice) =>
                     {
-                        if (choice == 0)
+                        if (choice == (int)PopupResponseType.Yes)
                         {
                             NoteBookPage? mypage = await MyGlobal.MyDatabase.GetNoteBookPage(_pageid);
                             if (await MyGlobal.MyDatabase.DeleteNoteBookPage(_pageid))
                             {
                                 // A deleted reminder notifies no more.
-                                if (mypage?.REMTYPE > 0)
+                                if (mypage?.REMTYPE > (int)ReminderType.None)
                                 {
                                     LocalNotificationCenter.Current.Cancel(mypage.PageNO);
                                 }

@@ -175,7 +175,7 @@ namespace MyNoteBook
 
                     AppGlobal.DisplayAlert("Export Page", new Label() { Text = "Do you want this page to be exported into your Documents folder?", Padding = 10, FontSize = 18 }, LorraRoTheme.Blue, "Yes", "ok.png", "No", "cancel.png", "", "", true, async (casevalue) =>
                     {
-                        if (casevalue == 0)
+                        if (casevalue == (int)PopupResponseType.Yes)
                         {
                             try
                             {

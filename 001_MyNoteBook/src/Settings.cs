@@ -29,8 +29,7 @@ public class Settings : LorraRoPage
 				}
 				if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName)))
 				{
-					byte[] image = null;
-					image = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
+					byte[] image = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
 					if (image != null)
 					{
 						// The FromStream factory makes a new MemoryStream over the bytes on each
@@ -59,11 +58,11 @@ public class Settings : LorraRoPage
 		LorraRoEntry password2 = null;
 		LorraRoButton save = null;
         StackLayout buttons = new StackLayout() {Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.CenterAndExpand }; 
-		LorraRoButton height, weight;
+		LorraRoButton setPinButton, setPasswordButton;
 		// Switches the shared entry fields into PIN mode: numeric keyboard, cleared text and at
 		// most 6 characters.
-		height = new LorraRoButton(false, 50) { Text = "Set Pin", ImageSource = AppGlobal.GetAppIconPath("key2.png")};
-		height.Clicked += (s, e) =>
+		setPinButton = new LorraRoButton(false, 50) { Text = "Set Pin", ImageSource = AppGlobal.GetAppIconPath("key2.png")};
+		setPinButton.Clicked += (s, e) =>
 		{
 
 			buttons.IsVisible = false;
@@ -89,10 +88,10 @@ public class Settings : LorraRoPage
 
 		};
 
-		weight = new LorraRoButton(false, 50) { Text = "Set Password", ImageSource = AppGlobal.GetAppIconPath("key2.png") };
+		setPasswordButton = new LorraRoButton(false, 50) { Text = "Set Password", ImageSource = AppGlobal.GetAppIconPath("key2.png") };
 		// Password mode hides the description and allows 6 to 20 characters. The keyboard type and
 		// the entered text are left as they were.
-		weight.Clicked += (s, e) =>
+		setPasswordButton.Clicked += (s, e) =>
 		{
 			desc.IsVisible = false;
 			buttons.IsVisible = false;
@@ -352,11 +351,11 @@ public class Settings : LorraRoPage
 		stack.Children.Add(new Label() { HeightRequest = 500 });
 		// The mode buttons are added to their row after the row is already in the page. The whole
 		// row is hidden as soon as either mode is picked.
-		buttons.Children.Add(height);
-		buttons.Children.Add(weight);
+		buttons.Children.Add(setPinButton);
+		buttons.Children.Add(setPasswordButton);
 
-        var wv = new ScrollView() { Content = stack };
-        SetPageContent(wv);
+        var scrollView = new ScrollView() { Content = stack };
+        SetPageContent(scrollView);
 
 
 	}

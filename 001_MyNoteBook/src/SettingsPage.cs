@@ -433,9 +433,9 @@ public class SettingsPage : LorraRoPage
                 {
                     // Shown when no PIN or password is stored. Choosing "Yes" (index 0) switches
                     // the main page to the Settings page.
-                    AppGlobal.DisplayAlert("Set Pin / PassWord", new Label { Text = "You must set Pin / PassWord to enable biometric authentication option. Do you want to set your PIN / PassWord now ?", FontSize = 18, Padding = 10 }, LorraRoTheme.Blue, "Yes", "ok.png", "No", "cancel.png","","",true,(e)=> { 
+                    AppGlobal.DisplayAlert("Set Pin / PassWord", new Label { Text = "You must set Pin / PassWord to enable biometric authentication option. Do you want to set your PIN / PassWord now ?", FontSize = 18, Padding = 10 }, LorraRoTheme.Blue, "Yes", "ok.png", "No", "cancel.png","","",true,(choice)=> { 
                     
-                        if(e==0)
+                        if(choice == (int)PopupResponseType.Yes)
                         {
                             Application.Current.MainPage = new Settings();
                         }
@@ -574,11 +574,11 @@ public class SettingsPage : LorraRoPage
         // secret is stored, the delete is never performed.
         delBtn.Clicked += (s, e) =>
         {
-            AppGlobal.DisplayAlert("Delete All Pages", new Label { Text = "Are you sure to delete all the pages.", FontSize = 18, Margin = 5 }, LorraRoTheme.Orange, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (e) =>
+            AppGlobal.DisplayAlert("Delete All Pages", new Label { Text = "Are you sure to delete all the pages.", FontSize = 18, Margin = 5 }, LorraRoTheme.Orange, "Delete", "delete.png", "Cancel", "cancel.png", "", "", false, async (choice) =>
             {
                 // Only the first button (index 0, "Delete") continues. "Cancel" or dismissing the
                 // alert does nothing.
-                if (e != 0)
+                if (choice != (int)PopupResponseType.Yes)
                     return;
 
                 var pin = await new AppDatabase().GetAppPIN();
@@ -695,10 +695,10 @@ public class SettingsPage : LorraRoPage
                 }
             }
         };
-        var btnclose = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.StartAndExpand };
-        btnclose.Children.Add(closebutton);
-        btnclose.Children.Add(new Label { FontSize = 18, Text = "Show MyNoteBook Close Button", VerticalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.StartAndExpand });
-        content.Children.Add(btnclose);
+        var closeButtonRow = new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.StartAndExpand };
+        closeButtonRow.Children.Add(closebutton);
+        closeButtonRow.Children.Add(new Label { FontSize = 18, Text = "Show MyNoteBook Close Button", VerticalOptions = LayoutOptions.CenterAndExpand, VerticalTextAlignment = TextAlignment.Center, HorizontalOptions = LayoutOptions.StartAndExpand });
+        content.Children.Add(closeButtonRow);
 
 
 
@@ -780,12 +780,12 @@ public class SettingsPage : LorraRoPage
             // prompted on every visit until one exists.
             if (string.IsNullOrEmpty(await db.GetSecurityQuestion1()))
             {
-                AppGlobal.DisplayAlert("Security Questions", new Label { Text = "You have not set your security questions yet. This is an additional layer of security to prevent unauthorised access to your app. Additionally, these questions will be used to verify your identity to recover and set up a new app pin/password.\n\nDo you want to set the same now?.", FontSize = 18, Padding = 5 }, LorraRoTheme.Blue, "Yes", "ok.png", "Cancel", "cancel.png", "", "", true, async (e) =>
+                AppGlobal.DisplayAlert("Security Questions", new Label { Text = "You have not set your security questions yet. This is an additional layer of security to prevent unauthorised access to your app. Additionally, these questions will be used to verify your identity to recover and set up a new app pin/password.\n\nDo you want to set the same now?.", FontSize = 18, Padding = 5 }, LorraRoTheme.Blue, "Yes", "ok.png", "Cancel", "cancel.png", "", "", true, async (choice) =>
                 {
 
                     // Index 0 is "Yes". Cancel or dismissing the alert leaves the user on this
                     // page.
-                    if (e == 0)
+                    if (choice == (int)PopupResponseType.Yes)
                     {
                         // Lets the alert close before the main page is replaced.
                         await Task.Delay(500);
