@@ -42,8 +42,7 @@ public class AboutAppPage : LorraRoPage
                 // which case the image stays empty.
                 if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName)))
                 {
-                    byte[] foto = null;
-                    foto = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
+                    byte[] foto = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
                     if (foto != null)
                     {
                         Stream stream2 = new MemoryStream(foto);

@@ -43,25 +43,25 @@ namespace LorraRo
 
             tv_device = new TableView { VerticalOptions = LayoutOptions.FillAndExpand };
             /* Device Info */
-            TableSection DeviceInfo = new TableSection("Device Information")
+            TableSection deviceSection = new TableSection("Device Information")
             {
                 TextColor = Colors.DarkBlue
             };
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Device Name",
                 Detail = Microsoft.Maui.Devices.DeviceInfo.Name,
                 TextColor = Colors.Black,
                 DetailColor = Colors.Gray,
             });
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Model Name",
                 Detail = Microsoft.Maui.Devices.DeviceInfo.Model,
                 TextColor = Colors.Black,
                 DetailColor = Colors.Gray
             });
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Manufacturer",
                 Detail = Microsoft.Maui.Devices.DeviceInfo.Manufacturer,
@@ -69,14 +69,14 @@ namespace LorraRo
                 DetailColor = Colors.Gray
             });
 
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "OS Platform",
                 Detail = AppGlobal.GetUserOS.ToString(),
                 TextColor = Colors.Black,
                 DetailColor = Colors.Gray
             });
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "OS Version",
                 Detail = Microsoft.Maui.Devices.DeviceInfo.Current.Version.ToString(),
@@ -85,7 +85,7 @@ namespace LorraRo
             });
             // Every orientation other than Portrait, including an unknown one, is shown as
             // Landscape.
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Screen Orientation",
                 Detail = AppGlobal.ScreenDisplayOrientation != DisplayOrientation.Portrait ? "Landscape" : "Portrait",
@@ -93,7 +93,7 @@ namespace LorraRo
                 DetailColor = Colors.Gray
             });
 
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Screen Resolution",
                 Detail = AppGlobal.ScreenDisplayWidth.ToString() + "x" + AppGlobal.ScreenDisplayHeight.ToString() + " px",
@@ -102,14 +102,14 @@ namespace LorraRo
             });
             // ScreenDisplayDensity is treated as a scale factor relative to 160 dpi, so a density
             // of 2.75 is shown as 440 dpi.
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Screen Density",
                 Detail = (AppGlobal.ScreenDisplayDensity * 160).ToString() + " dpi",
                 TextColor = Colors.Black,
                 DetailColor = Colors.Gray
             });
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Internet Connectivity",
                 Detail = AppGlobal.IsInternetAvailable ? "Connected" : "Not Connected",
@@ -118,7 +118,7 @@ namespace LorraRo
             });
             // WiFi takes precedence. Without WiFi, any available internet is reported as Mobile,
             // so other connection types also appear as Mobile.
-            DeviceInfo.Add(new TextCell
+            deviceSection.Add(new TextCell
             {
                 Text = "Network Type ",
                 Detail = AppGlobal.IsWiFiConnected ? "WiFi" : AppGlobal.IsInternetAvailable ? "Mobile" : "No Network",
@@ -126,7 +126,7 @@ namespace LorraRo
                 DetailColor = Colors.Gray
             });
            
-            tv_device.Root.Insert(0, DeviceInfo);
+            tv_device.Root.Insert(0, deviceSection);
 
             SL.Children.Add(appVersionDetails);
             SL.Children.Add(tv_device);

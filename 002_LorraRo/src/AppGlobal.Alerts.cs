@@ -16,7 +16,7 @@ namespace LorraRo
     public static partial class AppGlobal
     {
 
-        private sealed partial class ImageProcessor
+        private sealed partial class NoticeHandler
         {
             /// <summary>
             /// Shares the message as a file, a link or plain text, depending on the message data
@@ -104,7 +104,7 @@ namespace LorraRo
             }
         }
 
-        private sealed partial class ImageProcessor
+        private sealed partial class NoticeHandler
         {
             /// <summary>The notice being handled: the server's reply to the message request.</summary>
             internal sealed class Notice
@@ -155,7 +155,7 @@ namespace LorraRo
         /// <summary>
         /// The state of a message alert: its one button closes it.
         /// </summary>
-        private sealed class AsyncStubs
+        private sealed class MessageAlertHandlers
         {
             internal LorraRoPopUp alert;
             internal LorraRoButton FocusButton;
@@ -172,7 +172,7 @@ namespace LorraRo
         /// <summary>
         /// The background check: the background-changed flag and the exchange with the server.
         /// </summary>
-        private sealed class AsyncStateMachineHost
+        private sealed class BackgroundCheckHost
         {
             internal bool isbackgroundchanged
             {
@@ -201,7 +201,7 @@ namespace LorraRo
         {
             // The flag is reset before the check runs on a thread pool worker through Task.Run,
             // which keeps the sync work off the UI thread.
-            AsyncStateMachineHost host = new AsyncStateMachineHost();
+            BackgroundCheckHost host = new BackgroundCheckHost();
             host.isbackgroundchanged = false;
             return await Task.Run<int>(host.SynchronizeAsync);
         }
@@ -388,7 +388,7 @@ namespace LorraRo
             }
             try
             {
-                AsyncStubs handlers = new AsyncStubs();
+                MessageAlertHandlers handlers = new MessageAlertHandlers();
                 StackLayout layout = new StackLayout();
                 layout.Padding = new Thickness(5d);
                 layout.Orientation = StackOrientation.Vertical;

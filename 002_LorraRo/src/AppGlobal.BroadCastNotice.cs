@@ -742,8 +742,7 @@ public static partial class AppGlobal
                                                             // caught separately.
                                                             await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
-                                                            int val = 0;
-                                                            val = type1;
+                                                            int val = type1;
                                                             try
                                                             {
                                                                 // Every branch of this conditional resolves to
@@ -751,14 +750,14 @@ public static partial class AppGlobal
                                                                 // store action.
                                                                 bool log = await StoreReview.Default.OpenStoreListingAsync(data[7], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
                                                             }
-                                                            catch (Exception ee)
+                                                            catch (Exception)
                                                             {
 
                                                             }
 
                                                             await AppGlobal.WriteServerComState();
                                                         }
-                                                        catch (Exception ev)
+                                                        catch (Exception)
                                                         {
 
                                                         }
@@ -771,13 +770,12 @@ public static partial class AppGlobal
                                                     //write request for market state
                                                     await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
-                                                    int val = 0;
-                                                    val = type1;
+                                                    int val = type1;
                                                     try
                                                     {
                                                         bool log = await StoreReview.Default.OpenStoreListingAsync(data[7], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
                                                     }
-                                                    catch (Exception eeweeeww)
+                                                    catch (Exception)
                                                     {
 
                                                     }
@@ -836,7 +834,7 @@ public static partial class AppGlobal
 
                                                                 await AppGlobal.WriteServerComState();
                                                             }
-                                                            catch (Exception ev)
+                                                            catch (Exception)
                                                             {
 
                                                             }
@@ -918,14 +916,14 @@ public static partial class AppGlobal
                                                                 return;
                                                             });
                                                         }
-                                                        catch (Exception ee)
+                                                        catch (Exception)
                                                         {
 
                                                         }
                                                     }
 
                                                 }
-                                                catch (Exception ewew)
+                                                catch (Exception)
                                                 {
 
                                                 }
@@ -951,11 +949,10 @@ public static partial class AppGlobal
                                                 await AppGlobal.WriteServerComState(WriteWebComState.request_update_app);
                                                 try
                                                 {
-                                                    int val2 = 0;
-                                                    val2 = type1;
+                                                    int val2 = type1;
                                                     await StoreReview.Default.OpenStoreListingAsync(data[7], StoreListingAction.Browse);
                                                 }
-                                                catch (Exception eeww)
+                                                catch (Exception)
                                                 {
 
                                                 }
@@ -1023,14 +1020,14 @@ public static partial class AppGlobal
                                                 }
                                             }
                                         }
-                                        catch (Exception ecc)
+                                        catch (Exception)
                                         {
 
                                         }
                                     }
                                 });
                             }
-                            catch (Exception ed)
+                            catch (Exception)
                             {
 
                             }
@@ -1213,20 +1210,19 @@ public static partial class AppGlobal
                                                             }
 
                                                             await AppGlobal.WriteServerComState(WriteWebComState.request_market);
-                                                            int val = 0;
-                                                            val = type2;
+                                                            int val = type2;
                                                             try
                                                             {
                                                                 bool log = await StoreReview.Default.OpenStoreListingAsync(data[9], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
                                                             }
-                                                            catch (Exception eeadasd)
+                                                            catch (Exception)
                                                             {
 
                                                             }
 
                                                             await AppGlobal.WriteServerComState();
                                                         }
-                                                        catch (Exception ev)
+                                                        catch (Exception)
                                                         {
 
                                                         }
@@ -1247,13 +1243,12 @@ public static partial class AppGlobal
 
                                                     await AppGlobal.WriteServerComState(WriteWebComState.request_market);
 
-                                                    int val = 0;
-                                                    val = type2;
+                                                    int val = type2;
                                                     try
                                                     {
                                                         bool log = await StoreReview.Default.OpenStoreListingAsync(data[9], val == (int)LorraRo_BroadCastMessageCommandType.Sale ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Buy ? StoreListingAction.Browse : val == (int)LorraRo_BroadCastMessageCommandType.Page ? StoreListingAction.Browse : StoreListingAction.Browse);
                                                     }
-                                                    catch (Exception eewewewewwdfddd)
+                                                    catch (Exception)
                                                     {
 
                                                     }
@@ -1307,7 +1302,7 @@ public static partial class AppGlobal
 
                                                                 await AppGlobal.WriteServerComState();
                                                             }
-                                                            catch (Exception ev)
+                                                            catch (Exception)
                                                             {
 
                                                             }
@@ -1385,14 +1380,14 @@ public static partial class AppGlobal
                                                                 return;
                                                             });
                                                         }
-                                                        catch (Exception eewewew)
+                                                        catch (Exception)
                                                         {
 
                                                         }
                                                     }
 
                                                 }
-                                                catch (Exception aaewewafsgrefsddd)
+                                                catch (Exception)
                                                 {
 
                                                 }
@@ -1417,7 +1412,7 @@ public static partial class AppGlobal
                                                 {
                                                     await StoreReview.Default.OpenStoreListingAsync(data[9], StoreListingAction.Browse);
                                                 }
-                                                catch (Exception aaaaassasa)
+                                                catch (Exception)
                                                 {
 
                                                 }
@@ -1465,7 +1460,7 @@ public static partial class AppGlobal
                                                 }
                                             }
                                         }
-                                        catch (Exception ecc)
+                                        catch (Exception)
                                         {
 
                                         }
@@ -1473,7 +1468,7 @@ public static partial class AppGlobal
 
                                 });
                             }
-                            catch (Exception ed)
+                            catch (Exception)
                             {
 
                             }
@@ -1533,7 +1528,7 @@ public static partial class AppGlobal
                                  });
                                 return;
                             }
-                            catch (Exception ed)
+                            catch (Exception)
                             {
 
                             }
@@ -1547,7 +1542,7 @@ public static partial class AppGlobal
                         // or lookup errors raised while building it.
                         return;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
 
                     }

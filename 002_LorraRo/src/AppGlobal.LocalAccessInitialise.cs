@@ -229,8 +229,8 @@ public static partial class AppGlobal
                                     // before it becomes the image source.
                                     using (var stream = new MemoryStream(Convert.FromBase64String(filecontent)))
                                     {
-                                        var encrypted = stream.Decrypt(GetPassword);
-                                        img.Source = ImageSource.FromStream(() => new MemoryStream(encrypted));
+                                        var decrypted = stream.Decrypt(GetPassword);
+                                        img.Source = ImageSource.FromStream(() => new MemoryStream(decrypted));
                                         // Stamping the access time with now makes the date check
                                         // above skip the download until the server date moves past
                                         // it.
@@ -294,13 +294,13 @@ public static partial class AppGlobal
                                 {
                                     using (var stream = new MemoryStream(Convert.FromBase64String(filecontent)))
                                     {
-                                        var encrypted = stream.Decrypt(GetPassword);
+                                        var decrypted = stream.Decrypt(GetPassword);
 
                                         // The image and cache file are touched only when
                                         // decryption returns data.
-                                        if (encrypted != null)
+                                        if (decrypted != null)
                                         {
-                                            img.Source = ImageSource.FromStream(() => new MemoryStream(encrypted));
+                                            img.Source = ImageSource.FromStream(() => new MemoryStream(decrypted));
                                             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(FileSystem.AppDataDirectory, messagefilepath)));
                                             stream.Position = 0;
                                             using (var filestream = File.Open(Path.Combine(FileSystem.AppDataDirectory, messagefilepath), FileMode.Create))

@@ -32,7 +32,7 @@ namespace LorraRo;
 }
 
         	                          // Shares (sends) this app: its store listing, else the company web site.
-        	                          private static async Task ConfirmHandler()
+        	                          private static async Task ShareAppAction()
                                  {
         	                        await Share.RequestAsync(new ShareTextRequest
         	                        {
@@ -188,13 +188,13 @@ namespace LorraRo;
         				                                // The subject repeats the displayed text with a "Re:
         				                                // " prefix, and the body is left empty for the user
         				                                // to fill in.
-        				                                string substring = "Re: " + AppGlobal.message.Text;
+        				                                string subject = "Re: " + AppGlobal.message.Text;
         				                                string body = "";
         				                                string[] recipients = new[] { TextEncryption.Decrypt(data[6], AppGlobal.GetPassword) };
 
         				                                var message = new EmailMessage
         				                                {
-        					                                          Subject = substring,
+        					                                          Subject = subject,
         					                                          Body = body,
         					                                          To = new List<string>(recipients)
         				                                };
@@ -310,7 +310,7 @@ namespace LorraRo;
         		                break;
         		                case LorraRo_BroadCastMessageCommandType.Share:
         		                case LorraRo_BroadCastMessageCommandType.Send:
-        		                _ = MainThread.InvokeOnMainThreadAsync(ConfirmHandler);
+        		                _ = MainThread.InvokeOnMainThreadAsync(ShareAppAction);
         		                break;
         		                case LorraRo_BroadCastMessageCommandType.Email:
         		                _ = MainThread.InvokeOnMainThreadAsync(ReportProblemAction);

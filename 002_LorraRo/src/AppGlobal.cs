@@ -503,8 +503,7 @@ namespace LorraRo
         /// <summary>
         /// The checks run in order, and for each platform the first matching idiom wins. WinUI
         /// falls back to plain Windows (20) when no idiom matches. Android or iOS with an unmatched
-        /// idiom, and every other platform, fall through to 24. The 16 and 24 return values are
-        /// plain literals, not enum members.
+        /// idiom, and every other platform, fall through to OtherDevice (24).
         /// </summary>
         public static int GetUserDeviceAccessMedium()
         {
@@ -640,10 +639,10 @@ namespace LorraRo
             if (DeviceInfo.Platform == DevicePlatform.macOS)
             {
                 // Its macOS
-                return 16;
+                return (int)UserAccessingMedium.macOS;
             }
 
-            return 24;
+            return (int)UserAccessingMedium.OtherDevice;
         }
         public static UserAccessingMedium GetUserDeviceType()
         {

@@ -69,7 +69,7 @@ public class BottomTabs : ContentView
         // This is set after g exists, because both the getter and the setter use it. The "more"
         // button above was created with the earlier value and is resized again in showTabs.
         BarHeight = 60;
-        this.SizeChanged += this._bar_ava;
+        this.SizeChanged += this.OnBarSizeChanged;
         // This first call runs before layout, when the widths are not yet real. The Loaded,
         // SizeChanged and MeasureInvalidated handlers lay the tabs out again once sizes are known.
         showTabs();
@@ -205,7 +205,7 @@ public class BottomTabs : ContentView
             tabs.Add(b);
             showTabs();
         }
-        catch (Exception ex) { }
+        catch (Exception) { }
     }
     private void showTabs()
     {
@@ -376,7 +376,7 @@ public class BottomTabs : ContentView
             b.HorizontalOptions= LayoutOptions.EndAndExpand;
             p.Content = b;
             // Closing by tapping outside the menu skips the item handler, so the same cleanup runs
-            // here as well. p is cleared so that _bar_ava does not try to close it again.
+            // here as well. p is cleared so that OnBarSizeChanged does not try to close it again.
             p.Closed += (sender, e) =>
             {
                 isMoreSubmenuShown = false;
@@ -415,7 +415,7 @@ public class BottomTabs : ContentView
             AppGlobal.DisplayAlert("Error!", ex.ToString());
         }
     }
-    private void _bar_ava(object s, EventArgs? e)
+    private void OnBarSizeChanged(object s, EventArgs? e)
     {
         try
         {

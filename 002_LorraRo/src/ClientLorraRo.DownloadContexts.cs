@@ -43,7 +43,7 @@ namespace LorraRo
                 long bytesTransferred = 0;
                 byte[] buffer = new byte[bufferSize];
                 bool appendMode = true;
-                long bytesWritten = 0;
+                long totalLength = 0;
                 string url = Client.ServerServiceURL + "server/GetServerFileStreamAsync?filename=" + serverFileName;
                 try
                 {
@@ -65,7 +65,7 @@ namespace LorraRo
 
                             if (response.Content.Headers.TryGetValues("content-length", out values))
                             {
-                                bytesWritten = Convert.ToInt64(values.First()); //imposta il size del file da scaricare
+                                totalLength = Convert.ToInt64(values.First()); //imposta il size del file da scaricare
                             }
 
                             var lastindexserver = clientDestinationPath.LastIndexOf("\\");
@@ -74,8 +74,8 @@ namespace LorraRo
                                 lastindexserver = clientDestinationPath.LastIndexOf("/");
                             }
 
-                            var lastindexclient_punto = clientDestinationPath.LastIndexOf(".");
-                            if (lastindexclient_punto == -1)
+                            var lastDotIndex = clientDestinationPath.LastIndexOf(".");
+                            if (lastDotIndex == -1)
                             {
                                 //crea la cartella se non esiste
                                 if (!Directory.Exists(clientDestinationPath))
@@ -84,7 +84,7 @@ namespace LorraRo
                                 }
                                 clientDestinationPath = Path.Combine(clientDestinationPath, clientfilename);
                             }
-                            else if (lastindexclient_punto < lastindexserver)
+                            else if (lastDotIndex < lastindexserver)
                             {
                                 //crea la cartella se non esiste
                                 if (!Directory.Exists(clientDestinationPath))
@@ -142,7 +142,7 @@ namespace LorraRo
                                                 await destinationStream.WriteAsync(buffer, 0, bytesRead);
                                                 await destinationStream.FlushAsync();
                                                 bytesTransferred += bytesRead;
-                                                DownloadProgress?.Invoke(bytesTransferred, bytesWritten);
+                                                DownloadProgress?.Invoke(bytesTransferred, totalLength);
                                             }
                                         }
                                         while (appendMode);
@@ -161,7 +161,7 @@ namespace LorraRo
                             {
                                 return (int)eStatus.outfileinterrupted;
                             }
-                            if (bytesWritten != 0 && bytesTransferred != bytesWritten)
+                            if (totalLength != 0 && bytesTransferred != totalLength)
                             {
                                 return (int)eStatus.outfilespaceerror; //incomplete file
                             }
@@ -248,8 +248,8 @@ namespace LorraRo
                                 lastindexserver = clientDestinationPath.LastIndexOf("/");
                             }
 
-                            var lastindexclient_punto = clientDestinationPath.LastIndexOf(".");
-                            if (lastindexclient_punto == -1)
+                            var lastDotIndex = clientDestinationPath.LastIndexOf(".");
+                            if (lastDotIndex == -1)
                             {
                                 //crea la cartella se non esiste
                                 if (!Directory.Exists(clientDestinationPath))
@@ -258,7 +258,7 @@ namespace LorraRo
                                 }
                                 clientDestinationPath = Path.Combine(clientDestinationPath, clientfilename);
                             }
-                            else if (lastindexclient_punto < lastindexserver)
+                            else if (lastDotIndex < lastindexserver)
                             {
                                 //crea la cartella se non esiste
                                 if (!Directory.Exists(clientDestinationPath))

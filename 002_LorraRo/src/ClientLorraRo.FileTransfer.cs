@@ -172,8 +172,8 @@ namespace LorraRo
 
                 using (response)
                 {
-                    var stringwithversioninformation = await response.Content.ReadAsStringAsync();
-                    result = JsonConvert.DeserializeObject<List<string>>(stringwithversioninformation);
+                    var responseText = await response.Content.ReadAsStringAsync();
+                    result = JsonConvert.DeserializeObject<List<string>>(responseText);
                     return result;
                 }
             }

@@ -167,16 +167,16 @@ namespace LorraRo
                         data.Add(disid);
 
 
-                        ClientLorraRo pss = new ClientLorraRo();
+                        ClientLorraRo client = new ClientLorraRo();
                         // The click is reported with disid only.
-                        string rm = await pss.LorraRoAdClicked(data);
+                        string rm = await client.LorraRoAdClicked(data);
                         // On "-11" the server is switched and the click is reported once more. The
                         // result is not used further.
                         if (rm == "-11")
                         {
-                            if (await pss.ChangeToNextAvailableServiceServer())
+                            if (await client.ChangeToNextAvailableServiceServer())
                             {
-                                rm = await pss.LorraRoAdClicked(data);
+                                rm = await client.LorraRoAdClicked(data);
                             }
                         }
 
@@ -320,7 +320,7 @@ namespace LorraRo
 
                         try
                         {
-                            AppDatabase pss = new AppDatabase();
+                            AppDatabase database = new AppDatabase();
 
 
                             List<string> data = new List<string>();
@@ -333,7 +333,7 @@ namespace LorraRo
 
 
 
-                            string userCountryName = await pss.GetUserCountryName();
+                            string userCountryName = await database.GetUserCountryName();
 
 
                             data.Add(userCountryName);
@@ -343,10 +343,10 @@ namespace LorraRo
                             data.Add(producttype);
 
 
-                            string userRegionName = await pss.GetUserRegionName();
+                            string userRegionName = await database.GetUserRegionName();
                             data.Add(userRegionName);
 
-                            string userCityName = await pss.GetUserCityName();
+                            string userCityName = await database.GetUserCityName();
                             data.Add(userCityName);
 
 

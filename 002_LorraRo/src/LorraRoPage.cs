@@ -18,7 +18,7 @@ namespace LorraRo
     public class LorraRoPage : ContentPage
 	{
         Image backimage;
-        Image processing;
+        Image busyIndicator;
         Grid titlebarGrid = null;
         StackLayout titlebuttons = null;
         Grid contentgrid;
@@ -42,14 +42,14 @@ namespace LorraRo
             // ShowProcessing downloads the file and creates the image on first use.
             if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.smallprocessingfile.Replace(".pss", ".gif"))))
             {
-                processing = new Image()
+                busyIndicator = new Image()
                 {
                     Source = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.smallprocessingfile.Replace(".pss", ".gif"))),
                     IsVisible = false,
                     HeightRequest = 30,
                     WidthRequest = 30
                 };
-                titlebuttons.Children.Add(processing);
+                titlebuttons.Children.Add(busyIndicator);
             }
 
             // Default title is the app name
@@ -147,7 +147,7 @@ namespace LorraRo
                 }
                 else tabs.AddTab(TabText, SystemIconFileName, pt);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -232,7 +232,7 @@ namespace LorraRo
             {
                 // The download runs on a worker task so the UI thread is not blocked; the image
                 // itself is built only on the main thread.
-                if (processing == null)
+                if (busyIndicator == null)
                 {
                     if (!File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.smallprocessingfile.Replace(".pss", ".gif"))))
                     {
@@ -246,20 +246,20 @@ namespace LorraRo
                 {
                     try
                     {
-                        if (processing == null)
+                        if (busyIndicator == null)
                         {
-                            processing = new Image()
+                            busyIndicator = new Image()
                             {
                                 Source = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.smallprocessingfile.Replace(".pss", ".gif"))),
                                 VerticalOptions = LayoutOptions.CenterAndExpand,
                                 HeightRequest = 30,
                                 WidthRequest = 30,
                            };
-                            titlebuttons.Children.Add(processing);
+                            titlebuttons.Children.Add(busyIndicator);
                         }
                         await Task.Delay(200);
-                        processing.IsVisible = busy;
-                        processing.IsAnimationPlaying = busy;
+                        busyIndicator.IsVisible = busy;
+                        busyIndicator.IsAnimationPlaying = busy;
 
                     }
                     catch
@@ -270,21 +270,21 @@ namespace LorraRo
                 });
                 await Task.Delay(100);
                 // Turning the animation on, off and on again at 100 ms steps forces the gif to
-                // restart playing. If processing is still null here, the main thread call throws
+                // restart playing. If busyIndicator is still null here, the main thread call throws
                 // and the exception stays inside the unobserved task.
                 MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    processing.IsAnimationPlaying = busy;
+                    busyIndicator.IsAnimationPlaying = busy;
                 }).Wait();
                 await Task.Delay(100);
                 MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    processing.IsAnimationPlaying = false;
+                    busyIndicator.IsAnimationPlaying = false;
                 }).Wait();
                 await Task.Delay(100);
                 MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    processing.IsAnimationPlaying = busy;
+                    busyIndicator.IsAnimationPlaying = busy;
                 }).Wait();
             });
         }
@@ -292,13 +292,13 @@ namespace LorraRo
         {
             busy = false;
             // Nothing to hide if the indicator was never created.
-            if (processing == null) return;
+            if (busyIndicator == null) return;
             try
             {
                 if (MainThread.IsMainThread)
                 {
-                    processing.IsAnimationPlaying = false;
-                    processing.IsVisible = false;
+                    busyIndicator.IsAnimationPlaying = false;
+                    busyIndicator.IsVisible = false;
                     return;
                 }
                 else MainThread.InvokeOnMainThreadAsync(() =>

@@ -272,7 +272,7 @@ public partial class LorraRoPopUp : Popup
             };
             popupbox.GestureRecognizers.Add(pan);
         }
-        catch (Exception ex)
+        catch (Exception)
         {
 
         }
