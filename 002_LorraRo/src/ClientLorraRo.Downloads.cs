@@ -40,7 +40,6 @@ namespace LorraRo
                     httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     httpClient.DefaultRequestHeaders.Add("PASSCODE", LorraRo.TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
                     string json = Newtonsoft.Json.JsonConvert.SerializeObject(_data);
-                    byte[] re = System.Text.Encoding.ASCII.GetBytes(json);
                     var content = new StringContent(json, Encoding.UTF8, "application/json");
                     var uri = Path.Combine(ServerServiceURL, "user/NewRegistration");// Make the request and wait for the response
                     var data = await httpClient.PostAsync(uri, content);
@@ -57,7 +56,6 @@ namespace LorraRo
             }//end try
             catch (WebException ex)
             {
-                WebException reason = (WebException)ex;
                 if ((canignoreSSL == true) && (IsSSLignored == false))
                 {
                     IsSSLignored = true;
@@ -66,7 +64,7 @@ namespace LorraRo
                 else
                 {
                     List<string> errors = new List<string>();
-                    if (reason.ToString().ToUpper().IndexOf("SSL") != -1)
+                    if (ex.ToString().ToUpper().IndexOf("SSL") != -1)
                     {
                         errors.Add("-35");
                     }
@@ -113,7 +111,6 @@ namespace LorraRo
             }//end try
             catch (WebException ex)
             {
-                WebException reason = (WebException)ex;
                 if ((canignoreSSL == true) && (IsSSLignored == false))
                 {
                     IsSSLignored = true;
@@ -121,7 +118,7 @@ namespace LorraRo
                 }
                 else
                 {
-                    if (reason.ToString().ToUpper().IndexOf("SSL") != -1)
+                    if (ex.ToString().ToUpper().IndexOf("SSL") != -1)
                     {
                         return "-35";
                     }
@@ -327,7 +324,6 @@ namespace LorraRo
             } //end try
             catch (WebException ex)
             {
-                System.Net.WebException reason = (WebException)ex;
                 if ((canignoreSSL == true) && (IsSSLignored == false))
                 {
                     IsSSLignored = true;
@@ -373,7 +369,6 @@ namespace LorraRo
             }//end try
             catch (WebException ex)
             {
-                WebException reason = (WebException)ex;
                 if ((canignoreSSL == true) && (IsSSLignored == false))
                 {
                     IsSSLignored = true;

@@ -23,7 +23,6 @@ public partial class ClientLorraRo
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             client.DefaultRequestHeaders.Add("PASSCODE", TextEncryption.Encrypt(GetPASSCODE(), AppGlobal.GetPassword));
             var data = JsonConvert.SerializeObject(_Data);
-            byte[] Data = System.Text.ASCIIEncoding.ASCII.GetBytes(data);
             var response = await client.PostAsync(ServerServiceURL + "news/GetCurrentNewsCategories", new StringContent(data, Encoding.UTF8, "application/json"));
             if (response.IsSuccessStatusCode)
             {

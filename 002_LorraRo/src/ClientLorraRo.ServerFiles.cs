@@ -41,9 +41,8 @@ public partial class ClientLorraRo
                     if (response.StatusCode == HttpStatusCode.OK) result = await response.Content.ReadAsByteArrayAsync(); else result = Array.Empty<byte>();
                 }
             }
-            catch (WebException exception)
+            catch (WebException ex)
             {
-                WebException ex = exception;
                 if (canignoreSSL == true)
                 {
                     if (IsSSLignored == false)
@@ -83,9 +82,8 @@ public partial class ClientLorraRo
                 }
               }
             }
-            catch (WebException exception)
+            catch (WebException ex)
             {
-                    WebException ex = exception;
                     if ((canignoreSSL == true))
                     {
                         if ((IsSSLignored == false))
@@ -134,9 +132,8 @@ public partial class ClientLorraRo
                 }
                 }
             }
-            catch (WebException exception)
+            catch (WebException ex)
             {
-                    WebException ex = exception;
                 if (canignoreSSL == true)
                 {
                     if (IsSSLignored == false)
@@ -181,9 +178,8 @@ public partial class ClientLorraRo
                 }
                 }
             }
-            catch (WebException exception)
+            catch (WebException ex)
             {
-                    WebException ex = exception;
                     if (canignoreSSL == true)
                 {
                     if (IsSSLignored == false)
@@ -224,32 +220,31 @@ public partial class ClientLorraRo
                         string strContent = await response.Content.ReadAsStringAsync();
                         XmlDocument xmlDoc = new XmlDocument();
                         xmlDoc.LoadXml(strContent);
-                        items = (IList<NewsItem>)new List<NewsItem>()
+                        items = new List<NewsItem>()
                                {
                                   new NewsItem() { Number = xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/incidentNumber").Item(0).InnerText, Date = xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/sort_Date").Item(0).InnerText, Location = xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/locationAddress").Item(0).InnerText , Narrative = xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/crimeArea").Item(0).InnerText, Disposition = xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/disposition").Item(0).InnerText + ", Case Status: " + xmlDoc.DocumentElement.SelectNodes("/CrimeLogItem/status").Item(0).InnerText }
                                };
                     }
-                    else items = (IList<NewsItem>) new List<NewsItem>();
+                    else items = new List<NewsItem>();
                 }
             }
 
-            catch (WebException exception)
+            catch (WebException ex)
             {
-                    WebException ex = exception;
                     if ((canignoreSSL == true) )
                     {
                         if ((IsSSLignored == false))
                         {
                             IsSSLignored = true;
                             items = await GetTwilio(data);
-                            if (items != null) return items; else return (IList<NewsItem>) new List<NewsItem>();
+                            if (items != null) return items; else return new List<NewsItem>();
                         }
                     }
-                    items = (IList<NewsItem>) new List<NewsItem>();
+                    items = new List<NewsItem>();
             }
             catch (Exception)
             {
-                items = (IList<NewsItem>) new List<NewsItem>();
+                items = new List<NewsItem>();
             }
 
             return items;
