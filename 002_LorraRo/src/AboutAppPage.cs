@@ -42,10 +42,10 @@ public class AboutAppPage : LorraRoPage
                 // which case the image stays empty.
                 if (File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName)))
                 {
-                    byte[] foto = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
-                    if (foto != null)
+                    byte[] logoBytes = File.ReadAllBytes(AppGlobal.GetAppInternalDataPath(AppPathType.System, AppGlobal.ProductLogoFileName));
+                    if (logoBytes != null)
                     {
-                        Stream stream2 = new MemoryStream(foto);
+                        Stream stream2 = new MemoryStream(logoBytes);
                         // Image sources must be set on the main thread, so the update is
                         // marshalled there from the background task.
                         MainThread.InvokeOnMainThreadAsync(() => { appImage.Source = ImageSource.FromStream(() => stream2); });
@@ -78,14 +78,14 @@ public class AboutAppPage : LorraRoPage
         contentLayout.Children.Add(versionLbl);
         contentLayout.Children.Add(bodyLbl);
 
-        LorraRoButton top10Btn = new(false, 50)
+        LorraRoButton detailedInfoButton = new(false, 50)
         {
             Text = "View Detailed Info",
             HorizontalOptions = LayoutOptions.CenterAndExpand,
             Margin = new Thickness(5)
         };
 
-        top10Btn.Clicked += async (s, e) =>
+        detailedInfoButton.Clicked += async (s, e) =>
         {
             // The half-second delay comes before navigation starts.
             await Task.Delay(500);
@@ -94,7 +94,7 @@ public class AboutAppPage : LorraRoPage
                 await Navigation.PushAsync(new AboutInfoPage(), true);
             });
         };
-        contentLayout.Children.Add(top10Btn);
+        contentLayout.Children.Add(detailedInfoButton);
 
         Label termsLbl = new()
         {

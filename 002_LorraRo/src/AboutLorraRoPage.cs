@@ -65,8 +65,8 @@ namespace LorraRo
 
             // Tapping the logo opens the active website in the external browser, using the same
             // connectivity check as the buttons.
-            TapGestureRecognizer tgr = new TapGestureRecognizer();
-            tgr.Tapped += async (s, e) =>
+            TapGestureRecognizer logoTap = new TapGestureRecognizer();
+            logoTap.Tapped += async (s, e) =>
             {
                 // Every link first checks connectivity, so the user gets an alert instead of the
                 // external browser opening onto a failed page.
@@ -74,11 +74,11 @@ namespace LorraRo
 
                 await Browser.OpenAsync(AppGlobal.GetActiveWebSiteURL, BrowserLaunchMode.External);
             };
-            appImage.GestureRecognizers.Add(tgr);
+            appImage.GestureRecognizers.Add(logoTap);
 
             // The background alpha of 150 out of 255 makes the label about 59% opaque, so anything
             // behind the page shows through faintly.
-            Label AboutBannerLabel = new Label
+            Label descriptionLabel = new Label
             {
                 Margin = 10,
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -88,10 +88,10 @@ namespace LorraRo
             };
             // Each paragraph starts with blank lines so the text stands apart from the label's top
             // edge and from the other paragraphs.
-            AboutBannerLabel.Text = "\nWe are providing very simple, easy, smooth, powerful, and secured software solutions for each and every individual user. We pay great attention to the quality of our products and services. Our Software applications are designed for computers, tablets and mobile phones. ";
-            AboutBannerLabel.Text += "\n\nWe design and develop all the applications with the objective of mobilisation and easy accessibility of the required information from anywhere, at any time or from any device. ";
-            AboutBannerLabel.Text += "\n\nThe LorraRo Team";
-            AboutBannerLabel.Text += "\n\n";
+            descriptionLabel.Text = "\nWe are providing very simple, easy, smooth, powerful, and secured software solutions for each and every individual user. We pay great attention to the quality of our products and services. Our Software applications are designed for computers, tablets and mobile phones. ";
+            descriptionLabel.Text += "\n\nWe design and develop all the applications with the objective of mobilisation and easy accessibility of the required information from anywhere, at any time or from any device. ";
+            descriptionLabel.Text += "\n\nThe LorraRo Team";
+            descriptionLabel.Text += "\n\n";
 
             Frame appImageFrame = new Frame
             {
@@ -238,7 +238,7 @@ namespace LorraRo
 
             // This order sets the on-screen sequence: description, heading, link row, spacer,
             // support button, spacer, terms link, then the advert when enabled.
-            pageStackLayout.Children.Add(AboutBannerLabel);
+            pageStackLayout.Children.Add(descriptionLabel);
             pageStackLayout.Children.Add(new Label() { HorizontalTextAlignment = TextAlignment.Center, Text = "Stay connected with us ....", FontSize = 18 });
             pageStackLayout.Children.Add(linkStackLayout);
             // An empty label with a fixed height is used as a vertical spacer.
@@ -250,8 +250,8 @@ namespace LorraRo
             pageStackLayout.Children.Add(btnSupportEmail);
 
             pageStackLayout.Children.Add(new Label() { HeightRequest = 10 });
-            Label TermsLink = new Label { Text = "Terms, License & Disclaimer\n\n", HorizontalTextAlignment = TextAlignment.Center };
-            TermsLink.FontSize = Device.GetNamedSize(NamedSize.Large, TermsLink);
+            Label termsLabel = new Label { Text = "Terms, License & Disclaimer\n\n", HorizontalTextAlignment = TextAlignment.Center };
+            termsLabel.FontSize = Device.GetNamedSize(NamedSize.Large, termsLabel);
 
             TapGestureRecognizer termsTapGesture = new TapGestureRecognizer();
             termsTapGesture.Tapped += async (s, e) =>
@@ -261,8 +261,8 @@ namespace LorraRo
                 // The terms page address is formed by adding "/Privacy" to the active website URL.
                 await Browser.OpenAsync(AppGlobal.GetActiveWebSiteURL + "/Privacy", BrowserLaunchMode.External);
             };
-            TermsLink.GestureRecognizers.Add(termsTapGesture);
-            pageStackLayout.Children.Add(TermsLink);
+            termsLabel.GestureRecognizers.Add(termsTapGesture);
+            pageStackLayout.Children.Add(termsLabel);
 
             // The advert control is placed on the page and asked for content only when adverts are
             // enabled. Otherwise the page ends at the terms link.

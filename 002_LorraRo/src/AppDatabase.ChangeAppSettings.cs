@@ -7,208 +7,208 @@ namespace LorraRo
         public async Task<int> ChangeAppSettingsUserEmail(string emailaddress)
         {
 
-            SQLiteAsyncConnection ThatDataBase = null;
-            int TheReturn = -0;
+            SQLiteAsyncConnection db = null;
+            int result = 0;
             try
             {
 
-                ThatDataBase = await OpenDataBaseAsync();
-                if (ThatDataBase != null)
+                db = await OpenDataBaseAsync();
+                if (db != null)
                 {
-                    var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
+                    var TAppSettings = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
                         TAppSettings[0].UserName = emailaddress;
-                        TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
+                        result = await db.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else
                     {
-                        TheReturn = 0;
+                        result = 0;
                     }
 
                 }
                 else
                 {
-                    TheReturn = -1;
+                    result = -1;
                 }
 
 
             }
             catch (Exception ex)
             {
-                TheReturn = -3;
+                result = -3;
             }
             finally
             {
-                if (ThatDataBase != null)
-                    await ThatDataBase.CloseAsync();
+                if (db != null)
+                    await db.CloseAsync();
             }
-            return TheReturn;
+            return result;
         }
         public async Task<int> ChangeAppSettingsUserID(string UserID)
         {
 
-            SQLiteAsyncConnection ThatDataBase = null;
-            int TheReturn = -0;
+            SQLiteAsyncConnection db = null;
+            int result = 0;
             try
             {
 
-                ThatDataBase = await OpenDataBaseAsync();
-                if (ThatDataBase != null)
+                db = await OpenDataBaseAsync();
+                if (db != null)
                 {
-                    var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
+                    var TAppSettings = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
                         TAppSettings[0].UserIdentifier = UserID;
-                        TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
+                        result = await db.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else
                     {
-                        TheReturn = 0;
+                        result = 0;
                     }
 
                 }
                 else
                 {
-                    TheReturn = -1;
+                    result = -1;
                 }
 
 
             }
             catch (Exception ex)
             {
-                TheReturn = -3;
+                result = -3;
             }
             finally
             {
-                if (ThatDataBase != null)
-                    await ThatDataBase.CloseAsync();
+                if (db != null)
+                    await db.CloseAsync();
             }
-            return TheReturn;
+            return result;
         }
         public async Task<int> ChangeAppSettingsLorraRoLoginPassword(string LorraRoLoginPassword)
         {
 
-            SQLiteAsyncConnection ThatDataBase = null;
-            int TheReturn = -0;
+            SQLiteAsyncConnection db = null;
+            int result = 0;
             try
             {
 
-                ThatDataBase = await OpenDataBaseAsync();
-                if (ThatDataBase != null)
+                db = await OpenDataBaseAsync();
+                if (db != null)
                 {
-                    var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
+                    var TAppSettings = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
                         TAppSettings[0].SessionSecret = LorraRoLoginPassword;
-                        TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
+                        result = await db.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else
                     {
-                        TheReturn = 0;
+                        result = 0;
                     }
 
                 }
                 else
                 {
-                    TheReturn = -1;
+                    result = -1;
                 }
 
 
             }
             catch (Exception ex)
             {
-                TheReturn = -3;
+                result = -3;
             }
             finally
             {
-                if (ThatDataBase != null)
-                    await ThatDataBase.CloseAsync();
+                if (db != null)
+                    await db.CloseAsync();
             }
-            return TheReturn;
+            return result;
         }
         public async Task<int> ChangeAppSettingsAppPIN(string AppPIN)
         {
 
-            SQLiteAsyncConnection ThatDataBase = null;
-            int TheReturn = -0;
+            SQLiteAsyncConnection db = null;
+            int result = 0;
             try
             {
 
-                ThatDataBase = await OpenDataBaseAsync();
-                if (ThatDataBase != null)
+                db = await OpenDataBaseAsync();
+                if (db != null)
                 {
-                    var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
+                    var TAppSettings = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
                         TAppSettings[0].AccountName = AppPIN;
                         TAppSettings[0].APMO = DateTime.Now.ToUniversalTime();
-                        TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
+                        result = await db.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else
                     {
-                        TheReturn = 0;
+                        result = 0;
                     }
 
                 }
                 else
                 {
-                    TheReturn = -1;
+                    result = -1;
                 }
 
 
             }
             catch (Exception ex)
             {
-                TheReturn = -3;
+                result = -3;
             }
             finally
             {
-                if (ThatDataBase != null)
-                    await ThatDataBase.CloseAsync();
+                if (db != null)
+                    await db.CloseAsync();
             }
-            return TheReturn;
+            return result;
         }
         public async Task<int> ChangeAppSettingsAppPassword(string AppPassword)
         {
 
-            SQLiteAsyncConnection ThatDataBase = null;
-            int TheReturn = -0;
+            SQLiteAsyncConnection db = null;
+            int result = 0;
             try
             {
 
-                ThatDataBase = await OpenDataBaseAsync();
-                if (ThatDataBase != null)
+                db = await OpenDataBaseAsync();
+                if (db != null)
                 {
-                    var TAppSettings = await ThatDataBase.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
+                    var TAppSettings = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
                     if (TAppSettings.Count() >= 1)
                     {
                         TAppSettings[0].PhotoDirectory = AppPassword;
-                        TheReturn = await ThatDataBase.UpdateAsync(TAppSettings[0], typeof(AppSettings));
+                        result = await db.UpdateAsync(TAppSettings[0], typeof(AppSettings));
                     }
                     else
                     {
-                        TheReturn = -2;
+                        result = -2;
                     }
 
                 }
                 else
                 {
-                    TheReturn = -1;
+                    result = -1;
                 }
 
 
             }
             catch (Exception ex)
             {
-                TheReturn = -3;
+                result = -3;
             }
             finally
             {
-                if (ThatDataBase != null)
-                    await ThatDataBase.CloseAsync();
+                if (db != null)
+                    await db.CloseAsync();
             }
-            return TheReturn;
+            return result;
         }
     }
 }

@@ -45,18 +45,18 @@ public partial class AppDatabase
 
             if (Location == null)
             {
-                return -19;
+                return (int)ExecutionResult.UnableToRetrieveClientLocation;
             }
             // A reply without a country code counts as no location, and nothing is written.
             if (string.IsNullOrEmpty(Location.country))
             {
-                return -19;
+                return (int)ExecutionResult.UnableToRetrieveClientLocation;
             }
 
 
             SQLiteAsyncConnection? cnn = null;
 
-            int intRsponse = 0;
+            int result = 0;
 
             try
             {
@@ -81,19 +81,19 @@ public partial class AppDatabase
 
                         if (await cnn.UpdateAsync(info[0], typeof(AppSettings)) == 1)
                         {
-                            intRsponse = 1;
+                            result = 1;
                         }
                     }
                     else
                     {
-                        intRsponse = 0;
+                        result = 0;
                     }
 
                 }
             }
             catch (Exception e)
             {
-                intRsponse = -3;
+                result = -3;
             }
             finally
             {
@@ -104,7 +104,7 @@ public partial class AppDatabase
                 }
             }
 
-            return intRsponse;
+            return result;
         }
         catch
         {
@@ -123,7 +123,7 @@ public partial class AppDatabase
     {
         SQLiteAsyncConnection? cnn = null;
         // Stays -1 only when OpenDataBaseAsync gives no connection.
-        int intRsponse = -1;
+        int result = -1;
 
         try
         {
@@ -146,17 +146,17 @@ public partial class AppDatabase
                     }
 
                     // UpdateAsync returns the number of rows changed, so 1 means success.
-                    intRsponse = await cnn.UpdateAsync(info[0], typeof(AppSettings));
+                    result = await cnn.UpdateAsync(info[0], typeof(AppSettings));
                 }
                 else
                 {
-                    intRsponse = 0;
+                    result = 0;
                 }
             }
         }
         catch
         {
-            intRsponse = -3;
+            result = -3;
         }
         finally
         {
@@ -166,12 +166,12 @@ public partial class AppDatabase
             }
         }
 
-        return intRsponse;
+        return result;
     }
     public async Task<int> UserSetUpCompleted(bool UserSetUpCompleted)
     {
         SQLiteAsyncConnection? cnn = null;
-        int intRsponse = 0;
+        int result = 0;
 
         try
         {
@@ -186,17 +186,17 @@ public partial class AppDatabase
 
                     info[0].UserSettingsChanged = UserSetUpCompleted;
 
-                    intRsponse = await cnn.UpdateAsync(info[0], typeof(AppSettings));
+                    result = await cnn.UpdateAsync(info[0], typeof(AppSettings));
                 }
                 else
                 {
-                    intRsponse = 0;
+                    result = 0;
                 }
             }
         }
         catch
         {
-            intRsponse = -3;
+            result = -3;
         }
         finally
         {
@@ -206,12 +206,12 @@ public partial class AppDatabase
             }
         }
 
-        return intRsponse;
+        return result;
     }
     public async Task<int> SetIsFingerPrintEnabled(bool IsFingerPrintEnabled)
     {
         SQLiteAsyncConnection? cnn = null;
-        int intRsponse = -1;
+        int result = -1;
 
 
         try
@@ -226,17 +226,17 @@ public partial class AppDatabase
                 {
                     info[0].IsFeatureEnabled = IsFingerPrintEnabled;
 
-                    intRsponse = await cnn.UpdateAsync(info[0], typeof(AppSettings));
+                    result = await cnn.UpdateAsync(info[0], typeof(AppSettings));
                 }
                 else
                 {
-                    intRsponse = 0;
+                    result = 0;
                 }
             }
         }
         catch
         {
-            intRsponse = -3;
+            result = -3;
         }
         finally
         {
@@ -246,6 +246,6 @@ public partial class AppDatabase
             }
         }
 
-        return intRsponse;
+        return result;
     }
 }

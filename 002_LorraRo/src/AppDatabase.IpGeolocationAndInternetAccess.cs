@@ -33,8 +33,8 @@ namespace LorraRo
                     userlocation = JsonConvert.DeserializeObject<UserLocation_IpGeoLocation>(json_result);
                 }
 
-                if (userlocation == null) { return -19; };
-                if (String.IsNullOrEmpty(userlocation.name)) { return -19; };
+                if (userlocation == null) { return (int)ExecutionResult.UnableToRetrieveClientLocation; }
+                if (String.IsNullOrEmpty(userlocation.name)) { return (int)ExecutionResult.UnableToRetrieveClientLocation; }
 
                 SQLiteAsyncConnection dbconn = null;
                 try
@@ -94,8 +94,8 @@ namespace LorraRo
                     userlocation = JsonConvert.DeserializeObject<UserLocation_IpLocate>(json_result);
                 }
 
-                if (userlocation == null) { return -19; };
-                if (String.IsNullOrEmpty(userlocation.country)) { return -19; };
+                if (userlocation == null) { return (int)ExecutionResult.UnableToRetrieveClientLocation; }
+                if (String.IsNullOrEmpty(userlocation.country)) { return (int)ExecutionResult.UnableToRetrieveClientLocation; }
 
                 SQLiteAsyncConnection dbconn = null;
                 try

@@ -37,7 +37,7 @@ namespace LorraRo
             }
 			catch 
 			{
-                return (int)-3;
+                return -3;
             }
 			finally 
 			{
@@ -76,7 +76,7 @@ namespace LorraRo
             }
             catch
             {
-                return (int)-3;
+                return -3;
             }
             finally
             {
@@ -111,7 +111,7 @@ namespace LorraRo
             }
             catch
             {
-                return (int)-3;
+                return -3;
             }
             finally
             {
@@ -150,7 +150,7 @@ namespace LorraRo
             }
             catch (Exception)
             {
-                return (int)-3;
+                return -3;
             }
             finally
             {

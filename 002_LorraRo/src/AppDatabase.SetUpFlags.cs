@@ -22,21 +22,21 @@ namespace LorraRo
             try
             {
                 db = await OpenDataBaseAsync();
-                if (db == null) return new DateTime(2001, 01, 01);
+                if (db == null) return LorraRoApp.ApplicationDeafaultMinDate;
 
                 // Only the first row of the settings table is read. Any other rows are ignored.
                 var tables = await db.QueryAsync<AppSettings>("SELECT * FROM APPSETTINGS");
-                if (tables.Count() == 0) return new DateTime(2001, 01, 01);
+                if (tables.Count() == 0) return LorraRoApp.ApplicationDeafaultMinDate;
                 // A null stored date maps to the same fallback as a missing row, so callers cannot
                 // tell the two cases apart.
-                if (tables[0].GrantFromDate == null) return new DateTime(2001, 01, 01);
+                if (tables[0].GrantFromDate == null) return LorraRoApp.ApplicationDeafaultMinDate;
 
                 return tables[0].GrantFromDate;
 
             }
             catch (Exception ex)
             {
-                return new DateTime(2001, 01, 01);
+                return LorraRoApp.ApplicationDeafaultMinDate;
             }
             finally
             {

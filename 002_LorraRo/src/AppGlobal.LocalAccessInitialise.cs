@@ -324,8 +324,8 @@ public static partial class AppGlobal
                     // with 220.
                     UpdateAccessTableRow("CLIENT_UPDATE_ALERT_" + AppInfo.VersionString, messagebodytouse, messagetitletouse, "219", current_log_id);
                 }
-                TapGestureRecognizer tapGestureRecognizerl = new TapGestureRecognizer();
-                tapGestureRecognizerl.Tapped += async (s, e) =>
+                TapGestureRecognizer imageTap = new TapGestureRecognizer();
+                imageTap.Tapped += async (s, e) =>
                 {
                     if (current_log_id > -1)
                     {
@@ -333,7 +333,7 @@ public static partial class AppGlobal
                         UpdateAccessTableRow("CLIENT_UPDATE_ALERT_" + AppInfo.VersionString, messagebodytouse + "_Later", messagetitletouse + "_Later", "220", current_log_id);
                     }
                 };
-                img.GestureRecognizers.Add(tapGestureRecognizerl);
+                img.GestureRecognizers.Add(imageTap);
                 img.IsAnimationPlaying = true;
 
                 LorraRoButton later = new LorraRoButton();
@@ -352,15 +352,15 @@ public static partial class AppGlobal
                                        DeviceDisplay.Current.MainDisplayInfo.Density) / 2) - 12;
                 later.HeightRequest = 60;
                 later.FontSize = 10;
-                var gl = new TapGestureRecognizer();
-                gl.Tapped += async (s, e) =>
+                var laterTap = new TapGestureRecognizer();
+                laterTap.Tapped += async (s, e) =>
                 {
                     if (current_log_id > -1)
                     {
                         UpdateAccessTableRow("CLIENT_UPDATE_MORE_ALERT_" + AppInfo.VersionString, "Later3", "UPDATE MENU", "220", current_log_id);
                     }
                 };
-                later.GestureRecognizers.Add(gl);
+                later.GestureRecognizers.Add(laterTap);
 
                 LorraRoButton now = new LorraRoButton();
                 now.BorderColor = Colors.Orange;
@@ -374,8 +374,8 @@ public static partial class AppGlobal
                                      DeviceDisplay.Current.MainDisplayInfo.Density) / 2) - 12;
                 now.HeightRequest = 60;
                 now.FontSize = 10;
-                var gn = new TapGestureRecognizer();
-                gn.Tapped += async (s, e) =>
+                var nowTap = new TapGestureRecognizer();
+                nowTap.Tapped += async (s, e) =>
                 {
                     // The store page opens only after the StorageWrite permission is granted
                     // (Android 13 and later have none to grant, so there it is taken as granted);
@@ -393,7 +393,7 @@ public static partial class AppGlobal
                         UpdateAccessTableRow("CLIENT_UPDATE_MORE_ALERT_" + AppInfo.VersionString, "Now3", "NOW", "220", current_log_id);
                     }
                 };
-                now.GestureRecognizers.Add(gn);
+                now.GestureRecognizers.Add(nowTap);
 
                 var sl = new StackLayout();
                 sl.Children.Add(img);

@@ -206,7 +206,7 @@ namespace LorraRo;
         		                // This case awaits directly rather than dispatching. A permission
         		                // dialog or the copy therefore finishes before the popup closes.
         		                case LorraRo_BroadCastMessageCommandType.Save:
-        		                string _filename = "";
+        		                string picturesFolder = "";
         		                if (DeviceInfo.Platform == DevicePlatform.Android)
         		                {
         			                        // SAVE Picture
@@ -223,23 +223,23 @@ namespace LorraRo;
         			                        }
         		                }
         		                // The Pictures folder is read through the Android API, on Android
-        		                // only; elsewhere _filename stays empty and nothing is saved.
+        		                // only; elsewhere picturesFolder stays empty and nothing is saved.
 #if ANDROID
-        		                _filename = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
+        		                picturesFolder = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
 #endif
 
-        		                if (!string.IsNullOrEmpty(_filename) && serverfiledetails != null)
+        		                if (!string.IsNullOrEmpty(picturesFolder) && serverfiledetails != null)
         		                {
         			                        // serverfiledetails[0] is the file name from the
         			                        // server. It is combined under Pictures and then
         			                        // checked so it cannot resolve outside that folder.
-        			                        string _target = Path.Combine(_filename, serverfiledetails[0]);
+        			                        string targetPath = Path.Combine(picturesFolder, serverfiledetails[0]);
         			                        // A picture of that name already there (saved before)
         			                        // is kept; File.Copy would throw on it and end the method
         			                        // before the response is reported.
-        			                        if (IsInsideFolder(_filename, _target) && !System.IO.File.Exists(_target))
+        			                        if (IsInsideFolder(picturesFolder, targetPath) && !System.IO.File.Exists(targetPath))
         			                        {
-        				                                System.IO.File.Copy(messagefilepath, _target);
+        				                                System.IO.File.Copy(messagefilepath, targetPath);
         			                        }
         		                }
         		                break;
@@ -319,7 +319,7 @@ namespace LorraRo;
         		                _ = MainThread.InvokeOnMainThreadAsync(OpenHelpAction);
         		                break;
         		                case LorraRo_BroadCastMessageCommandType.Save:
-        		                string _filename = "";
+        		                string picturesFolder = "";
         		                if (DeviceInfo.Platform == DevicePlatform.Android)
         		                {
         			                        // SAVE Picture
@@ -336,15 +336,15 @@ namespace LorraRo;
         			                        }
         		                }
 #if ANDROID
-        		                _filename = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
+        		                picturesFolder = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryPictures).AbsolutePath;
 #endif
 
-        		                if (!string.IsNullOrEmpty(_filename) && serverfiledetails != null)
+        		                if (!string.IsNullOrEmpty(picturesFolder) && serverfiledetails != null)
         		                {
-        			                        string _target = Path.Combine(_filename, serverfiledetails[0]);
-        			                        if (IsInsideFolder(_filename, _target) && !System.IO.File.Exists(_target))
+        			                        string targetPath = Path.Combine(picturesFolder, serverfiledetails[0]);
+        			                        if (IsInsideFolder(picturesFolder, targetPath) && !System.IO.File.Exists(targetPath))
         			                        {
-        				                                System.IO.File.Copy(messagefilepath, _target);
+        				                                System.IO.File.Copy(messagefilepath, targetPath);
         			                        }
         		                }
         		                break;

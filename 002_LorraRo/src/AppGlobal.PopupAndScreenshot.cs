@@ -123,27 +123,27 @@ namespace LorraRo
             // shorter, since the PNG check needs all eight.
             if (data != null && data.Length >= 8)
             {
-                byte[] numArray = new byte[8];
+                byte[] header = new byte[8];
                 for (int index = 0; index < 8; ++index)
-                    numArray[index] = data[index];
+                    header[index] = data[index];
                 StringBuilder stringBuilder = new StringBuilder();
-                foreach (byte num in numArray)
+                foreach (byte num in header)
                     stringBuilder.Append(num.ToString("X2"));
                 // Holds 16 uppercase hex digits, two per byte, so each signature below is matched
                 // as a hex prefix; for example bytes 0x42 0x4D give "424D", which is BMP.
-                string upperInvariant = stringBuilder.ToString();
+                string hexHeader = stringBuilder.ToString();
                 // Only the FFD8FFE0 variant of the JPEG header matches here; JPEG data starting
                 // with other FFD8FF markers falls through to UNKNOWN.
-                if (upperInvariant.StartsWith("FFD8FFE0"))
+                if (hexHeader.StartsWith("FFD8FFE0"))
                     return ImageFormat.JPEG;
                 // Only the little-endian "II" TIFF header is recognised.
-                if (upperInvariant.StartsWith("49492A"))
+                if (hexHeader.StartsWith("49492A"))
                     return ImageFormat.TIFF;
-                if (upperInvariant.StartsWith("424D"))
+                if (hexHeader.StartsWith("424D"))
                     return ImageFormat.BMP;
-                if (upperInvariant.StartsWith("474946"))
+                if (hexHeader.StartsWith("474946"))
                     return ImageFormat.GIF;
-                return upperInvariant.StartsWith("89504E470D0A1A0A") ? ImageFormat.PNG : ImageFormat.UNKNOWN;
+                return hexHeader.StartsWith("89504E470D0A1A0A") ? ImageFormat.PNG : ImageFormat.UNKNOWN;
             }
             return ImageFormat.UNKNOWN;
         }

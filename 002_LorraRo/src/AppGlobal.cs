@@ -439,13 +439,13 @@ namespace LorraRo
         public static string GetInternalIPAddress()
         {
             string localIP = "";
-            IPAddress[] ip = Dns.GetHostAddresses(Dns.GetHostName());
+            IPAddress[] addresses = Dns.GetHostAddresses(Dns.GetHostName());
 
             // When there are several IPv4 addresses, the last one found is kept; with none, an
             // empty string is returned.
-            for (int i = 0; i < ip.Length; i++)
+            for (int i = 0; i < addresses.Length; i++)
             {
-                IPAddress ipaddress = ip[i];
+                IPAddress ipaddress = addresses[i];
                 if (ipaddress.AddressFamily == AddressFamily.InterNetwork)
                 {
                     localIP = ipaddress.ToString();
@@ -707,10 +707,10 @@ namespace LorraRo
         /// </summary>
         public static string SerialiseObject(Object o, System.Type type)
         {
-            XmlSerializer x = new XmlSerializer(type);
+            XmlSerializer serializer = new XmlSerializer(type);
             using (StringWriter textWriter = new StringWriter())
             {
-                x.Serialize(textWriter, o);
+                serializer.Serialize(textWriter, o);
                 return textWriter.ToString();
             }
         }

@@ -29,7 +29,7 @@ public class BottomTabs : ContentView
         HorizontalOptions = LayoutOptions.Fill,
     };
     bool isMoreSubmenuShown = false;
-    // Set while showTabs rebuilds sl, whose own changes raise sl.MeasureInvalidated again.
+    // Set while LayOutTabs rebuilds sl, whose own changes raise sl.MeasureInvalidated again.
     bool layingOut = false;
     Popup? p = null;
     public BottomTabs()
@@ -53,7 +53,7 @@ public class BottomTabs : ContentView
             ButtonWidth = 50,
             ButtonHeight = this.BarHeight      
         };
-        morebutton.Clicked += this.morepopup;
+        morebutton.Clicked += this.ShowMoreMenu;
         sl = new StackLayout()
         {
             Orientation = StackOrientation.Horizontal,
@@ -67,18 +67,18 @@ public class BottomTabs : ContentView
         border.Content = g;
         Content = border;
         // This is set after g exists, because both the getter and the setter use it. The "more"
-        // button above was created with the earlier value and is resized again in showTabs.
+        // button above was created with the earlier value and is resized again in LayOutTabs.
         BarHeight = 60;
         this.SizeChanged += this.OnBarSizeChanged;
         // This first call runs before layout, when the widths are not yet real. The Loaded,
         // SizeChanged and MeasureInvalidated handlers lay the tabs out again once sizes are known.
-        showTabs();
-        this.Loaded += (s, e) => { showTabs(); } ;
-        sl.MeasureInvalidated += (s, e) => { if (!layingOut) showTabs(); };
+        LayOutTabs();
+        this.Loaded += (s, e) => { LayOutTabs(); } ;
+        sl.MeasureInvalidated += (s, e) => { if (!layingOut) LayOutTabs(); };
     }
 
    
-    public double MinimumTabbuttonWidth 
+    public double MinimumTabButtonWidth 
     { 
         get => MintabWidth ; 
         set { MintabWidth=value; }
@@ -170,7 +170,7 @@ public class BottomTabs : ContentView
         if (TabIndex < tabs.Count)
         {
             tabs[TabIndex].Text=TabText;
-            showTabs();
+            LayOutTabs();
         }
     }
     public void SetTabImage(int TabIndex, string SystemIconFileName,AppPathType pt)
@@ -178,7 +178,7 @@ public class BottomTabs : ContentView
         if (TabIndex < tabs.Count)
         {
             tabs[TabIndex].ImageSource=ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(pt,SystemIconFileName));
-            showTabs();
+            LayOutTabs();
         }
     }
     public void AddTab(string ButtonText = "", string SystemIconFileName = "",AppPathType pt=AppPathType.Icons)
@@ -192,7 +192,7 @@ public class BottomTabs : ContentView
                 ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(pt, SystemIconFileName)),
                 ButtonTheme = this.TabBarTheme,
                 ButtonHeight = this.BarHeight,
-                ButtonWidth = this.MinimumTabbuttonWidth
+                ButtonWidth = this.MinimumTabButtonWidth
             };
             // The index is captured when the tab is added, so TabClicked always reports the tab's
             // position in the list, even when the tab is shown inside the "more" menu.
@@ -203,11 +203,11 @@ public class BottomTabs : ContentView
                     TabClicked(b, new LorraRoBottomTabsEventArgs(b, e) { TabIndex = index });
             };
             tabs.Add(b);
-            showTabs();
+            LayOutTabs();
         }
         catch (Exception) { }
     }
-    private void showTabs()
+    private void LayOutTabs()
     {
         try
         {
@@ -242,7 +242,7 @@ public class BottomTabs : ContentView
                     CountOfTabsVisible =(int)(w / MintabWidth);
                     wid = (w) / CountOfTabsVisible;
                 }
-                // morepopup starts its overflow list at this index, so it must match the number of
+                // ShowMoreMenu starts its overflow list at this index, so it must match the number of
                 // tabs placed in sl.
                 CountOfTabsShown = CountOfTabsVisible;
                 // The visible count can exceed the tab count, so the loop is capped at tabs.Count.
@@ -262,7 +262,7 @@ public class BottomTabs : ContentView
             {
                 // Children and column widths may only be changed on the UI thread, so calls from
                 // other threads re-run this there.
-                var r = MainThread.InvokeOnMainThreadAsync(() => { showTabs(); });
+                var r = MainThread.InvokeOnMainThreadAsync(() => { LayOutTabs(); });
             }
         }
         catch (Exception ex)
@@ -274,7 +274,7 @@ public class BottomTabs : ContentView
       }
 
 
-    private void morepopup(object s, TappedEventArgs e)
+    private void ShowMoreMenu(object s, TappedEventArgs e)
     {
         try 
         { 
@@ -430,6 +430,6 @@ public class BottomTabs : ContentView
         {
        
         }
-        showTabs();
+        LayOutTabs();
     }
 }

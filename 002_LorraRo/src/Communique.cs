@@ -6,7 +6,7 @@ namespace LorraRo
 {
     public class Communique : LorraRoPage
     {
-        ProgressBar pb;
+        ProgressBar progressBar;
         public Communique()
         {
             try
@@ -24,15 +24,15 @@ namespace LorraRo
                     Source = Platform.RestUrl($"{AppGlobal.GetActiveServiceServerURL}server/communique?" +
                     $"code={TextEncryption.Encrypt(AppGlobal.UserCountryName, AppGlobal.GetPassword)}&did={TextEncryption.Encrypt(AppGlobal.GetDeviceID(), AppGlobal.GetPassword)}&pc={AppGlobal.GetProductID()}"),
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                }; pb = new ProgressBar() { Progress = 0.1 };
+                }; progressBar = new ProgressBar() { Progress = 0.1 };
                 browser.Navigating += async (ss, ee) =>
                 {
-                    ShowProcessing(); if (isopenned) if (!pb.IsVisible) pb.IsVisible = true;
-                    if (isopenned) if (ee.Url.StartsWith("http") || ee.Url.StartsWith("mail"))
+                    ShowProcessing(); if (isOpened) if (!progressBar.IsVisible) progressBar.IsVisible = true;
+                    if (isOpened) if (ee.Url.StartsWith("http") || ee.Url.StartsWith("mail"))
                         {
                             ee.Cancel = true;
                             // A cancelled navigation raises no Navigated, so the indicators are stopped here.
-                            pb.IsVisible = false; StopProcessing();
+                            progressBar.IsVisible = false; StopProcessing();
                             try
                             {
                                 var uri = new System.Uri(ee.Url);
@@ -45,22 +45,22 @@ namespace LorraRo
                 {
                     if (ee.Result == WebNavigationResult.Timeout || ee.Result == WebNavigationResult.Failure)
                     { browser.Source = new HtmlWebViewSource() { Html = @"<html><body style='background-color:lightgray;' /><center><h1>Contents not available</H1> </center> </body></html>" }; }
-                    pb.IsVisible = false;
-                    isopenned = true; StopProcessing();
+                    progressBar.IsVisible = false;
+                    isOpened = true; StopProcessing();
                 };
                 StackLayout stackLayout1 = new StackLayout();
                 stackLayout1.Orientation = StackOrientation.Vertical;
-                stackLayout1.Children.Add(pb);
+                stackLayout1.Children.Add(progressBar);
                 stackLayout1.Children.Add(browser);
                 SetPageContent(stackLayout1);
             }
             catch (Exception ee) { DisplayAlert("Er", ee.ToString(), "ok"); }
         }
-        bool isopenned;
+        bool isOpened;
         protected override async void OnAppearing()
         {
-            base.OnAppearing(); if (pb != null)
-                await pb.ProgressTo(0.9, 2000, Easing.CubicIn);
+            base.OnAppearing(); if (progressBar != null)
+                await progressBar.ProgressTo(0.9, 2000, Easing.CubicIn);
         }
     }
 }

@@ -22,19 +22,19 @@ namespace LorraRo
         /// <summary>
         /// An empty adid marks that no ad is loaded.
         /// </summary>
-        string linkURL = "", adid = "", ProviderLogoServerFile = "", disid = "", producttype = "";
+        string linkURL = "", adid = "", ProviderLogoServerFile = "", displayId = "", producttype = "";
 
 
         private Border AdFrame;
         private string Title;
         private string AdPromo;
-        private string pimage;
+        private string productImageUrl;
 
-        private string oimage;
+        private string otherImageUrl;
         private float productRating;
 
-        private Label l;
-        private Image img;
+        private Label titleLabel;
+        private Image productImage;
 
         private Image loading;
         private Label promo;
@@ -86,20 +86,20 @@ namespace LorraRo
                 g.RowDefinitions.Add(new RowDefinition(GridLength.Star)); //1
                 g.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star)); //0
 
-                l = new Label { Margin = 5, Padding = 0, FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center, FontSize = 18 };
+                titleLabel = new Label { Margin = 5, Padding = 0, FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center, FontSize = 18 };
                 // The title label is placed only in Normal mode. In other modes its text is still
                 // set but never shown.
                 if (_AdDisplayType == AdDisplayType.Normal)
                 {
-                    g.Add(l, 0, 0);
+                    g.Add(titleLabel, 0, 0);
                 }
 
-                img = new Image { Margin = 1, HorizontalOptions = LayoutOptions.CenterAndExpand, Aspect = Aspect.AspectFit };
-                g.Add(img, 0, 1);
+                productImage = new Image { Margin = 1, HorizontalOptions = LayoutOptions.CenterAndExpand, Aspect = Aspect.AspectFit };
+                g.Add(productImage, 0, 1);
 
 
                 loading = new Image { Margin = 1, HorizontalOptions = LayoutOptions.CenterAndExpand, Aspect = Aspect.AspectFit, HeightRequest = 300 };
-                // img, loading, promo and the logo frame all share row 1 and overlap. Later
+                // productImage, loading, promo and the logo frame all share row 1 and overlap. Later
                 // additions are drawn on top.
                 g.Add(loading, 0, 1);
 
@@ -164,11 +164,11 @@ namespace LorraRo
 
                         List<string> data = new List<string>();
 
-                        data.Add(disid);
+                        data.Add(displayId);
 
 
                         ClientLorraRo client = new ClientLorraRo();
-                        // The click is reported with disid only.
+                        // The click is reported with displayId only.
                         string rm = await client.LorraRoAdClicked(data);
                         // On "-11" the server is switched and the click is reported once more. The
                         // result is not used further.
@@ -259,7 +259,7 @@ namespace LorraRo
                         {
                             await MainThread.InvokeOnMainThreadAsync(() =>
                             {
-                                l.Text = "Network Error";
+                                titleLabel.Text = "Network Error";
                                 AdFrame.IsVisible = false;
                             });
 
@@ -281,10 +281,10 @@ namespace LorraRo
                                         await MainThread.InvokeOnMainThreadAsync(async () =>
                                         {
                                             AdFrame.IsVisible = true;
-                                            img.IsVisible = false;
+                                            productImage.IsVisible = false;
                                             loading.IsVisible = true;
                                             loading.Source = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.System, "1aa7e45ca216321c0.gif"));
-                                            l.Text = "Loading...";
+                                            titleLabel.Text = "Loading...";
                                             promo.Text = "";
                                             adproviderLogo_frame.IsVisible = false;
                                             loading.IsAnimationPlaying = true;
@@ -300,10 +300,10 @@ namespace LorraRo
                                     try
                                     {
                                         AdFrame.IsVisible = true;
-                                        img.IsVisible = false;
+                                        productImage.IsVisible = false;
                                         loading.IsVisible = true;
                                         loading.Source = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.System, "1aa7e45ca216321c0.gif"));
-                                        l.Text = "Loading...";
+                                        titleLabel.Text = "Loading...";
                                         promo.Text = "";
                                         adproviderLogo_frame.IsVisible = false;
                                         loading.IsAnimationPlaying = true;
@@ -353,12 +353,12 @@ namespace LorraRo
                             // The display type is sent as its integer value.
                             data.Add(((int)_AdDisplayType).ToString());
 
-                            ClientLorraRo ccs = new ClientLorraRo();
+                            ClientLorraRo client = new ClientLorraRo();
                             List<string>? d = null;
                             // With readydata the request is skipped, but the "-11" and "-14"
                             // handling below can still send a fresh request built from data.
                             if (readydata is null) {
-                                d = await ccs.GetLorraRoAdvertisementAsync(data);
+                                d = await client.GetLorraRoAdvertisementAsync(data);
                             } else{
                                 d = readydata;
                             }
@@ -373,9 +373,9 @@ namespace LorraRo
                             // and is shown in the label.
                             if (d[0] == "-11")
                             {
-                                if (await ccs.ChangeToNextAvailableServiceServer())
+                                if (await client.ChangeToNextAvailableServiceServer())
                                 {
-                                    d = await ccs.GetLorraRoAdvertisementAsync(data);
+                                    d = await client.GetLorraRoAdvertisementAsync(data);
                                 }
 
                             }
@@ -387,7 +387,7 @@ namespace LorraRo
                             if (d[0] == "-14" && data[5] != "")
                             {
                                 data[5] = "";//remove the general ad condition
-                                d = await ccs.GetLorraRoAdvertisementAsync(data);
+                                d = await client.GetLorraRoAdvertisementAsync(data);
                             }
 
 
@@ -395,62 +395,62 @@ namespace LorraRo
                             // must carry at least 14 entries. Only index 14 is optional.
                             if (d[0] == "1")
                             {
-                                string[] data1 = d.ToArray();
+                                string[] replyFields = d.ToArray();
 
-                                if (string.IsNullOrEmpty(data1[1]) == false)
+                                if (string.IsNullOrEmpty(replyFields[1]) == false)
                                 {
-                                    linkURL = TextEncryption.Decrypt(data1[1], AppGlobal.GetPassword);
+                                    linkURL = TextEncryption.Decrypt(replyFields[1], AppGlobal.GetPassword);
                                 }
                                 else { linkURL = ""; }
-                                if (string.IsNullOrEmpty(data1[2]) == false)
+                                if (string.IsNullOrEmpty(replyFields[2]) == false)
                                 {
-                                    pimage = TextEncryption.Decrypt(data1[2], AppGlobal.GetPassword);
+                                    productImageUrl = TextEncryption.Decrypt(replyFields[2], AppGlobal.GetPassword);
                                 }
-                                else { pimage = ""; }
+                                else { productImageUrl = ""; }
 
-                                if (string.IsNullOrEmpty(data1[3]) == false)
+                                if (string.IsNullOrEmpty(replyFields[3]) == false)
                                 {
-                                    oimage = TextEncryption.Decrypt(data1[3], AppGlobal.GetPassword);
+                                    otherImageUrl = TextEncryption.Decrypt(replyFields[3], AppGlobal.GetPassword);
                                 }
-                                else { oimage = ""; }
+                                else { otherImageUrl = ""; }
 
-                                if (string.IsNullOrEmpty(data1[4]) == false)
+                                if (string.IsNullOrEmpty(replyFields[4]) == false)
                                 {
-                                    Title = TextEncryption.Decrypt(data1[4], AppGlobal.GetPassword);
+                                    Title = TextEncryption.Decrypt(replyFields[4], AppGlobal.GetPassword);
                                 }
                                 else { Title = ""; }
                                 // Each field left empty in the reply clears its value, so
                                 // nothing of the previous ad is kept.
-                                if (string.IsNullOrEmpty(data1[5]) == false)
+                                if (string.IsNullOrEmpty(replyFields[5]) == false)
                                 {
-                                    AdPromo = TextEncryption.Decrypt(data1[5], AppGlobal.GetPassword);
+                                    AdPromo = TextEncryption.Decrypt(replyFields[5], AppGlobal.GetPassword);
                                 }
                                 else { AdPromo = ""; }
                                 // adid, the logo name and disid arrive in plain form. Fields 1 to
                                 // 5 are decrypted with the app password.
-                                if (string.IsNullOrEmpty(data1[11]) == false)
+                                if (string.IsNullOrEmpty(replyFields[11]) == false)
                                 {
-                                    adid = data1[11];
+                                    adid = replyFields[11];
                                 }
-                                if (string.IsNullOrEmpty(data1[12]) == false)
+                                if (string.IsNullOrEmpty(replyFields[12]) == false)
                                 {
-                                    ProviderLogoServerFile = data1[12];
+                                    ProviderLogoServerFile = replyFields[12];
                                 }
                                 else { ProviderLogoServerFile = ""; }
 
 
-                                if (string.IsNullOrEmpty(data1[13]) == false)
+                                if (string.IsNullOrEmpty(replyFields[13]) == false)
                                 {
-                                    disid = data1[13];
+                                    displayId = replyFields[13];
                                 }
-                                else { disid = ""; }
+                                else { displayId = ""; }
 
 
-                                if (data1.Length >= 15)
+                                if (replyFields.Length >= 15)
                                 {
-                                    if (string.IsNullOrEmpty(data1[14]) == false)
+                                    if (string.IsNullOrEmpty(replyFields[14]) == false)
                                     {
-                                        productRating = Convert.ToSingle(data1[14], System.Globalization.CultureInfo.InvariantCulture);
+                                        productRating = Convert.ToSingle(replyFields[14], System.Globalization.CultureInfo.InvariantCulture);
                                     }
                                 }
 
@@ -473,7 +473,7 @@ namespace LorraRo
                                         // in-memory stream instead of the file.
                                         if (re != 1)
                                         {
-                                            logodata = await ccs.GetImageFromServerAsync(ProviderLogoServerFile);
+                                            logodata = await client.GetImageFromServerAsync(ProviderLogoServerFile);
                                         }
                                     }
                                     else
@@ -484,9 +484,9 @@ namespace LorraRo
                                     }
                                 }
 
-                                if (string.IsNullOrEmpty(pimage) == false && pimage.StartsWith("http", StringComparison.Ordinal) == false)
+                                if (string.IsNullOrEmpty(productImageUrl) == false && productImageUrl.StartsWith("http", StringComparison.Ordinal) == false)
                                 {
-                                    pimage = "https:" + pimage;
+                                    productImageUrl = "https:" + productImageUrl;
                                 }
 
                                 string rs = await MainThread.InvokeOnMainThreadAsync<string>(async () =>
@@ -494,7 +494,7 @@ namespace LorraRo
                                     try
                                     {
                                         AdFrame.IsVisible = true;
-                                        l.Text = Title;
+                                        titleLabel.Text = Title;
                                         if (string.IsNullOrEmpty(ProviderLogoServerFile) == false)
                                         {
                                             if (re == 1)
@@ -520,7 +520,7 @@ namespace LorraRo
                                         }
 
 
-                                        if (string.IsNullOrEmpty(pimage) == false)
+                                        if (string.IsNullOrEmpty(productImageUrl) == false)
                                         {
                                             loading.IsVisible = false;
                                             if (loading.IsAnimationPlaying)
@@ -532,8 +532,8 @@ namespace LorraRo
                                                 // A malformed pimage makes new Uri throw. The catch
                                                 // leaves the image hidden and the rest of the ad
                                                 // still shows.
-                                                img.Source = ImageSource.FromUri(new Uri(Platform.RestUrl(pimage)));
-                                                img.IsVisible = true;
+                                                productImage.Source = ImageSource.FromUri(new Uri(Platform.RestUrl(productImageUrl)));
+                                                productImage.IsVisible = true;
                                             }
                                             catch { };
 
@@ -580,7 +580,7 @@ namespace LorraRo
                                         {
                                             loading.IsAnimationPlaying = false;
                                         }
-                                        l.Text = "Loading failed!";
+                                        titleLabel.Text = "Loading failed!";
                                         AdFrame.IsVisible = false;
                                         return "0";
                                     }
@@ -606,7 +606,7 @@ namespace LorraRo
                                         {
                                             loading.IsAnimationPlaying = false;
                                         }
-                                        l.Text = d[0];
+                                        titleLabel.Text = d[0];
                                         AdFrame.IsVisible = false;
                                     }
                                     catch

@@ -93,18 +93,18 @@ namespace LorraRo
             Content = border;
 
             // Captured by the tap handler below, so each button keeps its own last-tap time.
-            var clickedon = DateTime.Now;
+            var lastTapTime = DateTime.Now;
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += async (s, e) =>
             {
                 // handle the tap
-                if ((DateTime.Now - clickedon).TotalSeconds < 1)
+                if ((DateTime.Now - lastTapTime).TotalSeconds < 1)
                 {
                     return;
                 }
                 // The time is reset only for accepted taps, so steady tapping faster than once a
                 // second still gets one click per second.
-                clickedon = DateTime.Now;
+                lastTapTime = DateTime.Now;
                 Clicked?.Invoke(s, new TappedEventArgs(s));
                 Tapped?.Invoke(this, new TappedEventArgs(s));
 

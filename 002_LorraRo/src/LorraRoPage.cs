@@ -126,11 +126,11 @@ namespace LorraRo
                 // tab exists.
                 tabs = new BottomTabs();
                 contentgrid.Add(tabs, 0, 1);
-                tabs.MinimumTabbuttonWidth = width;
+                tabs.MinimumTabButtonWidth = width;
             }
             else
             {
-                tabs.MinimumTabbuttonWidth = width;
+                tabs.MinimumTabButtonWidth = width;
             }
         }
         public void AddBottomTab(string TabText, string SystemIconFileName = "", AppPathType pt = AppPathType.Icons)
