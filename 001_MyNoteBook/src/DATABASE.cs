@@ -26,7 +26,7 @@ internal class DATABASE
         // this stays 0.
         Int32 errors = 0;
 
-        Models.OldDatabase oldbd = new Models.OldDatabase();
+        Models.OldDatabase oldDatabase = new Models.OldDatabase();
 
         // Page numbers run across both loops. Old pages get 1..n and reminders carry on from n+1,
         // so the two sets never share a number.
@@ -37,7 +37,7 @@ internal class DATABASE
             // Migration runs only when the old database exists and APPDATA.db3 does not yet exist.
             // The first OpenDataBaseAsync call creates that file, so migration is attempted at
             // most once, even if it then fails part way.
-            if (oldbd.IsOldDatabaseExists() && !File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3")))
+            if (oldDatabase.IsOldDatabaseExists() && !File.Exists(AppGlobal.GetAppInternalDataPath(AppPathType.Data, "APPDATA.db3")))
             {
                 try
                 {
@@ -53,7 +53,7 @@ internal class DATABASE
 
                     // Old page rows keep their Id, so anything that refers to a page by Id still
                     // matches after migration.
-                    List<Models.PAGES> pagelist = await oldbd.GetAllPages();
+                    List<Models.PAGES> pagelist = await oldDatabase.GetAllPages();
                     foreach (Models.PAGES page in pagelist)
                     {
                         Models.NoteBookPage npage = new Models.NoteBookPage();
@@ -88,7 +88,7 @@ internal class DATABASE
 
                     // Reminders become ordinary NoteBookPage rows. They are told apart from pages
                     // only by REMTYPE, TARGETDT and FINALDT.
-                    List<Models.REMINDERS> reminderlist = await oldbd.GetAllReminders();
+                    List<Models.REMINDERS> reminderlist = await oldDatabase.GetAllReminders();
                     foreach (Models.REMINDERS reminder in reminderlist)
                     {
                         // user do not need reminderid - use pageid which will help advanced - app code remains same 
@@ -140,7 +140,7 @@ internal class DATABASE
                 }
 
                 // now change pin/password
-                String pass = await oldbd.GetAppPassword();
+                String pass = await oldDatabase.GetAppPassword();
                 // A missing or empty old password counts as an error. In that case the method
                 // returns 0 even when every page copied.
                 if (!String.IsNullOrEmpty(pass))
@@ -1322,7 +1322,7 @@ internal class DATABASE
     /// <summary>
     /// Set IsTaskAlertEnabled
     /// </summary>    
-    public async Task<Boolean> SetTaskAlertStatus(Boolean IsTaskAlertEnabled)
+    public async Task<Boolean> SetTaskAlertStatus(Boolean enabled)
     {
         SQLiteAsyncConnection mycon = null;
         try
@@ -1338,7 +1338,7 @@ internal class DATABASE
             {
                 if (mylist.Count >= 1)
                 {
-                    mylist[0].taskalert = IsTaskAlertEnabled;
+                    mylist[0].taskalert = enabled;
                     if (await mycon.UpdateAsync(mylist[0]) == 1)
                     {                       
                         return true;
@@ -1347,7 +1347,7 @@ internal class DATABASE
                 else
                 {               
                     Models.LocalSettings setting = new Models.LocalSettings();
-                    setting.taskalert = IsTaskAlertEnabled;
+                    setting.taskalert = enabled;
                     setting.Id = 1;
 
                     if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1359,7 +1359,7 @@ internal class DATABASE
             else
             {              
                 Models.LocalSettings setting = new Models.LocalSettings();
-                setting.taskalert = IsTaskAlertEnabled;
+                setting.taskalert = enabled;
                 setting.Id = 1;
 
                 if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1425,7 +1425,7 @@ internal class DATABASE
     /// <summary>
     /// Set IsAutoClearAlertEnabled
     /// </summary>    
-    public async Task<Boolean> SetAutoClearAlertStatus(Boolean IsAutoClearAlertEnabled)
+    public async Task<Boolean> SetAutoClearAlertStatus(Boolean enabled)
     {
         SQLiteAsyncConnection mycon = null;
         try
@@ -1441,7 +1441,7 @@ internal class DATABASE
             {
                 if (mylist.Count >= 1)
                 {
-                    mylist[0].autoclear = IsAutoClearAlertEnabled;
+                    mylist[0].autoclear = enabled;
                     if (await mycon.UpdateAsync(mylist[0], typeof(Models.LocalSettings)) == 1)
                     {                        
                         return true;
@@ -1450,7 +1450,7 @@ internal class DATABASE
                 else
                 {                   
                     Models.LocalSettings setting = new Models.LocalSettings();
-                    setting.autoclear = IsAutoClearAlertEnabled;
+                    setting.autoclear = enabled;
                     setting.Id = 1;
 
                     if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1462,7 +1462,7 @@ internal class DATABASE
             else
             {                
                 Models.LocalSettings setting = new Models.LocalSettings();
-                setting.autoclear = IsAutoClearAlertEnabled;
+                setting.autoclear = enabled;
                 setting.Id = 1;
 
                 if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1528,7 +1528,7 @@ internal class DATABASE
     /// <summary>
     /// Set CloseButton
     /// </summary>    
-    public async Task<Boolean> SetCloseButtonStatus(Boolean IsCloseButtonEnabled)
+    public async Task<Boolean> SetCloseButtonStatus(Boolean enabled)
     {
         SQLiteAsyncConnection mycon = null;
         try
@@ -1544,7 +1544,7 @@ internal class DATABASE
             {
                 if (mylist.Count >= 1)
                 {
-                    mylist[0].closebutton = IsCloseButtonEnabled;
+                    mylist[0].closebutton = enabled;
                     if (await mycon.UpdateAsync(mylist[0], typeof(Models.LocalSettings)) == 1)
                     {                        
                         return true;
@@ -1553,7 +1553,7 @@ internal class DATABASE
                 else
                 {                   
                     Models.LocalSettings setting = new Models.LocalSettings();
-                    setting.closebutton = IsCloseButtonEnabled;
+                    setting.closebutton = enabled;
                     setting.Id = 1;
 
                     if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1565,7 +1565,7 @@ internal class DATABASE
             else
             {
                 Models.LocalSettings setting = new Models.LocalSettings();
-                setting.closebutton = IsCloseButtonEnabled;
+                setting.closebutton = enabled;
                 setting.Id = 1;
 
                 if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1633,7 +1633,7 @@ internal class DATABASE
     /// <summary>
     /// Set IsPagePreviewEnabled
     /// </summary>    
-    public async Task<Boolean> SetPagePreviewOption(Boolean IsPagePreviewEnabled)
+    public async Task<Boolean> SetPagePreviewOption(Boolean enabled)
     {
         SQLiteAsyncConnection mycon = null;
         try
@@ -1649,7 +1649,7 @@ internal class DATABASE
             {
                 if (mylist.Count >= 1)
                 {
-                    mylist[0].PagePreview = IsPagePreviewEnabled;
+                    mylist[0].PagePreview = enabled;
                     if (await mycon.UpdateAsync(mylist[0], typeof(Models.LocalSettings)) == 1)
                     {                      
                         return true;
@@ -1659,7 +1659,7 @@ internal class DATABASE
                 {
                     // maybe it is first row instert - make sure singleton row is created
                     Models.LocalSettings setting = new Models.LocalSettings();
-                    setting.PagePreview = IsPagePreviewEnabled;
+                    setting.PagePreview = enabled;
                     setting.Id = 1;
 
                     if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)
@@ -1672,7 +1672,7 @@ internal class DATABASE
             {
                 // maybe it is first row instert - make sure singleton row is created
                 Models.LocalSettings setting = new Models.LocalSettings();
-                setting.PagePreview = IsPagePreviewEnabled;
+                setting.PagePreview = enabled;
                 setting.Id = 1;
 
                 if (await mycon.InsertAsync(setting, typeof(Models.LocalSettings)) == 1)

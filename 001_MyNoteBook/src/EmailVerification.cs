@@ -10,10 +10,10 @@ namespace MyNoteBook
     public class EmailVerification : LorraRoPage
     {
         /// <summary>
-        /// Both arguments default to empty. An empty useremailadress shows an entry box instead of
+        /// Both arguments default to empty. An empty userEmailAddress shows an entry box instead of
         /// the address. An empty userid makes both Send and Verify return without any message.
         /// </summary>
-        public EmailVerification(string userid = "", string useremailadress = "")
+        public EmailVerification(string userid = "", string userEmailAddress = "")
         {
             StackLayout mainlayout = new StackLayout();
             // Controls are declared before the try so the local functions below can reach them.
@@ -107,10 +107,10 @@ namespace MyNoteBook
                     HorizontalOptions = LayoutOptions.CenterAndExpand
                 };
                 // A known address is shown read-only. Otherwise the user types one. Both handlers
-                // test useremailadress again to decide whether to read email.Text.
-                if (!string.IsNullOrEmpty(useremailadress))
+                // test userEmailAddress again to decide whether to read email.Text.
+                if (!string.IsNullOrEmpty(userEmailAddress))
                 {
-                    lblemail.Text = useremailadress;
+                    lblemail.Text = userEmailAddress;
                     mainlayout.Children.Add(lblemail);
                 }
                 else
@@ -247,7 +247,7 @@ namespace MyNoteBook
                 string currentuseremail = "";
                 ClientLorraRo client = new ClientLorraRo();
                 // A preset address takes priority over the entry box.
-                if (string.IsNullOrEmpty(useremailadress))
+                if (string.IsNullOrEmpty(userEmailAddress))
                 {
                     if (string.IsNullOrEmpty(email.Text))
                     {
@@ -261,7 +261,7 @@ namespace MyNoteBook
                 }
                 else
                 {
-                    currentuseremail = useremailadress;
+                    currentuseremail = userEmailAddress;
                 }
 
                 if (!string.IsNullOrEmpty(userid))
@@ -321,7 +321,7 @@ namespace MyNoteBook
                 string currentuseremail = "";
                 ClientLorraRo client = new ClientLorraRo();
 
-                if (string.IsNullOrEmpty(useremailadress))
+                if (string.IsNullOrEmpty(userEmailAddress))
                 {
                     if (string.IsNullOrEmpty(email.Text))
                     {
@@ -335,7 +335,7 @@ namespace MyNoteBook
                 }
                 else
                 {
-                    currentuseremail = useremailadress;
+                    currentuseremail = userEmailAddress;
                 }
 
                 if (!string.IsNullOrEmpty(userid))

@@ -159,16 +159,16 @@ namespace MyNoteBook
                     data.Add(TextEncryption.Encrypt(AppGlobal.GetUserCountryName, AppGlobal.GetPassword));
                     data.Add(TextEncryption.Encrypt(AppGlobal.GetUserRegionName, AppGlobal.GetPassword));
 
-                    var x = new ClientLorraRo();
-                    var result = await x.LorraRoUserLogin(data);
+                    var client = new ClientLorraRo();
+                    var result = await client.LorraRoUserLogin(data);
 
                     // On "-11" the login is retried exactly once, and only if switching to the
                     // next service server succeeds. Any other code from that retry falls through
                     // to the checks below like a first answer.
                     if (result[0] == "-11")
                     {
-                        if (await x.ChangeToNextAvailableServiceServer())
-                            result = await x.LorraRoUserLogin(data);
+                        if (await client.ChangeToNextAvailableServiceServer())
+                            result = await client.LorraRoUserLogin(data);
                     }
 
                     // On success, result[1] holds the user ID and result[5] holds the gender flag,
@@ -176,14 +176,14 @@ namespace MyNoteBook
                     // items.
                     if (result[0] == "1") //login success
                     {
-                        var d = new AppDatabase();
-                        await d.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
-                        await d.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
-                        await d.SaveUserID(result[1]);
+                        var db = new AppDatabase();
+                        await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+                        await db.SaveUserLorraRoPassword(TextEncryption.Encrypt(password.Text, AppGlobal.GetPassword));
+                        await db.SaveUserID(result[1]);
                         if (result[5] == "1")
-                            await d.UpdateGender_IsMale(true);
+                            await db.UpdateGender_IsMale(true);
                         else
-                            await d.UpdateGender_IsMale(false);
+                            await db.UpdateGender_IsMale(false);
 
                         // Replacing MainPage discards this page, so the logged-in flag is set
                         // after the switch, once all user data has already been saved.
@@ -192,13 +192,13 @@ namespace MyNoteBook
                     }
                     else if (result[0] == "-23") //email not verified
                     {
-                        var d = new AppDatabase();
-                        await d.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
-                        await d.SaveUserID(result[1]);
+                        var db = new AppDatabase();
+                        await db.SaveUserEmailAddress(TextEncryption.Encrypt(email.Text.ToLower(), AppGlobal.GetPassword));
+                        await db.SaveUserID(result[1]);
                         if (result[5] == "1")
-                            await d.UpdateGender_IsMale(true);
+                            await db.UpdateGender_IsMale(true);
                         else
-                            await d.UpdateGender_IsMale(false);
+                            await db.UpdateGender_IsMale(false);
 
                         Application.Current.MainPage = new EmailVerification(result[1], !string.IsNullOrEmpty(email.Text) ? email.Text : "");
                     }
@@ -261,15 +261,15 @@ namespace MyNoteBook
                 };
                 vertical.Children.Add(str2);
 
-                LorraRoButton create = new(false, 50)
+                LorraRoButton createAccountButton = new(false, 50)
                 {
                     Margin = 20,
                     Text = $"Create Now",
                     ImageSource = AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "registration.png"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                 };
-                vertical.Children.Add(create);
-                create.Clicked += (s, e) =>
+                vertical.Children.Add(createAccountButton);
+                createAccountButton.Clicked += (s, e) =>
                 {
                     Application.Current.MainPage = new Registration();
                 };

@@ -253,7 +253,7 @@ namespace MyNoteBook
                         return;
                     }
 
-                    LorraRoPopUp usernameinfo = null;
+                    LorraRoPopUp loginPopup = null;
                     var linkedemail = await (new AppDatabase()).GetUserEmailAddress();
                     if (string.IsNullOrEmpty(linkedemail))
                     {
@@ -392,24 +392,24 @@ namespace MyNoteBook
                                     LorraRo.AppGlobal.GetPassword) : "");
                                 data.Add("");
                                 data.Add("");
-                                ClientLorraRo c = new ClientLorraRo();
-                                var checkresult = await c.LorraRoUserLogin(data);
-                                if (checkresult[0] == "-11")
+                                ClientLorraRo client = new ClientLorraRo();
+                                var loginResult = await client.LorraRoUserLogin(data);
+                                if (loginResult[0] == "-11")
                                 {
-                                    if (await c.ChangeToNextAvailableServiceServer())
+                                    if (await client.ChangeToNextAvailableServiceServer())
                                     {
-                                        checkresult = await c.LorraRoUserLogin(data);
+                                        loginResult = await client.LorraRoUserLogin(data);
                                     }
 
                                 }
-                                if (checkresult[0] == "1")
+                                if (loginResult[0] == "1")
                                 {
                                     email.Text = "";
                                     password.Text = "";
-                                    usernameinfo.ClosePopUp();
+                                    loginPopup.ClosePopUp();
                                     Application.Current.MainPage = new AppShell();
                                 }
-                                else if (checkresult[0] == "-23")
+                                else if (loginResult[0] == "-23")
                                 {
                                     var lb = new Label()
                                     {
@@ -424,7 +424,7 @@ namespace MyNoteBook
                                     var lb = new Label()
                                     {
                                         Margin = 5,
-                                        Text = "Incorrect login credentials. \nError Code : " + checkresult[0],
+                                        Text = "Incorrect login credentials. \nError Code : " + loginResult[0],
                                         FontSize = 18,
                                     };
                                     AppGlobal.DisplayAlert("Login Failed", lb, LorraRoTheme.Red, "OK", "", "", "", "", "");
@@ -433,7 +433,7 @@ namespace MyNoteBook
 
                             };
 
-                            usernameinfo = await AppGlobal.DisplayAlert("Login", logincontent, LorraRoTheme.Blue, "", "", "", "", "", "");
+                            loginPopup = await AppGlobal.DisplayAlert("Login", logincontent, LorraRoTheme.Blue, "", "", "", "", "", "");
                             email.entry.Focus();
                             email.entry.ReturnCommand = new Command(() => { password.entry.Focus(); });
                             password.entry.ReturnCommand = new Command(() => { login.PerformClick(); });
@@ -463,10 +463,10 @@ namespace MyNoteBook
                     };
                     AppGlobal.DisplayAlert("Pin / PassWord recovery", lb,
                          LorraRoTheme.Blue, "Ok", "ok.png",
-                         "Link Now", "shortlogo.png", "", "", true, async (results) =>
+                         "Link Now", "shortlogo.png", "", "", true, async (choice) =>
                          {
-                             if (results == (int)PopupResponseType.Yes) { loginoptions.Position = 2; }
-                             else if (results == (int)PopupResponseType.No)
+                             if (choice == (int)PopupResponseType.Yes) { loginoptions.Position = 2; }
+                             else if (choice == (int)PopupResponseType.No)
                              {
                                 Application.Current.MainPage = new AccountLinkforRecovery();
                              }

@@ -19,9 +19,9 @@ namespace MyNoteBook
     public class PagePreview : LorraRoPage
     {
         string _pageid = "";
-        public PagePreview(string PageId = "")
+        public PagePreview(string pageId = "")
         {
-            _pageid = PageId;
+            _pageid = pageId;
             base.TitleText = "Page ReadOnly Mode";
             base.Title = "Page ReadOnly Mode";
 

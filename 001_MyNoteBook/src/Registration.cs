@@ -80,15 +80,15 @@ namespace MyNoteBook
 
                 data.Children.Add(new Label { Text = "Mobile Number", FontSize = 18, Margin = new Thickness(0, 10, 0, 0), HorizontalOptions = LayoutOptions.CenterAndExpand });
                 countrycode = new Picker { WidthRequest = 80, FontSize = 20, TextColor = Colors.Black, TitleColor = Colors.Orange, HorizontalOptions = LayoutOptions.EndAndExpand, VerticalTextAlignment = TextAlignment.Center };
-                CountryDetails obj = new CountryDetails();
-                string[] phcodes = obj.getCountryPhoneCodeList();
-                foreach (string str in phcodes)
+                CountryDetails countryDetails = new CountryDetails();
+                string[] phoneCodes = countryDetails.getCountryPhoneCodeList();
+                foreach (string str in phoneCodes)
                 { countrycode.Items.Add(str); }
-                string ct = obj.getCountryCulture(AppGlobal.GetFirstCharUpperCaseWords(AppGlobal.GetUserCountryName));
-                if (!String.IsNullOrEmpty(ct))
+                string culture = countryDetails.getCountryCulture(AppGlobal.GetFirstCharUpperCaseWords(AppGlobal.GetUserCountryName));
+                if (!String.IsNullOrEmpty(culture))
                 {
-                    ct = ct.Substring(ct.Length - 2);
-                    countrycode.SelectedItem = obj.getCountryPhoneCode(ct);
+                    culture = culture.Substring(culture.Length - 2);
+                    countrycode.SelectedItem = countryDetails.getCountryPhoneCode(culture);
                 }
                 mobileno = new LorraRoEntry { WidthRequest = 150, KeyboardType = Microsoft.Maui.Keyboard.Telephone, MaxLength = 11 }; mobileno.entry.ReturnType = ReturnType.Next;
                 data.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, HorizontalOptions = LayoutOptions.CenterAndExpand, Children = { countrycode, mobileno } });
@@ -213,22 +213,22 @@ namespace MyNoteBook
                                 AppGlobal.DisplayAlert("No Internet", "Please check your internet connectivity.", "Close", "close.png", AppPathType.Icons, LorraRoTheme.Orange);
                                 return;
                             }
-                            List<string> pars = new List<string>();
-                            pars.Add(!string.IsNullOrEmpty(fname.Text) ? TextEncryption.Encrypt(fname.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(!string.IsNullOrEmpty(mname.Text) ? TextEncryption.Encrypt(mname.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(!string.IsNullOrEmpty(lname.Text) ? TextEncryption.Encrypt(lname.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(!string.IsNullOrEmpty(password1.Text) ? TextEncryption.Encrypt(password1.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(male.IsChecked ? "1" : "0");
-                            pars.Add(!string.IsNullOrEmpty(email.Text) ? TextEncryption.Encrypt(email.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(!string.IsNullOrEmpty(mobileno.Text) ? TextEncryption.Encrypt(mobileno.Text, AppGlobal.GetPassword) : "");
-                            pars.Add(!String.IsNullOrEmpty(AppGlobal.GetUserCityName) ? TextEncryption.Encrypt(AppGlobal.GetUserCityName.ToUpper(), AppGlobal.GetPassword) : "");
-                            pars.Add(!String.IsNullOrEmpty(AppGlobal.GetUserRegionName) ? TextEncryption.Encrypt(AppGlobal.GetUserRegionName.ToUpper(), AppGlobal.GetPassword) : "");
-                            pars.Add(!String.IsNullOrEmpty(AppGlobal.GetUserCountryName) ? TextEncryption.Encrypt(AppGlobal.GetUserCountryName.ToUpper(), AppGlobal.GetPassword) : "");
-                            pars.Add("");
-                            pars.Add(AppGlobal.GetServerDateFormat(dob.Date.Value, true));
-                            pars.Add((countrycode.SelectedIndex != -1) ? TextEncryption.Encrypt(countrycode.SelectedItem.ToString(), AppGlobal.GetPassword) : "");
+                            List<string> accountData = new List<string>();
+                            accountData.Add(!string.IsNullOrEmpty(fname.Text) ? TextEncryption.Encrypt(fname.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(!string.IsNullOrEmpty(mname.Text) ? TextEncryption.Encrypt(mname.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(!string.IsNullOrEmpty(lname.Text) ? TextEncryption.Encrypt(lname.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(!string.IsNullOrEmpty(password1.Text) ? TextEncryption.Encrypt(password1.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(male.IsChecked ? "1" : "0");
+                            accountData.Add(!string.IsNullOrEmpty(email.Text) ? TextEncryption.Encrypt(email.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(!string.IsNullOrEmpty(mobileno.Text) ? TextEncryption.Encrypt(mobileno.Text, AppGlobal.GetPassword) : "");
+                            accountData.Add(!String.IsNullOrEmpty(AppGlobal.GetUserCityName) ? TextEncryption.Encrypt(AppGlobal.GetUserCityName.ToUpper(), AppGlobal.GetPassword) : "");
+                            accountData.Add(!String.IsNullOrEmpty(AppGlobal.GetUserRegionName) ? TextEncryption.Encrypt(AppGlobal.GetUserRegionName.ToUpper(), AppGlobal.GetPassword) : "");
+                            accountData.Add(!String.IsNullOrEmpty(AppGlobal.GetUserCountryName) ? TextEncryption.Encrypt(AppGlobal.GetUserCountryName.ToUpper(), AppGlobal.GetPassword) : "");
+                            accountData.Add("");
+                            accountData.Add(AppGlobal.GetServerDateFormat(dob.Date.Value, true));
+                            accountData.Add((countrycode.SelectedIndex != -1) ? TextEncryption.Encrypt(countrycode.SelectedItem.ToString(), AppGlobal.GetPassword) : "");
                             ClientLorraRo client = new ClientLorraRo();
-                            var returnlist = await client.CreateAccount(pars);
+                            var returnlist = await client.CreateAccount(accountData);
                             heading.Text = "LorraRo Account";
                             heading.BackgroundColor = Colors.Transparent;
                             if (returnlist != null)
@@ -239,7 +239,7 @@ namespace MyNoteBook
                                     {
                                         if (await client.ChangeToNextAvailableServiceServer())
                                         {
-                                            var retrylist = await client.CreateAccount(pars);
+                                            var retrylist = await client.CreateAccount(accountData);
                                             if (retrylist != null && retrylist.Count > 0)
                                             {
                                                 returnlist = retrylist;

@@ -5,10 +5,10 @@ namespace MyNoteBook;
 public class SecurityQuestions : LorraRoPage
 {
 	/// <summary>
-	/// When IsSecurityQuestionsOnly is true, Save goes straight to AppShell and the second button
+	/// When isSecurityQuestionsOnly is true, Save goes straight to AppShell and the second button
 	/// reads "Cancel". Cancel and Skip both still check for a linked email address.
 	/// </summary>
-	public SecurityQuestions(bool IsSecurityQuestionsOnly = false)
+	public SecurityQuestions(bool isSecurityQuestionsOnly = false)
 	{
 		Picker question1 = new Picker()
 		{
@@ -106,7 +106,7 @@ public class SecurityQuestions : LorraRoPage
 		});
 
 		////////////////////// SAVE
-		LorraRoButton Save = new LorraRoButton(false, 50)
+		LorraRoButton saveButton = new LorraRoButton(false, 50)
 		{
 			Text = "Save",
 			ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "save.png")),
@@ -114,7 +114,7 @@ public class SecurityQuestions : LorraRoPage
 		};
 		// One database instance is shared by the save, skip and load code.
 		var db = new AppDatabase();
-		Save.Clicked += async (s, e) =>
+		saveButton.Clicked += async (s, e) =>
 		{
 			// All four checks run before anything is written. Each one focuses the first missing
 			// field and returns.
@@ -153,7 +153,7 @@ public class SecurityQuestions : LorraRoPage
 			await db.SetSecurityAnswer2(TextEncryption.Encrypt(answer2.Text, AppGlobal.GetPassword));
 
 			// In questions-only mode the email check is skipped.
-			if (IsSecurityQuestionsOnly)
+			if (isSecurityQuestionsOnly)
 			{
 				Application.Current.MainPage = new AppShell();
 			}
@@ -177,7 +177,7 @@ public class SecurityQuestions : LorraRoPage
 		{
 			HorizontalOptions = LayoutOptions.CenterAndExpand,
 		};
-		if (IsSecurityQuestionsOnly)
+		if (isSecurityQuestionsOnly)
 		{
 			skip.Text = "Cancel";
 			skip.ImageSource = ImageSource.FromFile(AppGlobal.GetAppInternalDataPath(AppPathType.Icons, "cancel.png"));
@@ -206,7 +206,7 @@ public class SecurityQuestions : LorraRoPage
 			Orientation = StackOrientation.Horizontal,
 			HorizontalOptions = LayoutOptions.CenterAndExpand,
 		};
-		hs1.Children.Add(Save);
+		hs1.Children.Add(saveButton);
 		hs1.Children.Add(skip);
 
 		stackLayout.Children.Add(hs1);

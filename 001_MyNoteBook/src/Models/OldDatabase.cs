@@ -60,7 +60,7 @@ namespace MyNoteBook.Models
                 mycon = null;
             }
 
-            return await Task.FromResult(mycon);
+            return mycon;
         }
 
         /// <summary>
