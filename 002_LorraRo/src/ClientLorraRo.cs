@@ -27,7 +27,7 @@ namespace LorraRo
         bool canignoreSSL;
         bool IsSSLignored;
 
-        // The device and app values the form-encoded (Gen-1) bodies send. The device has no
+        // The device and app values the form-encoded bodies send. The device has no
         // readable serial number or IMEI, so both send the device id the other calls send.
         static string DevicePlatform => Microsoft.Maui.Devices.DeviceInfo.Current.Platform.ToString();
         static string DeviceModel => Microsoft.Maui.Devices.DeviceInfo.Current.Model;
@@ -188,14 +188,14 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
                 JsonSerializerSettings settings = new JsonSerializerSettings()
                 {
                     MissingMemberHandling = MissingMemberHandling.Ignore
                 };
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd(), settings);
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd(), settings);
 
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
@@ -252,9 +252,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -296,9 +296,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -338,9 +338,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -462,46 +462,46 @@ namespace LorraRo
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
-                string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
-                string cmd = string.Empty;
+                string informationType = data[5].Trim();
+                string commonFields = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string extraFields = string.Empty;
 
                 // The three store-link cases send the same fields. Only the InformationType value
                 // differs between them.
-                switch (cmdtrimd)
+                switch (informationType)
                 {
                     case "RetrieveApplicationIOSStoreLinks":
                         //NewsProviderSourceCode
                         //DeviceType
                         //DeviceModel                      
 
-                        if (data[6] != null) cmd = "&NewsProviderSourceCode=" + data[6];
-                        if (data[7] != null) cmd = cmd + "&DeviceType=" + data[7];
-                        if (data[8] != null) cmd = cmd + "&DeviceModel=" + data[8];
+                        if (data[6] != null) extraFields = "&NewsProviderSourceCode=" + data[6];
+                        if (data[7] != null) extraFields = extraFields + "&DeviceType=" + data[7];
+                        if (data[8] != null) extraFields = extraFields + "&DeviceModel=" + data[8];
                         break;
                     case "RetrieveApplicationAndroidStoreLinks":
                         //NewsProviderSourceCode
                         //DeviceType
                         //DeviceModel                      
 
-                        if (data[6] != null) cmd = "&NewsProviderSourceCode=" + data[6];
-                        if (data[7] != null) cmd = cmd + "&DeviceType=" + data[7];
-                        if (data[8] != null) cmd = cmd + "&DeviceModel=" + data[8];
+                        if (data[6] != null) extraFields = "&NewsProviderSourceCode=" + data[6];
+                        if (data[7] != null) extraFields = extraFields + "&DeviceType=" + data[7];
+                        if (data[8] != null) extraFields = extraFields + "&DeviceModel=" + data[8];
                         break;
                     case "RetrieveApplicationWindowStoreLinks":
                         //NewsProviderSourceCode
                         //DeviceType
                         //DeviceModel                      
 
-                        if (data[6] != null) cmd = "&NewsProviderSourceCode=" + data[6];
-                        if (data[7] != null) cmd = cmd + "&DeviceType=" + data[7];
-                        if (data[8] != null) cmd = cmd + "&DeviceModel=" + data[8];
+                        if (data[6] != null) extraFields = "&NewsProviderSourceCode=" + data[6];
+                        if (data[7] != null) extraFields = extraFields + "&DeviceType=" + data[7];
+                        if (data[8] != null) extraFields = extraFields + "&DeviceModel=" + data[8];
                         break;
                     default:
                         break;
                 }
 
-                byte[] buffer = Encoding.UTF8.GetBytes(firstphrase + cmd);
+                byte[] buffer = Encoding.UTF8.GetBytes(commonFields + extraFields);
                 request.ContentLength = buffer.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 Stream PostData = request.GetRequestStream();
@@ -509,9 +509,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -545,23 +545,23 @@ namespace LorraRo
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
-                string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
-                string cmd = string.Empty;
+                string informationType = data[5].Trim();
+                string commonFields = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string extraFields = string.Empty;
 
-                switch (cmdtrimd)
+                switch (informationType)
                 {
                     case "RetrieveDefaultLanguage":
                         //NewsCategoryGUID
 
 
-                        if (data[6] != null) cmd = "&NewsCategoryGUID=" + data[6];
+                        if (data[6] != null) extraFields = "&NewsCategoryGUID=" + data[6];
                         break;
                     default:
                         break;
                 }
 
-                byte[] buffer = Encoding.UTF8.GetBytes(firstphrase + cmd);
+                byte[] buffer = Encoding.UTF8.GetBytes(commonFields + extraFields);
                 request.ContentLength = buffer.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 Stream PostData = request.GetRequestStream();
@@ -569,9 +569,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -605,23 +605,23 @@ namespace LorraRo
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
-                string cmdtrimd = data[5].Trim();
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
-                string cmd = string.Empty;
+                string informationType = data[5].Trim();
+                string commonFields = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5];
+                string extraFields = string.Empty;
 
-                switch (cmdtrimd)
+                switch (informationType)
                 {
                     case "RetrieveDefaultCountry":
                         //NewsCategoryGUID
 
 
-                        if (data[6] != null) cmd = "&NewsCategoryGUID=" + data[6];
+                        if (data[6] != null) extraFields = "&NewsCategoryGUID=" + data[6];
                         break;
                     default:
                         break;
                 }
 
-                byte[] buffer = Encoding.UTF8.GetBytes(firstphrase + cmd);
+                byte[] buffer = Encoding.UTF8.GetBytes(commonFields + extraFields);
                 request.ContentLength = buffer.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 Stream PostData = request.GetRequestStream();
@@ -629,9 +629,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
@@ -664,13 +664,13 @@ namespace LorraRo
                 request.ContentType = "application/json; charset=utf-8";
                 request.Timeout = 10000;
 
-                string cmdtrimd = data[5].Trim();
+                string informationType = data[5].Trim();
                 // These requests also send DBAccessCode from data[10], so the list needs at least
                 // eleven entries. With the filtered or latest cases it needs thirteen or twelve.
-                string firstphrase = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5] + "&DBAccessCode=" + data[10];
-                string cmd = string.Empty;
+                string commonFields = "DeviceType=" + DevicePlatform + "&DeviceModel=" + DeviceModel + "&DeviceSerialNo=" + DeviceSerialNo + "&DeviceOS=" + DeviceOS + "&DeviceIdiom=" + DeviceIdiom + "&DeviceIMEI=" + DeviceIMEI + "&AppVersion=" + AppVersion + "&AppBuild=" + AppBuild + "&AppName=" + AppName + "&UserID=" + data[1] + "&UserPassword=" + data[2] + "&AccessorID=" + data[3] + "&InformationType=" + data[5] + "&DBAccessCode=" + data[10];
+                string extraFields = string.Empty;
 
-                switch (cmdtrimd)
+                switch (informationType)
                 {
                     case "RetrieveInitialLatestNews":
                         //NewsCategoryGUID
@@ -678,7 +678,7 @@ namespace LorraRo
                         //AdvertisementArrangementOrderCode
 
 
-                        if (data[6] != null) cmd = "&NewsCategoryGUID=" + data[6] + "&AdvertisementArrangementCode=" + data[7] + "&AdvertisementArrangementOrderCode=" + data[8];
+                        if (data[6] != null) extraFields = "&NewsCategoryGUID=" + data[6] + "&AdvertisementArrangementCode=" + data[7] + "&AdvertisementArrangementOrderCode=" + data[8];
                         break;
                     case "RetrieveFilteredNews":
                         //NewsCategoryGUID
@@ -690,13 +690,13 @@ namespace LorraRo
 
                         //Result will be retrieved only on filter dates NewsArticleDateFromCode and NewsArticleDateToCode
 
-                        if (data[6] != null) cmd = "&NewsCategoryGUID=" + data[6] + "&AdvertisementArrangementCode=" + data[7] + "&AdvertisementArrangementOrderCode=" + data[8] + "&NewsArticleDateFromCode=" + data[11] + "&NewsArticleDateToCode=" + data[12];
+                        if (data[6] != null) extraFields = "&NewsCategoryGUID=" + data[6] + "&AdvertisementArrangementCode=" + data[7] + "&AdvertisementArrangementOrderCode=" + data[8] + "&NewsArticleDateFromCode=" + data[11] + "&NewsArticleDateToCode=" + data[12];
                         break;
                     default:
                         break;
                 }
 
-                byte[] buffer = Encoding.UTF8.GetBytes(firstphrase + cmd);
+                byte[] buffer = Encoding.UTF8.GetBytes(commonFields + extraFields);
                 request.ContentLength = buffer.Length;
                 request.ContentType = "application/x-www-form-urlencoded";
                 Stream PostData = request.GetRequestStream();
@@ -704,9 +704,9 @@ namespace LorraRo
                 PostData.Close();
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                 Stream Answer = response.GetResponseStream();
-                StreamReader _Answer = new StreamReader(Answer);
+                StreamReader answerReader = new StreamReader(Answer);
 
-                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(_Answer.ReadToEnd());
+                dynamic dynamicdata = JsonConvert.DeserializeObject<dynamic>(answerReader.ReadToEnd());
                 string responseStatus = dynamicdata.status;
                 if (responseStatus != "OK")
                 {
